@@ -2,7 +2,6 @@ using UnityEngine;
 using GameRules;
 using System;
 using System.Collections.Generic;
-using UnityEngine.UI;
 
 public partial class ActionManager : MonoBehaviour {
 

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading;
 using System.Collections.Generic;
 using System.Collections;
-using SimpleJSON;
 using UnityEngine;
 using GameRules;
 using GameRules.IA;
@@ -130,7 +129,7 @@ public partial class ActionManager : MonoBehaviour
             ingameIaTurnPanel.HideObservationPhase();
 
             PersistantSceneObjectHandler.Instance.DebugNextImpulsionClick = false;
-            m_actionManagerStateMachine.SetState((int)ActionState.IA_END);
+            m_actionManagerStateMachine.SetState((int)ActionStates.EndImpulsion);
         }
     }
 
@@ -191,7 +190,7 @@ public partial class ActionManager : MonoBehaviour
             // Air unit combat is played only when there are air units and the camera is not in 2D.
             if (m_possibleAirUnits.Count > 0 && !WBGameSceneManager.GetSceneManager().m_cameraController.IsOn2DCamera())
             {
-                m_actionManagerStateMachine.SetState((int)ActionState.IA_COMBAT_AIR_UNITS_PHASE);
+                m_actionManagerStateMachine.SetState((int)ActionStates.ArtificialIntelligenceCombatAirUnitsPhase);
             }
             else
             {
@@ -216,7 +215,7 @@ public partial class ActionManager : MonoBehaviour
     private void Update_ArtificialIntelligenceEndCombatSkip()
     {
         // This is used to skip the entire IA turn (debug option)
-        m_actionManagerStateMachine.SetState((int)ActionState.IA_START);
+        m_actionManagerStateMachine.SetState((int)ActionStates.CombatStartRetreat);
     }
 
     private void OnExit_ArtificialIntelligenceEndCombatSkip()
@@ -306,7 +305,7 @@ public partial class ActionManager : MonoBehaviour
             IngameIaTurnPanel ingameIaTurnPanel = (IngameIaTurnPanel)GUIManager.Instance.GetPage(UniSWFPageId.IngameIaTurnPanel);
             ingameIaTurnPanel.DisplayObservationPhase();
 
-            m_actionManagerStateMachine.SetState((int)ActionState.IA_WAIT_FOR_OBSERVATION_PHASE);
+            m_actionManagerStateMachine.SetState((int)ActionStates.ArtificialIntelligenceAnalyzeTurnState);
 
             IngameMenuBar menuBar = (IngameMenuBar)GUIManager.Instance.GetPage(UniSWFPageId.IngameMenuBar);
             menuBar.ShowPassButton();
@@ -321,20 +320,20 @@ public partial class ActionManager : MonoBehaviour
             switch (m_artificialIntelligenceCurrentAction.ActionType)
             {
                 case GameRules.WBActionType.WB_ACTION_TYPE_COMBAT:
-                    m_actionManagerStateMachine.SetState((int)ActionState.IA_START_COMBAT);
+                    m_actionManagerStateMachine.SetState((int)ActionStates.ArtificialIntelligenceAttackState);
                     break;
                 case GameRules.WBActionType.WB_ACTION_TYPE_BOMBING:
                     // Both bombing action types share one state; m_bombing tells them apart, false
                     // for BOMBING and true for BOMBING2.
                     m_bombing = false;
-                    m_actionManagerStateMachine.SetState((int)ActionState.IA_START_BOMBING);
+                    m_actionManagerStateMachine.SetState((int)ActionStates.ArtificialIntelligenceAttackState);
                     break;
                 case GameRules.WBActionType.WB_ACTION_TYPE_BOMBING2:
                     m_bombing = true;
-                    m_actionManagerStateMachine.SetState((int)ActionState.IA_START_BOMBING);
+                    m_actionManagerStateMachine.SetState((int)ActionStates.ArtificialIntelligenceAttackState);
                     break;
                 case GameRules.WBActionType.WB_ACTION_TYPE_MOVE:
-                    m_actionManagerStateMachine.SetState((int)ActionState.IA_START_RETREAT_END_PHASE, true);
+                    m_actionManagerStateMachine.SetState((int)ActionStates.ArtificialIntelligenceMovementState, true);
                     break;
                 case GameRules.WBActionType.WB_ACTION_TYPE_REPLENISHMENT:
 
@@ -361,13 +360,13 @@ public partial class ActionManager : MonoBehaviour
                         }
                     }
 
-                    // After replenishment, the movement state hands over to the retreat end phase,
-                    // which finishes the action.
-                    m_actionManagerStateMachine.SetNextPlannedStateFor((int)ActionState.IA_START_MOVEMENT, (int)ActionState.IA_START_RETREAT_END_PHASE);
+                    // After replenishment, the replenishment state hands back to the main AI state,
+                    // which plays the next action.
+                    m_actionManagerStateMachine.SetNextPlannedStateFor((int)ActionStates.ReplenishmentState, (int)ActionStates.ArtificialIntelligenceMainState);
                     SetReplenishmentState(replenishmentActions);
                     break;
                 case GameRules.WBActionType.WB_ACTION_TYPE_REINFORCEMENT:
-                    m_actionManagerStateMachine.SetState((int)ActionState.IA_START_REINFORCEMENT);
+                    m_actionManagerStateMachine.SetState((int)ActionStates.ArtificialIntelligenceReinforcementState);
                     break;
             }
         }
@@ -517,7 +516,7 @@ public partial class ActionManager : MonoBehaviour
         else
         {
             Debug.LogError("Invalid IA Movement : Actor count " + stackLogicList.Count + (m_artificialIntelligenceCurrentAction.TargetCoordinates == null ? "Target Null " : string.Empty));
-            m_actionManagerStateMachine.SetState((int)ActionState.IA_START_RETREAT_END_PHASE);
+            m_actionManagerStateMachine.SetState((int)ActionStates.ArtificialIntelligenceMainState);
         }
     }
 
@@ -526,7 +525,7 @@ public partial class ActionManager : MonoBehaviour
         // A path of zero or one hex is no movement, so the action ends at once.
         if (this.hexMovementPath.Count <= 1)
         {
-            m_actionManagerStateMachine.SetState((int)ActionState.IA_START_RETREAT_END_PHASE);
+            m_actionManagerStateMachine.SetState((int)ActionStates.ArtificialIntelligenceMainState);
             return;
         }
 
@@ -609,15 +608,15 @@ public partial class ActionManager : MonoBehaviour
         // If movement finished
         if (m_stackMovementHelper.HasMovementEnded())
         {
-            // Rotations the move produced are played in the rotation state, which then hands over
-            // to the retreat end phase.
+            // Rotations the move produced are played in the rotation state, which then hands back
+            // to the main AI state.
             Dictionary<UnitStack, MapOrientation> unitOriginToRotate = m_stackMovementHelper.GetUnitOriginToRotate();
             Dictionary<UnitStack, MapOrientation> unitToRotate = m_stackMovementHelper.GetUnitToRotate();
 
             SelectAllUnitsForRotation(unitToRotate);
             CreateRotationActions(unitOriginToRotate, unitToRotate);
-            m_actionManagerStateMachine.SetNextPlannedStateFor((int)ActionState.IA_START_ROTATION, (int)ActionState.IA_START_RETREAT_END_PHASE);
-            m_actionManagerStateMachine.SetState((int)ActionState.IA_START_ROTATION);
+            m_actionManagerStateMachine.SetNextPlannedStateFor((int)ActionStates.RotationState, (int)ActionStates.ArtificialIntelligenceMainState);
+            m_actionManagerStateMachine.SetState((int)ActionStates.RotationState);
         }
     }
 
@@ -700,7 +699,7 @@ public partial class ActionManager : MonoBehaviour
 
     private void Update_ArtificialIntelligenceReinforcementState()
     {
-        m_actionManagerStateMachine.SetState((int)ActionState.IA_START_RETREAT_END_PHASE);
+        m_actionManagerStateMachine.SetState((int)ActionStates.ArtificialIntelligenceMainState);
     }
 
     private void OnExit_ArtificialIntelligenceReinforcementState()
@@ -725,7 +724,7 @@ public partial class ActionManager : MonoBehaviour
 
     private void Update_ArtificialIntelligenceRetreatEndPhase()
     {
-        m_actionManagerStateMachine.SetState((int)ActionState.IA_START_RETREAT_END_PHASE);
+        m_actionManagerStateMachine.SetState((int)ActionStates.ArtificialIntelligenceMainState);
     }
 
     private void OnExit_ArtificialIntelligenceRetreatEndPhase()
@@ -813,17 +812,17 @@ public partial class ActionManager : MonoBehaviour
                 if ((m_scenarioLogic.ScenarioDatas.CurrentImpulsion == 1) ||
                     (m_scenarioLogic.ScenarioDatas.CurrentImpulsion == 2))
                 {
-                    m_actionManagerStateMachine.SetNextPlannedStateFor((int)ActionState.IA_START_AUTO_REPLENISHMENT, (int)ActionState.IA_START_RETREAT_END_PHASE);
-                    m_actionManagerStateMachine.SetState((int)ActionState.IA_START_AUTO_REPLENISHMENT);
+                    m_actionManagerStateMachine.SetNextPlannedStateFor((int)ActionStates.AutoReplenishmentState, (int)ActionStates.ArtificialIntelligenceMainState);
+                    m_actionManagerStateMachine.SetState((int)ActionStates.AutoReplenishmentState);
                 }
                 else
                 {
-                    m_actionManagerStateMachine.SetState((int)ActionState.IA_START_RETREAT_END_PHASE);
+                    m_actionManagerStateMachine.SetState((int)ActionStates.ArtificialIntelligenceMainState);
                 }
             }
             else
             {
-                m_actionManagerStateMachine.SetState((int)ActionState.IA_START_RETREAT_END_PHASE);
+                m_actionManagerStateMachine.SetState((int)ActionStates.ArtificialIntelligenceMainState);
             }
         }
 
@@ -890,9 +889,9 @@ public partial class ActionManager : MonoBehaviour
     
     public void SetAutoReplenishmentState()
     {
-        // Nothing is planned after movement when auto replenishment is started from here.
-        m_actionManagerStateMachine.SetNextPlannedStateFor((int)ActionState.IA_START_MOVEMENT, (int)ActionState.NONE);
-        m_actionManagerStateMachine.SetState((int)ActionState.IA_START_AUTO_REPLENISHMENT);
+        // The player's auto replenishment ends in selection.
+        m_actionManagerStateMachine.SetNextPlannedStateFor((int)ActionStates.ReplenishmentState, (int)ActionStates.SelectionState);
+        m_actionManagerStateMachine.SetState((int)ActionStates.AutoReplenishmentState);
     }
 
     private void OnEnter_BombingSelectionState()

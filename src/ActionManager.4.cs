@@ -5,10 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UniSWF;
-using UnityEngine.UI;
-using WBClient;
-using WBUtils;
 
 public partial class ActionManager : MonoBehaviour
 {
@@ -75,7 +71,7 @@ public partial class ActionManager : MonoBehaviour
 
     public void SetBombingSelectionState()
     {
-        m_actionManagerStateMachine.SetState(ActionManagerStateMachine.StateIDs.BombingSelectionState);
+        m_actionManagerStateMachine.SetState((int)ActionStates.BombingSelectionState);
     }
 
     #endregion
@@ -95,10 +91,10 @@ public partial class ActionManager : MonoBehaviour
         if (m_groundAttackCombatHelper.CombatIsFinish())
         {
             m_groundAttackCombatHelper.StopSoundEffects();
-            // Combat passes through ChangeSaveStatusState first, with PostCombatState queued as
-            // the state that follows it.
-            m_actionManagerStateMachine.SetNextPlannedStateFor(ActionManagerStateMachine.StateIDs.CombatAction, ActionManagerStateMachine.StateIDs.PostCombatState);
-            m_actionManagerStateMachine.SetState(ActionManagerStateMachine.StateIDs.ChangeSaveStatusState);
+            // Combat passes through the retreat loop first; the pursuit start then leads to
+            // CombatResult.
+            m_actionManagerStateMachine.SetNextPlannedStateFor((int)ActionStates.CombatStartPursuit, (int)ActionStates.CombatResult);
+            m_actionManagerStateMachine.SetState((int)ActionStates.CombatStartRetreat);
         }
     }
 
@@ -207,7 +203,7 @@ public partial class ActionManager : MonoBehaviour
         }
         else if (filteredAirUnits.Count > 0 && !WBGameSceneManager.GetSceneManager().m_cameraController.IsOn2DCamera())
         {
-            m_actionManagerStateMachine.SetState(ActionManagerStateMachine.StateIDs.CombatAirUnitPhaseState);
+            m_actionManagerStateMachine.SetState((int)ActionStates.CombatAirUnitsPhase);
         }
         else
         {            
@@ -268,14 +264,14 @@ public partial class ActionManager : MonoBehaviour
     {
         // RotationState is shared by both paths. The planned next state decides whether ground
         // combat or the ambush phase comes after it.
-        m_actionManagerStateMachine.SetNextPlannedStateFor(ActionManagerStateMachine.StateIDs.RotationState, ActionManagerStateMachine.StateIDs.CombatActionState);
-        m_actionManagerStateMachine.SetState(ActionManagerStateMachine.StateIDs.RotationState);
+        m_actionManagerStateMachine.SetNextPlannedStateFor((int)ActionStates.RotationState, (int)ActionStates.CombatAction);
+        m_actionManagerStateMachine.SetState((int)ActionStates.RotationState);
     }
 
     public void LaunchAmbushCombatRotationState()
     {
-        m_actionManagerStateMachine.SetNextPlannedStateFor(ActionManagerStateMachine.StateIDs.RotationState, ActionManagerStateMachine.StateIDs.CombatAmbushPhaseState);
-        m_actionManagerStateMachine.SetState(ActionManagerStateMachine.StateIDs.RotationState);
+        m_actionManagerStateMachine.SetNextPlannedStateFor((int)ActionStates.RotationState, (int)ActionStates.CombatAmbushPhase);
+        m_actionManagerStateMachine.SetState((int)ActionStates.RotationState);
     }
     #endregion
 
@@ -371,7 +367,7 @@ public partial class ActionManager : MonoBehaviour
             // combats with and without an ambush choose the air phase alike.
             if (filteredAirUnits.Count > 0 && !WBGameSceneManager.GetSceneManager().m_cameraController.IsOn2DCamera())
             {
-                m_actionManagerStateMachine.SetState(ActionManagerStateMachine.StateIDs.CombatAirUnitPhaseState);
+                m_actionManagerStateMachine.SetState((int)ActionStates.CombatAirUnitsPhase);
             }
             else
             {
@@ -615,7 +611,7 @@ public partial class ActionManager : MonoBehaviour
 
             m_hexagonAttacked.SetMaterial(Hexagon.HexagonTexture.StandardTexture);
 
-            m_actionManagerStateMachine.SetState(ActionManagerStateMachine.StateIDs.ComputeAirUnitMissionState);
+            m_actionManagerStateMachine.SetState((int)ActionStates.CombatActionLogic);
 
             WBGameSceneManager.GetSceneManager().m_visualCombatObject.HideAllArrowObject();
             WBGameSceneManager.GetSceneManager().m_visualCombatObject.HideAllDistArrowObject();
@@ -688,11 +684,11 @@ public partial class ActionManager : MonoBehaviour
                         cameraController.SetTranslationTargetPos(vec3, new Vector2(0.5f, 0.4f), 0.33f);
                     }
     
-                    m_actionManagerStateMachine.SetState(ActionManagerStateMachine.StateIDs.SelectedState);
+                    m_actionManagerStateMachine.SetState((int)ActionStates.SelectedStateMine);
                 }
                 else
                 {
-                    m_actionManagerStateMachine.SetState(ActionManagerStateMachine.StateIDs.BombingSelectionState);
+                    m_actionManagerStateMachine.SetState((int)ActionStates.BombingSelectionState);
                 }
             }
         }
@@ -726,7 +722,7 @@ public partial class ActionManager : MonoBehaviour
     {
         m_comeFromSelectionState = comeFromSelectionState;
         m_bombing = bombing;
-        m_actionManagerStateMachine.SetState(ActionManagerStateMachine.StateIDs.CombatPreparationState);
+        m_actionManagerStateMachine.SetState((int)ActionStates.CombatPreparation);
     }
     #endregion
 
@@ -809,7 +805,7 @@ public partial class ActionManager : MonoBehaviour
 
         if (unitPursuitPanel.PursuitValidated || onHexagonSelected)
         {
-            m_actionManagerStateMachine.SetState(ActionManagerStateMachine.StateIDs.PursuitMovementState);
+            m_actionManagerStateMachine.SetState((int)ActionStates.CombatPursuitMovement);
         }
         else if (unitPursuitPanel.CancelRequested)
         {
@@ -831,8 +827,8 @@ public partial class ActionManager : MonoBehaviour
             }
             else
             {
-                // Declining pursuit goes straight to PostCombatState.
-                m_actionManagerStateMachine.SetState(ActionManagerStateMachine.StateIDs.PostCombatState);
+                // Declining pursuit goes straight to CombatResult.
+                m_actionManagerStateMachine.SetState((int)ActionStates.CombatResult);
             }
         }
     }

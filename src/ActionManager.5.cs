@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using GameRules;
 using System.Linq;
-using WBClient;
 
 public partial class ActionManager : MonoBehaviour
 {
@@ -21,8 +20,8 @@ public partial class ActionManager : MonoBehaviour
             CreateRotationActions(originToRot, finalToRot);
 
             // After rotation the machine goes on to COMBAT_RESULT.
-            m_actionManagerStateMachine.SetNextPlannedStateFor((int)ACTION_MANAGER_STATE.ROTATION, (int)ACTION_MANAGER_STATE.COMBAT_RESULT);
-            m_actionManagerStateMachine.SetState((int)ACTION_MANAGER_STATE.ROTATION);
+            m_actionManagerStateMachine.SetNextPlannedStateFor((int)ActionStates.RotationState, (int)ActionStates.CombatResult);
+            m_actionManagerStateMachine.SetState((int)ActionStates.RotationState);
         }
     }
 
@@ -212,7 +211,7 @@ public partial class ActionManager : MonoBehaviour
         {
             // This returns to START_RETREAT, which pops the next entry. The loop is START_RETREAT,
             // then MOVEMENT, then HIT_OR_DEATH, then back to START_RETREAT.
-            m_actionManagerStateMachine.SetState((int)ACTION_MANAGER_STATE.COMBAT_RETREAT_STACK_START_RETREAT);
+            m_actionManagerStateMachine.SetState((int)ActionStates.CombatStartRetreat);
         }
     }
 
@@ -338,7 +337,7 @@ public partial class ActionManager : MonoBehaviour
 
             if (endMovement)
             {
-                m_actionManagerStateMachine.SetState((int)ACTION_MANAGER_STATE.COMBAT_RETREAT_STACK_HIT_OR_DEATH);
+                m_actionManagerStateMachine.SetState((int)ActionStates.CombatRetreatHitOrDeath);
             }
 
         }
@@ -346,7 +345,7 @@ public partial class ActionManager : MonoBehaviour
         {
             if (!m_retreatStackEffectManager.IsAnimate() || PersistantSceneObjectHandler.Instance.IaRequestSkip)
             {
-                m_actionManagerStateMachine.SetState((int)ACTION_MANAGER_STATE.COMBAT_RETREAT_STACK_HIT_OR_DEATH);
+                m_actionManagerStateMachine.SetState((int)ActionStates.CombatRetreatHitOrDeath);
             }
         }
     }
@@ -390,7 +389,7 @@ public partial class ActionManager : MonoBehaviour
         // leaves on its first frame.
         if (m_retreatDisplayTimer > m_retreatDisplayFlagDuration || WBGameSceneManager.GetSceneManager().m_cameraController.IsOn2DCamera() || PersistantSceneObjectHandler.Instance.IaRequestSkip)
         {
-            m_actionManagerStateMachine.SetState((int)ACTION_MANAGER_STATE.COMBAT_RETREAT_STACK_START_RETREAT);
+            m_actionManagerStateMachine.SetState((int)ActionStates.CombatStartRetreat);
         }
 
         m_retreatDisplayTimer += Time.deltaTime;
@@ -420,7 +419,7 @@ public partial class ActionManager : MonoBehaviour
             // run yet.
             if (m_pursuitDisplayList.Count > 0 && !m_pursuitDone)
             {
-                m_actionManagerStateMachine.SetState((int)ACTION_MANAGER_STATE.COMBAT_MOUVEMENT_PURSUIT);
+                m_actionManagerStateMachine.SetState((int)ActionStates.CombatPursuitChoice);
             }
             else
             {
@@ -520,11 +519,11 @@ public partial class ActionManager : MonoBehaviour
                     m_currentRetreatResult.m_retreatAction == RetreatResult.RETREAT_HURT || 
                     m_currentRetreatResult.m_retreatAction == RetreatResult.RETREAT_DEATH)
                 {
-                    m_actionManagerStateMachine.SetState((int)ACTION_MANAGER_STATE.COMBAT_RETREAT_STACK_MOVEMENT);
+                    m_actionManagerStateMachine.SetState((int)ActionStates.CombatRetreatMovement);
                 }
                 else if (m_currentRetreatResult.m_retreatAction == RetreatResult.RETREAT_SURRENDER)
                 {
-                    m_actionManagerStateMachine.SetState((int)ACTION_MANAGER_STATE.COMBAT_RETREAT_STACK_SURRENDER);
+                    m_actionManagerStateMachine.SetState((int)ActionStates.CombatRetreatSurrender);
                 }
                 else
                 {
@@ -533,7 +532,7 @@ public partial class ActionManager : MonoBehaviour
                     m_pursuitDone = false;
                     // The stacks returned here are destroyed or updated in OnEnter_CombatResult.
                     m_retreatToUpdateStacks = m_scenarioLogic.RetreatEndLogic();
-                    m_actionManagerStateMachine.SetState((int)ACTION_MANAGER_STATE.COMBAT_RESULT);
+                    m_actionManagerStateMachine.SetState((int)ActionStates.CombatStartPursuit);
                 }
             }
         }
@@ -541,7 +540,7 @@ public partial class ActionManager : MonoBehaviour
         {
             m_pursuitDone = false;
             m_retreatToUpdateStacks = m_scenarioLogic.RetreatEndLogic();
-            m_actionManagerStateMachine.SetState((int)ACTION_MANAGER_STATE.COMBAT_RESULT);
+            m_actionManagerStateMachine.SetState((int)ActionStates.CombatStartPursuit);
         }
     }
 

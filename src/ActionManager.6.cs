@@ -5,8 +5,6 @@ using GameRules;
 using GameRules.IA;
 using pumpkin.events;
 using UnityEngine;
-using WBClient;
-using WBShared;
 
 public partial class ActionManager : MonoBehaviour
 {
@@ -139,15 +137,15 @@ public partial class ActionManager : MonoBehaviour
 				}
 
                 // CurrentImpulsion is read after EndImpulsion() has advanced it. Impulsion 1 goes
-                // through the init-turn state; any other goes straight to the start-impulsion
+                // through the end-of-turn state; any other goes straight to the start-impulsion
                 // banner.
                 if (m_scenarioLogic.ScenarioDatas.CurrentImpulsion == 1)
                 {
-                    m_actionManagerStateMachine.SetState((int)ActionStates.MultiplayerOpponentInitTurn);
+                    m_actionManagerStateMachine.SetState((int)ActionStates.EndTurn);
                 }
                 else
                 {
-                    m_actionManagerStateMachine.SetState((int)ActionStates.MultiplayerOpponentStartImpulsion);
+                    m_actionManagerStateMachine.SetState((int)ActionStates.StartImpulsion);
                 }
 			}
 		}
@@ -499,7 +497,7 @@ public partial class ActionManager : MonoBehaviour
                 m_currentEffectManager.SetState(ActionStates.SelectedStateMine);
 
                 DeselectStack();
-                m_actionManagerStateMachine.SetState((int)ActionStates.StackSelection);
+                m_actionManagerStateMachine.SetState((int)ActionStates.SelectionState);
             }
             else if (picked)
             {
@@ -551,9 +549,9 @@ public partial class ActionManager : MonoBehaviour
                         CreateRotationActions(previousUnitStackDictionary, unitStackDictionary);
 
                         WBGameSceneManager.GetSceneManager().m_tutorialManager.ValidateTutorial(TutorialsID.WB000TUTTUT002);
-                        // MovementState is entered only after IntermediateState's frame wait.
-                        m_actionManagerStateMachine.SetNextPlannedStateFor((int)ActionStates.IntermediateState, (int)ActionStates.MovementState);
-                        m_actionManagerStateMachine.SetState((int)ActionStates.IntermediateState);
+                        // MovementState is entered once the rotation state has played the rotations.
+                        m_actionManagerStateMachine.SetNextPlannedStateFor((int)ActionStates.RotationState, (int)ActionStates.MovementState);
+                        m_actionManagerStateMachine.SetState((int)ActionStates.RotationState);
                         GUIManager.Instance.m_soundGUIManager.PlayGUISound("Sound/Ingame/SFX_WAB_Clic_Move_To_Place");
                     }
                     else
@@ -687,8 +685,8 @@ public partial class ActionManager : MonoBehaviour
             SelectAllUnitsForRotation(unitStackDict);
             CreateRotationActions(previousUnitStackDict, unitStackDict);
 
-            m_actionManagerStateMachine.SetNextPlannedStateFor((int)ActionStates.IntermediateState, (int)ActionStates.SelectionState);
-            m_actionManagerStateMachine.SetState((int)ActionStates.IntermediateState);
+            m_actionManagerStateMachine.SetNextPlannedStateFor((int)ActionStates.RotationState, (int)ActionStates.SelectionState);
+            m_actionManagerStateMachine.SetState((int)ActionStates.RotationState);
         }
     }
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using GameRules;
-using GameRules.ScenarioManagement;
 
 public partial class ActionManager : MonoBehaviour
 {
@@ -182,15 +181,15 @@ public partial class ActionManager : MonoBehaviour
                         ResetObjectivesHexagonsTexture();
 
                         m_actionManagerStateMachine.SetStateWithIntermediateState(
-                            (int)ActionManagerState.SelecState.SelectedState,
-                            (int)ActionManagerState.SelecState.DefaultState);
+                            (int)ActionStates.SelectedStateMine,
+                            (int)ActionStates.IntermediateState);
                     }
                     else
                     {
                         UpdateDisplaySelectedEnemyUnits(ActionStates.SelectedStateEnemy);
 
                         m_actionManagerStateMachine.SetState(
-                            (int)ActionManagerState.SelecState.TargetSelectedState);
+                            (int)ActionStates.SelectedStackEnemy, true);
                     }
                 }
                 else
@@ -356,7 +355,7 @@ public partial class ActionManager : MonoBehaviour
                             stack.GetUnactivatedUnitsCountInSelection() < stack.Units.Count)
                         {
                             m_actionManagerStateMachine.SetState(
-                            (int)ActionManagerState.SelecState.MovementState);
+                            (int)ActionStates.MovementPathDisplay);
                         }
                     }
                 }
@@ -427,14 +426,14 @@ public partial class ActionManager : MonoBehaviour
                                 ResetObjectivesHexagonsTexture();
 
                                 m_actionManagerStateMachine.SetStateWithIntermediateState(
-                                    (int)ActionManagerState.SelecState.SelectedState,
-                                    (int)ActionManagerState.SelecState.DefaultState);
+                                    (int)ActionStates.SelectedStateMine,
+                                    (int)ActionStates.IntermediateState);
 
                             }
                             else
                             {
                                 m_actionManagerStateMachine.SetState(
-                                    (int)ActionManagerState.SelecState.TargetSelectedState);
+                                    (int)ActionStates.SelectedStackEnemy);
 
                             }
 
@@ -663,11 +662,11 @@ public partial class ActionManager : MonoBehaviour
             // If the selection changes during movement, the state goes back to SelectedState and
             // the method returns without clearing selectedUnitsHasChange. The still-set flag makes
             // the next call in SelectedState run the full recompute.
-            if (m_actionManagerStateMachine.GetState() == (int)ActionManagerState.SelecState.MovementState)
+            if (m_actionManagerStateMachine.GetState() == (int)ActionStates.MovementPathDisplay)
             {
                 m_actionManagerStateMachine.SetStateWithIntermediateState(
-                    (int)ActionManagerState.SelecState.SelectedState,
-                    (int)ActionManagerState.SelecState.DefaultState);
+                    (int)ActionStates.SelectedStateMine,
+                    (int)ActionStates.IntermediateState);
                 return;
             }
 

@@ -5,10 +5,8 @@ using GameRules;
 using GameRules.IA;
 
 using pumpkin.display;
-using pumpkin.text;
 
 using UnityEngine;
-using Wb.Net.Client.Utils;
 
 public partial class ActionManager : MonoBehaviour
 {
@@ -499,19 +497,19 @@ public partial class ActionManager : MonoBehaviour
                     WBGameSceneManager.GetSceneManager().m_cameraController.StartIntroToJournalTransition();
 
 					m_displayStartTurnIntro = true;
-					// Planned transitions are registered before re-entering StartGameScenario so
+					// Planned transitions are registered before entering StartTurn so
 					// that the state knows where to go once the intro ends.
-					m_actionManagerStateMachine.SetNextPlannedStateFor((int)ActionStates.StartGameScenario, (int)ActionStates.StartImpulsion);
-					m_actionManagerStateMachine.SetState((int)ActionStates.StartGameScenario);
+					m_actionManagerStateMachine.SetNextPlannedStateFor((int)ActionStates.StartTurn, (int)ActionStates.StartImpulsion);
+					m_actionManagerStateMachine.SetState((int)ActionStates.StartTurn);
 				}
                 else if (PersistantSceneObjectHandler.Instance.MultiCurrentImpulsion == 2) // First impulsion OVER
 				{
                     WBGameSceneManager.GetSceneManager().m_cameraController.StartIntroToJournalTransition();
 
 					m_displayStartTurnIntro = true;
-					m_actionManagerStateMachine.SetNextPlannedStateFor((int)ActionStates.StartGameScenario, (int)ActionStates.FinishImpulsion);
+					m_actionManagerStateMachine.SetNextPlannedStateFor((int)ActionStates.StartTurn, (int)ActionStates.FinishImpulsion);
 					m_actionManagerStateMachine.SetNextPlannedStateFor((int)ActionStates.FinishImpulsion, (int)ActionStates.ChangeImpulsion);
-					m_actionManagerStateMachine.SetState((int)ActionStates.StartGameScenario);
+					m_actionManagerStateMachine.SetState((int)ActionStates.StartTurn);
 					
 				}
 				else
@@ -533,7 +531,7 @@ public partial class ActionManager : MonoBehaviour
 
 				m_actionManagerStateMachine.SetNextPlannedStateFor((int)ActionStates.FinishImpulsion, (int)ActionStates.ChangeImpulsion );
 				// This plan is set even though this branch jumps straight to FinishImpulsion.
-				m_actionManagerStateMachine.SetNextPlannedStateFor((int)ActionStates.StartGameScenario, (int)ActionStates.StartImpulsion);
+				m_actionManagerStateMachine.SetNextPlannedStateFor((int)ActionStates.StartTurn, (int)ActionStates.StartImpulsion);
 				m_actionManagerStateMachine.SetState((int)ActionStates.FinishImpulsion);
 			}
             else if (PersistantSceneObjectHandler.Instance.MultiCurrentImpulsion == 2)
@@ -542,9 +540,9 @@ public partial class ActionManager : MonoBehaviour
                 WBGameSceneManager.GetSceneManager().m_cameraController.StartIntroToJournalTransition();
 
 				m_displayStartTurnIntro = true;
-				m_actionManagerStateMachine.SetNextPlannedStateFor((int)ActionStates.StartGameScenario, (int)ActionStates.FinishImpulsion);
+				m_actionManagerStateMachine.SetNextPlannedStateFor((int)ActionStates.StartTurn, (int)ActionStates.FinishImpulsion);
 				m_actionManagerStateMachine.SetNextPlannedStateFor((int)ActionStates.FinishImpulsion, (int)ActionStates.ChangeImpulsion );
-				m_actionManagerStateMachine.SetState((int)ActionStates.StartGameScenario);
+				m_actionManagerStateMachine.SetState((int)ActionStates.StartTurn);
 				
 			}
 			else
@@ -563,7 +561,7 @@ public partial class ActionManager : MonoBehaviour
 			if ( PersistantSceneObjectHandler.Instance.LoadingFromSave)
 			{
 				// Loading a save skips the intro and passes through StartGameScenarioSmooth.
-				m_actionManagerStateMachine.SetNextPlannedStateFor((int)ActionStates.StartGameScenario, (int)ActionStates.StartImpulsion);
+				m_actionManagerStateMachine.SetNextPlannedStateFor((int)ActionStates.StartTurn, (int)ActionStates.StartImpulsion);
                 m_actionManagerStateMachine.SetState((int)ActionStates.StartGameScenarioSmooth);
                
 			}
@@ -574,8 +572,8 @@ public partial class ActionManager : MonoBehaviour
                 WBGameSceneManager.GetSceneManager().m_cameraController.StartIntroToJournalTransition();
 				Debug.Log("IntroJournal over");
 				m_displayStartTurnIntro = true;
-				m_actionManagerStateMachine.SetNextPlannedStateFor((int)ActionStates.StartGameScenario, (int)ActionStates.StartImpulsion);
-				m_actionManagerStateMachine.SetState((int)ActionStates.StartGameScenario);
+				m_actionManagerStateMachine.SetNextPlannedStateFor((int)ActionStates.StartTurn, (int)ActionStates.StartImpulsion);
+				m_actionManagerStateMachine.SetState((int)ActionStates.StartTurn);
 			}
 		}
     }

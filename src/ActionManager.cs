@@ -4,13 +4,8 @@ using System.Linq;
 
 using UnityEngine;
 using GameRules;
-using Kaizerwald;
 using GameRules.IA;
 
-using NetworkShared;
-using NetworkCommon;
-using UniSWF.CallbackData;
-using UniSWF;
 
 /// <summary>
 /// ActionManager class.
@@ -607,4 +602,81 @@ public partial class ActionManager : MonoBehaviour
     }
     #endregion Unity methods
 
+    /// <summary>
+    /// The states registered in InitStateMachine, then the other names the files give some of them.
+    /// </summary>
+    public enum ActionStates
+    {
+        SelectionState, SelectedStateMine, SelectedStackEnemy, MovementPathDisplay, MovementState, RotationState,
+        ReplenishmentPreparationState, ReplenishmentState, AutoReplenishmentState, ReinforcementState, DebugLineOfSight,
+        CombatPreparation, CombatAction, CombatActionLogic, CombatAirUnitsPhase, CombatAmbushPhase, CombatResult,
+        DisplayCombatResult, ArtificialIntelligenceStartState, ArtificialIntelligenceMainState,
+        ArtificialIntelligenceMovementState, ArtificialIntelligenceAttackState, ArtificialIntelligenceCombatAction,
+        ArtificialIntelligenceCombatAirUnitsPhase, ArtificialIntelligenceCombatAmbushPhase,
+        ArtificialIntelligenceRetreatEndPhase, ArtificialIntelligenceAnalyzeTurnState,
+        ArtificialIntelligenceEndCombatSkip, ArtificialIntelligenceReinforcementState, MultiplayerOpponentInitTurn,
+        StartGameScenario, StartTurn, StartImpulsion, MultiplayerOpponentStartImpulsion, EndImpulsion, EndTurn, EndGame,
+        ContinueTurn, Objectives, DebugSelection, DebugSelected, DebugPathFinding, DebugMovement, Supply,
+        IntermediateState, BombingSelectionState, CombatStartRetreat, CombatRetreatMovement, CombatRetreatHitOrDeath,
+        CombatRetreatSurrender, CombatStartPursuit, CombatPursuitChoice, CombatPursuitMovement, EndImpulsionMulti,
+
+        StartTurnState = StartGameScenario, StartGameScenarioSmooth = ContinueTurn,
+        FinishImpulsion = MultiplayerOpponentStartImpulsion, ChangeImpulsion = MultiplayerOpponentInitTurn,
+        EndTurnMultiplayer = StartTurn, StartImpulsionWaitingIA = ArtificialIntelligenceStartState,
+        MultiplayerYouInitTurn = EndImpulsionMulti, MultiplayerOpponentEndImpulsion = ArtificialIntelligenceMainState,
+        EndGameCaller = EndGame, EndImpulsionSolo = EndImpulsion, Impulsion = EndImpulsion,
+        ComputePath = IntermediateState, IntermediateStateTwo = IntermediateState, StackSelection = SelectedStateMine,
+        WaitingState = MovementPathDisplay, UnitTileDamaging = MovementPathDisplay, StackMovingState = MovementState,
+        EnnemyStackSelection = SelectedStackEnemy, EnemyStackSelectedState = SelectedStackEnemy,
+        SelectedStateEnemy = SelectedStackEnemy, ResultState = DisplayCombatResult,
+        SelectReinforcementPlacement = ReinforcementState, Replenishment = ReplenishmentState,
+        ReplenishmentPreparation = ReplenishmentPreparationState, RetreatState = ArtificialIntelligenceMainState,
+        MineMove = AutoReplenishmentState, EffectAttackSelectedState = CombatPreparation
+    }
+
+    public enum ObjectiveDisplayStates
+    {
+        Hidden,
+        FullDisplay,
+        OnlyHexDisplay
+    }
+
+    public enum JournalTransitionState
+    {
+    }
+
+    private void OnEnter_StartTurn()
+    {
+        throw new NotImplementedException("gap");
+    }
+
+    private void Update_StartTurn()
+    {
+        throw new NotImplementedException("gap");
+    }
+
+    private void OnExit_StartTurn()
+    {
+        throw new NotImplementedException("gap");
+    }
+
+    private void OnEnter_Supply()
+    {
+        throw new NotImplementedException("gap");
+    }
+
+    private void Update_Supply()
+    {
+        throw new NotImplementedException("gap");
+    }
+
+    private void OnExit_Supply()
+    {
+        throw new NotImplementedException("gap");
+    }
+
+    private void StartImpulsionTut()
+    {
+        throw new NotImplementedException("gap");
+    }
 }

@@ -11,6 +11,7 @@ public class BorderRenderer : MonoBehaviour
     public float m_yOffset = 0.8f;
 	public bool m_useArrow;
 	public GameObject m_arrow;
+	public enum BorderWidth { threeQuarter }
 
 	/// <summary>
 	/// Draws the border as a smoothed curve in the scenario colour. The arrow is hidden first and
@@ -55,6 +56,11 @@ public class BorderRenderer : MonoBehaviour
 			}
 		}
     }
+
+	public void CreateBorder(List<Vector3> border, MapChangeBorderMaterial.Type type, BorderWidth width)
+	{
+		throw new System.NotImplementedException("gap");
+	}
 
 	public void HideBorder()
 	{

@@ -1,6 +1,5 @@
 using UnityEngine;
 using GameRules;
-using Graphic;
 
 /// <summary>
 /// Turns raw touch or mouse input into per-frame gestures through a state machine. The public flags

@@ -1,0 +1,199 @@
+// The start: does Unity's part and no more. Creates the scene's root object, runs frames at 30 per second
+// and reads typed commands from stdin.
+//   dotnet run --project examples/Play -- hub|portal|battle <scenario> [key=value ...]
+// key=value sets a public field or property of PersistantSceneObjectHandler.Instance (as the portal would).
+// Commands: click <x> <y> | hex <col> <row> | press <control name> | key <name> | wait <seconds>
+//           | pause | resume | show | quit
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using pumpkin.display;
+using pumpkin.events;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+static class Program
+{
+    const float Dt = 1 / 30f;
+    static readonly Assembly Game = Assembly.Load("Game");
+    static readonly Queue<Action> s_frames = new Queue<Action>();
+
+    static int Main(string[] args)
+    {
+        var scenes = new Dictionary<string, string> { ["hub"] = "Hub", ["portal"] = "Portal", ["battle"] = "WBGameSceneManager" };
+        if (args.Length == 0 || !scenes.ContainsKey(args[0]) || (args[0] == "battle" && args.Length < 2))
+        {
+            Console.WriteLine("usage: Play hub|portal|battle <scenario> [key=value ...]");
+            return 2;
+        }
+        Host.Reset();
+        var options = args.Skip(args[0] == "battle" ? 2 : 1).ToList();
+        if (args[0] == "battle") options.Insert(0, "ScenarioId=" + args[1]);
+        try
+        {
+            var handler = options.Count > 0 ? Get(null, "Instance", T("PersistantSceneObjectHandler")) : null;
+            foreach (var o in options)
+            {
+                int eq = o.IndexOf('=');
+                Set(handler, o.Substring(0, Math.Max(eq, 0)), o.Substring(eq + 1));
+            }
+        }
+        catch (Exception e)
+        {
+            Console.WriteLine("bad option: " + (e.InnerException ?? e).Message);
+            return 2;
+        }
+        new GameObject(scenes[args[0]]).AddComponent(T(scenes[args[0]]));
+
+        var lines = new ConcurrentQueue<string>();
+        bool closed = false;
+        new Thread(() => { string l; while ((l = Console.ReadLine()) != null) lines.Enqueue(l); closed = true; }) { IsBackground = true }.Start();
+
+        var clock = Stopwatch.StartNew();
+        int tail = 60; // frames still run once stdin is closed and every command is done
+        for (long frame = 1; ; frame++)
+        {
+            if (s_frames.Count == 0 && lines.TryDequeue(out var line))
+            {
+                try { if (!Run(line.Trim())) return 0; }
+                catch (Exception e) { Console.WriteLine("command failed: " + (e is TargetInvocationException t ? t.InnerException : e)); }
+            }
+            if (s_frames.Count > 0) s_frames.Dequeue()();
+            else if (closed && lines.IsEmpty && --tail <= 0) return 0;
+            Host.Step(Dt);
+            long due = frame * 1000 / 30 - clock.ElapsedMilliseconds;
+            if (due > 0) Thread.Sleep((int)due);
+        }
+    }
+
+    static bool Run(string line)
+    {
+        var w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        if (w.Length == 0) return true;
+        string rest = line.Substring(w[0].Length).Trim();
+        switch (w[0])
+        {
+            case "quit": return false;
+            case "click": Click(new Vector2(F(w[1]), F(w[2]))); break;
+            case "hex": Hex(int.Parse(w[1]), int.Parse(w[2])); break;
+            case "press": Press(rest); break;
+            case "key": Input.SetKeyDown(rest); break;
+            case "wait": for (int i = (int)Math.Round(F(w[1]) / Dt); i > 0; i--) s_frames.Enqueue(() => { }); break;
+            case "pause": Host.SendApplicationPause(true); break;
+            case "resume": Host.SendApplicationPause(false); break;
+            case "show": Show(); break;
+            default: Console.WriteLine("unknown command: " + w[0]); break;
+        }
+        return true;
+    }
+
+    static float F(string s) => float.Parse(s, CultureInfo.InvariantCulture);
+
+    // Mouse down for one frame at the screen point, up the next.
+    static void Click(Vector2 p)
+    {
+        s_frames.Enqueue(() => { Input.mousePosition = p; Input.SetMouseButton(0, true); });
+        s_frames.Enqueue(() => Input.SetMouseButton(0, false));
+    }
+
+    static void Hex(int col, int row)
+    {
+        var scene = Object.FindObjectOfType(T("WBGameSceneManager"));
+        var map = scene ? Get(scene, "m_mapManager") : null;
+        if (map == null) { Console.WriteLine("no map"); return; }
+        var coord = Activator.CreateInstance(T("MapCoordinate"), col, row);
+        var hex = map.GetType().GetMethod("GetGraphicHexagonByCoord").Invoke(map, new[] { coord }) as GameObject;
+        if (!hex) { Console.WriteLine("no hex " + col + "," + row); return; }
+        Vector2 p = Camera.main.WorldToScreenPoint(hex.transform.position);
+        Console.WriteLine("click " + hex.name + " at " + p);
+        Click(p);
+    }
+
+    static List<DisplayObject> Stages()
+    {
+        var r = new List<DisplayObject>();
+        var gui = Object.FindObjectOfType(T("GUIManager"));
+        if (!gui) return r;
+        var persistent = Get(gui, "m_persistentMovieClipOverlayCameraBehaviour") as Object;
+        if (persistent) r.Add((DisplayObject)Get(persistent, "stage"));
+        var volatileCamera = Get(gui, "m_movieClipOverlayCameraBehaviour") as Object;
+        if (volatileCamera) r.Add((DisplayObject)gui.GetType().GetMethod("GetStage").Invoke(gui, null));
+        return r;
+    }
+
+    static IEnumerable<(DisplayObject o, int depth, bool shown)> Walk(DisplayObject o, int depth, bool shown)
+    {
+        shown &= o.visible;
+        yield return (o, depth, shown);
+        if (o is DisplayObjectContainer c)
+            for (int i = 0; i < c.numChildren; i++)
+                foreach (var x in Walk(c.getChildAt(i), depth + 1, shown)) yield return x;
+    }
+
+    static void Press(string name)
+    {
+        var found = Stages().SelectMany(s => Walk(s, 0, true)).Where(x => x.o.name == name).OrderBy(x => x.shown ? 0 : 1).ToList();
+        if (found.Count == 0) { Console.WriteLine("no control " + name); return; }
+        if (!found[0].shown) Console.WriteLine("(control " + name + " is hidden)");
+        found[0].o.dispatchEvent(new MouseEvent(MouseEvent.CLICK));
+    }
+
+    static void Show()
+    {
+        var stages = Stages();
+        if (stages.Count == 0) Console.WriteLine("no GUI");
+        foreach (var s in stages)
+            foreach (var (o, depth, shown) in Walk(s, 0, true))
+                Console.WriteLine(new string(' ', 2 * depth) + (o.name ?? "<" + o.GetType().Name + ">") + (o.visible ? "" : " (hidden)")
+                    + (o.GetType().Name == "TextField" ? " \"" + o.GetType().GetProperty("text").GetValue(o) + "\"" : ""));
+        var am = Object.FindObjectOfType(T("ActionManager"));
+        if (!am) return;
+        Console.WriteLine("state: " + Try(() => am.GetType().GetMethod("GetCurrentState").Invoke(am, null)));
+        Console.WriteLine("selected stack: " + Try(() => Get(am, "m_currentSelectedStack")) + ", selected hex: " + Try(() => Get(am, "m_selectedHex")));
+        var hexType = T("Hexagon");
+        foreach (var hex in Object.FindObjectsOfType(hexType))
+        {
+            var graphic = Try(() => Get(hex, "GraphicHexagon"));
+            var go = graphic is Component gc ? gc.gameObject : graphic as GameObject;
+            var tex = go && go.renderer ? go.renderer.sharedMaterial.mainTexture : null;
+            if (tex != null && !tex.name.EndsWith("hexagon_standard")) Console.WriteLine("hex " + hex.name + ": " + tex.name);
+        }
+    }
+
+    static object Try(Func<object> f)
+    {
+        try { return f(); } catch (Exception e) { return "(" + (e.InnerException ?? e).Message + ")"; }
+    }
+
+    static Type T(string name) => Game.GetTypes().FirstOrDefault(t => t.Name == name) ?? throw new ArgumentException("no type " + name);
+
+    static object Get(object o, string member, Type type = null)
+    {
+        type ??= o.GetType();
+        const BindingFlags all = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy;
+        for (var t = type; t != null; t = t.BaseType)
+        {
+            var f = t.GetField(member, all);
+            if (f != null) return f.GetValue(o);
+            var p = t.GetProperty(member, all);
+            if (p != null) return p.GetValue(o);
+        }
+        throw new ArgumentException("no member " + member + " in " + type.Name);
+    }
+
+    static void Set(object o, string member, string value)
+    {
+        var f = o.GetType().GetField(member);
+        var p = f == null ? o.GetType().GetProperty(member) : null;
+        var type = f?.FieldType ?? p?.PropertyType ?? throw new ArgumentException("no option " + member);
+        object v = type.IsEnum ? Enum.Parse(type, value.Substring(value.LastIndexOf('.') + 1), true)
+            : Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
+        if (f != null) f.SetValue(o, v); else p.SetValue(o, v);
+        Console.WriteLine("option " + member + " = " + v);
+    }
+}

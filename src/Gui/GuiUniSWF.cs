@@ -1,0 +1,57 @@
+using UnityEngine;
+using pumpkin.display;
+using pumpkin.events;
+
+/// <summary>
+/// A GUI page: a GameObject under a GUI camera that builds its clip from the page's SWF symbol and
+/// hands the clip's root to GUIManager at its depth.
+/// </summary>
+public class GuiUniSWF : MonoBehaviour
+{
+    public UniSWFPageId m_pageId;
+    public int m_depth;
+
+    public WBMovieClipOptimized Root { get; private set; }
+
+    // The button shown pressed since a down on it, released by the next stage up.
+    private MovieClip m_pressedButton;
+
+    public UniSWFPageId GetUniSWFPageId()
+    {
+        return m_pageId;
+    }
+
+    public virtual void Load()
+    {
+        Root = new WBMovieClipOptimized("swf/" + m_pageId + ".swf:" + m_pageId);
+        Root.addEventListener(MouseEvent.MOUSE_DOWN, OnPress);
+        // Pages under the persistent camera go to the persistent stage.
+        bool persistent = transform.parent == GUIManager.Instance.m_persistentMovieClipOverlayCameraBehaviour.transform;
+        GUIManager.Instance.AddDisplayObject(Root, m_depth, persistent);
+    }
+
+    public virtual void Unload()
+    {
+        Root.visible = false;
+        m_pressedButton = null;
+    }
+
+    public virtual void StageUp()
+    {
+        if (m_pressedButton != null)
+        {
+            m_pressedButton.gotoAndStop("up");
+            m_pressedButton = null;
+        }
+    }
+
+    private void OnPress(CEvent e)
+    {
+        var button = e.target as MovieClip;
+        if (button != null && button != Root)
+        {
+            button.gotoAndStop("down");
+            m_pressedButton = button;
+        }
+    }
+}

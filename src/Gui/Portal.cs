@@ -1,0 +1,22 @@
+using System.Collections;
+using UnityEngine;
+
+// Root of the portal scene; it carries the ParametersDataLoader the portal sound is set up with.
+public class Portal : MonoBehaviour
+{
+    private void Awake()
+    {
+        gameObject.AddComponent<ParametersDataLoader>();
+    }
+
+    // The portal pages are queued once the pages already queued (the persistent set when the
+    // manager has just been made) have loaded, as one queue is loaded at a time.
+    public IEnumerator Start()
+    {
+        while (!GUIManager.Instance.ScenePagesLoaded)
+        {
+            yield return null;
+        }
+        GUIManager.Instance.LoadScenePages(UIPages.Portal, string.Empty);
+    }
+}

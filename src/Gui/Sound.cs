@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using GameRules;
+
+public class GUISoundConstants
+{
+    public enum SoundType
+    {
+        CARD_OPEN
+    }
+}
+
+public enum GameSoundLoop
+{
+    Selection_Stack
+}
+
+/// <summary>
+/// The GUI sounds. There is no audio output: a played sound is recorded and logged with its path
+/// under the current sound directory.
+/// </summary>
+public class SoundGUIManager : MonoBehaviour
+{
+    public enum SoundGUIType
+    {
+        StackSelection
+    }
+
+    public string Directory { get; private set; }
+    public string LastSound { get; private set; }
+
+    public void SetDirectory(string directory)
+    {
+        Directory = directory;
+    }
+
+    public void PlayGUISound(string resourcePath)
+    {
+        LastSound = string.IsNullOrEmpty(Directory) ? resourcePath : Directory + "/" + resourcePath;
+        Debug.Log("GUI sound: " + LastSound);
+    }
+
+    public void PlayGUISound(GUISoundConstants.SoundType sound, float delay)
+    {
+        PlayGUISound(sound.ToString());
+    }
+
+    public void PlayGUISound(SoundGUIType sound, float delay)
+    {
+        PlayGUISound(sound.ToString());
+    }
+
+    public void PlayGUISound(GameSoundLoop sound)
+    {
+        PlayGUISound(sound.ToString());
+    }
+}
+
+/// <summary>
+/// The ambient music of a scene: its directory, music list and volume. There is no audio output:
+/// the music playing is recorded and logged.
+/// </summary>
+public class AmbientSound : MonoBehaviour
+{
+    public bool m_forceUpdate;
+
+    public string Directory { get; private set; }
+    public float MaxMusicVolume { get; private set; }
+    public List<string> Musics { get; private set; }
+    public bool IsBattle { get; private set; }
+    public string CurrentMusic { get; private set; }
+
+    public void SetDirectory(string directory)
+    {
+        Directory = directory;
+    }
+
+    public void SetMaxMusicVolume(float volume)
+    {
+        MaxMusicVolume = volume;
+    }
+
+    // Takes the scene's music list and starts its first music.
+    public void Init(List<string> musics, bool isBattle)
+    {
+        Musics = musics;
+        IsBattle = isBattle;
+        if (musics.Count > 0)
+        {
+            PlayMusic(Directory + "/Sound/ambient/", musics[0], true);
+        }
+    }
+
+    public void PlayMusic(string path, string name, bool loop)
+    {
+        CurrentMusic = path + name;
+        Debug.Log("Music: " + CurrentMusic + " volume " + MaxMusicVolume + (loop ? " (loop)" : ""));
+    }
+
+    public void StartEndMusic(ScenarioLogic.EndGameType endGameType)
+    {
+        throw new NotImplementedException("gap");
+    }
+
+    public void StartJournalEndGameMusic()
+    {
+        throw new NotImplementedException("gap");
+    }
+
+    public void StartJournalMusic()
+    {
+        throw new NotImplementedException("gap");
+    }
+}

@@ -1,0 +1,12 @@
+[System.Flags]
+public enum OperationCode
+{
+    EndGame = 1,
+    GetGameInfo = 2
+}
+
+public enum ReturnCode
+{
+    Ok,
+    Error
+}

@@ -1,0 +1,48 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+public class AnalyticsTests
+{
+    [Fact]
+    public void Instance_ComesFromPrefab_AndStartsOneSession()
+    {
+        Host.Reset();
+        int sessions = FlurryAndroid.Instance.SessionsStarted;
+        var manager = WBFlurryManager.Instance;
+        Assert.Same(manager, WBFlurryManager.Instance);
+        Assert.True(manager.m_initialized);
+        Assert.Equal(sessions + 1, FlurryAndroid.Instance.SessionsStarted);
+        Assert.Same(manager, Object.FindObjectOfType(typeof(WBFlurryManager)));
+    }
+
+    [Fact]
+    public void LogEvent_SendsEventWithOrWithoutParameters()
+    {
+        Host.Reset();
+        var events = FlurryAndroid.Instance.Events;
+        WBFlurryManager.Instance.LogEvent(WBFlurryManager.PortalLaunchEvent);
+        Assert.Equal(WBFlurryManager.PortalLaunchEvent, events[^1].Key);
+        Assert.Null(events[^1].Value);
+        WBFlurryManager.Instance.LogEvent(WBFlurryManager.TutorialEvent, false, new Dictionary<string, string> { { WBFlurryManager.TutorialIdParam, "WB000TUTTUT003" } });
+        Assert.Equal(WBFlurryManager.TutorialEvent, events[^1].Key);
+        Assert.Equal("WB000TUTTUT003", events[^1].Value[WBFlurryManager.TutorialIdParam]);
+    }
+
+    [Fact]
+    public void AddIngameEventDetail_NamesModeBattleAndScenario()
+    {
+        Host.Reset();
+        GameRules.Entity.Battle.Current = new GameRules.Entity.Battle { ExcelId = "WB002" };
+        var scene = PersistantSceneObjectHandler.Instance;
+        scene.ScenarioId = "S21";
+        try
+        {
+            scene.MultiplayerGame = false;
+            Assert.Equal("Scenario Start Level WB002S21", WBFlurryManager.AddIngameEventDetail(WBFlurryManager.ScenarioStartEvent));
+            scene.MultiplayerGame = true;
+            Assert.Equal("Multiplayer Scenario End Level WB002S21", WBFlurryManager.AddIngameEventDetail(WBFlurryManager.ScenarioEndEvent));
+        }
+        finally { GameRules.Entity.Battle.Current = null; scene.MultiplayerGame = false; scene.ScenarioId = null; }
+    }
+}

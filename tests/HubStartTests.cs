@@ -1,0 +1,25 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class HubStartTests
+{
+    [Fact]
+    public void HubStartLoadsPersistentPagesAndSystemStrings()
+    {
+        Host.Reset();
+        new GameObject("Hub").AddComponent<Hub>();
+        for (int i = 0; i < 30; i++) Host.Step(1f / 30f);
+
+        Assert.Empty(Host.Errors);
+        var gui = GUIManager.Instance;
+        Assert.True(gui.ScenePagesLoaded);
+        var stage = gui.m_persistentMovieClipOverlayCameraBehaviour.stage;
+        Assert.Equal(new[] { "LoadingScreenPanel", "BlackBorder", "SharedAssetsLibrary" },
+            Enumerable.Range(0, stage.numChildren).Select(i => stage.getChildAt(i).name));
+        Assert.Equal(0, gui.GetStage().numChildren);
+        Assert.Equal(45, TransitionManager.Instance.LoadingScreenInstance.Progress);
+        Assert.Equal(30, Application.targetFrameRate);
+        Assert.Equal("Turn sent", LocalstringManager.Instance.GetLocalstring("WB000TRASYS006"));
+    }
+}

@@ -1,0 +1,155 @@
+using UnityEngine;
+using Xunit;
+
+// Gestures through InputManagerUnity.Instance (from Prefabs/InputManagerUnity: TimeForValidation 0.3,
+// PressClickTimeValidation 0.5, MinDragDistance 0.1), one engine frame at 30 fps per call.
+public class InputTests
+{
+    const float Dt = 1f / 30f;
+
+    static InputManager Frame(params Vector2[] touches)
+    {
+        var t = new Touch[touches.Length];
+        for (int i = 0; i < t.Length; i++) t[i] = new Touch { position = touches[i], fingerId = i };
+        Input.SetTouches(t);
+        Host.Step(Dt);
+        return InputManagerUnity.Instance.InputManager;
+    }
+
+    // Releases and counts the frames until the click is validated (-1 if none within a second).
+    static int ReleaseUntilClick(out InputManager im)
+    {
+        for (int n = 1; n <= 30; n++)
+        {
+            im = Frame();
+            if (im.HasClicked || im.HasDoubleClicked) return n;
+        }
+        im = null;
+        return -1;
+    }
+
+    static InputManager Start()
+    {
+        Host.Reset();
+        return InputManagerUnity.Instance.InputManager;
+    }
+
+    [Fact]
+    public void TapGivesClickAtItsPositionAfterValidationTime()
+    {
+        Start();
+        var p = new Vector2(300, 200);
+        Frame(p); Frame(p); Frame(p);
+        int n = ReleaseUntilClick(out var im);
+        Assert.True(im.HasClicked);
+        Assert.False(im.HasDoubleClicked);
+        Assert.Equal(new Vector2(300, 200), im.LastClickPos);
+        Assert.InRange(n * Dt, 0.3f, 0.3f + 1.5f * Dt);
+        Assert.False(Frame().HasClicked);
+    }
+
+    [Fact]
+    public void TwoTapsWithinValidationTimeGiveDoubleClick()
+    {
+        Start();
+        Frame(new Vector2(300, 200)); Frame(new Vector2(300, 200));
+        Frame(); Frame();
+        Frame(new Vector2(302, 201)); Frame(new Vector2(302, 201));
+        ReleaseUntilClick(out var im);
+        Assert.True(im.HasDoubleClicked);
+        Assert.False(im.HasClicked);
+        Assert.Equal(new Vector2(302, 201), im.LastClickPos);
+    }
+
+    [Fact]
+    public void HoldingValidatesTheClickWhilePressedThenWaitsForRelease()
+    {
+        Start();
+        var p = new Vector2(100, 100);
+        int n = 0;
+        InputManager im;
+        do { im = Frame(p); n++; } while (!im.HasClicked && n < 60);
+        Assert.True(im.HasClicked);
+        Assert.Equal(p, im.LastClickPos);
+        Assert.InRange(n * Dt, 0.5f, 0.5f + 2.5f * Dt);
+        for (int i = 0; i < 10; i++) Assert.False(Frame(p).HasClicked);
+        Assert.Equal(-1, ReleaseUntilClick(out im));
+    }
+
+    [Fact]
+    public void MovingPastMinDragDistanceDragsWithSmoothedDelta()
+    {
+        Start();
+        var p = new Vector2(100, 100);
+        Frame(p); Frame(p);
+        InputManager im = null;
+        for (int i = 1; i <= 4; i++) im = Frame(p + new Vector2(20 * i, 0));
+        Assert.True(im.IsDragging);
+        Assert.InRange(im.DeltaPos.x, 1f, 19f);
+        Assert.Equal(im.DeltaPos.x / Screen.width, im.DeltaPosRatio.x, 5);
+        float last = im.DeltaPos.x;
+        im = Frame();
+        Assert.False(im.IsDragging);
+        Assert.InRange(im.DeltaPos.x, 0.01f, last);
+        Assert.Equal(-1, ReleaseUntilClick(out im));
+    }
+
+    [Fact]
+    public void TwoTouchesZoomAndRotate()
+    {
+        Start();
+        Frame(new Vector2(400, 400), new Vector2(600, 400));
+        var im = Frame(new Vector2(390, 400), new Vector2(610, 400));
+        Assert.True(im.IsZooming);
+        Assert.Equal(20f * Dt, im.ZoomSpeed, 3);
+        // The pair turned 10 degrees counter-clockwise about its midpoint, same spread.
+        var v = new Vector2(-220f * Mathf.Cos(10f * Mathf.Deg2Rad), -220f * Mathf.Sin(10f * Mathf.Deg2Rad)) / 2f;
+        var c = new Vector2(500, 400);
+        im = Frame(c + v, c - v);
+        Assert.True(im.IsRotating);
+        Assert.Equal(10f, im.DeltaAngle, 1);
+        Assert.Equal(0f, im.ZoomSpeed, 3);
+        Assert.Equal(c, im.MultiTouchAveragePos);
+    }
+
+    [Fact]
+    public void RightMouseRotatesAndWheelZooms()
+    {
+        Start();
+        Input.SetMouseButton(1, true);
+        Input.mousePosition = new Vector3(500, 300, 0);
+        Frame();
+        Input.mousePosition = new Vector3(505, 300, 0);
+        var im = Frame();
+        Assert.True(im.IsRotating);
+        Assert.Equal(-10f, im.DeltaAngle, 3);
+        Input.SetAxis("Mouse ScrollWheel", 0.1f);
+        im = Frame();
+        Assert.True(im.IsZooming);
+        Assert.Equal(1f, im.ZoomSpeed);
+        Input.SetAxis("Mouse ScrollWheel", -0.1f);
+        Assert.Equal(-1f, Frame().ZoomSpeed);
+        Input.SetMouseButton(1, false);
+        Input.SetAxis("Mouse ScrollWheel", 0f);
+        Assert.False(Frame().IsRotating);
+    }
+
+    [Fact]
+    public void UIInteractionHoldsInputUntilGUIManagerReleasesIt()
+    {
+        Start();
+        var gui = GUIManager.Instance;
+        var p = new Vector2(200, 200);
+        Frame(p);
+        InputManagerUnity.Instance.InputManager.EnterUIInteractionState();
+        for (int i = 1; i <= 20; i++)
+        {
+            var im = Frame(p + new Vector2(10 * i, 0));
+            Assert.False(im.HasClicked || im.IsDragging);
+        }
+        // No touch left: GUIManager.LateUpdate leaves the UI state, so the release is no map click.
+        Assert.Equal(-1, ReleaseUntilClick(out var none));
+        Frame(p); Frame(p);
+        Assert.Equal(p, ReleaseUntilClick(out var after) > 0 ? after.LastClickPos : Vector2.zero);
+    }
+}

@@ -1,0 +1,120 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using GameRules;
+using UnityEngine;
+using Xunit;
+
+public class StoreTests
+{
+    static readonly string Normandy = IAPList.BattleIdProductIdMap[IAPList.NORMANDY_PID];
+    static readonly string OctoberWar = IAPList.BattleIdProductIdMap[IAPList.OCTOBERWAR_PID];
+
+    // The store singletons outlive Host.Reset: each test starts them afresh, saving under an emptied temp folder.
+    static string Fresh()
+    {
+        foreach (var t in new[] { typeof(LockableContentManager), typeof(PurchasableContentManager), typeof(FileManager), typeof(AndroidPurchaseSystem) })
+            foreach (var f in t.GetFields(BindingFlags.NonPublic | BindingFlags.Static))
+                if (f.FieldType == t) f.SetValue(null, null);
+        var dir = Path.Combine(Path.GetTempPath(), "store-test") + Path.DirectorySeparatorChar;
+        if (Directory.Exists(dir)) Directory.Delete(dir, true);
+        FileManager.Instance.m_singleplayerSavePath = dir;
+        return dir + "ApplicationData.wb";
+    }
+
+    [Fact]
+    public void InitLockableContent_UnlocksCatalogueScenariosOfBothBattlesAndFactionsOnce()
+    {
+        Host.Reset(); Fresh();
+        AndroidPurchaseSystem.Instance.InitializeAllScenarios();
+        Assert.Equal(new[] { "WB002S01", "WB002S21", "WB002S22", "WB007S01", "WB007S02" }, LockableContentManager.Instance.ExcelIdUnlocked);
+        Assert.Equal("S21", LockableContentManager.Instance.LastFreeScenario);
+        Assert.True(LockableContentManager.Instance.IsContentUnlocked("WB009S01"));
+    }
+
+    [Fact]
+    public void ScenarioList_FiltersCatalogueByBattleModeAndFaction()
+    {
+        Host.Reset();
+        Assert.Equal(new[] { "S02" }, PortalHelper.Instance.getScenarioList(ScenarioConstants.BattleModes.SINGLE_PLAYER, "007", ScenarioConstants.Faction.AXIS));
+        Assert.Empty(PortalHelper.Instance.getScenarioList(ScenarioConstants.BattleModes.SINGLE_PLAYER, "009", ScenarioConstants.Faction.AXIS));
+    }
+
+    [Fact]
+    public void MissingCatalogue_Throws()
+    {
+        Host.Reset();
+        var root = Host.ResourcesRoot;
+        Host.ResourcesRoot = Path.GetTempPath();
+        try { Assert.Throws<KeyNotFoundException>(() => LockableContentManager.Instance.InitLockableContent()); }
+        finally { Host.ResourcesRoot = root; Host.Reset(); }
+    }
+
+    [Fact]
+    public void AddUnlockedContent_AddsOneOrMany()
+    {
+        Host.Reset(); Fresh();
+        LockableContentManager.Instance.AddUnlockedContent("WB002S01");
+        LockableContentManager.Instance.AddUnlockedContent(new List<string> { "WB007S01", "WB007S02" });
+        Assert.Equal(new[] { "WB002S01", "WB007S01", "WB007S02" }, LockableContentManager.Instance.ExcelIdUnlocked);
+    }
+
+    [Fact]
+    public void Store_AnswersUnpaidByDefault_NothingToUnlock()
+    {
+        Host.Reset(); var file = Fresh();
+        var store = AndroidPurchaseSystem.Instance;
+        store.InitializeIAPSystem();
+        store.GetAllInfosFromGoogle();
+        store.GetPurchasedContentFromFile();
+        store.UnlockPurchasedContent();
+        Assert.True(GoogleIAB.Started);
+        Assert.Equal(new[] { Normandy, OctoberWar }, PurchasableContentManager.Instance.m_purchasablePackList.Keys);
+        Assert.Empty(store.purchasedPIDs);
+        Assert.Empty(LockableContentManager.Instance.ExcelIdUnlocked);
+        Assert.False(File.Exists(file));
+    }
+
+    [Fact]
+    public void RecordedPurchase_IsSavedThenUnlocksItsBattle()
+    {
+        Host.Reset(); var file = Fresh();
+        var store = AndroidPurchaseSystem.Instance;
+        store.InitializeIAPSystem();
+        GoogleIAB.RecordTestPurchase(Normandy);
+        store.GetAllInfosFromGoogle();
+        Assert.Equal(new[] { Normandy }, File.ReadAllLines(file));
+        store.GetPurchasedContentFromFile();
+        store.UnlockPurchasedContent();
+        Assert.Equal(new[] { Normandy, "WB002" }, LockableContentManager.Instance.ExcelIdUnlocked);
+    }
+
+    [Fact]
+    public void SavedFile_UnlocksLocalPacks_SkipsUnknownIds_AndIsSavedBack()
+    {
+        Host.Reset(); var file = Fresh();
+        Directory.CreateDirectory(Path.GetDirectoryName(file));
+        File.WriteAllLines(file, new[] { "unknown.product", OctoberWar });
+        var store = AndroidPurchaseSystem.Instance;
+        store.GetAllLocalPurchasableContent();
+        store.GetPurchasedContentFromFile();
+        File.Delete(file);
+        store.UnlockPurchasedContent();
+        Assert.Equal(new[] { "unknown.product", OctoberWar, "WB007" }, LockableContentManager.Instance.ExcelIdUnlocked);
+        Assert.Equal(new[] { "unknown.product", OctoberWar }, File.ReadAllLines(file));
+    }
+
+    [Fact]
+    public void UnlockPurchasedContent_RefreshesLoadedScenarioChoicePanel()
+    {
+        Host.Reset(); Fresh();
+        GUIManager.Instance.LoadPage(UniSWFPageId.ScenarioChoicePanel);
+        var button = GUIManager.Instance.GetPage<ScenarioChoicePanel>(UniSWFPageId.ScenarioChoicePanel).Root.getChildByName<pumpkin.display.MovieClip>("WB002S21");
+        button.gotoAndStop("buy");
+        AndroidPurchaseSystem.Instance.purchasedPIDs.Add(Normandy);
+        AndroidPurchaseSystem.Instance.GetAllLocalPurchasableContent();
+        AndroidPurchaseSystem.Instance.UnlockPurchasedContent();
+        Assert.Equal("play", button.currentLabel);
+    }
+}
