@@ -312,9 +312,9 @@ public class InputManager : IInputManager
 	{
 		clickVars.ContactTime = 0.0f;
 		clickVars.ClickDetection = 0.0f;
-		clickVars.ContactPosition = Vector2.zero;
-		clickVars.ClickCount = 0;
-		clickVars.LastTouchCount = 0;
+		clickVars.ContactPosition = Pos;
+		clickVars.ClickCount = 1;
+		clickVars.LastTouchCount = 1;
 	}
 
 	private void CheckSwitchState_Click()
@@ -444,7 +444,7 @@ public class InputManager : IInputManager
 		multiTouchVars.MultiTouchDir = Vector2.zero;
 		if (!IsUsingMouse())
 		{
-			multiTouchVars.BaseMagnitude = Vector2.Distance(Input.GetTouch(0).position, Input.GetTouch(1).position);
+			multiTouchVars.BaseMagnitude = Vector2.Distance(Input.GetTouch(0).position, Input.GetTouch(1).position) / (GUIManager.IsRetinaDisplay() ? 2.0f : 1.0f);
 			multiTouchVars.MultiTouchDir = Input.GetTouch(0).position - Input.GetTouch(1).position;
 		}
 	}

@@ -15,10 +15,12 @@ public class GuiManagerTests
 
     static string[] Names(DisplayObjectContainer c) { return Enumerable.Range(0, c.numChildren).Select(i => c.getChildAt(i).name).ToArray(); }
 
-    // A clean engine with the manager up and its persistent pages loaded.
+    // A clean engine with the manager up, its persistent pages loaded and the US system strings.
     static GUIManager Gui()
     {
         Host.Reset();
+        LocalstringManager.Instance.SetLanguage(LocalstringManager.SupportedLanguage.FR);
+        LocalstringManager.Instance.SetLanguage(LocalstringManager.SupportedLanguage.US);
         Battle.Current = null;
         var gui = GUIManager.Instance;
         Steps(30);
@@ -51,7 +53,11 @@ public class GuiManagerTests
         // Every scenario of the panel's battle is unlocked, so each shows play.
         var scenarios = gui.GetPage<ScenarioChoicePanel>(UniSWFPageId.ScenarioChoicePanel).Root;
         Assert.Equal(new[] { "WB002S01", "WB002S21", "WB002S22" }, Names(scenarios));
+        var label = scenarios.getChildByName<MovieClip>("WB002S22").getChildByName<TextField>("label");
         Assert.All(Names(scenarios), n => Assert.Equal("play", scenarios.getChildByName<MovieClip>(n).getChildByName<TextField>("label").text));
+        label.text = "";
+        AndroidPurchaseSystem.Instance.RefreshBuyAndPlayButtons();
+        Assert.Equal("play", label.text);
 
         gui.CreateMovieClipPool<WBMovieClip>("swf/Portal.swf:Flag", 1);
         gui.UnloadScenePages(UIPages.Portal);

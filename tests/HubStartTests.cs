@@ -8,6 +8,9 @@ public class HubStartTests
     public void HubStartLoadsPersistentPagesAndSystemStrings()
     {
         Host.Reset();
+        // Changing language empties the string table: the start loads it again, in US.
+        LocalstringManager.Instance.SetLanguage(LocalstringManager.SupportedLanguage.FR);
+        LocalstringManager.Instance.SetLanguage(LocalstringManager.SupportedLanguage.US);
         new GameObject("Hub").AddComponent<Hub>();
         for (int i = 0; i < 30; i++) Host.Step(1f / 30f);
 

@@ -34,12 +34,18 @@ public class InputTests
         return InputManagerUnity.Instance.InputManager;
     }
 
-    [Fact]
-    public void TapGivesClickAtItsPositionAfterValidationTime()
+    // A one-frame press is what a quick tap at 30 fps (and the start's click command) gives.
+    [Theory]
+    [InlineData(1, true)]
+    [InlineData(3, false)]
+    public void TapGivesClickAtItsPositionAfterValidationTime(int pressFrames, bool leftMouse)
     {
         Start();
         var p = new Vector2(300, 200);
-        Frame(p); Frame(p); Frame(p);
+        Input.mousePosition = p;
+        Input.SetMouseButton(0, leftMouse);
+        for (int i = 0; i < pressFrames; i++) { if (leftMouse) Frame(); else Frame(p); }
+        Input.SetMouseButton(0, false);
         int n = ReleaseUntilClick(out var im);
         Assert.True(im.HasClicked);
         Assert.False(im.HasDoubleClicked);
@@ -52,9 +58,9 @@ public class InputTests
     public void TwoTapsWithinValidationTimeGiveDoubleClick()
     {
         Start();
-        Frame(new Vector2(300, 200)); Frame(new Vector2(300, 200));
+        Frame(new Vector2(300, 200));
         Frame(); Frame();
-        Frame(new Vector2(302, 201)); Frame(new Vector2(302, 201));
+        Frame(new Vector2(302, 201));
         ReleaseUntilClick(out var im);
         Assert.True(im.HasDoubleClicked);
         Assert.False(im.HasClicked);
@@ -113,6 +119,28 @@ public class InputTests
     }
 
     [Fact]
+    public void HighDensityScreenHalvesThePinch()
+    {
+        Start();
+        Screen.dpi = 300;
+        Frame(new Vector2(400, 400), new Vector2(600, 400));
+        Assert.Equal(0f, Frame(new Vector2(400, 400), new Vector2(600, 400)).ZoomSpeed, 3);
+        Assert.Equal(10f * Dt, Frame(new Vector2(390, 400), new Vector2(610, 400)).ZoomSpeed, 3);
+    }
+
+    [Fact]
+    public void MoveWithinMinDragDistanceStaysAClick()
+    {
+        Start();
+        var p = new Vector2(100, 100);
+        Frame(p); Frame(p);
+        Assert.False(Frame(p + new Vector2(8, 5)).IsDragging);
+        Assert.False(Frame(p + new Vector2(8, 5)).IsDragging);
+        Assert.True(ReleaseUntilClick(out var im) > 0);
+        Assert.Equal(p, im.LastClickPos);
+    }
+
+    [Fact]
     public void RightMouseRotatesAndWheelZooms()
     {
         Start();
@@ -135,21 +163,31 @@ public class InputTests
     }
 
     [Fact]
-    public void UIInteractionHoldsInputUntilGUIManagerReleasesIt()
+    public void PressOnAPageHoldsInputUntilGUIManagerReleasesIt()
     {
         Start();
         var gui = GUIManager.Instance;
+        for (int i = 0; i < 30; i++) Frame();
+        var page = gui.GetPage(UniSWFPageId.BlackBorder);
+        Assert.True(page.Root.visible);
+        var button = page.Root.getChildByName<pumpkin.display.MovieClip>("button");
         var p = new Vector2(200, 200);
         Frame(p);
-        InputManagerUnity.Instance.InputManager.EnterUIInteractionState();
+        // The down bubbles from the button to its page (pressed look) and to the stage (UI state).
+        button.dispatchEvent(new pumpkin.events.MouseEvent(pumpkin.events.MouseEvent.MOUSE_DOWN));
+        Assert.Equal("down", button.currentLabel);
         for (int i = 1; i <= 20; i++)
         {
             var im = Frame(p + new Vector2(10 * i, 0));
             Assert.False(im.HasClicked || im.IsDragging);
         }
-        // No touch left: GUIManager.LateUpdate leaves the UI state, so the release is no map click.
+        Assert.Equal("down", button.currentLabel);
+        // No touch left: GUIManager.LateUpdate leaves the UI state and sends StageUp to the visible
+        // pages, and the release gives no map click.
         Assert.Equal(-1, ReleaseUntilClick(out var none));
+        Assert.Equal("up", button.currentLabel);
         Frame(p); Frame(p);
-        Assert.Equal(p, ReleaseUntilClick(out var after) > 0 ? after.LastClickPos : Vector2.zero);
+        Assert.True(ReleaseUntilClick(out var after) > 0);
+        Assert.Equal(p, after.LastClickPos);
     }
 }

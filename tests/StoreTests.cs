@@ -110,11 +110,12 @@ public class StoreTests
     {
         Host.Reset(); Fresh();
         GUIManager.Instance.LoadPage(UniSWFPageId.ScenarioChoicePanel);
-        var button = GUIManager.Instance.GetPage<ScenarioChoicePanel>(UniSWFPageId.ScenarioChoicePanel).Root.getChildByName<pumpkin.display.MovieClip>("WB002S21");
-        button.gotoAndStop("buy");
+        var label = GUIManager.Instance.GetPage<ScenarioChoicePanel>(UniSWFPageId.ScenarioChoicePanel).Root
+            .getChildByName<pumpkin.display.MovieClip>("WB002S21").getChildByName<pumpkin.display.TextField>("label");
+        label.text = "buy";
         AndroidPurchaseSystem.Instance.purchasedPIDs.Add(Normandy);
         AndroidPurchaseSystem.Instance.GetAllLocalPurchasableContent();
         AndroidPurchaseSystem.Instance.UnlockPurchasedContent();
-        Assert.Equal("play", button.currentLabel);
+        Assert.Equal("play", label.text);
     }
 }

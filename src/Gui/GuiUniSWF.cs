@@ -30,10 +30,15 @@ public class GuiUniSWF : MonoBehaviour
         GUIManager.Instance.AddDisplayObject(Root, m_depth, persistent);
     }
 
+    // Hides the clip: a persistent page's clip stays on the persistent stage. A page queued but
+    // not loaded yet has no clip.
     public virtual void Unload()
     {
-        Root.visible = false;
         m_pressedButton = null;
+        if (Root != null)
+        {
+            Root.visible = false;
+        }
     }
 
     public virtual void StageUp()

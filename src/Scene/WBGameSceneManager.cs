@@ -21,7 +21,7 @@ public class WBGameSceneManager : MonoBehaviour
 
     public static WBGameSceneManager GetSceneManager()
     {
-        throw new NotImplementedException("gap");
+        return FindObjectOfType(typeof(WBGameSceneManager)) as WBGameSceneManager;
     }
 
     public bool IsInitDone()

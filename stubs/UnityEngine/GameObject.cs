@@ -129,10 +129,7 @@ namespace UnityEngine
             return StartCoroutine((IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value }));
         }
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.m_done = true; }
-        public void StopCoroutine(string methodName) { }
         public void StopAllCoroutines() { foreach (var co in Host.s_coroutines) if (co.m_owner == this) co.m_done = true; }
-
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class YieldInstruction { }
@@ -142,8 +139,6 @@ namespace UnityEngine
         internal readonly float m_seconds;
         public WaitForSeconds(float seconds) { m_seconds = seconds; }
     }
-
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
 
     // A running coroutine: a stack of iterators (nested IEnumerators run inside their parent).
     public sealed class Coroutine : YieldInstruction

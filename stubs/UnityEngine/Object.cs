@@ -109,7 +109,6 @@ namespace UnityEngine
         }
 
         public static void Destroy(Object obj) { if (obj) Host.s_toDestroy.Add(obj); }
-        public static void Destroy(Object obj, float t) { Destroy(obj); }
         public static void DestroyImmediate(Object obj) { if (obj) Host.DestroyNow(obj); }
         public static void DontDestroyOnLoad(Object target) { }
 

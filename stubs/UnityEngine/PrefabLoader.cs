@@ -121,7 +121,8 @@ namespace UnityEngine
                 t = types.FirstOrDefault(x => typeof(Component).IsAssignableFrom(x) && (x.FullName == name || x.Name == name));
                 if (t != null) break;
             }
-            return s_types[name] = t;
+            if (t != null) s_types[name] = t;
+            return t;
         }
 
         static object Parse(string s, Type type, Dictionary<string, GameObject> objects)
