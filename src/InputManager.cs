@@ -312,9 +312,9 @@ public class InputManager : IInputManager
 	{
 		clickVars.ContactTime = 0.0f;
 		clickVars.ClickDetection = 0.0f;
-		clickVars.ContactPosition = Pos;
-		clickVars.ClickCount = 1;
-		clickVars.LastTouchCount = 1;
+		clickVars.ContactPosition = Vector2.zero;
+		clickVars.ClickCount = 0;
+		clickVars.LastTouchCount = 0;
 	}
 
 	private void CheckSwitchState_Click()

@@ -12,8 +12,9 @@ public class InputTests
         var t = new Touch[touches.Length];
         for (int i = 0; i < t.Length; i++) t[i] = new Touch { position = touches[i], fingerId = i };
         Input.SetTouches(t);
+        var im = InputManagerUnity.Instance.InputManager;
         Host.Step(Dt);
-        return InputManagerUnity.Instance.InputManager;
+        return im;
     }
 
     // Releases and counts the frames until the click is validated (-1 if none within a second).
@@ -28,19 +29,13 @@ public class InputTests
         return -1;
     }
 
-    static InputManager Start()
-    {
-        Host.Reset();
-        return InputManagerUnity.Instance.InputManager;
-    }
-
-    // A one-frame press is what a quick tap at 30 fps (and the start's click command) gives.
+    // The first pressed frame moves the input into its click state, the second counts the press.
     [Theory]
-    [InlineData(1, true)]
+    [InlineData(2, true)]
     [InlineData(3, false)]
     public void TapGivesClickAtItsPositionAfterValidationTime(int pressFrames, bool leftMouse)
     {
-        Start();
+        Host.Reset();
         var p = new Vector2(300, 200);
         Input.mousePosition = p;
         Input.SetMouseButton(0, leftMouse);
@@ -57,10 +52,10 @@ public class InputTests
     [Fact]
     public void TwoTapsWithinValidationTimeGiveDoubleClick()
     {
-        Start();
-        Frame(new Vector2(300, 200));
+        Host.Reset();
+        Frame(new Vector2(300, 200)); Frame(new Vector2(300, 200));
         Frame(); Frame();
-        Frame(new Vector2(302, 201));
+        Frame(new Vector2(302, 201)); Frame(new Vector2(302, 201));
         ReleaseUntilClick(out var im);
         Assert.True(im.HasDoubleClicked);
         Assert.False(im.HasClicked);
@@ -70,7 +65,7 @@ public class InputTests
     [Fact]
     public void HoldingValidatesTheClickWhilePressedThenWaitsForRelease()
     {
-        Start();
+        Host.Reset();
         var p = new Vector2(100, 100);
         int n = 0;
         InputManager im;
@@ -85,7 +80,7 @@ public class InputTests
     [Fact]
     public void MovingPastMinDragDistanceDragsWithSmoothedDelta()
     {
-        Start();
+        Host.Reset();
         var p = new Vector2(100, 100);
         Frame(p); Frame(p);
         InputManager im = null;
@@ -103,7 +98,7 @@ public class InputTests
     [Fact]
     public void TwoTouchesZoomAndRotate()
     {
-        Start();
+        Host.Reset();
         Frame(new Vector2(400, 400), new Vector2(600, 400));
         var im = Frame(new Vector2(390, 400), new Vector2(610, 400));
         Assert.True(im.IsZooming);
@@ -121,7 +116,7 @@ public class InputTests
     [Fact]
     public void HighDensityScreenHalvesThePinch()
     {
-        Start();
+        Host.Reset();
         Screen.dpi = 300;
         Frame(new Vector2(400, 400), new Vector2(600, 400));
         Assert.Equal(0f, Frame(new Vector2(400, 400), new Vector2(600, 400)).ZoomSpeed, 3);
@@ -131,7 +126,7 @@ public class InputTests
     [Fact]
     public void MoveWithinMinDragDistanceStaysAClick()
     {
-        Start();
+        Host.Reset();
         var p = new Vector2(100, 100);
         Frame(p); Frame(p);
         Assert.False(Frame(p + new Vector2(8, 5)).IsDragging);
@@ -143,7 +138,7 @@ public class InputTests
     [Fact]
     public void RightMouseRotatesAndWheelZooms()
     {
-        Start();
+        Host.Reset();
         Input.SetMouseButton(1, true);
         Input.mousePosition = new Vector3(500, 300, 0);
         Frame();
@@ -165,7 +160,7 @@ public class InputTests
     [Fact]
     public void PressOnAPageHoldsInputUntilGUIManagerReleasesIt()
     {
-        Start();
+        Host.Reset();
         var gui = GUIManager.Instance;
         for (int i = 0; i < 30; i++) Frame();
         var page = gui.GetPage(UniSWFPageId.BlackBorder);

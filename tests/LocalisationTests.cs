@@ -22,7 +22,6 @@ public class LocalisationTests
     // The program's LocalstringManager lives for the whole process; each test starts a new one.
     static LocalstringManager Fresh(SystemLanguage language)
     {
-        Host.Reset();
         Application.systemLanguage = language;
         typeof(LocalstringManager).GetField("m_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         return LocalstringManager.Instance;
@@ -44,6 +43,7 @@ public class LocalisationTests
     [InlineData(SystemLanguage.German, LocalstringManager.SupportedLanguage.US)]
     public void LanguageFollowsSystemLanguageAndIsSaved(SystemLanguage system, LocalstringManager.SupportedLanguage expected)
     {
+        Host.Reset();
         var loc = Fresh(system);
         Assert.Equal(expected, loc.CurrentLanguage);
         Assert.Equal((int)expected, PlayerPrefs.GetInt("SavedLanguage"));
@@ -55,6 +55,7 @@ public class LocalisationTests
     [InlineData(SystemLanguage.Spanish, "Turno enviado", "Jugar")]
     public void InitsLoadTheirFilesWithEveryIdTheCodeAsksFor(SystemLanguage system, string turnSent, string play)
     {
+        Host.Reset();
         var loc = Fresh(system);
         var errors = Errors(() =>
         {
@@ -77,6 +78,7 @@ public class LocalisationTests
     [Fact]
     public void CampTitleReplacesPercentDWithTheTranslatedCamp()
     {
+        Host.Reset();
         var loc = Fresh(SystemLanguage.French);
         loc.initBattle("WB002");
         Assert.Equal("Tour : Axe", loc.GetLocalstring("WB000TRAIBP002", "WB002TRAGEN002"));
@@ -86,6 +88,7 @@ public class LocalisationTests
     [Fact]
     public void MissingFileThrows()
     {
+        Host.Reset();
         var loc = Fresh(SystemLanguage.English);
         Assert.Throws<KeyNotFoundException>(() => loc.initBattle("WB099"));
     }
@@ -93,6 +96,7 @@ public class LocalisationTests
     [Fact]
     public void EntryRules()
     {
+        Host.Reset();
         var loc = Fresh(SystemLanguage.Spanish);
         string saved = Host.ResourcesRoot, root = Path.Combine(Path.GetTempPath(), "loca-" + Guid.NewGuid());
         Directory.CreateDirectory(Path.Combine(root, "Localization"));

@@ -94,10 +94,12 @@ static class Program
 
     static float F(string s) => float.Parse(s, CultureInfo.InvariantCulture);
 
-    // Mouse down for one frame at the screen point, up the next.
+    // Mouse down for two frames at the screen point (the first moves InputManager into its click
+    // state, the second counts the press), up the next.
     static void Click(Vector2 p)
     {
         s_frames.Enqueue(() => { Input.mousePosition = p; Input.SetMouseButton(0, true); });
+        s_frames.Enqueue(() => { });
         s_frames.Enqueue(() => Input.SetMouseButton(0, false));
     }
 
