@@ -54,10 +54,10 @@ public class GuiManagerTests
         var scenarios = gui.GetPage<ScenarioChoicePanel>(UniSWFPageId.ScenarioChoicePanel).Root;
         Assert.Equal(new[] { "WB002S01", "WB002S21", "WB002S22" }, Names(scenarios));
         var label = scenarios.getChildByName<MovieClip>("WB002S22").getChildByName<TextField>("label");
-        Assert.All(Names(scenarios), n => Assert.Equal("play", scenarios.getChildByName<MovieClip>(n).getChildByName<TextField>("label").text));
+        Assert.All(Names(scenarios), n => Assert.Equal("Play", scenarios.getChildByName<MovieClip>(n).getChildByName<TextField>("label").text));
         label.text = "";
         AndroidPurchaseSystem.Instance.RefreshBuyAndPlayButtons();
-        Assert.Equal("play", label.text);
+        Assert.Equal("Play", label.text);
 
         gui.CreateMovieClipPool<WBMovieClip>("swf/Portal.swf:Flag", 1);
         gui.UnloadScenePages(UIPages.Portal);

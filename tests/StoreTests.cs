@@ -109,13 +109,15 @@ public class StoreTests
     public void UnlockPurchasedContent_RefreshesLoadedScenarioChoicePanel()
     {
         Host.Reset(); Fresh();
+        LocalstringManager.Instance.SetLanguage(LocalstringManager.SupportedLanguage.US);
+        LocalstringManager.Instance.initPortal();
         GUIManager.Instance.LoadPage(UniSWFPageId.ScenarioChoicePanel);
         var label = GUIManager.Instance.GetPage<ScenarioChoicePanel>(UniSWFPageId.ScenarioChoicePanel).Root
             .getChildByName<pumpkin.display.MovieClip>("WB002S21").getChildByName<pumpkin.display.TextField>("label");
-        label.text = "buy";
+        label.text = "Buy";
         AndroidPurchaseSystem.Instance.purchasedPIDs.Add(Normandy);
         AndroidPurchaseSystem.Instance.GetAllLocalPurchasableContent();
         AndroidPurchaseSystem.Instance.UnlockPurchasedContent();
-        Assert.Equal("play", label.text);
+        Assert.Equal("Play", label.text);
     }
 }

@@ -25,7 +25,7 @@ public class IngameMessages : GuiUniSWF
 
 /// <summary>
 /// The single-player scenarios of one battle, both factions, one button per scenario named by its
-/// excel id, whose label shows "play" when the content is unlocked and "buy" otherwise.
+/// excel id, whose label shows the portal's play text when the content is unlocked and its buy text otherwise.
 /// </summary>
 public class ScenarioChoicePanel : GuiUniSWF
 {
@@ -42,7 +42,7 @@ public class ScenarioChoicePanel : GuiUniSWF
         foreach (string excelId in GetScenarios())
         {
             var label = Root.getChildByName<MovieClip>(excelId).getChildByName<TextField>("label");
-            label.text = LockableContentManager.Instance.IsContentUnlocked(excelId) ? "play" : "buy";
+            label.text = LocalstringManager.Instance.GetLocalstring(LockableContentManager.Instance.IsContentUnlocked(excelId) ? "WB000TRAPOR002" : "WB000TRAPOR003");
         }
     }
 

@@ -9,14 +9,15 @@ public class Portal : MonoBehaviour
         gameObject.AddComponent<ParametersDataLoader>();
     }
 
-    // The portal pages are queued once the pages already queued (the persistent set when the
-    // manager has just been made) have loaded, as one queue is loaded at a time.
+    // The portal texts are loaded, and the portal pages queued once the pages already queued (the
+    // persistent set when the manager has just been made) have loaded, as one queue is loaded at a time.
     public IEnumerator Start()
     {
         while (!GUIManager.Instance.ScenePagesLoaded)
         {
             yield return null;
         }
+        LocalstringManager.Instance.initPortal();
         GUIManager.Instance.LoadScenePages(UIPages.Portal, string.Empty);
     }
 }
