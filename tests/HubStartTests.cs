@@ -23,6 +23,8 @@ public class HubStartTests
         Assert.Equal(0, gui.GetStage().numChildren);
         Assert.Equal(45, TransitionManager.Instance.LoadingScreenInstance.Progress);
         Assert.Equal(30, Application.targetFrameRate);
+        // GUIManager.LateUpdate asked for the input manager, which came from its prefab.
+        Assert.Equal(0.3f, ((InputManagerUnity)Object.FindObjectOfType(typeof(InputManagerUnity))).m_inputConfiguration.TimeForValidation);
         Assert.Equal("Turn sent", LocalstringManager.Instance.GetLocalstring("WB000TRASYS006"));
     }
 }
