@@ -84,8 +84,8 @@ static class Program
             case "press": Press(rest); break;
             case "key": Input.SetKeyDown(rest); break;
             case "wait": for (int i = (int)Math.Round(F(w[1]) / Dt); i > 0; i--) s_frames.Enqueue(() => { }); break;
-            case "pause": Host.SendApplicationPause(true); break;
-            case "resume": Host.SendApplicationPause(false); break;
+            case "pause": Host.SendApplicationFocus(false); Host.SendApplicationPause(true); break;
+            case "resume": Host.SendApplicationPause(false); Host.SendApplicationFocus(true); break;
             case "show": Show(); break;
             default: Console.WriteLine("unknown command: " + w[0]); break;
         }

@@ -18,19 +18,6 @@ namespace pumpkin.display
         public bool visible { get; set; } = true;
         public DisplayObjectContainer parent { get; internal set; }
 
-        public Stage stage
-        {
-            get
-            {
-                DisplayObject o = this;
-                while (o != null && !(o is Stage))
-                {
-                    o = o.parent;
-                }
-                return (Stage)o;
-            }
-        }
-
         protected override EventDispatcher BubbleParent { get { return parent; } }
     }
 
@@ -108,13 +95,8 @@ namespace pumpkin.display
 
     public class MovieClip : Sprite
     {
-        // "swf/Page.swf:Symbol" this clip was made from; null for an empty clip.
-        public readonly string symbol;
         public float srcWidth { get; set; }
-        public float srcHeight { get; set; }
-        public int currentFrame { get; private set; } = 1;
         public string currentLabel { get; private set; }
-        public bool isPlaying { get; private set; }
 
         public MovieClip()
         {
@@ -122,7 +104,6 @@ namespace pumpkin.display
 
         public MovieClip(string symbol)
         {
-            this.symbol = symbol;
             name = symbol.Substring(symbol.LastIndexOf(':') + 1);
         }
 
@@ -137,27 +118,9 @@ namespace pumpkin.display
             return child as T;
         }
 
-        public void gotoAndStop(int frame)
-        {
-            currentFrame = frame;
-            currentLabel = null;
-            isPlaying = false;
-        }
-
         public void gotoAndStop(string label)
         {
             currentLabel = label;
-            isPlaying = false;
-        }
-
-        public void play()
-        {
-            isPlaying = true;
-        }
-
-        public void stop()
-        {
-            isPlaying = false;
         }
     }
 

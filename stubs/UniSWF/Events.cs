@@ -8,7 +8,6 @@ namespace pumpkin.events
     {
         public string type;
         public object target;
-        public object currentTarget;
 
         public CEvent(string type)
         {
@@ -82,7 +81,6 @@ namespace pumpkin.events
                 List<Action<CEvent>> list;
                 if (d.m_listeners.TryGetValue(e.type, out list))
                 {
-                    e.currentTarget = d;
                     foreach (var listener in list.ToArray())
                     {
                         listener(e);

@@ -15,7 +15,6 @@ namespace pumpkin.tweener
         public readonly float delay;
         public readonly Delegate onComplete;
         public float elapsed;
-        public bool finished;
         internal readonly List<MemberInfo> members = new List<MemberInfo>();
         internal readonly List<double> to = new List<double>();
         internal List<double> from;
@@ -75,7 +74,6 @@ namespace pumpkin.tweener
 
         internal void Stop()
         {
-            finished = true;
             UnityEngine.Host.FrameEnded -= Advance;
             Tweener.s_tweens.Remove(this);
         }

@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine: Time, Screen, Application, Input, PlayerPrefs, Debug and attributes.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace UnityEngine
 {
@@ -9,14 +8,13 @@ namespace UnityEngine
     {
         public static float deltaTime { get; private set; }
         public static float time { get; private set; }
-        public static int frameCount => Host.Frame;
         internal static void Advance(float dt) { deltaTime = dt; time += dt; }
         internal static void Reset() { deltaTime = 0; time = 0; }
     }
 
     public struct Resolution
     {
-        public int width, height, refreshRate;
+        public int width;
     }
 
     public static class Screen
@@ -24,16 +22,15 @@ namespace UnityEngine
         public static int width { get; set; } = 1024;
         public static int height { get; set; } = 768;
         public static float dpi { get; set; }
-        public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
+        public static Resolution currentResolution => new Resolution { width = width };
     }
 
-    public enum SystemLanguage { English, French, German, Italian, Spanish, Unknown }
+    public enum SystemLanguage { English, French, German, Spanish }
 
     public static class Application
     {
         public static int targetFrameRate { get; set; } = -1;
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
-        public static bool isEditor => false;
     }
 
     public struct Touch
@@ -44,15 +41,13 @@ namespace UnityEngine
 
     public static class Input
     {
-        static readonly bool[] s_buttons = new bool[3], s_wasDown = new bool[3];
+        static readonly bool[] s_buttons = new bool[3];
         static Touch[] s_touches = new Touch[0];
         static readonly Dictionary<string, float> s_axes = new Dictionary<string, float>();
         static readonly HashSet<string> s_keysDown = new HashSet<string>();
 
         public static Vector3 mousePosition { get; set; }
         public static bool GetMouseButton(int button) => s_buttons[button];
-        public static bool GetMouseButtonDown(int button) => s_buttons[button] && !s_wasDown[button];
-        public static bool GetMouseButtonUp(int button) => !s_buttons[button] && s_wasDown[button];
         public static int touchCount => s_touches.Length;
         public static Touch GetTouch(int index) => s_touches[index];
         public static float GetAxis(string axisName) => s_axes.TryGetValue(axisName, out var v) ? v : 0;
@@ -66,12 +61,11 @@ namespace UnityEngine
 
         internal static void EndFrame()
         {
-            Array.Copy(s_buttons, s_wasDown, 3);
             s_keysDown.Clear();
         }
         internal static void Reset()
         {
-            Array.Clear(s_buttons, 0, 3); Array.Clear(s_wasDown, 0, 3);
+            Array.Clear(s_buttons, 0, 3);
             s_touches = new Touch[0]; s_axes.Clear(); s_keysDown.Clear(); mousePosition = Vector3.zero;
         }
     }
@@ -85,25 +79,14 @@ namespace UnityEngine
         public static int GetInt(string key) => GetInt(key, 0);
         public static int GetInt(string key, int defaultValue) => s_values.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
         public static void SetInt(string key, int value) => s_values[key] = value;
-        public static float GetFloat(string key) => GetFloat(key, 0);
-        public static float GetFloat(string key, float defaultValue) => s_values.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
-        public static void SetFloat(string key, float value) => s_values[key] = value;
-        public static string GetString(string key) => GetString(key, "");
-        public static string GetString(string key, string defaultValue) => s_values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
-        public static void SetString(string key, string value) => s_values[key] = value;
-        public static void DeleteKey(string key) => s_values.Remove(key);
         public static void DeleteAll() => s_values.Clear();
-        public static void Save() { }
     }
 
     public static class Debug
     {
         public static void Log(object message) => Console.WriteLine("Log: " + message);
-        public static void Log(object message, Object context) => Log(message);
         public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
-        public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => Console.WriteLine("Error: " + message);
-        public static void LogError(object message, Object context) => LogError(message);
         public static void LogException(Exception exception) => Console.WriteLine("Exception: " + exception);
     }
 

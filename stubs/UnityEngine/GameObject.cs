@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -17,16 +16,10 @@ namespace UnityEngine
         public string tag = "Untagged";
         public Transform transform { get; }
         public GameObject gameObject => this;
-        public bool activeSelf => m_activeSelf;
         public bool activeInHierarchy => m_activeSelf && !m_isPrefab && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         public Renderer renderer => GetComponent<Renderer>();
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false) { }
-        public GameObject(string name, params Type[] components) : this(name, false)
-        {
-            foreach (var t in components) AddComponent(t);
-        }
         internal GameObject(string name, bool prefab)
         {
             this.name = name; m_isPrefab = prefab;
@@ -63,7 +56,6 @@ namespace UnityEngine
         public Component GetComponent(Type type) => m_components.FirstOrDefault(c => type.IsInstanceOfType(c) && c);
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
         public T[] GetComponents<T>() => m_components.Where(c => c is T && c).Cast<T>().ToArray();
-        public T GetComponentInChildren<T>() => GetComponentsInChildren<T>().FirstOrDefault();
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
@@ -77,8 +69,6 @@ namespace UnityEngine
             r.AddRange(go.GetComponents<T>());
             foreach (var child in go.transform.m_children) Collect(child.gameObject, r, inactive);
         }
-
-        public static GameObject Find(string name) => Host.s_objects.FirstOrDefault(g => g && g.activeInHierarchy && g.name == name);
     }
 
     public class Component : Object
@@ -89,20 +79,14 @@ namespace UnityEngine
         public GameObject gameObject => m_gameObject;
         public Transform transform => m_gameObject.transform;
         public override string name { get { return m_gameObject.name; } set { m_gameObject.name = value; } }
-        public string tag { get { return m_gameObject.tag; } set { m_gameObject.tag = value; } }
-        public Renderer renderer => m_gameObject.renderer;
-        public Component GetComponent(Type type) => m_gameObject.GetComponent(type);
+        public string tag { get { return m_gameObject.tag; } }
         public T GetComponent<T>() => m_gameObject.GetComponent<T>();
-        public T[] GetComponents<T>() => m_gameObject.GetComponents<T>();
-        public T GetComponentInChildren<T>() => m_gameObject.GetComponentInChildren<T>();
         public T[] GetComponentsInChildren<T>() => m_gameObject.GetComponentsInChildren<T>();
-        public T[] GetComponentsInChildren<T>(bool includeInactive) => m_gameObject.GetComponentsInChildren<T>(includeInactive);
     }
 
     public class Behaviour : Component
     {
         public bool enabled = true;
-        public bool isActiveAndEnabled => enabled && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -128,8 +112,6 @@ namespace UnityEngine
             var m = Host.FindMethod(GetType(), methodName, -1);
             return StartCoroutine((IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value }));
         }
-        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.m_done = true; }
-        public void StopAllCoroutines() { foreach (var co in Host.s_coroutines) if (co.m_owner == this) co.m_done = true; }
     }
 
     public class YieldInstruction { }

@@ -28,13 +28,6 @@ namespace UnityEngine
             if (original is Component c) return Clone(c.gameObject).m_components[c.gameObject.m_components.IndexOf(c)];
             throw new ArgumentException("Instantiate: cannot clone " + original);
         }
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-        {
-            var o = Instantiate(original);
-            var t = o is GameObject g ? g.transform : ((Component)o).transform;
-            t.position = position; t.rotation = rotation;
-            return o;
-        }
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
 
         // Clones the tree (new objects are scene objects) and copies component fields the way the
@@ -113,7 +106,6 @@ namespace UnityEngine
         public static void DontDestroyOnLoad(Object target) { }
 
         public static Object FindObjectOfType(Type type) => FindObjectsOfType(type).FirstOrDefault();
-        public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
         public static Object[] FindObjectsOfType(Type type)
         {
             var r = new List<Object>();

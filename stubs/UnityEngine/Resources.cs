@@ -1,8 +1,6 @@
 // Stand-in for the Unity engine: Resources.Load over the files under Host.ResourcesRoot.
-using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 
 namespace UnityEngine
 {
@@ -23,13 +21,6 @@ namespace UnityEngine
                 o = new Texture(path);
             return s_cache[path] = o;
         }
-        public static Object Load(string path, Type systemTypeInstance)
-        {
-            var o = Load(path);
-            if (o is GameObject go && typeof(Component).IsAssignableFrom(systemTypeInstance)) return go.GetComponent(systemTypeInstance);
-            return systemTypeInstance.IsInstanceOfType(o) ? o : null;
-        }
-        public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
 
         // Nothing to free: the loaded assets stay cached until Host.Reset.
         public static void UnloadUnusedAssets() { }
