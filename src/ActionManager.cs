@@ -643,21 +643,91 @@ public partial class ActionManager : MonoBehaviour
 
     public enum JournalTransitionState
     {
+        CameraTransition,
+        Journal
     }
 
+    /// <summary>
+    /// A new turn: after the intro's camera transition when there is one, the turn's journal is shown
+    /// until closed; then the game camera is placed (end of the intro), the stacks are refreshed and
+    /// the planned state follows.
+    /// </summary>
     private void OnEnter_StartTurn()
     {
-        throw new NotImplementedException("gap");
+        m_journalPanel = GetPage<JournalPanel>(UniSWFPageId.JournalPanel);
+        m_currentJournalTransitionState = JournalTransitionState.CameraTransition;
+        m_scenarioLogic.LoadTurnBeginningPanelInfos(m_scenarioLogic.ScenarioDatas.PlayerFaction);
     }
 
     private void Update_StartTurn()
     {
-        throw new NotImplementedException("gap");
+        if (m_currentJournalTransitionState == JournalTransitionState.CameraTransition)
+        {
+            if (!m_displayStartTurnIntro || WBGameSceneManager.GetSceneManager().m_cameraController.IsTransitionOver)
+            {
+                m_journalPanel.DisplayTurnBeginningPanel(m_scenarioLogic);
+                m_currentJournalTransitionState = JournalTransitionState.Journal;
+            }
+        }
+        else if (m_journalPanel.Closed)
+        {
+            m_journalPanel.Closed = false;
+            m_journalPanel.HideJournalPanel();
+            if (m_displayStartTurnIntro)
+            {
+                m_displayStartTurnIntro = false;
+                WBGameSceneManager.GetSceneManager().IntroEnded();
+                WBGameSceneManager.GetSceneManager().m_cameraController.SetIngameCameraPositionInstant();
+            }
+            StartImpulsionSoloGraphic();
+            m_actionManagerStateMachine.SetNextStatePlanned();
+        }
     }
 
     private void OnExit_StartTurn()
     {
-        throw new NotImplementedException("gap");
+    }
+
+    /// <summary>
+    /// The menu bar's objectives control, from a selection state: the Objectives view paints the
+    /// objectives and shows their panels; pressed again, the saved display comes back.
+    /// </summary>
+    public void SetObjectivesState()
+    {
+        if (GetCurrentState() == ActionStates.Objectives)
+        {
+            SetStateObjectives(m_savedObjectivesDisplayState);
+            SetSelectionState();
+        }
+        else if (IsMapViewAllowed())
+        {
+            DeselectStack();
+            SetStateObjectives(ObjectiveDisplayStates.FullDisplay);
+            m_actionManagerStateMachine.SetState((int)ActionStates.Objectives);
+        }
+    }
+
+    /// <summary>
+    /// The menu bar's supply control, from a selection state: the Supply view paints each hex's
+    /// supply level; pressed again, it is left.
+    /// </summary>
+    public void SetSupplyState()
+    {
+        if (GetCurrentState() == ActionStates.Supply)
+        {
+            SetSelectionState();
+        }
+        else if (IsMapViewAllowed())
+        {
+            DeselectStack();
+            m_actionManagerStateMachine.SetState((int)ActionStates.Supply);
+        }
+    }
+
+    private bool IsMapViewAllowed()
+    {
+        ActionStates state = GetCurrentState();
+        return state == ActionStates.SelectionState || state == ActionStates.SelectedStateMine || state == ActionStates.SelectedStackEnemy || state == ActionStates.Objectives || state == ActionStates.Supply;
     }
 
     private void OnEnter_Supply()
@@ -667,16 +737,40 @@ public partial class ActionManager : MonoBehaviour
 
     private void Update_Supply()
     {
-        throw new NotImplementedException("gap");
+        if (InputManagerUnity.Instance.InputManager.HasClicked)
+        {
+            RaycastHit hit;
+            if (GetPickingInfo(out hit) && GetHexPicked(hit) != null)
+            {
+                GetPage<IngameMenuBar>(UniSWFPageId.IngameMenuBar).UpdateTerrain(GetHexPicked(hit).m_logicHexagon);
+            }
+        }
+
+        if (PersistantSceneObjectHandler.Instance.DebugNextImpulsionClick)
+        {
+            PersistantSceneObjectHandler.Instance.DebugNextImpulsionClick = false;
+            m_actionManagerStateMachine.SetState((int)ActionStates.EndImpulsion);
+        }
     }
 
     private void OnExit_Supply()
     {
-        throw new NotImplementedException("gap");
+        foreach (List<Hexagon> level in new[] { m_currentSupplyPointHexagon, m_currentSupplyAttackLevelHexagon, m_currentSupplyOkLevelHexagon, m_currentSupplyMediumLevelHexagon, m_currentSupplyLowLevelHexagon, m_currentSupplyVeryLowLevelHexagon, m_currentNoSupplyHexagon })
+        {
+            foreach (Hexagon hex in level)
+            {
+                hex.SetMaterial(Hexagon.HexagonTexture.StandardTexture);
+                WBGameSceneManager.GetSceneManager().m_hexagonTextureManager.HideTexture(hex);
+            }
+            level.Clear();
+        }
     }
 
+    /// <summary>
+    /// The impulsion's first hint.
+    /// </summary>
     private void StartImpulsionTut()
     {
-        throw new NotImplementedException("gap");
+        WBGameSceneManager.GetSceneManager().m_tutorialManager.StartTutorial("WB000TUTTUT001");
     }
 }

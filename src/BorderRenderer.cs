@@ -59,7 +59,7 @@ public class BorderRenderer : MonoBehaviour
 
 	public void CreateBorder(List<Vector3> border, MapChangeBorderMaterial.Type type, BorderWidth width)
 	{
-		throw new System.NotImplementedException("gap");
+		CreateBorder(border, m_lineResolution, m_alphaLineResolution);
 	}
 
 	public void HideBorder()

@@ -1,9 +1,7 @@
-using System;
-
 public static class UnityHelper
 {
     public static void FreeStaticMemory()
     {
-        throw new NotImplementedException("gap");
+        System.GC.Collect();
     }
 }

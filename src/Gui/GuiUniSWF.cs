@@ -10,6 +10,8 @@ public class GuiUniSWF : MonoBehaviour
 {
     public UniSWFPageId m_pageId;
     public int m_depth;
+    // A page shown only when asked for starts hidden.
+    public bool m_startHidden;
 
     public WBMovieClipOptimized Root { get; private set; }
 
@@ -25,6 +27,7 @@ public class GuiUniSWF : MonoBehaviour
     {
         Root = new WBMovieClipOptimized("swf/" + m_pageId + ".swf:" + m_pageId);
         Root.addEventListener(MouseEvent.MOUSE_DOWN, OnPress);
+        Root.visible = !m_startHidden;
         // Pages under the persistent camera go to the persistent stage.
         bool persistent = transform.parent == GUIManager.Instance.m_persistentMovieClipOverlayCameraBehaviour.transform;
         GUIManager.Instance.AddDisplayObject(Root, m_depth, persistent);
@@ -48,6 +51,19 @@ public class GuiUniSWF : MonoBehaviour
             m_pressedButton.gotoAndStop("up");
             m_pressedButton = null;
         }
+    }
+
+    // The clip's named control, calling onClick when clicked.
+    protected MovieClip Control(string name, System.Action<CEvent> onClick)
+    {
+        MovieClip control = Root.getChildByName<MovieClip>(name);
+        control.addEventListener(MouseEvent.CLICK, onClick);
+        return control;
+    }
+
+    protected void SetText(string name, string text)
+    {
+        Root.getChildByName<TextField>(name).text = text;
     }
 
     private void OnPress(CEvent e)

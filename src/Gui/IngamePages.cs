@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using GameRules;
+using pumpkin.display;
 using pumpkin.events;
 
 // In-game pages; their behaviour belongs to the battle.
@@ -99,6 +100,11 @@ public class IngameIaTurnPanel : GuiUniSWF
     }
 }
 
+/// <summary>
+/// The menu bar: the end-of-impulsion and pass controls (both raise the flag the states read), the
+/// objectives and supply views, the grid, the 2D/3D switch, the activation points and the terrain of
+/// the last hex clicked. Outside its default state only the grid and camera controls are shown.
+/// </summary>
 public class IngameMenuBar : GuiUniSWF
 {
     public enum IngameMenuBarState
@@ -116,34 +122,88 @@ public class IngameMenuBar : GuiUniSWF
         On
     }
 
+    private static readonly string[] Controls = { "endImpulsion", "objectives", "supply", "grid", "camera", "pass" };
+
+    public IngameMenuBarState State { get; private set; }
+    public GridState Grid { get; private set; }
+
+    public override void Load()
+    {
+        base.Load();
+        Control("endImpulsion", OnNextImpulsion);
+        Control("pass", OnNextImpulsion);
+        Control("objectives", OnObjectives);
+        Control("supply", OnSupply);
+        Control("grid", OnGrid);
+        Control("camera", OnCamera);
+        HidePassButton();
+    }
+
+    private void OnNextImpulsion(CEvent e)
+    {
+        PersistantSceneObjectHandler.Instance.DebugNextImpulsionClick = true;
+    }
+
+    private void OnObjectives(CEvent e)
+    {
+        WBGameSceneManager.GetSceneManager().m_actionManager.SetObjectivesState();
+    }
+
+    private void OnSupply(CEvent e)
+    {
+        WBGameSceneManager.GetSceneManager().m_actionManager.SetSupplyState();
+    }
+
+    private void OnGrid(CEvent e)
+    {
+        SetGridState(Grid == GridState.On ? GridState.Off : GridState.On);
+        WBProfileManager.Instance.CurrentProfile.Grid = (int)Grid;
+        WBProfileManager.Instance.SaveCurrentProfile();
+    }
+
+    private void OnCamera(CEvent e)
+    {
+        WBGameSceneManager.GetSceneManager().m_cameraController.SwitchCamera();
+        Root.getChildByName<MovieClip>("camera").gotoAndStop(WBGameSceneManager.GetSceneManager().m_cameraController.IsOn2DCamera() ? "2D" : "3D");
+    }
+
     public void ChangeIngameMenuBarState(IngameMenuBarState state)
     {
-        throw new NotImplementedException("gap");
+        State = state;
+        Root.visible = state != IngameMenuBarState.Invisible;
+        foreach (string control in new[] { "endImpulsion", "objectives", "supply" })
+        {
+            Root.getChildByName<MovieClip>(control).visible = state == IngameMenuBarState.DefaultState;
+        }
+        UpdateActivationPointText(true);
     }
 
     public void ShowPassButton()
     {
-        throw new NotImplementedException("gap");
+        Root.getChildByName<MovieClip>("pass").visible = true;
     }
 
     public void HidePassButton()
     {
-        throw new NotImplementedException("gap");
+        Root.getChildByName<MovieClip>("pass").visible = false;
     }
 
     public void ResetButtons()
     {
-        throw new NotImplementedException("gap");
+        foreach (string control in Controls)
+        {
+            Root.getChildByName<MovieClip>(control).gotoAndStop("up");
+        }
     }
 
     public void SetFrameObjective(int frame)
     {
-        throw new NotImplementedException("gap");
+        Root.getChildByName<MovieClip>("objectives").gotoAndStop(((ActionManager.ObjectiveDisplayStates)frame).ToString());
     }
 
     public void SetFrameObjective(ActionManager.ObjectiveDisplayStates state)
     {
-        throw new NotImplementedException("gap");
+        SetFrameObjective((int)state);
     }
 
     public void UpdateTerrain(HexagonLogic hexagon)
@@ -153,30 +213,43 @@ public class IngameMenuBar : GuiUniSWF
 
     public void UpdateActivationPointText(bool show)
     {
-        throw new NotImplementedException("gap");
+        TextField text = Root.getChildByName<TextField>("activationPoints");
+        text.visible = show;
+        text.text = WBGameSceneManager.GetSceneManager().m_scenarioManager.GetScenarioLogic().ActivationPoints.ToString();
     }
 
     public void SetGridState(GridState state)
     {
-        throw new NotImplementedException("gap");
+        Grid = state;
+        Root.getChildByName<MovieClip>("grid").gotoAndStop(state.ToString());
     }
 }
 
+/// <summary>
+/// The band across the screen: a title (its "%d" is the current turn) and, for an impulsion, the
+/// faction's name on the faction's colour.
+/// </summary>
 public class IngameTitleBand : GuiUniSWF
 {
+    public Color Background { get; private set; }
+
     public void DisplayTitleBand(string localstringId, bool autoHide)
     {
-        throw new NotImplementedException("gap");
+        DisplayCampTitleBand(localstringId, null, Color.white);
     }
 
     public void DisplayCampTitleBand(string titleId, string campId, Color background)
     {
-        throw new NotImplementedException("gap");
+        string turn = WBGameSceneManager.GetSceneManager().m_scenarioManager.GetScenarioLogic().GetCurrentTurnDisplayed().ToString();
+        SetText("title", LocalstringManager.Instance.GetLocalstring(titleId).Replace("%d", turn));
+        SetText("camp", campId == null ? string.Empty : LocalstringManager.Instance.GetLocalstring(campId));
+        Background = background;
+        Root.visible = true;
     }
 
     public void HideTitleBand()
     {
-        throw new NotImplementedException("gap");
+        Root.visible = false;
     }
 }
 
@@ -188,11 +261,35 @@ public class IngameXPPanel : GuiUniSWF
     }
 }
 
+/// <summary>
+/// The journal. At the start of a turn it shows the turn, the victory points of each side and the
+/// units lost; its "closeJournal" control closes it.
+/// </summary>
 public class JournalPanel : GuiUniSWF
 {
     public bool Closed { get; set; }
 
     public bool IsPlaying { get; private set; }
+
+    public override void Load()
+    {
+        base.Load();
+        Control("closeJournal", OnClose);
+    }
+
+    private void OnClose(CEvent e)
+    {
+        Closed = true;
+    }
+
+    public void DisplayTurnBeginningPanel(ScenarioLogic scenarioLogic)
+    {
+        Closed = false;
+        SetText("title", LocalstringManager.Instance.GetLocalstring("WB000TRAIBP002").Replace("%d", scenarioLogic.GetCurrentTurnDisplayed().ToString()));
+        SetText("score", "VP " + scenarioLogic.ScenarioDatas.Scores[ScenarioConstants.Faction.Axis].TotalVictoryPoint + " / " + scenarioLogic.ScenarioDatas.Scores[ScenarioConstants.Faction.Allied].TotalVictoryPoint);
+        SetText("losses", scenarioLogic.TBPinfos.LostedUnits.Count.ToString());
+        Root.visible = true;
+    }
 
     public void DisplayScenarioEndingPanel()
     {
@@ -201,30 +298,67 @@ public class JournalPanel : GuiUniSWF
 
     public void HideJournalPanel()
     {
-        throw new NotImplementedException("gap");
+        Root.visible = false;
     }
 }
 
+/// <summary>
+/// Confirmations and errors: a title, a message, and "ok" and "cancel" controls calling back.
+/// </summary>
 public class PopUpPanel : GuiUniSWF
 {
+    private Action<CEvent> m_onOk;
+    private Action<CEvent> m_onCancel;
+
+    public override void Load()
+    {
+        base.Load();
+        Control("ok", OnOk);
+        Control("cancel", OnCancel);
+    }
+
+    private void OnOk(CEvent e)
+    {
+        if (m_onOk != null)
+        {
+            m_onOk(e);
+        }
+    }
+
+    private void OnCancel(CEvent e)
+    {
+        if (m_onCancel != null)
+        {
+            m_onCancel(e);
+        }
+    }
+
     public void DisplayPopUpMessage(string message, string title, bool spinner, bool okButton, bool cancelButton, Action<CEvent> onOk, Action<CEvent> onCancel)
     {
-        throw new NotImplementedException("gap");
+        SetText("message", message);
+        SetText("title", title);
+        Root.getChildByName<MovieClip>("spinner").visible = spinner;
+        Root.getChildByName<MovieClip>("ok").visible = okButton;
+        Root.getChildByName<MovieClip>("cancel").visible = cancelButton;
+        m_onOk = onOk;
+        m_onCancel = onCancel;
+        Root.visible = true;
     }
 
     public void ClosePopUpPanel()
     {
-        throw new NotImplementedException("gap");
+        m_onOk = m_onCancel = null;
+        Root.visible = false;
     }
 
     public void DisplaySpinner(string message, float timeout)
     {
-        throw new NotImplementedException("gap");
+        DisplayPopUpMessage(message, string.Empty, true, false, false, null, null);
     }
 
     public void DisplayErrorMessage(string message, bool quitButton, Action<CEvent> onOk)
     {
-        throw new NotImplementedException("gap");
+        DisplayPopUpMessage(message, LocalstringManager.Instance.GetLocalstring("WB000TRASYS005"), false, true, false, onOk ?? (Action<CEvent>)delegate { ClosePopUpPanel(); }, null);
     }
 }
 
@@ -310,19 +444,61 @@ public class UnitCombatPanel : GuiUniSWF
     }
 }
 
+/// <summary>
+/// A unit's values; its "material" control opens the unit's material.
+/// </summary>
 public class UnitDetailsPanel : GuiUniSWF
 {
+    private StackLogic m_stack;
+    private UnitData m_unit;
+
+    public override void Load()
+    {
+        base.Load();
+        Control("close", delegate { HidePanel(); });
+        Control("material", delegate { GUIManager.Instance.GetPage<UnitMaterialPanel>(UniSWFPageId.UnitMaterialPanel).DisplayUnit(m_stack, m_unit); });
+    }
+
+    public void DisplayUnit(StackLogic stack, UnitData unit)
+    {
+        m_stack = stack;
+        m_unit = unit;
+        SetText("name", unit.ExcelId);
+        SetText("attack", stack.GetUnitNormalAttack(unit).ToString());
+        SetText("range", stack.GetUnitAttackRange(unit).ToString());
+        SetText("movement", stack.GetUnitCurrentMovement(unit) + "/" + stack.GetUnitBaseMovement(unit));
+        Root.visible = true;
+    }
+
     public void HidePanel()
     {
-        throw new NotImplementedException("gap");
+        Root.visible = false;
     }
 }
 
+/// <summary>
+/// A unit's material: its type and whether it is naval or a commander.
+/// </summary>
 public class UnitMaterialPanel : GuiUniSWF
 {
+    public override void Load()
+    {
+        base.Load();
+        Control("close", delegate { HidePanel(); });
+    }
+
+    public void DisplayUnit(StackLogic stack, UnitData unit)
+    {
+        SetText("name", unit.ExcelId);
+        SetText("type", stack.GetUnitType(unit).ToString());
+        SetText("naval", stack.IsUnitNaval(unit).ToString());
+        SetText("commander", stack.IsUnitCommander(unit).ToString());
+        Root.visible = true;
+    }
+
     public void HidePanel()
     {
-        throw new NotImplementedException("gap");
+        Root.visible = false;
     }
 }
 
@@ -343,28 +519,102 @@ public class UnitPursuitPanel : GuiUniSWF
     }
 }
 
+/// <summary>
+/// The selected stack's units, one clip each (named by the unit) under "units", showing whether it
+/// is selected. For a stack of the active faction, clicking a unit selects or deselects it; its
+/// "details" control opens UnitDetailsPanel.
+/// </summary>
 public class UnitStackPanel : GuiUniSWF
 {
+    public StackLogic Stack { get; private set; }
+
+    public override void Load()
+    {
+        base.Load();
+        Control("units", OnUnitClick);
+    }
+
     public void NewDisplayUnitStack(StackLogic stack)
     {
-        throw new NotImplementedException("gap");
+        Stack = stack;
+        MovieClip units = Root.getChildByName<MovieClip>("units");
+        units.removeAllChildren();
+        foreach (UnitData unit in stack.Units)
+        {
+            MovieClip clip = units.getChildByName<MovieClip>(unit.ExcelId);
+            clip.getChildByName<TextField>("name").text = unit.ExcelId;
+            clip.getChildByName<MovieClip>("details");
+        }
+        RedisplayUnitStack();
+        Root.visible = true;
     }
 
     public void HideUnitStack()
     {
-        throw new NotImplementedException("gap");
+        Root.visible = false;
     }
 
     public void RedisplayUnitStack()
     {
-        throw new NotImplementedException("gap");
+        foreach (UnitData unit in Stack.Units)
+        {
+            Root.getChildByName<MovieClip>("units").getChildByName<MovieClip>(unit.ExcelId).gotoAndStop(Stack.SelectedUnits.Contains(unit) ? "selected" : "unselected");
+        }
+    }
+
+    private void OnUnitClick(CEvent e)
+    {
+        DisplayObject target = (DisplayObject)e.target;
+        UnitData unit = target.parent == null ? null : Stack.Units.Find(u => u.ExcelId == target.parent.name || u.ExcelId == target.name);
+        if (unit == null)
+        {
+            return;
+        }
+        if (target.name == "details")
+        {
+            GUIManager.Instance.GetPage<UnitDetailsPanel>(UniSWFPageId.UnitDetailsPanel).DisplayUnit(Stack, unit);
+        }
+        else if (Stack.GetStackFaction() == WBGameSceneManager.GetSceneManager().m_scenarioManager.GetScenarioLogic().ScenarioDatas.ActiveFaction)
+        {
+            if (!Stack.SelectedUnits.Remove(unit))
+            {
+                Stack.SelectedUnits.Add(unit);
+            }
+            Stack.selectedUnitsHasChange = true;
+            RedisplayUnitStack();
+        }
     }
 }
 
+/// <summary>
+/// The in-game hint's text, with its arrow.
+/// </summary>
+public class IngameTutorialPanel : GuiUniSWF
+{
+    public void DisplayTutorial(string text, bool showArrow)
+    {
+        SetText("text", text);
+        Root.getChildByName<MovieClip>("arrow").visible = showArrow;
+        Root.visible = true;
+    }
+
+    public void HideTutorial()
+    {
+        Root.visible = false;
+    }
+}
+
+/// <summary>
+/// An objective's panel over its hex: the victory points it gives each side per turn and at the end.
+/// </summary>
 public class Objectives3DGUI : MonoBehaviour
 {
+    public string Text { get; private set; }
+
     public void Initialize(ObjectiveDisplay objective, bool isImmediate)
     {
-        throw new NotImplementedException("gap");
+        OccupationObjective o = objective.m_objective;
+        transform.position = WBGameSceneManager.GetSceneManager().m_mapManager.GetWorldPositionFromGridCoordinates(o.coordinate) + Vector3.up;
+        Text = (isImmediate ? "immediate " : string.Empty) + o.coordinate.PrintString() + " blue " + o.VPBluePerTurn + "/" + o.VPBlueEndPoints + " red " + o.VPRedPerTurn + "/" + o.VPRedEndPoints;
     }
 }

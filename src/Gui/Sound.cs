@@ -110,6 +110,6 @@ public class AmbientSound : MonoBehaviour
 
     public void StartJournalMusic()
     {
-        throw new NotImplementedException("gap");
+        PlayMusic(Directory + "/Sound/ambient/", "Journal", true);
     }
 }

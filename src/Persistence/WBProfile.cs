@@ -2,6 +2,10 @@ using System;
 using System.Collections.Generic;
 using GameRules;
 
+/// <summary>
+/// The player's profile: scores per scenario and faction, XP and grade, achievement meters, the
+/// tutorials done, and the Grid and Objectives settings. Kept as ';'-separated lines.
+/// </summary>
 public class WBProfile
 {
     public enum WBAchievementsMeters
@@ -23,19 +27,55 @@ public class WBProfile
     public List<string> TutorialsDone = new List<string>();
     public int Grid;
     public int Objectives;
+    public Dictionary<WBAchievementsMeters, int> AchievementMeters = new Dictionary<WBAchievementsMeters, int>();
 
     public void IncreaseAchievementMeter(WBAchievementsMeters meter)
     {
-        throw new NotImplementedException("gap");
+        IncreaseAchievementMeter(meter, 1);
     }
 
     public void IncreaseAchievementMeter(WBAchievementsMeters meter, int amount)
     {
-        throw new NotImplementedException("gap");
+        int value;
+        AchievementMeters.TryGetValue(meter, out value);
+        AchievementMeters[meter] = value + amount;
     }
 
     public void AddOrUpdateScenarioVictory(ScenarioVictory victory)
     {
-        throw new NotImplementedException("gap");
+        ScoreList[victory.ScenarioId] = victory;
+    }
+
+    public string Save()
+    {
+        List<string> lines = new List<string> { "Grade;" + Grade, "Xp;" + Xp, "Grid;" + Grid, "Objectives;" + Objectives };
+        foreach (string tutorial in TutorialsDone)
+        {
+            lines.Add("Tutorial;" + tutorial);
+        }
+        foreach (KeyValuePair<WBAchievementsMeters, int> meter in AchievementMeters)
+        {
+            lines.Add("Meter;" + meter.Key + ";" + meter.Value);
+        }
+        return string.Join("\n", lines.ToArray());
+    }
+
+    public static WBProfile Load(string text)
+    {
+        WBProfile profile = new WBProfile();
+        foreach (string line in text.Split('\n'))
+        {
+            string[] row = line.Split(';');
+            switch (row[0])
+            {
+                case "Grade": profile.Grade = int.Parse(row[1]); break;
+                case "Xp": profile.Xp = int.Parse(row[1]); break;
+                case "Grid": profile.Grid = int.Parse(row[1]); break;
+                case "Objectives": profile.Objectives = int.Parse(row[1]); break;
+                case "Tutorial": profile.TutorialsDone.Add(row[1]); break;
+                case "Meter": profile.AchievementMeters[(WBAchievementsMeters)Enum.Parse(typeof(WBAchievementsMeters), row[1])] = int.Parse(row[2]); break;
+            }
+        }
+        return profile;
     }
 }

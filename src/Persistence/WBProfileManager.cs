@@ -1,5 +1,8 @@
-using System;
+using System.IO;
 
+/// <summary>
+/// The current profile, made on first use (read from the save folder when saved before).
+/// </summary>
 public class WBProfileManager
 {
     private static WBProfileManager m_instance = null;
@@ -16,10 +19,29 @@ public class WBProfileManager
         }
     }
 
-    public WBProfile CurrentProfile { get; set; }
+    private WBProfile m_currentProfile;
+
+    public WBProfile CurrentProfile
+    {
+        get
+        {
+            if (m_currentProfile == null)
+            {
+                m_currentProfile = File.Exists(ProfilePath) ? WBProfile.Load(File.ReadAllText(ProfilePath)) : new WBProfile();
+            }
+            return m_currentProfile;
+        }
+        set { m_currentProfile = value; }
+    }
+
+    public string ProfilePath
+    {
+        get { return Path.Combine(FilePathing.ApplicationSaveDataPath, "Profile.txt"); }
+    }
 
     public void SaveCurrentProfile()
     {
-        throw new NotImplementedException("gap");
+        Directory.CreateDirectory(FilePathing.ApplicationSaveDataPath);
+        File.WriteAllText(ProfilePath, CurrentProfile.Save());
     }
 }

@@ -10,6 +10,11 @@ public enum FxType
     Death
 }
 
+/// <summary>
+/// A stack's effects: its look for the ActionManager state it is shown in, its running fx, and the
+/// animation clip it plays. A rotation clip ("60_D", "120_G"...) lasts half a second per 60 degrees
+/// at speed 1.
+/// </summary>
 public class EffectManager : MonoBehaviour
 {
     public Animation m_animation;
@@ -17,14 +22,30 @@ public class EffectManager : MonoBehaviour
     public bool AccelerationTurn { get; set; }
     public float DecreasingVolume { get; set; }
 
+    public ActionManager.ActionStates State { get; private set; }
+    public FxType Fx { get; private set; }
+    public string CurrentAnimation { get; private set; }
+
+    private float m_animationTime;
+    private float m_animationLength;
+    private float m_animationSpeed = 1f;
+
+    private void Update()
+    {
+        m_animationTime += Time.deltaTime * m_animationSpeed;
+    }
+
     public void SetState(ActionManager.ActionStates state)
     {
-        throw new NotImplementedException("gap");
+        State = state;
     }
 
     public void PlayAnimOnce(string anim, string sound)
     {
-        throw new NotImplementedException("gap");
+        CurrentAnimation = anim;
+        m_animationTime = 0f;
+        m_animationSpeed = 1f;
+        m_animationLength = int.Parse(anim.Substring(0, anim.IndexOf('_'))) / 120f;
     }
 
     public void PlayAnimOnce(string anim, string sound, FxType fx)
@@ -39,27 +60,30 @@ public class EffectManager : MonoBehaviour
 
     public void StopAnim()
     {
-        throw new NotImplementedException("gap");
+        m_animationLength = 0f;
     }
 
     public void StopMoveAndIdleEffect()
     {
-        throw new NotImplementedException("gap");
+        Fx = FxType.None;
     }
 
     public void PlayFx(FxType fx)
     {
-        throw new NotImplementedException("gap");
+        Fx = fx;
     }
 
     public void StopMovingFxs()
     {
-        throw new NotImplementedException("gap");
+        if (Fx == FxType.Moving || Fx == FxType.MovingSecond)
+        {
+            Fx = FxType.None;
+        }
     }
 
     public bool IsAnimate()
     {
-        throw new NotImplementedException("gap");
+        return m_animationTime < m_animationLength;
     }
 
     public bool IsAnimateBesideAnticycling()
@@ -69,11 +93,18 @@ public class EffectManager : MonoBehaviour
 
     public void SetCurrentAnimationSpeed(string animationName, float speed)
     {
-        throw new NotImplementedException("gap");
+        if (animationName == CurrentAnimation)
+        {
+            m_animationSpeed = speed;
+        }
     }
 
     public void ResetToStartingPos(string animationName)
     {
-        throw new NotImplementedException("gap");
+        if (animationName == CurrentAnimation)
+        {
+            CurrentAnimation = null;
+            m_animationLength = 0f;
+        }
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 using pumpkin.events;
 
@@ -10,22 +9,53 @@ public class FloatingMessage
     public bool pauseAnim;
 }
 
+/// <summary>
+/// A message floating over the map (prefab Prefabs/FloatingText) for DURATION seconds; a paused
+/// message stops halfway until it is finished or ended. Its end frees its position in the
+/// FloatingTextManager.
+/// </summary>
 public class FloatingText : MonoBehaviour
 {
+    public const float DURATION = 1.5f;
+
     public bool IsOver { get; private set; }
+    public FloatingMessage Message { get; private set; }
+
+    private float m_time;
+    private Vector3 m_position;
 
     public void Initialize(FloatingMessage message, Vector3 position)
     {
-        throw new NotImplementedException("gap");
+        Message = message;
+        m_position = position;
+        transform.position = position;
+        m_time = 0f;
+        IsOver = false;
+    }
+
+    private void Update()
+    {
+        if (!IsOver && !(Message.pauseAnim && m_time >= DURATION / 2))
+        {
+            m_time += Time.deltaTime;
+            if (m_time >= DURATION)
+            {
+                OnAnimEnd(null);
+            }
+        }
     }
 
     public void OnAnimEnd(CEvent e)
     {
-        throw new NotImplementedException("gap");
+        if (!IsOver)
+        {
+            IsOver = true;
+            WBGameSceneManager.GetSceneManager().m_floatingText.SetAnimIsOver(m_position);
+        }
     }
 
     public void finishAnim()
     {
-        throw new NotImplementedException("gap");
+        Message.pauseAnim = false;
     }
 }

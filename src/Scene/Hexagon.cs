@@ -1,7 +1,9 @@
-using System;
 using UnityEngine;
 using GameRules;
 
+/// <summary>
+/// A map hex: its rules hexagon and its graphic object, whose texture shows the hex's highlight.
+/// </summary>
 public class Hexagon : MonoBehaviour
 {
     public enum HexagonTexture
@@ -15,15 +17,29 @@ public class Hexagon : MonoBehaviour
         NormalObjectiveTexture
     }
 
+    private static readonly string[] TextureNames = { "standard", "move", "zoc", "strategic", "target", "objective_immediate", "objective" };
+
     public HexagonLogic m_logicHexagon;
     public GameObject GraphicHexagon;
+    // Hidden from the player's faction by the fog of war.
+    public bool m_fogged;
+    // The marker shown over the hex by HexagonTextureManager, if any.
+    public string m_marker;
 
     public void SetMaterial(HexagonTexture texture)
     {
-        throw new NotImplementedException("gap");
+        SetTexture("hexagon_" + TextureNames[(int)texture]);
+    }
+
+    public void SetTexture(string name)
+    {
+        GraphicHexagon.renderer.material.mainTexture = Resources.Load("Textures/Hexagons/" + name) as Texture;
     }
 }
 
+/// <summary>
+/// Markers drawn over a hex: the attacked hex, the reinforcement points.
+/// </summary>
 public class HexagonTextureManager
 {
     public enum HexagonTextureType
@@ -34,11 +50,11 @@ public class HexagonTextureManager
 
     public void DisplayTexture(HexagonTextureType type, Hexagon hexagon, bool animate)
     {
-        throw new NotImplementedException("gap");
+        hexagon.m_marker = type.ToString();
     }
 
     public void HideTexture(Hexagon hexagon)
     {
-        throw new NotImplementedException("gap");
+        hexagon.m_marker = null;
     }
 }

@@ -1,25 +1,55 @@
 using System;
 using System.Collections.Generic;
 using GameRules;
+using GameRules.Entity;
 using GameRules.IA;
 
+/// <summary>
+/// The scenario being played: its rules (ScenarioLogic) with the parameter table, the map and the
+/// stacks built from it (the stacks once the map is in the scene), the AI, and the actions played this impulsion.
+/// </summary>
 public class ScenarioManager
 {
     public UnitManager m_unitManager;
     public MapManager m_mapManager;
     public ParametersDataLoader m_parametersDataLoader;
 
+    private ScenarioLogic m_scenarioLogic;
+
     public ArtificialIntelligenceMasterMind MasterMind { get; private set; }
     public List<WBAction> ActionList { get; private set; }
     public ScenarioData LastScenarioData { get; set; }
 
-    public ScenarioLogic GetScenarioLogic()
+    /// <summary>
+    /// The scenario of PersistantSceneObjectHandler.ScenarioId, from its m_scenarioData when that is
+    /// set (a save or a multiplayer game) and else from the scenario file.
+    /// </summary>
+    public void Load(ParametersDataLoader parametersDataLoader)
+    {
+        m_parametersDataLoader = parametersDataLoader;
+        string scenarioId = PersistantSceneObjectHandler.Instance.ScenarioId;
+        Battle.Current = new Battle { ExcelId = scenarioId.Substring(0, 5) };
+        m_scenarioLogic = LoadScenarioLogic(scenarioId, PersistantSceneObjectHandler.Instance.m_scenarioData);
+        MasterMind = new ArtificialIntelligenceMasterMind();
+        ActionList = new List<WBAction>();
+        m_mapManager = new MapManager(m_scenarioLogic.LogicMap);
+    }
+
+    private ScenarioLogic LoadScenarioLogic(string scenarioId, ScenarioData scenarioData)
     {
         throw new NotImplementedException("gap");
     }
 
+    public ScenarioLogic GetScenarioLogic()
+    {
+        return m_scenarioLogic;
+    }
+
+    /// <summary>
+    /// Records an action of this impulsion (sent to the opponent in a multiplayer game).
+    /// </summary>
     public void AddMultiAction(WBAction action)
     {
-        throw new NotImplementedException("gap");
+        ActionList.Add(action);
     }
 }

@@ -1,6 +1,8 @@
-using System;
 using UnityEngine;
 
+/// <summary>
+/// The selection cursor's animation: the player's or an enemy's, active or not.
+/// </summary>
 public class SelectedUnitCursor : MonoBehaviour
 {
     public enum SelectedCursorType
@@ -11,23 +13,28 @@ public class SelectedUnitCursor : MonoBehaviour
         enemy_desact
     }
 
+    public ActionManager ActionManager { get; private set; }
+    public bool IsPlaying { get; private set; }
+    public SelectedCursorType Animation { get; private set; }
+
     public void SetActionManagerRef(ActionManager actionManager)
     {
-        throw new NotImplementedException("gap");
+        ActionManager = actionManager;
     }
 
     public void ResetAnimation()
     {
-        throw new NotImplementedException("gap");
+        IsPlaying = false;
     }
 
     public void LaunchAnimation(SelectedCursorType type)
     {
-        throw new NotImplementedException("gap");
+        Animation = type;
+        IsPlaying = true;
     }
 
     public void StopAnimation()
     {
-        throw new NotImplementedException("gap");
+        IsPlaying = false;
     }
 }

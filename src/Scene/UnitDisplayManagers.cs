@@ -1,36 +1,63 @@
-using System;
+using UnityEngine;
 using GameRules;
 
+/// <summary>
+/// The faction flag shown with the impulsion banner.
+/// </summary>
 public class FlagContainer
 {
+    public bool Visible { get; private set; }
+    public ScenarioConstants.Faction Faction { get; private set; }
+
     public void DisplayFlag(ScenarioConstants.Faction faction)
     {
-        throw new NotImplementedException("gap");
+        Faction = faction;
+        Visible = true;
     }
 
     public void HideFlag()
     {
-        throw new NotImplementedException("gap");
+        Visible = false;
     }
 }
 
+/// <summary>
+/// The activation bolt played on a stack whose units get activated.
+/// </summary>
 public class BoltAnimationManager
 {
+    public UnitStack LastStack { get; private set; }
+
     public void DisplayAnimOnStack(UnitStack stack, bool loop)
     {
-        throw new NotImplementedException("gap");
+        LastStack = stack;
+        Debug.Log("Bolt on " + stack.name);
     }
 }
 
+/// <summary>
+/// The units' meshes, hidden while the 2D camera shows the banner (their colliders stay).
+/// </summary>
 public class MeshBakerManager
 {
     public void HideAllUnits()
     {
-        throw new NotImplementedException("gap");
+        SetUnitsVisible(false);
     }
 
     public void ShowAllUnits()
     {
-        throw new NotImplementedException("gap");
+        SetUnitsVisible(true);
+    }
+
+    private void SetUnitsVisible(bool visible)
+    {
+        foreach (GameObject stack in WBGameSceneManager.GetSceneManager().m_scenarioManager.m_unitManager.UnitStacks.Values)
+        {
+            foreach (Renderer renderer in stack.GetComponent<UnitStack>().m_graphicStack.GetComponent<StackGraphic>().m_visualStack.GetComponents<Renderer>())
+            {
+                renderer.enabled = visible;
+            }
+        }
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 using GameRules;
 
@@ -7,6 +6,10 @@ public enum VisibilityModes
     Simple
 }
 
+/// <summary>
+/// A stack on the map (prefab Prefabs/UnitStack): its graphic (StackGraphic, whose visual object
+/// carries the collider on layer "Units") and its HUD.
+/// </summary>
 public class UnitStack : MonoBehaviour
 {
     public GameObject m_graphicStack;
@@ -14,24 +17,38 @@ public class UnitStack : MonoBehaviour
 
     public StackLogic LogicStack { get; set; }
 
-    public void UpdateVisibility(bool visible, bool animate)
+    /// <summary>
+    /// Shows the graphic when the logic visibility is above Hidden; updateHud also refreshes the HUD.
+    /// </summary>
+    public void UpdateVisibility(bool updateHud, bool animate)
     {
-        throw new NotImplementedException("gap");
+        StackGraphic graphic = m_graphicStack.GetComponent<StackGraphic>();
+        graphic.m_graphicStackVisible = LogicStack.Visibility > StackVisibility.Hidden;
+        m_graphicStack.SetActive(graphic.m_graphicStackVisible);
+        if (updateHud)
+        {
+            StackHud.GetComponent<StackHud>().UpdateVisibility(LogicStack.Visibility, (int)VisibilityModes.Simple, animate);
+        }
     }
 
+    /// <summary>
+    /// Puts the stack on its hex, facing its orientation, and refreshes its HUD.
+    /// </summary>
     public void UpdateUnitStack(bool animate)
     {
-        throw new NotImplementedException("gap");
+        transform.position = WBGameSceneManager.GetSceneManager().m_mapManager.GetWorldPositionFromGridCoordinates(LogicStack.GetCoordinates());
+        m_graphicStack.transform.eulerAngles = new Vector3(0f, MapConstants.GetAngleFromOrientation(LogicStack.GetOrientation()), 0f);
+        StackHud.GetComponent<StackHud>().UpdateInformations(30, animate, true);
     }
 
     public void StopMoveAndIdleEffect()
     {
-        throw new NotImplementedException("gap");
+        m_graphicStack.GetComponent<StackGraphic>().m_effect.GetComponent<EffectManager>().StopMoveAndIdleEffect();
     }
 
     public void Destroy()
     {
-        throw new NotImplementedException("gap");
+        Destroy(gameObject);
     }
 }
 
@@ -42,15 +59,24 @@ public class StackGraphic : MonoBehaviour
     public GameObject m_effect;
 }
 
+/// <summary>
+/// The stack's label: its unit count (a "?" when the stack is not fully seen) and whether it can
+/// still act this impulsion.
+/// </summary>
 public class StackHud : MonoBehaviour
 {
+    public StackVisibility Visibility { get; private set; }
+    public string Text { get; private set; }
+
     public void UpdateVisibility(StackVisibility visibility, int fps, bool animate)
     {
-        throw new NotImplementedException("gap");
+        Visibility = visibility;
+        UpdateInformations(fps, animate, true);
     }
 
     public void UpdateInformations(int fps, bool animate, bool refresh)
     {
-        throw new NotImplementedException("gap");
+        StackLogic stack = transform.parent.GetComponent<UnitStack>().LogicStack;
+        Text = (Visibility == StackVisibility.Visible ? stack.Units.Count.ToString() : "?") + (stack.IsStackAvailable() ? string.Empty : " (done)");
     }
 }

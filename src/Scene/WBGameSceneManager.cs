@@ -1,6 +1,11 @@
-using System;
+using System.Collections;
 using UnityEngine;
 
+/// <summary>
+/// Root of the battle scene. Start builds the scenario of PersistantSceneObjectHandler.ScenarioId,
+/// its map and stacks, the camera and the scene helpers, loads the in-game pages and starts the
+/// ActionManager.
+/// </summary>
 public class WBGameSceneManager : MonoBehaviour
 {
     public ScenarioManager m_scenarioManager;
@@ -24,13 +29,61 @@ public class WBGameSceneManager : MonoBehaviour
         return FindObjectOfType(typeof(WBGameSceneManager)) as WBGameSceneManager;
     }
 
-    public bool IsInitDone()
+    private IEnumerator Start()
     {
-        throw new NotImplementedException("gap");
+        // One page queue loads at a time: the persistent pages come first.
+        while (!GUIManager.Instance.ScenePagesLoaded)
+        {
+            yield return null;
+        }
+        string battleName = PersistantSceneObjectHandler.Instance.ScenarioId.Substring(0, 5);
+        LocalstringManager.Instance.initBattle(battleName);
+
+        m_scenarioManager = new ScenarioManager();
+        m_scenarioManager.Load(gameObject.AddComponent<ParametersDataLoader>());
+        m_mapManager = m_scenarioManager.m_mapManager;
+        m_scenarioManager.m_unitManager = new UnitManager(m_scenarioManager.GetScenarioLogic().Stacks);
+        m_cameraController = Camera.main.gameObject.AddComponent<IngameCameraController>();
+        m_cameraController.StartIntro(m_mapManager);
+        m_tutorialManager = new TutorialManager();
+        m_fogOfWar = new FogOfWar();
+        m_controledZoneBorder = new ControledZoneBorder();
+        m_hexagonTextureManager = new HexagonTextureManager();
+        m_flagContainer = new FlagContainer();
+        m_boltAnimationManager = new BoltAnimationManager();
+        m_meshBakerManager = new MeshBakerManager();
+        m_visualCombatObject = Create<VisualCombatObject>("Prefabs/VisualCombatObject");
+        m_floatingText = new GameObject("FloatingTextManager").AddComponent<FloatingTextManager>();
+        m_actionManager = Create<ActionManager>("Prefabs/ActionManager");
+
+        GUIManager.Instance.LoadScenePages(UIPages.InGame, battleName);
+        while (!GUIManager.Instance.ScenePagesLoaded)
+        {
+            yield return null;
+        }
+        Initialized = true;
+        m_actionManager.Initialize();
     }
 
+    private static T Create<T>(string prefab) where T : Component
+    {
+        return (Instantiate(Resources.Load(prefab)) as GameObject).GetComponent<T>();
+    }
+
+    /// <summary>
+    /// The scene is built, its pages are loaded and the camera intro is over.
+    /// </summary>
+    public bool IsInitDone()
+    {
+        return Initialized && m_cameraController.IsTransitionOver;
+    }
+
+    /// <summary>
+    /// The intro (and its journal music) is over: the battle music comes back.
+    /// </summary>
     public void IntroEnded()
     {
-        throw new NotImplementedException("gap");
+        AmbientSound ambientSound = GUIManager.Instance.m_ambientSound;
+        ambientSound.Init(ambientSound.Musics, true);
     }
 }
