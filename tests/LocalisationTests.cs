@@ -120,4 +120,30 @@ public class LocalisationTests
             Directory.Delete(root, true);
         }
     }
+
+    // The start sets the device's language before the Portal is made; its scenario buttons follow it, US
+    // for a language with no files.
+    [Theory]
+    [InlineData(SystemLanguage.French, "Jouer")]
+    [InlineData(SystemLanguage.Spanish, "Jugar")]
+    [InlineData(SystemLanguage.German, "Play")]
+    public void PortalStartShowsScenarioButtonsInTheDeviceLanguage(SystemLanguage system, string play)
+    {
+        Host.Reset();
+        Fresh(system);
+        try
+        {
+            new GameObject("Portal").AddComponent<Portal>();
+            for (int i = 0; i < 150; i++) Host.Step(1f / 30f);
+            Assert.Empty(Host.Errors);
+            var scenarios = GUIManager.Instance.GetPage<ScenarioChoicePanel>(UniSWFPageId.ScenarioChoicePanel).Root;
+            Assert.Equal(3, scenarios.numChildren);
+            for (int i = 0; i < scenarios.numChildren; i++)
+                Assert.Equal(play, ((pumpkin.display.MovieClip)scenarios.getChildAt(i)).getChildByName<pumpkin.display.TextField>("label").text);
+        }
+        finally
+        {
+            Fresh(SystemLanguage.English);
+        }
+    }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using GameRules;
 using UnityEngine;
@@ -119,5 +120,32 @@ public class StoreTests
         AndroidPurchaseSystem.Instance.GetAllLocalPurchasableContent();
         AndroidPurchaseSystem.Instance.UnlockPurchasedContent();
         Assert.Equal("Play", label.text);
+    }
+
+    // The Portal's start starts the store: billing (unpaid), the catalogue's scenarios, then the purchases
+    // saved in the file, which are unlocked and saved again.
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void PortalStart_StartsStore_UnlocksSavedPurchases(bool saved)
+    {
+        Host.Reset(); var file = Fresh();
+        if (saved)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllLines(file, new[] { Normandy });
+            File.SetLastWriteTimeUtc(file, new DateTime(2000, 1, 1));
+        }
+        new GameObject("Portal").AddComponent<Portal>();
+        var console = Console.Out;
+        var log = new StringWriter();
+        Console.SetOut(log);
+        try { Host.Step(1f / 30f); } finally { Console.SetOut(console); }
+
+        Assert.Empty(Host.Errors);
+        Assert.Contains("GoogleIAB stand-in: billing started\nLog: InitIAP> owned in the store: 0 of 2 products", log.ToString());
+        var catalogue = new[] { "WB002S01", "WB002S21", "WB002S22", "WB007S01", "WB007S02" };
+        Assert.Equal(saved ? catalogue.Concat(new[] { Normandy, "WB002" }) : catalogue, LockableContentManager.Instance.ExcelIdUnlocked);
+        Assert.Equal(saved, File.Exists(file) && File.GetLastWriteTimeUtc(file).Year > 2000);
     }
 }

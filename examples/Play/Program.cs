@@ -1,7 +1,8 @@
 // The start: does Unity's part and no more. Creates the scene's root object, runs frames at 30 per second
 // and reads typed commands from stdin.
 //   dotnet run --project examples/Play -- hub|portal|battle <scenario> [key=value ...]
-// key=value sets a public field or property of PersistantSceneObjectHandler.Instance (as the portal would).
+// key=value sets a public field or property of PersistantSceneObjectHandler.Instance (as the portal would);
+// language=<SystemLanguage> sets the device's language (Application.systemLanguage), e.g. language=French.
 // Commands: click <x> <y> | hex <col> <row> | press <control name> | key <name> | wait <seconds>
 //           | pause | resume | show | quit
 using System;
@@ -36,6 +37,12 @@ static class Program
         if (args[0] == "battle") options.Insert(0, "ScenarioId=" + args[1]);
         try
         {
+            var language = options.FindLast(o => o.StartsWith("language="));
+            if (options.Remove(language))
+            {
+                Application.systemLanguage = Enum.Parse<SystemLanguage>(language.Substring(9), true);
+                Console.WriteLine("option language = " + Application.systemLanguage);
+            }
             var handler = options.Count > 0 ? Get(null, "Instance", T("PersistantSceneObjectHandler")) : null;
             foreach (var o in options)
             {

@@ -9,10 +9,18 @@ public class Portal : MonoBehaviour
         gameObject.AddComponent<ParametersDataLoader>();
     }
 
-    // The portal texts are loaded, and the portal pages queued once the pages already queued (the
+    // The store starts: billing, the scenarios and packs, the store's and the save file's purchases, which
+    // are unlocked. The portal texts are loaded, and the portal pages queued once the pages already queued (the
     // persistent set when the manager has just been made) have loaded, as one queue is loaded at a time.
     public IEnumerator Start()
     {
+        AndroidPurchaseSystem store = AndroidPurchaseSystem.Instance;
+        store.InitializeIAPSystem();
+        store.InitializeAllScenarios();
+        store.GetAllLocalPurchasableContent();
+        store.GetAllInfosFromGoogle();
+        store.GetPurchasedContentFromFile();
+        store.UnlockPurchasedContent();
         while (!GUIManager.Instance.ScenePagesLoaded)
         {
             yield return null;

@@ -31,6 +31,7 @@ public class PurchasableContentManager
     {
         LoadLocalIAP();
         List<string> owned = GoogleIAB.GetOwnedProducts(m_purchasablePackList.Keys);
+        UnityEngine.Debug.Log("InitIAP> owned in the store: " + owned.Count + " of " + m_purchasablePackList.Count + " products");
         if (owned.Count > 0)
         {
             GetUserIAP();
