@@ -5,7 +5,8 @@ namespace GameRules
 {
     /// <summary>
     /// A parameter table: one row a line, ';'-separated, keyed by its first column. The ambient
-    /// musics of a battle are the row "&lt;battle&gt;_MUSICS".
+    /// musics of a battle are the row "&lt;battle&gt;_MUSICS"; a unit's row holds its values in the
+    /// columns of UnitDataParameterId.
     /// </summary>
     public class ParametersData
     {
@@ -32,7 +33,7 @@ namespace GameRules
 
         public int GetParameterInt(string excelId, int parameterId)
         {
-            throw new NotImplementedException("gap");
+            return int.Parse(m_rows[excelId][parameterId]);
         }
     }
 }

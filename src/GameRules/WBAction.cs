@@ -10,9 +10,16 @@ namespace GameRules
         WB_ACTION_TYPE_BOMBING2,
         WB_ACTION_TYPE_MOVE,
         WB_ACTION_TYPE_REPLENISHMENT,
-        WB_ACTION_TYPE_REINFORCEMENT
+        WB_ACTION_TYPE_REINFORCEMENT,
+        WB_ACTION_TYPE_ROTATION
     }
 
+    /// <summary>
+    /// One play of a faction, kept in the scenario's action list. ExecuteAction applies it to a
+    /// ScenarioLogic and says whether it could; replayed in order on a ScenarioLogic in the same
+    /// state, a list gives the same state again (the paths are found again, the random is seeded
+    /// from the state).
+    /// </summary>
     public class WBAction
     {
         public List<string> ActorsList { get; set; }
@@ -20,29 +27,176 @@ namespace GameRules
         public WBActionType ActionType { get; set; }
         public int Option1 { get; set; }
 
-        public bool ExecuteAction(ScenarioLogic scenarioLogic) { throw new NotImplementedException("gap"); }
+        protected WBAction(WBActionType type, MapCoordinate target, List<string> unitIds, int option1)
+        {
+            ActionType = type;
+            TargetCoordinates = target;
+            ActorsList = new List<string>(unitIds);
+            Option1 = option1;
+        }
+
+        // Combat and bombing actions.
+        public virtual bool ExecuteAction(ScenarioLogic scenarioLogic) { throw new NotImplementedException("gap"); }
     }
 
+    // The actors' move to the target: along the path the rules find, as far as it can really go;
+    // Option1 == 1 is a blind move (a pursuit), straight to the target at no cost.
     public class MoveAction : WBAction
     {
-        public bool EnterEnemiTerritory(ScenarioLogic scenarioLogic, MapCoordinate firstHex) { throw new NotImplementedException("gap"); }
+        // The hexes walked, set when executed.
+        public List<MapCoordinate> Path;
+
+        public MoveAction(List<string> unitIds, MapCoordinate target, int option1)
+            : base(WBActionType.WB_ACTION_TYPE_MOVE, target, unitIds, option1)
+        {
+        }
+
+        private List<HexagonLogic> ComputePath(ScenarioLogic scenarioLogic)
+        {
+            List<StackLogic> stacks = scenarioLogic.GetStacksWithSelectedUnitsFromActorsList(ActorsList);
+            HexagonLogic target = scenarioLogic.LogicMap.GetHexagonByGridCoord(TargetCoordinates);
+            if (stacks.Count != 1 || target == null)
+            {
+                return null;
+            }
+            if (Option1 == 1)
+            {
+                return new List<HexagonLogic>(new HexagonLogic[] { stacks[0].CurrentOccupiedHexagon, target });
+            }
+            return stacks[0].ComputePossiblePath(stacks[0].ComputeShortestPathList(target, true));
+        }
+
+        public override bool ExecuteAction(ScenarioLogic scenarioLogic)
+        {
+            List<HexagonLogic> path = ComputePath(scenarioLogic);
+            if (path == null || path.Count < 2)
+            {
+                return false;
+            }
+            StackLogic stack = path[0].StackLogic;
+            if (Option1 != 1 && stack.GetUnactivatedUnitsCountInSelection() > scenarioLogic.ActivationPoints)
+            {
+                return false;
+            }
+            Path = path.ConvertAll(delegate(HexagonLogic hex) { return hex.m_gridCoordinates; });
+            scenarioLogic.MoveUnits(stack, stack.SelectedUnits, path[path.Count - 1], Option1 == 1 ? 0f : stack.GetPathCost(path));
+            return true;
+        }
+
+        // Whether the move enters a hex some enemy controls; firstHex is set to the first one.
+        public bool EnterEnemiTerritory(ScenarioLogic scenarioLogic, MapCoordinate firstHex)
+        {
+            List<HexagonLogic> path = Path == null ? ComputePath(scenarioLogic) : Path.ConvertAll(delegate(MapCoordinate c) { return scenarioLogic.LogicMap.GetHexagonByGridCoord(c); });
+            ScenarioConstants.Faction faction = (ScenarioConstants.Faction)scenarioLogic.ParametersData.GetParameterInt(ActorsList[0], (int)UnitDataParameterId.FACTION);
+            for (int i = 1; path != null && i < path.Count; i++)
+            {
+                if (path[i].GetZocType(faction) != ZocType.NONE)
+                {
+                    firstHex.m_x = path[i].m_gridCoordinates.m_x;
+                    firstHex.m_y = path[i].m_gridCoordinates.m_y;
+                    return true;
+                }
+            }
+            return false;
+        }
     }
 
+    // The actors leave the reinforcement box for the target hex: their turn has come, the hex is
+    // in a zone of their faction that all of them may use, and the stack there takes them.
     public class ReinforcementAction : WBAction
     {
+        public ReinforcementAction(MapCoordinate target, List<string> unitIds)
+            : base(WBActionType.WB_ACTION_TYPE_REINFORCEMENT, target, unitIds, 0)
+        {
+        }
+
+        public override bool ExecuteAction(ScenarioLogic scenarioLogic)
+        {
+            HexagonLogic hex = scenarioLogic.LogicMap.GetHexagonByGridCoord(TargetCoordinates);
+            List<UnitData> units = scenarioLogic.ScenarioDatas.UnitsInReinforcementBox.FindAll(delegate(UnitData unit) { return ActorsList.Contains(unit.ExcelId) && unit.StartingTurn <= scenarioLogic.ScenarioDatas.CurrentTurn; });
+            if (hex == null || units.Count != ActorsList.Count)
+            {
+                return false;
+            }
+            ScenarioConstants.Faction faction = units[0].GetUnitFaction(scenarioLogic.ParametersData);
+            List<ReinforcementZone> zones = faction == ScenarioConstants.Faction.FACTION_RED ? scenarioLogic.RedReinforcementZones : scenarioLogic.BlueReinforcementZones;
+            bool inZone = zones.Exists(delegate(ReinforcementZone zone) { return zone.CoordinatesList.ContainsKey(TargetCoordinates) && units.TrueForAll(delegate(UnitData unit) { return unit.PossibleReinforcementZones.Contains(zone.Name[0]); }); });
+            int weight = 0;
+            int special = 0;
+            foreach (UnitData unit in units)
+            {
+                weight += scenarioLogic.ParametersData.GetParameterInt(unit.ExcelId, (int)UnitDataParameterId.WEIGHT);
+                special += scenarioLogic.ParametersData.GetParameterInt(unit.ExcelId, (int)UnitDataParameterId.SPECIAL);
+            }
+            StackLogic there = hex.StackLogic;
+            if (!inZone || units.Exists(delegate(UnitData unit) { return unit.GetUnitFaction(scenarioLogic.ParametersData) != faction; })
+                || (there != null && (there.GetStackFaction() != faction || weight + there.GetStackWeight() > scenarioLogic.GetMaxStackLimitForFaction(faction)
+                    || special + there.GetSpecialUnitsCount() > scenarioLogic.GetMaxStackSpecialUnitsLimitForFaction(faction))))
+            {
+                return false;
+            }
+            scenarioLogic.ScenarioDatas.UnitsInReinforcementBox.RemoveAll(units.Contains);
+            scenarioLogic.ScenarioDatas.UnitsList.AddRange(units);
+            StackLogic stack = scenarioLogic.PlaceUnits(units, hex);
+            if (there == null)
+            {
+                stack.Visibility = faction == scenarioLogic.ScenarioDatas.PlayerFaction ? StackVisibility.Visible
+                    : scenarioLogic.GetBestUnitVisibilityLevel(scenarioLogic.Stacks.FindAll(delegate(StackLogic s) { return s.GetStackFaction() != faction; }), stack, TargetCoordinates);
+            }
+            scenarioLogic.UpdateZoc();
+            return true;
+        }
     }
 
+    // Gives the actors back Option1 strength (their hits go down, not below none).
     public class ReplenishmentAction : WBAction
     {
-        public ReplenishmentAction(MapCoordinate coordinates, List<string> unitIds, int amount) { throw new NotImplementedException("gap"); }
+        public ReplenishmentAction(MapCoordinate coordinates, List<string> unitIds, int amount)
+            : base(WBActionType.WB_ACTION_TYPE_REPLENISHMENT, coordinates, unitIds, amount)
+        {
+        }
+
+        public override bool ExecuteAction(ScenarioLogic scenarioLogic)
+        {
+            List<UnitData> units = ActorsList.ConvertAll(scenarioLogic.FindUnit);
+            if (units.Contains(null))
+            {
+                return false;
+            }
+            foreach (UnitData unit in units)
+            {
+                unit.Hits = Math.Max(0, unit.Hits - Option1);
+            }
+            return true;
+        }
     }
 
+    // The actors (the units of one stack) turn to the target facing.
     public class RotationAction : WBAction
     {
         public MapOrientation ActorsOriginOrientation { get; set; }
         public MapOrientation ActorsTargetOrientation { get; set; }
 
-        public RotationAction(MapCoordinate coords, List<string> unitIds, MapOrientation origin, MapOrientation target) { throw new NotImplementedException("gap"); }
+        public RotationAction(MapCoordinate coords, List<string> unitIds, MapOrientation origin, MapOrientation target)
+            : base(WBActionType.WB_ACTION_TYPE_ROTATION, coords, unitIds, 0)
+        {
+            ActorsOriginOrientation = origin;
+            ActorsTargetOrientation = target;
+        }
+
+        public override bool ExecuteAction(ScenarioLogic scenarioLogic)
+        {
+            List<UnitData> units = ActorsList.ConvertAll(scenarioLogic.FindUnit);
+            if (units.Contains(null))
+            {
+                return false;
+            }
+            foreach (UnitData unit in units)
+            {
+                unit.Orientation = ActorsTargetOrientation;
+            }
+            return true;
+        }
     }
 
     public class LastPursuitActionMoveType
