@@ -25,11 +25,11 @@ public class StoreTests
     }
 
     [Fact]
-    public void InitLockableContent_UnlocksCatalogueScenariosOfBothBattlesAndFactionsOnce()
+    public void InitLockableContent_UnlocksCatalogueScenariosOfBothFactionsOnce()
     {
         Host.Reset(); Fresh();
         AndroidPurchaseSystem.Instance.InitializeAllScenarios();
-        Assert.Equal(new[] { "WB002S01", "WB002S21", "WB002S22", "WB007S01", "WB007S02" }, LockableContentManager.Instance.ExcelIdUnlocked);
+        Assert.Equal(new[] { "WB002S01", "WB002S21", "WB002S22" }, LockableContentManager.Instance.ExcelIdUnlocked);
         Assert.Equal("S21", LockableContentManager.Instance.LastFreeScenario);
         Assert.True(LockableContentManager.Instance.IsContentUnlocked("WB009S01"));
     }
@@ -38,7 +38,7 @@ public class StoreTests
     public void ScenarioList_FiltersCatalogueByBattleModeAndFaction()
     {
         Host.Reset();
-        Assert.Equal(new[] { "S02" }, PortalHelper.Instance.getScenarioList(ScenarioConstants.BattleModes.SINGLE_PLAYER, "007", ScenarioConstants.Faction.AXIS));
+        Assert.Equal(new[] { "S01", "S22" }, PortalHelper.Instance.getScenarioList(ScenarioConstants.BattleModes.SINGLE_PLAYER, "002", ScenarioConstants.Faction.AXIS));
         Assert.Empty(PortalHelper.Instance.getScenarioList(ScenarioConstants.BattleModes.SINGLE_PLAYER, "009", ScenarioConstants.Faction.AXIS));
     }
 
@@ -144,7 +144,7 @@ public class StoreTests
 
         Assert.Empty(Host.Errors);
         Assert.Contains("GoogleIAB stand-in: billing started\nLog: InitIAP> owned in the store: 0 of 2 products", log.ToString());
-        var catalogue = new[] { "WB002S01", "WB002S21", "WB002S22", "WB007S01", "WB007S02" };
+        var catalogue = new[] { "WB002S01", "WB002S21", "WB002S22" };
         Assert.Equal(saved ? catalogue.Concat(new[] { Normandy, "WB002" }) : catalogue, LockableContentManager.Instance.ExcelIdUnlocked);
         Assert.Equal(saved, File.Exists(file) && File.GetLastWriteTimeUtc(file).Year > 2000);
     }
