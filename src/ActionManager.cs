@@ -730,9 +730,18 @@ public partial class ActionManager : MonoBehaviour
         return state == ActionStates.SelectionState || state == ActionStates.SelectedStateMine || state == ActionStates.SelectedStackEnemy || state == ActionStates.Objectives || state == ActionStates.Supply;
     }
 
+    /// <summary>
+    /// Each hex painted with the active faction's supply level there.
+    /// </summary>
     private void OnEnter_Supply()
     {
-        throw new NotImplementedException("gap");
+        List<Hexagon>[] levels = { m_currentNoSupplyHexagon, m_currentSupplyVeryLowLevelHexagon, m_currentSupplyLowLevelHexagon, m_currentSupplyMediumLevelHexagon, m_currentSupplyOkLevelHexagon, m_currentSupplyAttackLevelHexagon, m_currentSupplyPointHexagon };
+        foreach (Hexagon hex in WBGameSceneManager.GetSceneManager().m_mapManager.Hexagons)
+        {
+            SupplyLevel level = m_scenarioLogic.GetSupplyLevel(hex.m_logicHexagon, m_scenarioLogic.ScenarioDatas.ActiveFaction);
+            levels[(int)level].Add(hex);
+            hex.SetTexture("hexagon_supply_" + level);
+        }
     }
 
     private void Update_Supply()
@@ -755,7 +764,7 @@ public partial class ActionManager : MonoBehaviour
 
     private void OnExit_Supply()
     {
-        foreach (List<Hexagon> level in new[] { m_currentSupplyPointHexagon, m_currentSupplyAttackLevelHexagon, m_currentSupplyOkLevelHexagon, m_currentSupplyMediumLevelHexagon, m_currentSupplyLowLevelHexagon, m_currentSupplyVeryLowLevelHexagon, m_currentNoSupplyHexagon })
+        foreach (List<Hexagon> level in new List<Hexagon>[] { m_currentSupplyPointHexagon, m_currentSupplyAttackLevelHexagon, m_currentSupplyOkLevelHexagon, m_currentSupplyMediumLevelHexagon, m_currentSupplyLowLevelHexagon, m_currentSupplyVeryLowLevelHexagon, m_currentNoSupplyHexagon })
         {
             foreach (Hexagon hex in level)
             {

@@ -160,18 +160,42 @@ static class Program
             foreach (var (o, depth, shown) in Walk(s, 0, true))
                 Console.WriteLine(new string(' ', 2 * depth) + (o.name ?? "<" + o.GetType().Name + ">") + (o.visible ? "" : " (hidden)")
                     + (o.GetType().Name == "TextField" ? " \"" + o.GetType().GetProperty("text").GetValue(o) + "\"" : ""));
-        var am = Object.FindObjectOfType(T("ActionManager"));
-        if (!am) return;
-        Console.WriteLine("state: " + Try(() => am.GetType().GetMethod("GetCurrentState").Invoke(am, null)));
-        Console.WriteLine("selected stack: " + Try(() => Get(am, "m_currentSelectedStack")) + ", selected hex: " + Try(() => Get(am, "m_selectedHex")));
-        var hexType = T("Hexagon");
-        foreach (var hex in Object.FindObjectsOfType(hexType))
+        var scene = Object.FindObjectOfType(typeof(WBGameSceneManager)) as WBGameSceneManager;
+        if (scene && scene.m_actionManager) ShowBattle(scene);
+    }
+
+    // The battle: state, turn, factions, activation points, the visible stacks, the selection, the
+    // hexes by texture, the floating texts and the objective panels.
+    static void ShowBattle(WBGameSceneManager scene)
+    {
+        var logic = scene.m_scenarioManager.GetScenarioLogic();
+        var data = logic.ScenarioDatas;
+        // The state's registered name: the first of the names the files give its value.
+        var state = typeof(ActionManager.ActionStates).GetFields(BindingFlags.Public | BindingFlags.Static).First(f => f.GetValue(null).Equals(scene.m_actionManager.GetCurrentState())).Name;
+        Console.WriteLine("state: " + state + ", turn " + logic.GetCurrentTurnDisplayed() + "/" + logic.GetScenarioEndTurnDisplayed()
+            + ", impulsion " + data.CurrentImpulsion + "/" + logic.GetMaxImpulsion() + ", active " + data.ActiveFaction + ", player " + data.PlayerFaction
+            + ", activation points " + logic.ActivationPoints + ", VP " + data.Scores[GameRules.ScenarioConstants.Faction.FACTION_BLUE].TotalVictoryPoint
+            + "/" + data.Scores[GameRules.ScenarioConstants.Faction.FACTION_RED].TotalVictoryPoint);
+        foreach (var pair in scene.m_scenarioManager.m_unitManager.UnitStacks)
+            if (pair.Value.GetComponent<UnitStack>().m_graphicStack.GetComponent<StackGraphic>().m_graphicStackVisible)
+                Console.WriteLine("stack " + pair.Key.GetCoordinates().PrintString() + " " + pair.Key.GetStackFaction() + " " + pair.Key.Visibility + ": "
+                    + string.Join(" ", pair.Key.Units.Select(u => u.ExcelId + (u.m_unitImpulsionData.Activated ? "*" : ""))));
+        var selected = Get(scene.m_actionManager, "m_currentSelectedStack") as GameObject;
+        if (selected)
         {
-            var graphic = Try(() => Get(hex, "GraphicHexagon"));
-            var go = graphic is Component gc ? gc.gameObject : graphic as GameObject;
-            var tex = go && go.renderer ? go.renderer.sharedMaterial.mainTexture : null;
-            if (tex != null && !tex.name.EndsWith("hexagon_standard")) Console.WriteLine("hex " + hex.name + ": " + tex.name);
+            var stack = selected.GetComponent<UnitStack>().LogicStack;
+            Console.WriteLine("selected stack " + stack.GetCoordinates().PrintString() + ", selected units: " + string.Join(" ", stack.SelectedUnits.Select(u => u.ExcelId)));
         }
+        if (scene.m_actionManager.m_movementPathRenderer.gameObject.activeInHierarchy && Get(scene.m_actionManager, "hexDisplayPath") is List<GameRules.HexagonLogic> path)
+            Console.WriteLine("path: " + string.Join(" ", path.Select(h => h.m_gridCoordinates.PrintString())));
+        foreach (var group in scene.m_mapManager.Hexagons.GroupBy(h => h.GraphicHexagon.renderer.sharedMaterial.mainTexture == null ? "" : h.GraphicHexagon.renderer.sharedMaterial.mainTexture.name))
+            if (group.Key != "" && !group.Key.EndsWith("hexagon_standard"))
+                Console.WriteLine("hexes " + group.Key.Substring(group.Key.LastIndexOf('/') + 1) + ": " + string.Join(" ", group.Select(h => h.m_logicHexagon.m_gridCoordinates.PrintString())));
+        Console.WriteLine("fogged hexes: " + scene.m_mapManager.Hexagons.Count(h => h.m_fogged));
+        foreach (FloatingText text in Object.FindObjectsOfType(typeof(FloatingText)))
+            if (!text.IsOver) Console.WriteLine("floating text: " + text.Message.messageFirst + " " + text.Message.messageSecond);
+        foreach (Objectives3DGUI panel in Object.FindObjectsOfType(typeof(Objectives3DGUI)))
+            if (panel.gameObject.activeInHierarchy) Console.WriteLine("objective panel: " + panel.Text);
     }
 
     static object Try(Func<object> f)

@@ -208,7 +208,7 @@ public class IngameMenuBar : GuiUniSWF
 
     public void UpdateTerrain(HexagonLogic hexagon)
     {
-        throw new NotImplementedException("gap");
+        SetText("terrain", hexagon.Terrain.Name + (hexagon.Road ? " road" : string.Empty) + ", elevation " + hexagon.m_elevation + ", defence " + hexagon.Terrain.Defence);
     }
 
     public void UpdateActivationPointText(bool show)
@@ -263,7 +263,7 @@ public class IngameXPPanel : GuiUniSWF
 
 /// <summary>
 /// The journal. At the start of a turn it shows the turn, the victory points of each side and the
-/// units lost; its "closeJournal" control closes it.
+/// player's reinforcements arriving; its "closeJournal" control closes it.
 /// </summary>
 public class JournalPanel : GuiUniSWF
 {
@@ -287,7 +287,7 @@ public class JournalPanel : GuiUniSWF
         Closed = false;
         SetText("title", LocalstringManager.Instance.GetLocalstring("WB000TRAIBP002").Replace("%d", scenarioLogic.GetCurrentTurnDisplayed().ToString()));
         SetText("score", "VP " + scenarioLogic.ScenarioDatas.Scores[ScenarioConstants.Faction.Axis].TotalVictoryPoint + " / " + scenarioLogic.ScenarioDatas.Scores[ScenarioConstants.Faction.Allied].TotalVictoryPoint);
-        SetText("losses", scenarioLogic.TBPinfos.LostedUnits.Count.ToString());
+        SetText("reinforcements", string.Join(" ", scenarioLogic.TBPinfos.Reinforcements.ConvertAll(unit => unit.ExcelId).ToArray()));
         Root.visible = true;
     }
 
@@ -534,9 +534,17 @@ public class UnitStackPanel : GuiUniSWF
         Control("units", OnUnitClick);
     }
 
+    /// <summary>
+    /// A stack of the active faction comes with all its units selected.
+    /// </summary>
     public void NewDisplayUnitStack(StackLogic stack)
     {
         Stack = stack;
+        if (IsActive())
+        {
+            stack.SelectAllUnits();
+            stack.selectedUnitsHasChange = true;
+        }
         MovieClip units = Root.getChildByName<MovieClip>("units");
         units.removeAllChildren();
         foreach (UnitData unit in stack.Units)
@@ -574,7 +582,7 @@ public class UnitStackPanel : GuiUniSWF
         {
             GUIManager.Instance.GetPage<UnitDetailsPanel>(UniSWFPageId.UnitDetailsPanel).DisplayUnit(Stack, unit);
         }
-        else if (Stack.GetStackFaction() == WBGameSceneManager.GetSceneManager().m_scenarioManager.GetScenarioLogic().ScenarioDatas.ActiveFaction)
+        else if (IsActive())
         {
             if (!Stack.SelectedUnits.Remove(unit))
             {
@@ -583,6 +591,11 @@ public class UnitStackPanel : GuiUniSWF
             Stack.selectedUnitsHasChange = true;
             RedisplayUnitStack();
         }
+    }
+
+    private bool IsActive()
+    {
+        return Stack.GetStackFaction() == WBGameSceneManager.GetSceneManager().m_scenarioManager.GetScenarioLogic().ScenarioDatas.ActiveFaction;
     }
 }
 

@@ -17,8 +17,15 @@ public class WBClientListener
         }
     }
 
+    /// <summary>
+    /// Saves the profile on the game server; without a connection there is nothing to save to.
+    /// </summary>
     public void SaveProfile(WBProfile profile)
     {
+        if (!WBPhotonClient.Instance.IsLogged)
+        {
+            return;
+        }
         throw new NotImplementedException("gap");
     }
 

@@ -21,9 +21,15 @@ public class WBPhotonClient
 
     public bool IsLogged;
 
+    // Connection attempts made since the last reset.
+    private int m_connectionTries;
+
+    /// <summary>
+    /// The connection retries start from zero.
+    /// </summary>
     public void ResetTryConnect()
     {
-        throw new NotImplementedException("gap");
+        m_connectionTries = 0;
     }
 
     public void SendNextTurn(int gameId, List<WBAction> actionList, int grade, bool isEndGame)

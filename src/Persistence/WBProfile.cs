@@ -53,6 +53,10 @@ public class WBProfile
         {
             lines.Add("Tutorial;" + tutorial);
         }
+        foreach (ScenarioVictory victory in ScoreList.Values)
+        {
+            lines.Add("Score;" + victory.ScenarioId + ";" + victory.VictoryPointsDifference + ";" + victory.VictoryType);
+        }
         foreach (KeyValuePair<WBAchievementsMeters, int> meter in AchievementMeters)
         {
             lines.Add("Meter;" + meter.Key + ";" + meter.Value);
@@ -73,6 +77,7 @@ public class WBProfile
                 case "Grid": profile.Grid = int.Parse(row[1]); break;
                 case "Objectives": profile.Objectives = int.Parse(row[1]); break;
                 case "Tutorial": profile.TutorialsDone.Add(row[1]); break;
+                case "Score": profile.AddOrUpdateScenarioVictory(new ScenarioVictory(row[1], int.Parse(row[2]), (ScenarioLogic.EndGameType)Enum.Parse(typeof(ScenarioLogic.EndGameType), row[3]))); break;
                 case "Meter": profile.AchievementMeters[(WBAchievementsMeters)Enum.Parse(typeof(WBAchievementsMeters), row[1])] = int.Parse(row[2]); break;
             }
         }

@@ -1,20 +1,32 @@
-using System;
 using System.Collections.Generic;
 using GameRules;
 
 /// <summary>
-/// The fog of war: the hexes the player's faction does not see.
+/// The fog of war: the hexes the player's faction does not see (ScenarioLogic's visibility levels
+/// below Seen).
 /// </summary>
 public class FogOfWar
 {
     public void ComputeMovementTerritoryHexagonsVisibility(StackLogic stack, MapCoordinate coordinate)
     {
-        throw new NotImplementedException("gap");
+        ScenarioLogic scenarioLogic = WBGameSceneManager.GetSceneManager().m_scenarioManager.GetScenarioLogic();
+        foreach (Hexagon hexagon in WBGameSceneManager.GetSceneManager().m_mapManager.Hexagons)
+        {
+            if (scenarioLogic.GetVisibilityLevel(coordinate, hexagon.m_logicHexagon.m_gridCoordinates) >= StackVisibility.Seen)
+            {
+                hexagon.m_fogged = false;
+            }
+        }
     }
 
     public void ComputeAllHexagonsVisibility()
     {
-        throw new NotImplementedException("gap");
+        ScenarioLogic scenarioLogic = WBGameSceneManager.GetSceneManager().m_scenarioManager.GetScenarioLogic();
+        List<StackLogic> observers = scenarioLogic.GetStacks(StackGetterFlags.PLAYER_ONLY | StackGetterFlags.SEARCH_IN_WATER);
+        foreach (Hexagon hexagon in WBGameSceneManager.GetSceneManager().m_mapManager.Hexagons)
+        {
+            hexagon.m_fogged = scenarioLogic.GetBestUnitVisibilityLevel(observers, null, hexagon.m_logicHexagon.m_gridCoordinates) < StackVisibility.Seen;
+        }
     }
 }
 
@@ -28,15 +40,8 @@ public class ControledZoneBorder
     public void UpdateZoneBorder()
     {
         ScenarioLogic scenarioLogic = WBGameSceneManager.GetSceneManager().m_scenarioManager.GetScenarioLogic();
-        bool red = scenarioLogic.ScenarioDatas.PlayerFaction == ScenarioConstants.Faction.FACTION_RED;
-        ZoneHexagons = new List<HexagonLogic>();
-        foreach (Hexagon hexagon in WBGameSceneManager.GetSceneManager().m_mapManager.Hexagons)
-        {
-            // A hex's zocType of a faction is the zone of control its enemies exert there.
-            if ((red ? hexagon.m_logicHexagon.zocTypeBlue : hexagon.m_logicHexagon.zocTypeRed) != ZocType.NONE)
-            {
-                ZoneHexagons.Add(hexagon.m_logicHexagon);
-            }
-        }
+        ScenarioConstants.Faction enemy = scenarioLogic.ScenarioDatas.PlayerFaction == ScenarioConstants.Faction.FACTION_RED ? ScenarioConstants.Faction.FACTION_BLUE : ScenarioConstants.Faction.FACTION_RED;
+        // A hex's zone of control for a faction is the one its enemies exert there.
+        ZoneHexagons = new List<HexagonLogic>(scenarioLogic.LogicMap.Hexagons).FindAll(hexagon => hexagon.GetZocType(enemy) != ZocType.NONE);
     }
 }

@@ -39,7 +39,7 @@ public class MapManager
         Vector3 position = GetWorldPositionFromGridCoordinates(coordinate);
         hexagonObject.transform.position = new Vector3(position.x, 0f, position.z);
 
-        GameObject graphic = new GameObject("Graphic");
+        GameObject graphic = new GameObject(hexagonObject.name);
         graphic.layer = LayerMask.NameToLayer("Hexes");
         graphic.transform.SetParent(hexagonObject.transform, false);
         float height = 0.1f + position.y;

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using GameRules;
 using GameRules.Entity;
@@ -22,22 +21,24 @@ public class ScenarioManager
 
     /// <summary>
     /// The scenario of PersistantSceneObjectHandler.ScenarioId, from its m_scenarioData when that is
-    /// set (a save or a multiplayer game) and else from the scenario file.
+    /// set (a save or a multiplayer game) and else from the scenario file,
+    /// played by PersistantSceneObjectHandler.PlayerFaction.
     /// </summary>
     public void Load(ParametersDataLoader parametersDataLoader)
     {
         m_parametersDataLoader = parametersDataLoader;
         string scenarioId = PersistantSceneObjectHandler.Instance.ScenarioId;
         Battle.Current = new Battle { ExcelId = scenarioId.Substring(0, 5) };
-        m_scenarioLogic = LoadScenarioLogic(scenarioId, PersistantSceneObjectHandler.Instance.m_scenarioData);
+        ScenarioData scenarioData = PersistantSceneObjectHandler.Instance.m_scenarioData;
+        if (scenarioData == null)
+        {
+            scenarioData = ScenarioData.Load(scenarioId);
+            scenarioData.PlayerFaction = PersistantSceneObjectHandler.Instance.PlayerFaction;
+        }
+        m_scenarioLogic = new ScenarioLogic(scenarioData, parametersDataLoader.ParametersData);
         MasterMind = new ArtificialIntelligenceMasterMind();
         ActionList = new List<WBAction>();
         m_mapManager = new MapManager(m_scenarioLogic.LogicMap);
-    }
-
-    private ScenarioLogic LoadScenarioLogic(string scenarioId, ScenarioData scenarioData)
-    {
-        throw new NotImplementedException("gap");
     }
 
     public ScenarioLogic GetScenarioLogic()

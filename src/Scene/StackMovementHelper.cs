@@ -6,6 +6,8 @@ using GameRules;
 [Serializable]
 public class MovementHeightAnimationData
 {
+    // Seconds a stack takes from one hex to the next (at speed 1).
+    public float m_stepDuration = 0.4f;
 }
 
 /// <summary>
@@ -15,8 +17,6 @@ public class MovementHeightAnimationData
 /// </summary>
 public class StackMovementHelper
 {
-    public const float STEP_DURATION = 0.4f;
-
     public EffectManager m_currentEffectManager;
     public UnitStack m_unitStack;
 
@@ -27,6 +27,9 @@ public class StackMovementHelper
     private float m_speed;
     private int m_hexIndex;
     private bool m_switched;
+    private float m_stepDuration;
+    // The player's own move (not an AI or replayed one): what the stack sees on its way is revealed.
+    private bool m_ownMove;
 
     public bool Initialize(UnitStack unitStack, List<HexagonLogic> movementPath, List<HexagonLogic> displayPath, MapOrientation previousOrientation, MovementHeightAnimationData heightData, bool fast)
     {
@@ -39,7 +42,9 @@ public class StackMovementHelper
     }
 
     /// <summary>
-    /// False when the path has no step to animate.
+    /// False when the path has no step to animate. The stack handed back (m_unitStack, StackLogic) is
+    /// the one the moved units form at the end: the same one, a new one split from it, or the stack
+    /// they join; an emptied stack leaves the map.
     /// </summary>
     public bool Initialize(UnitStack unitStack, List<HexagonLogic> movementPath, List<HexagonLogic> displayPath, MapOrientation previousOrientation, MovementHeightAnimationData heightData, bool fast, int option1, bool playSound, MoveAction action)
     {
@@ -47,12 +52,40 @@ public class StackMovementHelper
         m_unitStack = unitStack;
         StackLogic = unitStack.LogicStack;
         m_speed = fast ? 4f : 1f;
+        m_stepDuration = heightData.m_stepDuration;
         m_currentEffectManager = EffectOf(unitStack);
         if (movementPath.Count < 2)
         {
             return false;
         }
-        throw new NotImplementedException("gap");
+        ScenarioManager scenarioManager = WBGameSceneManager.GetSceneManager().m_scenarioManager;
+        string firstUnit = StackLogic.SelectedUnits[0].ExcelId;
+        m_ownMove = action == null;
+        if (m_ownMove)
+        {
+            action = new MoveAction(StackLogic.SelectedUnits.ConvertAll(unit => unit.ExcelId), movementPath[movementPath.Count - 1].m_gridCoordinates, option1);
+            scenarioManager.AddMultiAction(action);
+        }
+        if (!action.ExecuteAction(scenarioManager.GetScenarioLogic()))
+        {
+            m_hexIndex = movementPath.Count - 1;
+            return false;
+        }
+        StackLogic = scenarioManager.GetScenarioLogic().GetStackFromUnitsList(firstUnit);
+        UnitManager unitManager = scenarioManager.m_unitManager;
+        if (!scenarioManager.GetScenarioLogic().Stacks.Contains(unitStack.LogicStack))
+        {
+            unitManager.RemoveStack(unitStack);
+        }
+        else if (unitStack.LogicStack != StackLogic)
+        {
+            unitStack.UpdateUnitStack(true);
+        }
+        m_unitStack = unitManager.UnitStacks.ContainsKey(StackLogic) ? unitManager.UnitStacks[StackLogic].GetComponent<UnitStack>() : unitManager.AddNewStack(StackLogic);
+        m_unitStack.transform.position = WBGameSceneManager.GetSceneManager().m_mapManager.GetWorldPositionFromGridCoordinates(movementPath[0].m_gridCoordinates);
+        m_currentEffectManager = EffectOf(m_unitStack);
+        m_currentEffectManager.PlayFx(FxType.Moving);
+        return true;
     }
 
     private static EffectManager EffectOf(UnitStack unitStack)
@@ -72,12 +105,18 @@ public class StackMovementHelper
         {
             return;
         }
-        m_step += Time.deltaTime * m_speed / STEP_DURATION;
+        m_step += Time.deltaTime * m_speed / m_stepDuration;
         if (m_step >= 1f)
         {
             m_step = 0f;
             m_hexIndex++;
             m_switched = true;
+            if (m_ownMove)
+            {
+                WBGameSceneManager.GetSceneManager().m_fogOfWar.ComputeMovementTerritoryHexagonsVisibility(StackLogic, GetCurrentCoordinate());
+                WBGameSceneManager.GetSceneManager().m_scenarioManager.GetScenarioLogic().ComputeUnitImpulsionVisibility(StackLogic, GetCurrentCoordinate());
+                WBGameSceneManager.GetSceneManager().m_scenarioManager.m_unitManager.RefreshVisibilityInformation(false);
+            }
         }
         MapManager map = WBGameSceneManager.GetSceneManager().m_mapManager;
         Vector3 from = map.GetWorldPositionFromGridCoordinates(GetCurrentCoordinate());
