@@ -35,8 +35,9 @@ namespace GameRules
     public enum BattleModes { BM_Tutorial, BM_Campaign, BM_SoloClassic }
 
     // The columns of a unit's row in Data/Parameters (column 0 is the unit's ExcelId). Faction is
-    // the Faction value; EXPERIENCE 99 marks a veteran; SPECIAL is 1 for a special unit.
-    public enum UnitDataParameterId { FACTION = 1, ROLE, SPECIAL, TYPE, EXPERIENCE, ATTACK, DEFENCE, MOVEMENT, RANGE, WEIGHT, STRENGTH, SHOOT, DEATH }
+    // the Faction value; EXPERIENCE 99 marks a veteran; SPECIAL is 1 for a special unit; MISSION
+    // (air units only) holds their AirUnitMissionFlags.
+    public enum UnitDataParameterId { FACTION = 1, ROLE, SPECIAL, TYPE, EXPERIENCE, ATTACK, DEFENCE, MOVEMENT, RANGE, WEIGHT, STRENGTH, SHOOT, DEATH, MISSION }
 
     public enum UnitDataRoleId { Troop, ComId }
 

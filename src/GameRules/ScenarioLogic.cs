@@ -411,12 +411,21 @@ namespace GameRules
             return string.Join("\n", m_randomLogs.ToArray());
         }
 
-        // Every unit gets its full movement and is not activated; the activation points refill.
+        // Every unit gets its full movement and is not activated, the air units can fly again
+        // and none is picked; the activation points refill.
         public void StartNewImpulsion()
         {
             foreach (UnitData unit in ScenarioDatas.UnitsList)
             {
                 unit.m_unitImpulsionData = new UnitImpulsionData();
+            }
+            foreach (UnitData unit in ScenarioDatas.AirUnitsList)
+            {
+                unit.m_unitImpulsionData = new UnitImpulsionData();
+            }
+            foreach (AirUnitLogic air in AirUnits)
+            {
+                air.Selected = false;
             }
             ActivationPoints = ScenarioDatas.ActivationPointsPerImpulsion;
             HexagonAttacked.Clear();
@@ -609,15 +618,167 @@ namespace GameRules
 
         // ---- Combat, air units and bombing
 
-        public List<HexagonLogic> GetTargetableHexagons(StackLogic stack) { throw new NotImplementedException("gap"); }
-        public bool IsTargetableHexagon(HexagonLogic hexagon) { throw new NotImplementedException("gap"); }
-        public void ComputeStackLogicCode(StackLogic attacker, List<StackLogic> supporting, StackLogic target) { throw new NotImplementedException("gap"); }
-        public List<HexagonLogic> GetBombableHexs() { throw new NotImplementedException("gap"); }
-        public List<AirUnitLogic> GetAndSelectAirUnitsFromList(List<AirUnitLogic> airUnits) { throw new NotImplementedException("gap"); }
-        public List<AirUnitLogic> GetAirUnits(StackGetterFlags flags, AirUnitMissionFlags missions) { throw new NotImplementedException("gap"); }
-        public List<AirUnitLogic> GetAirUnitsRestricted(List<AirUnitLogic> airUnits, MapCoordinate coordinate) { throw new NotImplementedException("gap"); }
-        public List<StackLogic> GetBombingArtilleryStacks(HexagonLogic target) { throw new NotImplementedException("gap"); }
-        public List<StackLogic> GetPossibleAttackers(HexagonLogic target) { throw new NotImplementedException("gap"); }
-        public List<StackLogic> RetreatEndLogic() { throw new NotImplementedException("gap"); }
+        // The stacks of the last combat, for RetreatEndLogic.
+        internal List<StackLogic> CombatStacks = new List<StackLogic>();
+
+        // The unit can attack the hex: it has an attack, movement left and the hex in range.
+        public bool CanAttack(StackLogic stack, UnitData unit, HexagonLogic target)
+        {
+            return stack.GetUnitNormalAttack(unit) > 0 && stack.GetUnitCurrentMovement(unit) > 0f && stack.GetUnitAttackRange(unit) >= stack.GetCoordinates().DistanceTo(target.m_gridCoordinates);
+        }
+
+        // A hex holding a stack of the other faction that is known (above Hidden) and was not
+        // attacked yet this impulsion.
+        private bool IsEnemyTarget(HexagonLogic hex, ScenarioConstants.Faction faction)
+        {
+            return hex.StackLogic != null && hex.StackLogic.GetStackFaction() != faction && hex.StackLogic.Visibility > StackVisibility.Hidden && !HexagonAttacked.ContainsKey(hex);
+        }
+
+        private bool IsArtillery(UnitData unit)
+        {
+            return ParametersData.GetParameterInt(unit.ExcelId, (int)UnitDataParameterId.TYPE) == (int)ScenarioParameters.UnitType.ARTILLERY;
+        }
+
+        // The enemy hexes a selected unit of the stack can attack.
+        public List<HexagonLogic> GetTargetableHexagons(StackLogic stack)
+        {
+            List<HexagonLogic> result = new List<HexagonLogic>();
+            foreach (HexagonLogic hex in LogicMap.Hexagons)
+            {
+                if (IsEnemyTarget(hex, stack.GetStackFaction()) && stack.SelectedUnits.Exists(delegate(UnitData unit) { return CanAttack(stack, unit, hex); }))
+                {
+                    result.Add(hex);
+                }
+            }
+            return result;
+        }
+
+        // Some stack of the active faction can attack the hex.
+        public bool IsTargetableHexagon(HexagonLogic hexagon)
+        {
+            return IsEnemyTarget(hexagon, ScenarioDatas.ActiveFaction) && GetPossibleAttackers(hexagon).Count > 0;
+        }
+
+        // The active faction's stacks with a unit that can attack the target (the attacker among
+        // them); selections are kept.
+        public List<StackLogic> GetPossibleAttackers(HexagonLogic target)
+        {
+            return Stacks.FindAll(delegate(StackLogic stack) { return stack.GetStackFaction() == ScenarioDatas.ActiveFaction && stack.Units.Exists(delegate(UnitData unit) { return CanAttack(stack, unit, target); }); });
+        }
+
+        // Before a ground attack: the attacker and supporting stacks keep selected only the units
+        // that can attack the target; all the target's units are selected.
+        public void ComputeStackLogicCode(StackLogic attacker, List<StackLogic> supporting, StackLogic target)
+        {
+            List<StackLogic> stacks = new List<StackLogic>(supporting);
+            stacks.Add(attacker);
+            foreach (StackLogic stack in stacks)
+            {
+                stack.SelectedUnits.RemoveAll(delegate(UnitData unit) { return !CanAttack(stack, unit, target.CurrentOccupiedHexagon); });
+            }
+            target.SelectAllUnits();
+        }
+
+        // The enemy hexes the active faction's artillery or bombers (Air_Sol) can reach.
+        public List<HexagonLogic> GetBombableHexs()
+        {
+            List<HexagonLogic> result = new List<HexagonLogic>();
+            List<AirUnitLogic> bombers = GetAirUnits(StackGetterFlags.Everyone, AirUnitMissionFlags.Air_Sol);
+            foreach (HexagonLogic hex in LogicMap.Hexagons)
+            {
+                if (IsEnemyTarget(hex, ScenarioDatas.ActiveFaction) && (GetBombingArtilleryStacks(hex).Count > 0 || GetAirUnitsRestricted(bombers, hex.m_gridCoordinates).Count > 0))
+                {
+                    result.Add(hex);
+                }
+            }
+            return result;
+        }
+
+        // The air units of the list picked for the combat (Selected).
+        public List<AirUnitLogic> GetAndSelectAirUnitsFromList(List<AirUnitLogic> airUnits)
+        {
+            return airUnits.FindAll(delegate(AirUnitLogic air) { return air.Selected; });
+        }
+
+        private UnitData AirUnitData(AirUnitLogic air)
+        {
+            return ScenarioDatas.AirUnitsList.Find(delegate(UnitData unit) { return unit.ExcelId == air.AirUnitData.ExcelId; });
+        }
+
+        // The active faction's air units that have not flown this impulsion and fly one of the
+        // missions (column MISSION), filtered by side as GetStacks does.
+        public List<AirUnitLogic> GetAirUnits(StackGetterFlags flags, AirUnitMissionFlags missions)
+        {
+            return AirUnits.FindAll(delegate(AirUnitLogic air)
+            {
+                UnitData unit = AirUnitData(air);
+                ScenarioConstants.Faction faction = unit.GetUnitFaction(ParametersData);
+                StackGetterFlags side = faction == ScenarioDatas.PlayerFaction ? StackGetterFlags.PLAYER_ONLY : StackGetterFlags.ENEMY_ONLY;
+                return faction == ScenarioDatas.ActiveFaction && ((flags & StackGetterFlags.Everyone) == 0 || (flags & side) != 0) && !unit.m_unitImpulsionData.Activated
+                    && (ParametersData.GetParameterInt(unit.ExcelId, (int)UnitDataParameterId.MISSION) & (int)missions) != 0;
+            });
+        }
+
+        // Those whose base is within their range of the coordinate.
+        public List<AirUnitLogic> GetAirUnitsRestricted(List<AirUnitLogic> airUnits, MapCoordinate coordinate)
+        {
+            return airUnits.FindAll(delegate(AirUnitLogic air) { return air.AirUnitData.Base.DistanceTo(coordinate) <= ParametersData.GetParameterInt(air.AirUnitData.ExcelId, (int)UnitDataParameterId.RANGE); });
+        }
+
+        // The active faction's stacks with an artillery unit that can fire at the target.
+        public List<StackLogic> GetBombingArtilleryStacks(HexagonLogic target)
+        {
+            return GetPossibleAttackers(target).FindAll(delegate(StackLogic stack) { return stack.Units.Exists(delegate(UnitData unit) { return IsArtillery(unit) && CanAttack(stack, unit, target); }); });
+        }
+
+        // The units leave their stack and the game (LostUnits, and this impulsion's TBPinfos).
+        public void LoseUnits(StackLogic stack, List<UnitData> units)
+        {
+            ScenarioDatas.UnitsList.RemoveAll(units.Contains);
+            ScenarioDatas.LostUnits.AddRange(units);
+            TBPinfos.LostedUnits.AddRange(units);
+            RemoveUnits(stack, units);
+        }
+
+        /// <summary>
+        /// Ends the last combat: the stacks of m_retreatDisplayResult come back on the map at
+        /// their CurrentOccupiedHexagon with their destination orientation (joining a friendly
+        /// stack there), or are lost (death, surrender). Returns the stacks of the combat to
+        /// update, those with no unit left to destroy.
+        /// </summary>
+        public List<StackLogic> RetreatEndLogic()
+        {
+            List<StackLogic> result = CombatStacks;
+            foreach (KeyValuePair<StackLogic, RetreatResultAnimation> retreat in m_retreatDisplayResult)
+            {
+                StackLogic stack = retreat.Key;
+                HexagonLogic hex = stack.CurrentOccupiedHexagon;
+                List<UnitData> units = new List<UnitData>(stack.Units);
+                if (retreat.Value.m_retreatAction == RetreatResult.RETREAT_DEATH || retreat.Value.m_retreatAction == RetreatResult.RETREAT_SURRENDER)
+                {
+                    LoseUnits(stack, units);
+                }
+                else if (hex.StackLogic == null)
+                {
+                    hex.StackLogic = stack;
+                    stack.SetOrientation(retreat.Value.m_destinationOrientation);
+                    foreach (UnitData unit in units)
+                    {
+                        unit.Coordinates = new MapCoordinate(hex.m_gridCoordinates.m_x, hex.m_gridCoordinates.m_y);
+                    }
+                }
+                else
+                {
+                    stack.Units.Clear();
+                    stack.SelectedUnits.Clear();
+                    Stacks.Remove(stack);
+                    result.Add(PlaceUnits(units, hex));
+                }
+            }
+            m_retreatDisplayResult.Clear();
+            CombatStacks = new List<StackLogic>();
+            UpdateZoc();
+            return result;
+        }
     }
 }

@@ -27,7 +27,7 @@ namespace GameRules
         public WBActionType ActionType { get; set; }
         public int Option1 { get; set; }
 
-        protected WBAction(WBActionType type, MapCoordinate target, List<string> unitIds, int option1)
+        public WBAction(WBActionType type, MapCoordinate target, List<string> unitIds, int option1)
         {
             ActionType = type;
             TargetCoordinates = target;
@@ -35,8 +35,47 @@ namespace GameRules
             Option1 = option1;
         }
 
-        // Combat and bombing actions.
-        public virtual bool ExecuteAction(ScenarioLogic scenarioLogic) { throw new NotImplementedException("gap"); }
+        /// <summary>
+        /// A combat (COMBAT, or BOMBING: a ground attack with air units) or a bombing (BOMBING2:
+        /// artillery and air units, no main attacker) on the target's stack by the actors, played
+        /// to its end (RetreatEndLogic) as the AI states play it: the stack of the first actor is
+        /// the main attacker, the air units among the actors fly. Refused when there is no target
+        /// or the actors' stacks lack the activation points.
+        /// </summary>
+        public virtual bool ExecuteAction(ScenarioLogic scenarioLogic)
+        {
+            HexagonLogic hex = scenarioLogic.LogicMap.GetHexagonByGridCoord(TargetCoordinates);
+            List<StackLogic> stacks = scenarioLogic.GetStacksWithSelectedUnitsFromActorsList(ActorsList);
+            List<AirUnitLogic> airUnits = scenarioLogic.AirUnits.FindAll(delegate(AirUnitLogic air) { return ActorsList.Contains(air.AirUnitData.ExcelId); });
+            int unactivated = 0;
+            foreach (StackLogic stack in stacks)
+            {
+                unactivated += stack.GetUnactivatedUnitsCountInSelection();
+            }
+            if (hex == null || hex.StackLogic == null || unactivated > scenarioLogic.ActivationPoints)
+            {
+                return false;
+            }
+            foreach (AirUnitLogic air in airUnits)
+            {
+                air.Selected = true;
+            }
+            StackLogic target = hex.StackLogic;
+            target.SelectAllUnits();
+            if (ActionType == WBActionType.WB_ACTION_TYPE_BOMBING2)
+            {
+                new CombatResult(target, stacks, airUnits, false, TargetCoordinates);
+            }
+            else
+            {
+                StackLogic attacker = scenarioLogic.GetStackFromUnitsList(ActorsList[0]);
+                stacks.Remove(attacker);
+                scenarioLogic.ComputeStackLogicCode(attacker, stacks, target);
+                new CombatResult(attacker, target, stacks, airUnits, false, TargetCoordinates);
+            }
+            scenarioLogic.RetreatEndLogic();
+            return true;
+        }
     }
 
     // The actors' move to the target: along the path the rules find, as far as it can really go;
@@ -199,8 +238,17 @@ namespace GameRules
         }
     }
 
-    public class LastPursuitActionMoveType
+    // The pursuers' move into the hex the target left: a blind move (Option1 1).
+    public class LastPursuitActionMoveType : MoveAction
     {
-        public void ExecuteServerAction(ScenarioLogic scenarioLogic) { throw new NotImplementedException("gap"); }
+        public LastPursuitActionMoveType(List<string> unitIds, MapCoordinate target)
+            : base(unitIds, target, 1)
+        {
+        }
+
+        public void ExecuteServerAction(ScenarioLogic scenarioLogic)
+        {
+            ExecuteAction(scenarioLogic);
+        }
     }
 }

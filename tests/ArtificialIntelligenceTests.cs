@@ -1,0 +1,65 @@
+using System.Collections.Generic;
+using System.Linq;
+using GameRules;
+using GameRules.IA;
+using Xunit;
+using static CombatTests;
+
+// The AI plays red's impulsion of WB002S01 as ActionManager runs it: the copy is prepared at the
+// end of blue's impulsion, the impulsion starts, the AI thinks, its actions are played in order.
+public class ArtificialIntelligenceTests
+{
+    static (ScenarioLogic, List<KeyValuePair<WBAction, float>>) RedTurn(System.Action<ScenarioLogic> setUp = null)
+    {
+        var sl = Load();
+        setUp?.Invoke(sl);
+        sl.EndImpulsion();
+        var ai = new ArtificialIntelligenceMasterMind(sl);
+        ai.PrepareIAScenarioLogicCopy();
+        sl.CreateImpulsionRandom();
+        sl.StartNewImpulsion();
+        ai.ExecuteRootNode();
+        var actions = ai.ResultActions.ToList();
+        Assert.All(actions, a => Assert.True(a.Key.ExecuteAction(sl), a.Key.ActionType + " " + a.Key.TargetCoordinates.PrintString()));
+        return (sl, actions);
+    }
+
+    static string State(ScenarioLogic sl) => sl.ActivationPoints + " " + string.Join(" ", sl.ScenarioDatas.UnitsList.Select(u =>
+        u.ExcelId + u.Coordinates.PrintString() + u.Orientation + u.Hits + u.m_unitImpulsionData.Activated));
+
+    [Fact]
+    public void TakesAnUndefendedObjective_WithinItsActivationPoints()
+    {
+        var (sl, actions) = RedTurn();
+        Assert.Contains(sl.OccupationObjectifs, o => Hex(sl, o.coordinate.m_x, o.coordinate.m_y).StackLogic?.GetStackFaction() == ScenarioConstants.Faction.FACTION_RED);
+        Assert.InRange(sl.ActivationPoints, 0, 3);
+        Assert.InRange(sl.ScenarioDatas.UnitsList.Count(u => u.m_unitImpulsionData.Activated), 1, 3);
+        Assert.All(actions, a => Assert.Equal(WBActionType.WB_ACTION_TYPE_MOVE, a.Key.ActionType));
+    }
+
+    [Fact]
+    public void AttacksAtGoodOdds_NotAtBadOnes()
+    {
+        var (sl, actions) = RedTurn(s =>
+        {
+            Put(s, 8, 3, "WB002U01");                            // a lone commander beside the red tank
+            Put(s, 5, 4, "WB002U04", "WB002U02");                // tank and infantry in the town
+            Put(s, 6, 4, "WB002U11");                            // beside them, the red commander alone
+        });
+        var attacks = actions.Where(a => a.Key.ActionType != WBActionType.WB_ACTION_TYPE_MOVE).ToList();
+        Assert.Contains(attacks, a => a.Key.TargetCoordinates == new MapCoordinate(8, 3) && a.Value >= ArtificialIntelligenceMasterMind.GoodOdds);
+        Assert.DoesNotContain(attacks, a => a.Key.TargetCoordinates == new MapCoordinate(5, 4));
+        Assert.Equal("WB002U14", attacks[0].Key.ActorsList[0]);  // the main attacker first
+    }
+
+    [Fact]
+    public void ItsActionsReplayed_GiveTheSameResult()
+    {
+        var (first, firstActions) = RedTurn(s => Put(s, 8, 3, "WB002U01"));
+        var (second, secondActions) = RedTurn(s => Put(s, 8, 3, "WB002U01"));
+        Assert.Equal(firstActions.Select(a => a.Key.ActionType + string.Join(",", a.Key.ActorsList) + a.Key.TargetCoordinates.PrintString()),
+                     secondActions.Select(a => a.Key.ActionType + string.Join(",", a.Key.ActorsList) + a.Key.TargetCoordinates.PrintString()));
+        Assert.Equal(State(first), State(second));
+        Assert.Equal(first.GetDebugRandomLogs(), second.GetDebugRandomLogs());
+    }
+}
