@@ -42,9 +42,10 @@ public class ArtificialIntelligenceTests
     {
         var (sl, actions) = RedTurn(s =>
         {
+            s.ScenarioDatas.ActivationPointsPerImpulsion = 9;    // points for every attack
             Put(s, 8, 3, "WB002U01");                            // a lone commander beside the red tank
-            Put(s, 5, 4, "WB002U04", "WB002U02");                // tank and infantry in the town
-            Put(s, 6, 4, "WB002U11");                            // beside them, the red commander alone
+            Put(s, 5, 4, "WB002U02");                            // infantry in the town: 7.5
+            Put(s, 6, 4, "WB002U11", "WB002U12");                // beside it red infantry with its commander: 5
         });
         var attacks = actions.Where(a => a.Key.ActionType != WBActionType.WB_ACTION_TYPE_MOVE).ToList();
         Assert.Contains(attacks, a => a.Key.TargetCoordinates == new MapCoordinate(8, 3) && a.Value >= ArtificialIntelligenceMasterMind.GoodOdds);

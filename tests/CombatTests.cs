@@ -46,10 +46,10 @@ public class CombatTests
         {
             var sl = Load(seed);
             var commander = Put(sl, 6, 6, "WB002U01");             // attack 1 (x1.25)
-            var tank = Put(sl, 6, 7, "WB002U14");                  // defence 5, no supply: 2.5
+            var tank = Put(sl, 6, 7, "WB002U14");                  // defence 5
             var low = Fight(sl, commander, tank);
             Assert.True(low.Attack / low.Defence < 0.5f);
-            Assert.True(low.DefenderHits <= 1 && low.AttackerHits >= (low.Die <= 2 ? 2 : 0));
+            Assert.True(low.DefenderHits == 0 && low.AttackerHits == (low.Die <= 4 ? 2 : 1));
             sl.RetreatEndLogic();
             Assert.Same(tank, Hex(sl, 6, 7).StackLogic);
             Assert.Equal(3 - 1, sl.ActivationPoints);
@@ -57,10 +57,10 @@ public class CombatTests
 
             sl = Load(seed);
             var strong = Put(sl, 6, 6, "WB002U04", "WB002U02");      // 8 + 4
-            var weak = Put(sl, 6, 7, "WB002U12");                   // 4, no supply: 2
+            var weak = Put(sl, 6, 7, "WB002U12");                   // defence 4: odds 3
             var high = Fight(sl, strong, weak);
             Assert.Equal(0, high.AttackerHits);
-            Assert.True(high.DefenderHits >= 2);
+            Assert.True(high.DefenderHits >= 1);
             Assert.NotNull(high.Retreat);
             Assert.Equal(new MapCoordinate(6, 7), high.Coordinate);
             Assert.Null(Hex(sl, 6, 7).StackLogic);                  // off the map until the retreat ends
@@ -85,7 +85,8 @@ public class CombatTests
         target.SetOrientation(facing);
         Assert.Equal(factor * front, CombatResult.GetOdds(attacker, target, none, new List<AirUnitLogic>()), 4);
 
-        var fromFront = Fight(sl, attacker, Put(sl, 6, 6, "WB002U12"));
+        target.SetOrientation(MapOrientation.North);
+        var fromFront = Fight(sl, attacker, target);
         sl = Load();
         attacker = Put(sl, 6, 5, "WB002U02");
         target = Put(sl, 6, 6, "WB002U12");

@@ -29,7 +29,7 @@ namespace GameRules
     /// attack from the target's flank counts 1.5 times, from its rear twice (front: the facing and
     /// the two sides beside it). The odds (attack / defence) give a column (below 1/2, 1, 3/2, 2,
     /// 3, and above), the score is twice the column plus a die (1-6): the attacker takes 2 hits up
-    /// to 4, 1 up to 7; the target (score - 4) / 3 hits and, from 9 and in a ground attack,
+    /// to 4, 1 up to 7; the target (score - 8) / 2 hits and, from 9 and in a ground attack,
     /// retreats one hex away from the main attacker. Hits go one by one to the unit with the most
     /// strength left; a unit with none left is lost. Only units next to the target take hits on
     /// the attacking side. Before that: on cover terrain (defence above 0) a ground attack may run
@@ -225,7 +225,7 @@ namespace GameRules
             int score = 2 * column + Die;
             int attackerHits = attacker == null || score > 7 ? 0 : (score > 4 ? 1 : 2);
             AttackerHits += attackerHits;
-            DefenderHits = Math.Max(0, (score - 4) / 3);
+            DefenderHits = Math.Max(0, (score - 8) / 2);
 
             List<UnitData> dead = Hit(target, exposed, attackerHits);
             foreach (StackLogic stack in stacks)
