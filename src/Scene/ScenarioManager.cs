@@ -36,7 +36,7 @@ public class ScenarioManager
             scenarioData.PlayerFaction = PersistantSceneObjectHandler.Instance.PlayerFaction;
         }
         m_scenarioLogic = new ScenarioLogic(scenarioData, parametersDataLoader.ParametersData);
-        MasterMind = new ArtificialIntelligenceMasterMind();
+        MasterMind = new ArtificialIntelligenceMasterMind(m_scenarioLogic);
         ActionList = new List<WBAction>();
         m_mapManager = new MapManager(m_scenarioLogic.LogicMap);
     }
