@@ -236,6 +236,7 @@ public partial class ActionManager : MonoBehaviour {
                     m_possibleAttackingStacks,
                     m_possibleAirUnits, false, m_selectedHex.m_logicHexagon.m_gridCoordinates);
             }
+            m_combatResultList.Add(m_combatResult);
             // The ambush helper is only rebuilt for ground attacks.
             // Update_ArtificialIntelligenceAttackState never takes the ambush path while bombing.
             if (!m_bombing)

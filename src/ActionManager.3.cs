@@ -320,6 +320,7 @@ public partial class ActionManager : MonoBehaviour
             switch (m_artificialIntelligenceCurrentAction.ActionType)
             {
                 case GameRules.WBActionType.WB_ACTION_TYPE_COMBAT:
+                    m_bombing = false;
                     m_actionManagerStateMachine.SetState((int)ActionStates.ArtificialIntelligenceAttackState);
                     break;
                 case GameRules.WBActionType.WB_ACTION_TYPE_BOMBING:

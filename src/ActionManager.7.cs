@@ -485,7 +485,7 @@ public partial class ActionManager : MonoBehaviour
         GameRules.ScenarioLogic scenarioLogic = WBGameSceneManager.GetSceneManager().m_scenarioManager.GetScenarioLogic();
         // The available units are queried again after placement. The panel is shown again while
         // any remain, otherwise play returns to selection.
-        List<UnitData> unitList = scenarioLogic.ScenarioDatas.UnitsInReinforcementBox.FindAll(x => x.StartingTurn <= scenarioLogic.ScenarioDatas.CurrentTurn);
+        List<UnitData> unitList = scenarioLogic.GetReinforcementUnits(scenarioLogic.ScenarioDatas.PlayerFaction);
         if (unitList.Count != 0)
         {
             reinforcementPanel.DisplayReinforcementPanel(unitList, scenarioLogic.ScenarioDatas.PlayerFaction);

@@ -13,14 +13,14 @@ using States = ActionManager.ActionStates;
 // PersistantSceneObjectHandler set as the portal would, hot-seat play, 30 frames a second.
 public class BattleTests
 {
-    static void Steps(int n) { for (int i = 0; i < n; i++) Host.Step(1f / 30f); }
+    internal static void Steps(int n) { for (int i = 0; i < n; i++) Host.Step(1f / 30f); }
 
-    static WBGameSceneManager Scene { get { return WBGameSceneManager.GetSceneManager(); } }
-    static ScenarioLogic Logic { get { return Scene.m_scenarioManager.GetScenarioLogic(); } }
-    static States State { get { return Scene.m_actionManager.GetCurrentState(); } }
-    static T Page<T>(UniSWFPageId id) where T : GuiUniSWF { return GUIManager.Instance.GetPage<T>(id); }
+    internal static WBGameSceneManager Scene { get { return WBGameSceneManager.GetSceneManager(); } }
+    internal static ScenarioLogic Logic { get { return Scene.m_scenarioManager.GetScenarioLogic(); } }
+    internal static States State { get { return Scene.m_actionManager.GetCurrentState(); } }
+    internal static T Page<T>(UniSWFPageId id) where T : GuiUniSWF { return GUIManager.Instance.GetPage<T>(id); }
 
-    static void Until(Func<bool> condition)
+    internal static void Until(Func<bool> condition)
     {
         for (int i = 0; i < 600 && !condition(); i++) Steps(1);
         Assert.True(condition());
@@ -44,14 +44,14 @@ public class BattleTests
         Until(() => State == States.SelectionState);
     }
 
-    static void Press(UniSWFPageId page, string control)
+    internal static void Press(UniSWFPageId page, string control)
     {
         GUIManager.Instance.GetPage(page).Root.getChildByName<MovieClip>(control).dispatchEvent(new MouseEvent(MouseEvent.CLICK));
         Steps(3);
     }
 
     // A tap on the hex's screen point, held two frames, then the input's validation time.
-    static void Click(int x, int y)
+    internal static void Click(int x, int y)
     {
         Input.mousePosition = Camera.main.WorldToScreenPoint(Scene.m_mapManager.GetGraphicHexagonByCoord(new MapCoordinate(x, y)).transform.position);
         Input.SetMouseButton(0, true);
@@ -60,16 +60,16 @@ public class BattleTests
         Steps(15);
     }
 
-    static StackLogic StackAt(int x, int y) { return Logic.LogicMap.GetHexagonByGridCoord(new MapCoordinate(x, y)).StackLogic; }
+    internal static StackLogic StackAt(int x, int y) { return Logic.LogicMap.GetHexagonByGridCoord(new MapCoordinate(x, y)).StackLogic; }
 
-    static string[] Painted(string texture)
+    internal static string[] Painted(string texture)
     {
         return Scene.m_mapManager.Hexagons.Where(h => h.GraphicHexagon.renderer.sharedMaterial.mainTexture != null && h.GraphicHexagon.renderer.sharedMaterial.mainTexture.name == "Textures/Hexagons/" + texture)
             .Select(h => h.m_logicHexagon.m_gridCoordinates.PrintString()).OrderBy(s => s).ToArray();
     }
 
     // The errors left once the autosave after a move, which belongs to the saves, is set aside.
-    static Exception[] Errors()
+    internal static Exception[] Errors()
     {
         return Host.Errors.Where(e => !e.StackTrace.Contains("SaveManager.SaveGame")).ToArray();
     }

@@ -26,7 +26,7 @@ static class Program
 
     static int Main(string[] args)
     {
-        var scenes = new Dictionary<string, string> { ["hub"] = "Hub", ["portal"] = "Portal", ["battle"] = "WBGameSceneManager" };
+        var scenes = Host.SceneRoots.Keys.ToDictionary(k => k.ToLower());
         if (args.Length == 0 || !scenes.ContainsKey(args[0]) || (args[0] == "battle" && args.Length < 2))
         {
             Console.WriteLine("usage: Play hub|portal|battle <scenario> [key=value ...]");
@@ -55,7 +55,7 @@ static class Program
             Console.WriteLine("bad option: " + (e.InnerException ?? e).Message);
             return 2;
         }
-        new GameObject(scenes[args[0]]).AddComponent(T(scenes[args[0]]));
+        Application.LoadLevel(scenes[args[0]]);
 
         var lines = new ConcurrentQueue<string>();
         bool closed = false;

@@ -26,15 +26,42 @@ public class IngameMessages : GuiUniSWF
 /// <summary>
 /// The single-player scenarios of one battle, both factions, one button per scenario named by its
 /// excel id, whose label shows the portal's play text when the content is unlocked and its buy text otherwise.
+/// Play on an unlocked row starts its scenario, played by the row's faction (the first the catalogue
+/// lists it for) against the AI.
 /// </summary>
 public class ScenarioChoicePanel : GuiUniSWF
 {
     public string m_battleName = "WB002";
 
+    private Dictionary<string, ScenarioConstants.Faction> m_factions = new Dictionary<string, ScenarioConstants.Faction>();
+
     public override void Load()
     {
         base.Load();
         RefreshPlayAndBuyButton();
+        foreach (string excelId in GetScenarios())
+        {
+            string scenario = excelId;
+            Control(scenario, delegate { Play(scenario); });
+        }
+    }
+
+    private void Play(string excelId)
+    {
+        if (!LockableContentManager.Instance.IsContentUnlocked(excelId))
+        {
+            return;
+        }
+        PersistantSceneObjectHandler handler = PersistantSceneObjectHandler.Instance;
+        handler.ScenarioId = excelId;
+        handler.PlayerFaction = m_factions[excelId];
+        handler.DebugArtificialIntelligenceFaction = handler.PlayerFaction == ScenarioConstants.Faction.AXIS ? ScenarioConstants.Faction.ALLIANCE : ScenarioConstants.Faction.AXIS;
+        handler.IaActive = true;
+        handler.MultiplayerGame = false;
+        handler.LoadingFromSave = false;
+        handler.m_scenarioData = null;
+        handler.battleMode = PortalHelper.Instance.GetBattleModefromScenario(excelId, handler.PlayerFaction);
+        TransitionManager.Instance.LoadingScreenInstance.DisplayTransitionScene("Battle", true, TransitionManager.TransitionType.TOGAME);
     }
 
     public void RefreshPlayAndBuyButton()
@@ -56,6 +83,7 @@ public class ScenarioChoicePanel : GuiUniSWF
                 if (!excelIds.Contains(m_battleName + scenario))
                 {
                     excelIds.Add(m_battleName + scenario);
+                    m_factions[m_battleName + scenario] = faction;
                 }
             }
         }

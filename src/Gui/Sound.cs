@@ -98,14 +98,16 @@ public class AmbientSound : MonoBehaviour
         Debug.Log("Music: " + CurrentMusic + " volume " + MaxMusicVolume + (loop ? " (loop)" : ""));
     }
 
+    // The end of the game: "Victory" for a win of any kind, else "Defeat" or "Draw", once.
     public void StartEndMusic(ScenarioLogic.EndGameType endGameType)
     {
-        throw new NotImplementedException("gap");
+        string music = endGameType == ScenarioLogic.EndGameType.PlayerDefeat ? "Defeat" : (endGameType == ScenarioLogic.EndGameType.Draw ? "Draw" : "Victory");
+        PlayMusic(Directory + "/Sound/ambient/", music, false);
     }
 
     public void StartJournalEndGameMusic()
     {
-        throw new NotImplementedException("gap");
+        PlayMusic(Directory + "/Sound/ambient/", "Journal_End", true);
     }
 
     public void StartJournalMusic()

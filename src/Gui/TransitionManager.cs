@@ -1,4 +1,3 @@
-using System;
 using System.Collections;
 using pumpkin.display;
 
@@ -8,7 +7,8 @@ public class TransitionManager
     public enum TransitionType
     {
         FROMGAMEAXIS,
-        FROMGAMEALLIED
+        FROMGAMEALLIED,
+        TOGAME
     }
 
     private static TransitionManager m_instance;
@@ -50,8 +50,20 @@ public class LoadingScreen : GuiUniSWF
         GUIManager.AddTween(bar, new Hashtable { { "scaleX", Progress / 100f }, { "time", time } });
     }
 
+    public TransitionManager.TransitionType Transition { get; private set; }
+
+    // Shown over the change of scene: the leaving scene's pages are unloaded when asked, then the
+    // engine loads the named scene, whose start loads its own pages.
     public void DisplayTransitionScene(string sceneName, bool unloadScene, TransitionManager.TransitionType transitionType)
     {
-        throw new NotImplementedException("gap");
+        Transition = transitionType;
+        Progress = 0;
+        Root.getChildByName<MovieClip>("progressBar").scaleX = 0f;
+        Root.visible = true;
+        if (unloadScene)
+        {
+            GUIManager.Instance.UnloadScenePages(WBGameSceneManager.GetSceneManager() ? UIPages.InGame : UIPages.Portal);
+        }
+        UnityEngine.Application.LoadLevel(sceneName);
     }
 }

@@ -20,8 +20,14 @@ public class PortalHelper
         }
     }
 
-    // Scenario codes of the battle's catalogue rows ("battle;mode;faction;scenario") for that mode and faction.
+    // Scenario codes of the battle's catalogue rows ("battle;mode;faction;scenario;battle mode") for that mode and faction.
     public List<string> getScenarioList(ScenarioConstants.BattleModes mode, string battleCode, ScenarioConstants.Faction faction)
+    {
+        return Rows(battleCode, faction, mode.ToString(), 1).ConvertAll(row => row[3]);
+    }
+
+    // The rows of the battle and faction whose column holds the value.
+    private List<string[]> Rows(string battleCode, ScenarioConstants.Faction faction, string value, int column)
     {
         TextAsset catalogue = Resources.Load(CataloguePath) as TextAsset;
         if (null == catalogue)
@@ -29,25 +35,26 @@ public class PortalHelper
             throw new KeyNotFoundException("Unable to load resource: " + CataloguePath);
         }
 
-        List<string> scenarios = new List<string>();
+        List<string[]> rows = new List<string[]>();
         foreach (string line in catalogue.text.Split('\n'))
         {
             string[] row = line.Trim().Split(';');
-            if (row.Length == 4 && row[0].Substring(2, 3) == battleCode && mode.Equals(Enum.Parse(typeof(ScenarioConstants.BattleModes), row[1])) && faction.Equals(Enum.Parse(typeof(ScenarioConstants.Faction), row[2])))
+            if (row.Length == 5 && row[0].Substring(2, 3) == battleCode && row[column] == value && faction.Equals(Enum.Parse(typeof(ScenarioConstants.Faction), row[2])))
             {
-                scenarios.Add(row[3]);
+                rows.Add(row);
             }
         }
-        return scenarios;
+        return rows;
     }
 
     public List<string> getScenarioList(BattleModes mode, string battleCode, ScenarioConstants.Faction faction)
     {
-        throw new NotImplementedException("gap");
+        return Rows(battleCode, faction, mode.ToString(), 4).ConvertAll(row => row[3]);
     }
 
+    // The battle mode of the scenario ("WB002S01") played by the faction.
     public BattleModes GetBattleModefromScenario(string battleName, ScenarioConstants.Faction faction)
     {
-        throw new NotImplementedException("gap");
+        return (BattleModes)Enum.Parse(typeof(BattleModes), Rows(battleName.Substring(2, 3), faction, battleName.Substring(5), 3)[0][4]);
     }
 }

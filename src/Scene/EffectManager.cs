@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 
 public enum FxType
@@ -12,8 +11,9 @@ public enum FxType
 
 /// <summary>
 /// A stack's effects: its look for the ActionManager state it is shown in, its running fx, and the
-/// animation clip it plays. A rotation clip ("60_D", "120_G"...) lasts half a second per 60 degrees
-/// at speed 1.
+/// animation clip it plays with its sound. A rotation clip ("60_D", "120_G"...) lasts half a second
+/// per 60 degrees at speed 1, any other clip (fire, hit, death, retreat...) CLIP_LENGTH; "Idle" is
+/// the anticycling clip, which nothing waits for. A hidden stack's clip takes no time.
 /// </summary>
 public class EffectManager : MonoBehaviour
 {
@@ -22,9 +22,13 @@ public class EffectManager : MonoBehaviour
     public bool AccelerationTurn { get; set; }
     public float DecreasingVolume { get; set; }
 
+    public const float CLIP_LENGTH = 1f;
+    public const string IDLE = "Idle";
+
     public ActionManager.ActionStates State { get; private set; }
     public FxType Fx { get; private set; }
     public string CurrentAnimation { get; private set; }
+    public string Sound { get; private set; }
 
     private float m_animationTime;
     private float m_animationLength;
@@ -42,20 +46,35 @@ public class EffectManager : MonoBehaviour
 
     public void PlayAnimOnce(string anim, string sound)
     {
-        CurrentAnimation = anim;
-        m_animationTime = 0f;
-        m_animationSpeed = 1f;
-        m_animationLength = int.Parse(anim.Substring(0, anim.IndexOf('_'))) / 120f;
+        PlayAnimOnce(anim, sound, FxType.None, 1f, true);
     }
 
     public void PlayAnimOnce(string anim, string sound, FxType fx)
     {
-        throw new NotImplementedException("gap");
+        PlayAnimOnce(anim, sound, fx, 1f, true);
     }
 
+    // Without restart, the clip already playing goes on.
     public void PlayAnimOnce(string anim, string sound, FxType fx, float speed, bool restart)
     {
-        throw new NotImplementedException("gap");
+        if (!restart && anim == CurrentAnimation && IsAnimate())
+        {
+            return;
+        }
+        int angle;
+        CurrentAnimation = anim;
+        Sound = sound;
+        m_animationTime = 0f;
+        m_animationSpeed = speed;
+        m_animationLength = int.TryParse(anim.Split('_')[0], out angle) ? angle / 120f : CLIP_LENGTH;
+        if (fx != FxType.None)
+        {
+            PlayFx(fx);
+        }
+        if (sound != null)
+        {
+            Debug.Log("Effect sound: " + sound);
+        }
     }
 
     public void StopAnim()
@@ -81,14 +100,15 @@ public class EffectManager : MonoBehaviour
         }
     }
 
+    // A hidden stack's clip takes no time.
     public bool IsAnimate()
     {
-        return m_animationTime < m_animationLength;
+        return m_animationTime < m_animationLength && gameObject.activeInHierarchy;
     }
 
     public bool IsAnimateBesideAnticycling()
     {
-        throw new NotImplementedException("gap");
+        return IsAnimate() && CurrentAnimation != IDLE;
     }
 
     public void SetCurrentAnimationSpeed(string animationName, float speed)

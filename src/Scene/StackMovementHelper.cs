@@ -14,6 +14,8 @@ public class MovementHeightAnimationData
 /// Moves a stack along a path: the move is applied to the rules at once (the player's move as a new
 /// MoveAction, recorded for the impulsion), then the stack's graphic goes hex by hex over time. At
 /// the end the stack is left to rotate from its orientation to the facing of its last step.
+/// A pursuit (option 1, no action) of a whole stack is played by the rules when its combat ends
+/// (UnitManager.LastPursuitActionMove): only its graphic goes now.
 /// </summary>
 public class StackMovementHelper
 {
@@ -61,6 +63,14 @@ public class StackMovementHelper
         ScenarioManager scenarioManager = WBGameSceneManager.GetSceneManager().m_scenarioManager;
         string firstUnit = StackLogic.SelectedUnits[0].ExcelId;
         m_ownMove = action == null;
+        if (m_ownMove && option1 == 1 && StackLogic.SelectedUnits.Count == StackLogic.Units.Count)
+        {
+            LastPursuitActionMoveType pursuit = new LastPursuitActionMoveType(StackLogic.SelectedUnits.ConvertAll(unit => unit.ExcelId), movementPath[movementPath.Count - 1].m_gridCoordinates);
+            scenarioManager.AddMultiAction(pursuit);
+            scenarioManager.m_unitManager.LastPursuitActionMove = pursuit;
+            m_currentEffectManager.PlayFx(FxType.Moving);
+            return true;
+        }
         if (m_ownMove)
         {
             action = new MoveAction(StackLogic.SelectedUnits.ConvertAll(unit => unit.ExcelId), movementPath[movementPath.Count - 1].m_gridCoordinates, option1);

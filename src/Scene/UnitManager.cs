@@ -1,10 +1,10 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 using GameRules;
 
 /// <summary>
-/// The stacks on the map: one UnitStack object (Prefabs/UnitStack) per StackLogic.
+/// The stacks on the map: one UnitStack object (Prefabs/UnitStack) per StackLogic; the flag over a
+/// stack that surrenders; the pursuit move the rules play when its combat ends.
 /// </summary>
 public class UnitManager
 {
@@ -22,7 +22,9 @@ public class UnitManager
     }
 
     public List<string> MovingUnits { get; private set; }
-    public LastPursuitActionMoveType LastPursuitActionMove { get; private set; }
+    public LastPursuitActionMoveType LastPursuitActionMove { get; set; }
+
+    private GameObject m_flagRetreat;
 
     public UnitManager(List<StackLogic> stacks)
     {
@@ -64,16 +66,20 @@ public class UnitManager
     }
 
     /// <summary>
-    /// The stacks holding at least one of the units.
+    /// The stacks holding at least one of the units, in the order of the units (the first actor's
+    /// stack first: an attack's main attacker).
     /// </summary>
     public List<StackLogic> GetAssociatedLogicStacks(List<string> actors)
     {
         List<StackLogic> stacks = new List<StackLogic>();
-        foreach (StackLogic stack in m_unitStacks.Keys)
+        foreach (string actor in actors)
         {
-            if (stack.Units.Exists(unit => actors.Contains(unit.ExcelId)))
+            foreach (StackLogic stack in m_unitStacks.Keys)
             {
-                stacks.Add(stack);
+                if (!stacks.Contains(stack) && stack.Units.Exists(unit => unit.ExcelId == actor))
+                {
+                    stacks.Add(stack);
+                }
             }
         }
         return stacks;
@@ -89,24 +95,59 @@ public class UnitManager
         return units;
     }
 
+    /// <summary>
+    /// Plays the reinforcement in the rules; the stack on its hex (new, or joined) is shown there.
+    /// </summary>
     public UnitStack ReinforceLogicUnits(ReinforcementAction action)
     {
-        throw new NotImplementedException("gap");
+        ScenarioLogic logic = WBGameSceneManager.GetSceneManager().m_scenarioManager.GetScenarioLogic();
+        action.ExecuteAction(logic);
+        StackLogic stack = logic.LogicMap.GetHexagonByGridCoord(action.TargetCoordinates).StackLogic;
+        if (!m_unitStacks.ContainsKey(stack))
+        {
+            return AddNewStack(stack);
+        }
+        UnitStack unitStack = m_unitStacks[stack].GetComponent<UnitStack>();
+        unitStack.UpdateUnitStack(true);
+        return unitStack;
     }
 
+    // The player's reinforcement, recorded for the impulsion.
     public void PlayerReinforceLogicUnits(MapCoordinate coordinate, List<string> unitIds)
     {
-        throw new NotImplementedException("gap");
+        ReinforcementAction action = new ReinforcementAction(coordinate, unitIds);
+        WBGameSceneManager.GetSceneManager().m_scenarioManager.AddMultiAction(action);
+        ReinforceLogicUnits(action);
     }
 
     public void DestroyOrUpdateStacksFromDictionary(List<StackLogic> stacks)
     {
-        throw new NotImplementedException("gap");
+        DestroyOrUpdateStacksFromDictionary(stacks, false);
     }
 
+    /// <summary>
+    /// After a combat: the stacks off the rules lose their graphic (if they still have one), the
+    /// others are put back on their hex, getting a graphic when they have none.
+    /// </summary>
     public void DestroyOrUpdateStacksFromDictionary(List<StackLogic> stacks, bool animate)
     {
-        throw new NotImplementedException("gap");
+        List<StackLogic> inRules = WBGameSceneManager.GetSceneManager().m_scenarioManager.GetScenarioLogic().Stacks;
+        foreach (StackLogic stack in stacks)
+        {
+            if (m_unitStacks.ContainsKey(stack) && !inRules.Contains(stack))
+            {
+                RemoveStack(m_unitStacks[stack].GetComponent<UnitStack>());
+            }
+            else if (m_unitStacks.ContainsKey(stack))
+            {
+                m_unitStacks[stack].GetComponent<UnitStack>().UpdateUnitStack(animate);
+                m_unitStacks[stack].GetComponent<UnitStack>().UpdateVisibility(true, animate);
+            }
+            else if (inRules.Contains(stack))
+            {
+                AddNewStack(stack);
+            }
+        }
     }
 
     public void RemoveStack(UnitStack stack)
@@ -127,23 +168,33 @@ public class UnitManager
         return unitStack;
     }
 
+    // The clip a stack plays when hit or destroyed: by its death type and the attacker's shoot
+    // type, e.g. "Death_1_2", "Hit_0_1".
     public string GetCombatAnimName(int deathType, int attackerShootType, CombatFeedback feedback, EffectManager effectManager)
     {
-        throw new NotImplementedException("gap");
+        return (feedback == CombatFeedback.Destroy ? "Death_" : "Hit_") + deathType + "_" + attackerShootType;
     }
 
     public string GetCombatSoundName(int deathType, int attackerShootType, CombatFeedback feedback)
     {
-        throw new NotImplementedException("gap");
+        return "Sound/Ingame/SFX_WAB_" + GetCombatAnimName(deathType, attackerShootType, feedback, null);
     }
 
     public void DisplayFlagRetreat(Vector3 position)
     {
-        throw new NotImplementedException("gap");
+        if (!m_flagRetreat)
+        {
+            m_flagRetreat = new GameObject("RetreatFlag");
+        }
+        m_flagRetreat.transform.position = position;
+        m_flagRetreat.SetActive(true);
     }
 
     public void HideFlagRetreat()
     {
-        throw new NotImplementedException("gap");
+        if (m_flagRetreat)
+        {
+            m_flagRetreat.SetActive(false);
+        }
     }
 }

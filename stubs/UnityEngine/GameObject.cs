@@ -11,6 +11,7 @@ namespace UnityEngine
         internal readonly List<Component> m_components = new List<Component>();
         internal bool m_activeSelf = true;
         internal bool m_isPrefab;
+        internal bool m_keptOnLoad;
 
         public int layer;
         public string tag = "Untagged";

@@ -15,6 +15,9 @@ namespace UnityEngine
         static readonly Dictionary<(Type, string), MethodInfo> s_methods = new Dictionary<(Type, string), MethodInfo>();
 
         internal static bool s_stepping;
+        internal static string s_levelToLoad;
+        // The scenes and the type of each one's root object, which the host (or LoadLevel) creates.
+        public static readonly Dictionary<string, string> SceneRoots = new Dictionary<string, string> { ["Hub"] = "Hub", ["Portal"] = "Portal", ["Battle"] = "WBGameSceneManager" };
         public static int Frame { get; private set; }
         public static event Action FrameEnded;
         public static string ResourcesRoot = Path.Combine(AppContext.BaseDirectory, "Resources");
@@ -24,7 +27,7 @@ namespace UnityEngine
         public static void Reset()
         {
             foreach (var go in s_objects.ToArray()) if (go) DestroyNow(go);
-            s_objects.Clear(); s_coroutines.Clear(); s_toDestroy.Clear(); Errors.Clear();
+            s_objects.Clear(); s_coroutines.Clear(); s_toDestroy.Clear(); Errors.Clear(); s_levelToLoad = null;
             FrameEnded = null;
             Frame = 0;
             Time.Reset(); Input.Reset(); PlayerPrefs.DeleteAll(); Resources.Reset(); Camera.s_main = null;
@@ -62,8 +65,19 @@ namespace UnityEngine
             }
             Input.EndFrame();
             s_stepping = false;
+            LoadPendingLevel();
             Frame++;
             FrameEnded?.Invoke();
+        }
+
+        internal static void LoadPendingLevel()
+        {
+            string name = s_levelToLoad;
+            if (name == null) return;
+            s_levelToLoad = null;
+            foreach (var go in s_objects.ToArray()) if (go && go.transform.parent == null && !go.m_keptOnLoad) DestroyNow(go);
+            Application.loadedLevelName = name;
+            new GameObject(name).AddComponent(PrefabLoader.FindType(SceneRoots[name]));
         }
 
         public static void SendApplicationPause(bool paused) => Broadcast("OnApplicationPause", new object[] { paused }, false);

@@ -103,7 +103,7 @@ namespace UnityEngine
 
         public static void Destroy(Object obj) { if (obj) Host.s_toDestroy.Add(obj); }
         public static void DestroyImmediate(Object obj) { if (obj) Host.DestroyNow(obj); }
-        public static void DontDestroyOnLoad(Object target) { }
+        public static void DontDestroyOnLoad(Object target) { ((target as Component)?.gameObject ?? (GameObject)target).m_keptOnLoad = true; }
 
         public static Object FindObjectOfType(Type type) => FindObjectsOfType(type).FirstOrDefault();
         public static Object[] FindObjectsOfType(Type type)

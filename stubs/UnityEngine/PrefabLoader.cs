@@ -111,7 +111,7 @@ namespace UnityEngine
             return null;
         }
 
-        static Type FindType(string name)
+        internal static Type FindType(string name)
         {
             if (s_types.TryGetValue(name, out var t)) return t;
             foreach (var a in AppDomain.CurrentDomain.GetAssemblies())
