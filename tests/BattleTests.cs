@@ -27,7 +27,7 @@ public class BattleTests
     }
 
     // A clean engine and profile folder, then the battle up to its first selection.
-    static void Start(string scenario, Faction player)
+    internal static void Start(string scenario, Faction player)
     {
         Host.Reset();
         LocalstringManager.Instance.SetLanguage(LocalstringManager.SupportedLanguage.US);

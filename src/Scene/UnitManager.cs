@@ -126,8 +126,9 @@ public class UnitManager
     }
 
     /// <summary>
-    /// After a combat: the stacks off the rules lose their graphic (if they still have one), the
-    /// others are put back on their hex, getting a graphic when they have none.
+    /// After a combat (the retreats and the pursuit have placed the graphics): the stacks off the
+    /// rules lose their graphic (if they still have one), the others show what is now known of them,
+    /// getting a graphic when they have none.
     /// </summary>
     public void DestroyOrUpdateStacksFromDictionary(List<StackLogic> stacks, bool animate)
     {
@@ -140,7 +141,6 @@ public class UnitManager
             }
             else if (m_unitStacks.ContainsKey(stack))
             {
-                m_unitStacks[stack].GetComponent<UnitStack>().UpdateUnitStack(animate);
                 m_unitStacks[stack].GetComponent<UnitStack>().UpdateVisibility(true, animate);
             }
             else if (inRules.Contains(stack))

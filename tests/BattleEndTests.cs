@@ -1,0 +1,80 @@
+using System.IO;
+using GameRules;
+using pumpkin.display;
+using UnityEngine;
+using Xunit;
+using Faction = GameRules.ScenarioConstants.Faction;
+using States = ActionManager.ActionStates;
+using static BattleTests;
+using static BattleCombatTests;
+
+// The end of a game and the way between the battle and the portal, through the engine's LoadLevel.
+public class BattleEndTests
+{
+    static bool PortalOpen()
+    {
+        return Object.FindObjectOfType(typeof(Portal)) && GUIManager.Instance.ScenePagesLoaded && GUIManager.Instance.GetPage(UniSWFPageId.ScenarioChoicePanel);
+    }
+
+    // S01 against the AI: the Axis hold (5,4), 10 VP at the end and 1 a turn; with the Allies'
+    // (11,4) too they win at once, else the last impulsion of the last turn ends the game.
+    [Theory]
+    [InlineData(true, "Victory", "VP 10 / 0", 10, ScenarioLogic.EndGameType.PlayerVictory)]
+    [InlineData(false, "Victory on points", "VP 11 / 0", 11, ScenarioLogic.EndGameType.PlayerVictoryPointsIA)]
+    public void TheGameEndsWithItsJournalAndXPSavesTheProfileThenGoesBackToThePortal(bool immediate, string title, string score, int xp, ScenarioLogic.EndGameType victory)
+    {
+        Begin("WB002S01", Faction.AXIS);
+        Press(UniSWFPageId.JournalPanel, "closeJournal");
+        Until(() => State == States.SelectionState);
+        Put(1, 4, 5, 4);
+        if (immediate) Put(2, 3, 11, 4);
+        else Logic.ScenarioDatas.CurrentTurn = Logic.ScenarioDatas.EndTurn;
+        if (!immediate) Logic.ScenarioDatas.CurrentImpulsion = Logic.GetMaxImpulsion();
+        Press(UniSWFPageId.IngameMenuBar, "endImpulsion");
+        Press(UniSWFPageId.PopUpPanel, "ok");
+        Assert.Equal(States.EndGame, State);
+        var journal = Page<JournalPanel>(UniSWFPageId.JournalPanel).Root;
+        Assert.Equal(title, journal.getChildByName<TextField>("title").text);
+        Assert.Equal(score, journal.getChildByName<TextField>("score").text);
+        Assert.Equal(victory, Logic.GetVictoryType());
+        Assert.Equal("WB002/Sound/ambient/Journal_End", GUIManager.Instance.m_ambientSound.CurrentMusic);
+
+        Until(() => Page<IngameXPPanel>(UniSWFPageId.IngameXPPanel).Root.visible);
+        Assert.Equal("Experience: +" + xp, Page<IngameXPPanel>(UniSWFPageId.IngameXPPanel).Root.getChildByName<TextField>("xp").text);
+        string profile = File.ReadAllText(WBProfileManager.Instance.ProfilePath);
+        Assert.Contains("Xp;" + xp, profile);
+        Assert.Contains("Score;WB002S01B;" + xp + ";" + victory, profile);
+        Assert.Contains("Meter;AM_VictoryBattle;1", profile);
+
+        Press(UniSWFPageId.JournalPanel, "closeJournal");
+        Until(PortalOpen);
+        Steps(2);
+        Assert.False(WBGameSceneManager.GetSceneManager());
+        Assert.Equal(UniSWFPageId.ScenarioChoicePanel, PersistantSceneObjectHandler.Instance.pageToLoadOnPortal);
+        Assert.True(GUIManager.Instance.GetPage(UniSWFPageId.ScenarioChoicePanel).Root.visible);
+        Assert.False(GUIManager.Instance.GetPage(UniSWFPageId.BattleChoicePanel).Root.visible);
+        Assert.Null(GUIManager.Instance.GetPage(UniSWFPageId.JournalPanel));
+        Assert.Empty(Errors());
+    }
+
+    // S22 is listed for the Axis only, as a tutorial.
+    [Fact]
+    public void PlayOnAPortalScenarioStartsThatBattleForItsFactionAgainstTheAI()
+    {
+        Host.Reset();
+        PersistantSceneObjectHandler.Instance.pageToLoadOnPortal = UniSWFPageId.LoadingScreenPanel;
+        Application.LoadLevel("Portal");
+        Until(PortalOpen);
+        Press(UniSWFPageId.ScenarioChoicePanel, "WB002S22");
+        Until(() => Scene && Scene.m_actionManager && State == States.StartTurn);
+        var handler = PersistantSceneObjectHandler.Instance;
+        Assert.Equal("WB002S22", Logic.ScenarioDatas.ExcelId);
+        Assert.Equal(Faction.AXIS, Logic.ScenarioDatas.PlayerFaction);
+        Assert.True(handler.IaActive);
+        Assert.Equal(Faction.ALLIANCE, handler.DebugArtificialIntelligenceFaction);
+        Assert.Equal(BattleModes.BM_Tutorial, handler.battleMode);
+        Assert.False(Object.FindObjectOfType(typeof(Portal)));
+        Assert.Null(GUIManager.Instance.GetPage(UniSWFPageId.ScenarioChoicePanel));
+        Assert.Empty(Host.Errors);
+    }
+}
