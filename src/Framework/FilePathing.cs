@@ -1,9 +1,10 @@
-using System;
-
 public static class FilePathing
 {
+    /// <summary>
+    /// The single-player save folder (FileManager's).
+    /// </summary>
     public static string ApplicationSaveDataPath
     {
-        get { throw new NotImplementedException("gap"); }
+        get { return FileManager.Instance.GetSingleplayerSavePath(); }
     }
 }
