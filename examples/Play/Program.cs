@@ -3,6 +3,8 @@
 //   dotnet run --project examples/Play -- hub|portal|battle <scenario> [key=value ...]
 // key=value sets a public field or property of PersistantSceneObjectHandler.Instance (as the portal would);
 // language=<SystemLanguage> sets the device's language (Application.systemLanguage), e.g. language=French.
+// In a battle, game=<id> opens that game of the game server and continue=<slot> that saved game, as the portal
+// would; debug turns on WBGameSceneManager's debug modes.
 // Commands: click <x> <y> | hex <col> <row> | press <control name> | key <name> | wait <seconds>
 //           | pause | resume | show | quit
 using System;
@@ -23,6 +25,7 @@ static class Program
     const float Dt = 1 / 30f;
     static readonly Assembly Game = Assembly.Load("Game");
     static readonly Queue<Action> s_frames = new Queue<Action>();
+    static bool debug;
 
     static int Main(string[] args)
     {
@@ -43,19 +46,27 @@ static class Program
                 Application.systemLanguage = Enum.Parse<SystemLanguage>(language.Substring(9), true);
                 Console.WriteLine("option language = " + Application.systemLanguage);
             }
+            var game = options.FindLast(o => o.StartsWith("game="));
+            var save = options.FindLast(o => o.StartsWith("continue="));
+            debug = options.Remove("debug");
+            options.Remove(game); options.Remove(save);
             var handler = options.Count > 0 ? Get(null, "Instance", T("PersistantSceneObjectHandler")) : null;
             foreach (var o in options)
             {
                 int eq = o.IndexOf('=');
                 Set(handler, o.Substring(0, Math.Max(eq, 0)), o.Substring(eq + 1));
             }
+            if (save != null && !(bool)Call(Get(null, "Instance", T("SaveManager")), "LoadGame", save.Substring(9)))
+                throw new ArgumentException("no saved game " + save.Substring(9));
+            if (game != null) OpenGame(int.Parse(game.Substring(5)));
         }
         catch (Exception e)
         {
             Console.WriteLine("bad option: " + (e.InnerException ?? e).Message);
             return 2;
         }
-        new GameObject(scenes[args[0]]).AddComponent(T(scenes[args[0]]));
+        var root = new GameObject(scenes[args[0]]).AddComponent(T(scenes[args[0]]));
+        if (debug) root.GetType().GetField("m_debugMode").SetValue(root, true);
 
         var lines = new ConcurrentQueue<string>();
         bool closed = false;
@@ -172,6 +183,20 @@ static class Program
             var tex = go && go.renderer ? go.renderer.sharedMaterial.mainTexture : null;
             if (tex != null && !tex.name.EndsWith("hexagon_standard")) Console.WriteLine("hex " + hex.name + ": " + tex.name);
         }
+    }
+
+    static object Call(object o, string method, params object[] args) => o.GetType().GetMethod(method).Invoke(o, args);
+
+    // The game server's answer comes in the frames that follow, once the client is connected.
+    static void OpenGame(int id)
+    {
+        var client = Get(null, "Instance", T("WBPhotonClient"));
+        var handler = Get(null, "Instance", T("PersistantSceneObjectHandler"));
+        for (int i = 0; i < 5 && !(bool)Get(client, "IsLogged"); i++) Host.Step(Dt);
+        Call(client, "OpenGame", id);
+        for (int i = 0; i < 5 && (int)Get(handler, "m_gameIdOnServer") != id; i++) Host.Step(Dt);
+        if ((int)Get(handler, "m_gameIdOnServer") != id) throw new ArgumentException("no open game " + id + " on the server");
+        Console.WriteLine("game " + id + ": " + Get(handler, "ScenarioId") + " as " + Get(handler, "PlayerFaction") + ", turn " + Get(handler, "MultiCurrentTurn") + " impulsion " + Get(handler, "MultiCurrentImpulsion"));
     }
 
     static object Try(Func<object> f)
