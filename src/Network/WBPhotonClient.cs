@@ -192,7 +192,8 @@ public class WBPhotonClient : IPhotonPeerListener
             int option1 = int.Parse(field[1]);
             MapCoordinate target = new MapCoordinate(int.Parse(field[2]), int.Parse(field[3]));
             List<string> actors = new List<string>(field[4].Split(' '));
-            switch ((WBActionType)Enum.Parse(typeof(WBActionType), field[0]))
+            WBActionType type = (WBActionType)Enum.Parse(typeof(WBActionType), field[0]);
+            switch (type)
             {
                 case WBActionType.WB_ACTION_TYPE_MOVE:
                     actions.Add(new MoveAction(actors, target, option1));
@@ -207,8 +208,8 @@ public class WBPhotonClient : IPhotonPeerListener
                     actions.Add(new RotationAction(target, actors, (MapOrientation)Enum.Parse(typeof(MapOrientation), field[5]), (MapOrientation)Enum.Parse(typeof(MapOrientation), field[6])));
                     break;
                 default:
-                    // Combat and bombing actions have no class in the rules yet.
-                    throw new NotImplementedException("gap");
+                    actions.Add(new WBAction(type, target, actors, option1));
+                    break;
             }
         }
         return actions;
