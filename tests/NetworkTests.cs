@@ -41,7 +41,7 @@ public class NetworkTests
     {
         var client = Fresh();
         Assert.True(client.IsLogged);
-        var errors = Answers(OperationCode.GetGameInfo | OperationCode.EndGame | OperationCode.NextTurn, ReturnCode.Error);
+        var errors = Answers(OperationCode.GetGameInfo | OperationCode.EndGame, ReturnCode.Error);
         var ok = Answers(OperationCode.CreateGame | OperationCode.EndGame, ReturnCode.Ok);
         Send(OperationCode.CreateGame, ParameterCode.Scenario, "WB002S01", ParameterCode.Faction, "FACTION_BLUE", ParameterCode.OtherFaction, "FACTION_RED", ParameterCode.Turn, "FACTION_BLUE");
         WBClientListener.Instance.CloseGame(1);
@@ -56,7 +56,7 @@ public class NetworkTests
         PersistantSceneObjectHandler.Instance.m_scenarioData = ScenarioData.Load("WB002S01");
         client.SendNextTurn(1, new List<WBAction>(), 0, false);
         Host.Step(1f / 30f);
-        Assert.Equal(new[] { OperationCode.GetGameInfo, OperationCode.EndGame, OperationCode.NextTurn }, errors.ConvertAll(r => (OperationCode)r.OperationCode));
+        Assert.Equal(new[] { OperationCode.GetGameInfo, OperationCode.EndGame, OperationCode.GetGameInfo }, errors.ConvertAll(r => (OperationCode)r.OperationCode));
         Assert.False(PersistantSceneObjectHandler.Instance.MultiplayerGame);
         Assert.Equal(2, ok.Count);
     }

@@ -8,8 +8,8 @@
 //   CreateGame (Scenario, Faction, OtherFaction, Turn)  -> GameId
 //   GetGames                                            -> Games: the GAME lines without their tag
 //   GetGameInfo (GameId)                                -> the game's Scenario, Faction, OtherFaction, Turn, Turns, Grades
-//   NextTurn (GameId, Actions, Grade, Turn: whose turn next, EndGame) -> answered as GetGameInfo, or as
-//                                                          EndGame when the turn ends the game, which closes it
+//   NextTurn (GameId, Actions, Grade, Turn: whose turn next, EndGame) -> answered (Ok or Error) as GetGameInfo,
+//                                                          or as EndGame when the turn ends the game, which closes it
 //   EndGame (GameId)                                    -> closes the game
 //   SaveProfile (Profile)                               -> kept in Profile.txt
 // Answers and status changes reach the listener in Service, as the library's do.
@@ -77,7 +77,8 @@ namespace ExitGames.Client.Photon
         // The server's side: the file is read and written whole, locked while the operation runs.
         OperationResponse Answer(OperationCode op, Dictionary<byte, object> p)
         {
-            var r = new OperationResponse { OperationCode = (byte)op, ReturnCode = (short)ReturnCode.Error };
+            var answer = op != OperationCode.NextTurn ? op : (bool)p[ParameterCode.EndGame] ? OperationCode.EndGame : OperationCode.GetGameInfo;
+            var r = new OperationResponse { OperationCode = (byte)answer, ReturnCode = (short)ReturnCode.Error };
             if (op == OperationCode.SaveProfile)
             {
                 File.WriteAllText(Path.Combine(m_folder, "Profile.txt"), (string)p[ParameterCode.Profile]);
@@ -103,8 +104,7 @@ namespace ExitGames.Client.Photon
                 case OperationCode.NextTurn when game != null:
                     lines.Add(new[] { "TURN", game[1], p[ParameterCode.Grade].ToString(), (string)p[ParameterCode.Actions] });
                     game[5] = (string)p[ParameterCode.Turn];
-                    if ((bool)p[ParameterCode.EndGame]) game[6] = "Closed";
-                    r.OperationCode = (byte)((bool)p[ParameterCode.EndGame] ? OperationCode.EndGame : OperationCode.GetGameInfo);
+                    if (answer == OperationCode.EndGame) game[6] = "Closed";
                     break;
                 case OperationCode.EndGame when game != null:
                     game[6] = "Closed";
