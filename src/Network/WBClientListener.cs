@@ -39,7 +39,9 @@ public class WBClientListener
         {
             return;
         }
-        throw new NotImplementedException("gap");
+        Dictionary<byte, object> parameters = new Dictionary<byte, object>();
+        parameters[ParameterCode.Profile] = profile.Save();
+        WBPhotonClient.Instance.Send(OperationCode.SaveProfile, parameters);
     }
 
     public void CloseGame(int gameId)

@@ -1,23 +1,47 @@
-using System;
+using System.Collections.Generic;
 using GameRules;
 
+/// <summary>
+/// The fog of war: the hexes the player's faction does not see (ScenarioLogic's visibility levels
+/// below Seen).
+/// </summary>
 public class FogOfWar
 {
     public void ComputeMovementTerritoryHexagonsVisibility(StackLogic stack, MapCoordinate coordinate)
     {
-        throw new NotImplementedException("gap");
+        ScenarioLogic scenarioLogic = WBGameSceneManager.GetSceneManager().m_scenarioManager.GetScenarioLogic();
+        foreach (Hexagon hexagon in WBGameSceneManager.GetSceneManager().m_mapManager.Hexagons)
+        {
+            if (scenarioLogic.GetVisibilityLevel(coordinate, hexagon.m_logicHexagon.m_gridCoordinates) >= StackVisibility.Seen)
+            {
+                hexagon.m_fogged = false;
+            }
+        }
     }
 
     public void ComputeAllHexagonsVisibility()
     {
-        throw new NotImplementedException("gap");
+        ScenarioLogic scenarioLogic = WBGameSceneManager.GetSceneManager().m_scenarioManager.GetScenarioLogic();
+        List<StackLogic> observers = scenarioLogic.GetStacks(StackGetterFlags.PLAYER_ONLY | StackGetterFlags.SEARCH_IN_WATER);
+        foreach (Hexagon hexagon in WBGameSceneManager.GetSceneManager().m_mapManager.Hexagons)
+        {
+            hexagon.m_fogged = scenarioLogic.GetBestUnitVisibilityLevel(observers, null, hexagon.m_logicHexagon.m_gridCoordinates) < StackVisibility.Seen;
+        }
     }
 }
 
+/// <summary>
+/// The zone the player's faction controls: the hexes under its zone of control.
+/// </summary>
 public class ControledZoneBorder
 {
+    public List<HexagonLogic> ZoneHexagons { get; private set; }
+
     public void UpdateZoneBorder()
     {
-        throw new NotImplementedException("gap");
+        ScenarioLogic scenarioLogic = WBGameSceneManager.GetSceneManager().m_scenarioManager.GetScenarioLogic();
+        ScenarioConstants.Faction enemy = scenarioLogic.ScenarioDatas.PlayerFaction == ScenarioConstants.Faction.FACTION_RED ? ScenarioConstants.Faction.FACTION_BLUE : ScenarioConstants.Faction.FACTION_RED;
+        // A hex's zone of control for a faction is the one its enemies exert there.
+        ZoneHexagons = new List<HexagonLogic>(scenarioLogic.LogicMap.Hexagons).FindAll(hexagon => hexagon.GetZocType(enemy) != ZocType.NONE);
     }
 }
