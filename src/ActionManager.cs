@@ -559,6 +559,8 @@ public partial class ActionManager : MonoBehaviour
     public void DebugInitialize()
     {
         InitStateMachine();
+        m_selectedUnitCursor = m_selectionCursor.GetComponent<SelectedUnitCursor>();
+        m_selectedUnitCursor.SetActionManagerRef(this);
         m_actionManagerStateMachine.SetState((int)ActionStates.DebugSelection);
     }
     //------------------------------------------------------------------------

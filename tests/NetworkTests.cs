@@ -1,34 +1,107 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using ExitGames.Client.Photon;
 using GameRules;
+using pumpkin.display;
+using pumpkin.events;
 using UnityEngine;
 using Xunit;
+using static Flow;
+using States = ActionManager.ActionStates;
 
-public class NetworkTests
+// The start's frames, clicks and controls, and the game server's client afresh, for the network, save and debug tests.
+public static class Flow
 {
-    // The client and handler singletons outlive Host.Reset: each test starts them afresh, on an emptied server folder.
-    public static WBPhotonClient Fresh(string address = null)
+    public static WBGameSceneManager Scene { get { return WBGameSceneManager.GetSceneManager(); } }
+    public static ScenarioLogic Logic { get { return Scene.m_scenarioManager.GetScenarioLogic(); } }
+    public static States State { get { return Scene.m_actionManager.GetCurrentState(); } }
+    public static StackLogic StackAt(int x, int y) { return Logic.LogicMap.GetHexagonByGridCoord(new MapCoordinate(x, y)).StackLogic; }
+
+    // The client and handler singletons outlive Host.Reset: a new start makes them afresh, here on the server
+    // folder given, else on an emptied one.
+    public static void Fresh(string address = null)
     {
         Host.Reset();
+        LocalstringManager.Instance.SetLanguage(LocalstringManager.SupportedLanguage.US);
         foreach (var t in new[] { typeof(WBPhotonClient), typeof(WBClientListener), typeof(PersistantSceneObjectHandler) })
             t.GetField("m_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         var dir = Path.Combine(Path.GetTempPath(), "network-test");
-        if (Directory.Exists(dir)) Directory.Delete(dir, true);
+        if (address == null && Directory.Exists(dir)) Directory.Delete(dir, true);
         WBPhotonClient.Instance.m_serverAddress = address ?? dir;
+        FileManager.Instance.m_singleplayerSavePath = Path.Combine(Path.GetTempPath(), "save-test") + Path.DirectorySeparatorChar;
         Host.Step(1f / 30f);
-        return WBPhotonClient.Instance;
     }
 
-    static List<OperationResponse> Answers(OperationCode codes, ReturnCode code)
+    public static void Until(Func<bool> condition)
     {
-        var answers = new List<OperationResponse>();
-        WBClientListener.Instance.SubscribeToPhotonClient(answers.Add, codes, code);
-        return answers;
+        for (int i = 0; i < 600 && !condition(); i++) Host.Step(1f / 30f);
+        Assert.True(condition());
     }
 
-    static void Send(OperationCode op, params object[] keysAndValues)
+    // A tap on the hex's screen point, held two frames, then the input's validation time.
+    public static void Click(int x, int y)
+    {
+        Input.mousePosition = Camera.main.WorldToScreenPoint(Scene.m_mapManager.GetGraphicHexagonByCoord(new MapCoordinate(x, y)).transform.position);
+        Input.SetMouseButton(0, true);
+        Host.Step(1f / 30f); Host.Step(1f / 30f);
+        Input.SetMouseButton(0, false);
+        for (int i = 0; i < 15; i++) Host.Step(1f / 30f);
+    }
+
+    public static void Press(UniSWFPageId page, string control)
+    {
+        GUIManager.Instance.GetPage(page).Root.getChildByName<MovieClip>(control).dispatchEvent(new MouseEvent(MouseEvent.CLICK));
+        for (int i = 0; i < 3; i++) Host.Step(1f / 30f);
+    }
+
+    public static string Text(UniSWFPageId page, string clip, string text)
+    {
+        var root = GUIManager.Instance.GetPage(page).Root;
+        return (clip == null ? root : root.getChildByName<MovieClip>(clip)).getChildByName<TextField>(text).text;
+    }
+
+    public static string[] Painted(string texture)
+    {
+        return Scene.m_mapManager.Hexagons.Where(h => h.GraphicHexagon.renderer.sharedMaterial.mainTexture != null && h.GraphicHexagon.renderer.sharedMaterial.mainTexture.name == "Textures/Hexagons/" + texture)
+            .Select(h => h.m_logicHexagon.m_gridCoordinates.PrintString()).OrderBy(s => s).ToArray();
+    }
+
+    // The portal with its pages, the common ones (loaded last) too.
+    public static void Portal()
+    {
+        new GameObject("Portal").AddComponent<Portal>();
+        Until(() => GUIManager.Instance.GetPage(UniSWFPageId.PopUpPanel) != null && GUIManager.Instance.GetPage(UniSWFPageId.PopUpPanel).Root != null);
+    }
+
+    // The battle as the start makes it, up to the first selection (a new game through its intro and journal).
+    public static void Battle(bool journal)
+    {
+        new GameObject("WBGameSceneManager").AddComponent<WBGameSceneManager>();
+        if (journal)
+        {
+            Until(() => Scene.m_actionManager && State == States.StartTurn && GUIManager.Instance.GetPage(UniSWFPageId.JournalPanel).Root.visible);
+            Press(UniSWFPageId.JournalPanel, "closeJournal");
+        }
+        Until(() => Scene.m_actionManager && State == States.SelectionState);
+    }
+
+    // A new start on the same server opens the game, as the start's game= option does.
+    public static void Open(int id)
+    {
+        Fresh(WBPhotonClient.Instance.m_serverAddress);
+        WBPhotonClient.Instance.OpenGame(id);
+        Host.Step(1f / 30f);
+    }
+
+    public static string[] Game(int id)
+    {
+        return File.ReadAllLines(Path.Combine(WBPhotonClient.Instance.m_serverAddress, "Games.txt")).Where(l => l.Split(';')[1] == id.ToString()).ToArray();
+    }
+
+    public static void Send(OperationCode op, params object[] keysAndValues)
     {
         var p = new Dictionary<byte, object>();
         for (int i = 0; i < keysAndValues.Length; i += 2) p[(byte)keysAndValues[i]] = keysAndValues[i + 1];
@@ -36,38 +109,133 @@ public class NetworkTests
         Host.Step(1f / 30f);
     }
 
-    [Fact]
-    public void Server_AnswersErrorForUnknownAndClosedGames()
+    public static void NewGame()
     {
-        var client = Fresh();
-        Assert.True(client.IsLogged);
-        var errors = Answers(OperationCode.GetGameInfo | OperationCode.EndGame, ReturnCode.Error);
-        var ok = Answers(OperationCode.CreateGame | OperationCode.EndGame, ReturnCode.Ok);
         Send(OperationCode.CreateGame, ParameterCode.Scenario, "WB002S01", ParameterCode.Faction, "FACTION_BLUE", ParameterCode.OtherFaction, "FACTION_RED", ParameterCode.Turn, "FACTION_BLUE");
-        WBClientListener.Instance.CloseGame(1);
-        Host.Step(1f / 30f);
-        Assert.Equal(new[] { OperationCode.CreateGame, OperationCode.EndGame }, ok.ConvertAll(r => (OperationCode)r.OperationCode));
+    }
+}
 
-        // The closed game and an unknown one: opening, closing, and a turn sent through the client.
+public class NetworkTests
+{
+    [Fact]
+    public void Multiplayer_GameCreatedFirstSidePlaysEndsAndSendsItsTurn()
+    {
+        Fresh();
+        Portal();
+        Press(UniSWFPageId.PortalMulti_NewGamePanel, "WB002S01_FACTION_RED");
+        Assert.Equal("WB002S01 FACTION_RED/FACTION_BLUE, turn of FACTION_BLUE, Open", Text(UniSWFPageId.PortalMulti_MyGamePanel, "game1", "label"));
+
+        Open(1);
+        var handler = PersistantSceneObjectHandler.Instance;
+        Assert.True(handler.MultiplayerGame);
+        Assert.Equal(ScenarioConstants.Faction.FACTION_BLUE, handler.PlayerFaction);
+        Assert.Equal(new[] { 1, 1, 1 }, new[] { handler.m_gameIdOnServer, handler.MultiCurrentTurn, handler.MultiCurrentImpulsion });
+        Battle(true);
+        Click(1, 4);
+        Click(5, 4);
+        Click(5, 4);
+        Until(() => State == States.SelectionState && StackAt(5, 4) != null);
+        Press(UniSWFPageId.IngameMenuBar, "endImpulsion");
+        Press(UniSWFPageId.PopUpPanel, "ok");
+        Until(() => State == States.EndImpulsionMulti && Text(UniSWFPageId.PopUpPanel, null, "title") == "Turn sent");
+        Assert.Equal("GAME;1;WB002S01;FACTION_RED;FACTION_BLUE;FACTION_RED;Open", Game(1)[0]);
+        Assert.Contains("|WB_ACTION_TYPE_MOVE,0,5,4,WB002U01 WB002U02|", Game(1)[1]);
+        Assert.Equal(UniSWFPageId.PortalMulti_MyGamePanel, handler.pageToLoadOnPortal);
+        Press(UniSWFPageId.PopUpPanel, "ok");
+        Assert.False(GUIManager.Instance.GetPage(UniSWFPageId.PopUpPanel).Root.visible);
+    }
+
+    [Fact]
+    public void Multiplayer_OtherSideOpensReplaysTheFirstSidesTurnThenPlays()
+    {
+        Fresh();
+        NewGame();
+        var move = new MoveAction(new List<string> { "WB002U01", "WB002U02" }, new MapCoordinate(5, 4), 0);
+        Send(OperationCode.NextTurn, ParameterCode.GameId, 1, ParameterCode.Actions, WBPhotonClient.WriteActions(new List<WBAction> { move }), ParameterCode.Grade, 7,
+            ParameterCode.Turn, "FACTION_RED", ParameterCode.EndGame, false);
+
+        Open(1);
+        var handler = PersistantSceneObjectHandler.Instance;
+        Assert.Equal(ScenarioConstants.Faction.FACTION_RED, handler.PlayerFaction);
+        Assert.Equal(new[] { 1, 2, 7 }, new[] { handler.MultiCurrentTurn, handler.MultiCurrentImpulsion, handler.MultiOpponentGrade });
+        Assert.Equal(ScenarioConstants.Faction.FACTION_BLUE, handler.m_scenarioData.ActiveFaction);
+        new GameObject("WBGameSceneManager").AddComponent<WBGameSceneManager>();
+        Until(() => Scene.m_actionManager && State == States.StartTurn && GUIManager.Instance.GetPage(UniSWFPageId.JournalPanel).Root.visible);
+        Press(UniSWFPageId.JournalPanel, "closeJournal");
+        Until(() => State == States.MultiplayerOpponentStartImpulsion);
+        Until(() => State == States.ArtificialIntelligenceAnalyzeTurnState);
+        Assert.Equal(new[] { "WB002U01", "WB002U02" }, StackAt(5, 4).Units.ConvertAll(u => u.ExcelId));
+        Assert.Equal(Scene.m_mapManager.GetWorldPositionFromGridCoordinates(new MapCoordinate(5, 4)), Scene.m_scenarioManager.m_unitManager.UnitStacks[StackAt(5, 4)].transform.position);
+        Press(UniSWFPageId.IngameMenuBar, "pass");
+        Until(() => State == States.SelectionState);
+        Assert.Equal(new object[] { ScenarioConstants.Faction.FACTION_RED, 2, 3 }, new object[] { Logic.ScenarioDatas.ActiveFaction, Logic.ScenarioDatas.CurrentImpulsion, Logic.ActivationPoints });
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void Multiplayer_SurrenderClosesTheGame_ASendToAClosedGameShowsRetryAndCancel()
+    {
+        Fresh();
+        NewGame();
+        Portal();
+        Press(UniSWFPageId.PortalMulti_MyGamePanel, "surrender1");
+        Assert.EndsWith(";Closed", Game(1)[0]);
+        Press(UniSWFPageId.PortalMulti_MyGamePanel, "open1");
+        Assert.Equal("This game is closed or unknown.", Text(UniSWFPageId.PopUpPanel, null, "message"));
+        Assert.False(PersistantSceneObjectHandler.Instance.MultiplayerGame);
+
+        // Game 2 is closed by the other side while this side plays: its turn cannot be sent.
+        NewGame();
+        Open(2);
+        Battle(true);
+        WBClientListener.Instance.CloseGame(2);
+        Press(UniSWFPageId.IngameMenuBar, "endImpulsion");
+        Press(UniSWFPageId.PopUpPanel, "ok");
+        Until(() => Text(UniSWFPageId.PopUpPanel, null, "title") == "CONNECTION ERROR");
+        var popup = GUIManager.Instance.GetPage(UniSWFPageId.PopUpPanel).Root;
+        Assert.True(popup.getChildByName<MovieClip>("ok").visible && popup.getChildByName<MovieClip>("cancel").visible);
+        Press(UniSWFPageId.PopUpPanel, "ok");
+        Until(() => Text(UniSWFPageId.PopUpPanel, null, "title") == "CONNECTION ERROR");
+        Press(UniSWFPageId.PopUpPanel, "cancel");
+        Until(() => State == States.SelectionState);
+        Assert.Single(Game(2));
+    }
+
+    [Fact]
+    public void Server_AnswersErrorForUnknownAndClosedGames_AnEndingTurnClosesItsGame()
+    {
+        Fresh();
+        var client = WBPhotonClient.Instance;
+        Assert.True(client.IsLogged);
+        var errors = new List<OperationResponse>();
+        WBClientListener.Instance.SubscribeToPhotonClient(errors.Add, OperationCode.GetGameInfo | OperationCode.EndGame, ReturnCode.Error);
+        NewGame();
+        NewGame();
+        WBClientListener.Instance.CloseGame(1);
+        PersistantSceneObjectHandler.Instance.m_scenarioData = ScenarioData.Load("WB002S01");
+        client.SendNextTurn(2, new List<WBAction>(), 0, true);
+        Host.Step(1f / 30f);
+        Assert.EndsWith(";Closed", Game(2)[0]);
+        Assert.Empty(errors);
+
+        // The closed games and an unknown one: opening, closing, and a turn sent through the client.
         Assert.True(client.OpenGame(1));
         Host.Step(1f / 30f);
-        WBClientListener.Instance.CloseGame(2);
+        WBClientListener.Instance.CloseGame(3);
         Host.Step(1f / 30f);
-        PersistantSceneObjectHandler.Instance.m_scenarioData = ScenarioData.Load("WB002S01");
-        client.SendNextTurn(1, new List<WBAction>(), 0, false);
+        client.SendNextTurn(2, new List<WBAction>(), 0, false);
         Host.Step(1f / 30f);
         Assert.Equal(new[] { OperationCode.GetGameInfo, OperationCode.EndGame, OperationCode.GetGameInfo }, errors.ConvertAll(r => (OperationCode)r.OperationCode));
         Assert.False(PersistantSceneObjectHandler.Instance.MultiplayerGame);
-        Assert.Equal(2, ok.Count);
     }
 
     [Fact]
     public void Client_AddressNotOnThisMachine_NeverLogsAndSendsNothing()
     {
-        var client = Fresh("otherhost:5055");
+        Fresh("otherhost:5055");
         for (int i = 0; i < 5; i++) Host.Step(1f / 30f);
-        Assert.False(client.IsLogged);
-        Assert.False(client.OpenGame(1));
+        Assert.False(WBPhotonClient.Instance.IsLogged);
+        Assert.False(WBPhotonClient.Instance.OpenGame(1));
         Assert.False(Directory.Exists("otherhost:5055"));
     }
 }

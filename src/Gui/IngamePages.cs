@@ -27,9 +27,10 @@ public class CombatResultChoicePanel : GuiUniSWF
         throw new NotImplementedException("gap");
     }
 
+    // Alpha 0 is the panel's hidden state.
     public void HideCombatResultPanel()
     {
-        throw new NotImplementedException("gap");
+        Root.alpha = 0f;
     }
 
     public bool Closed { get; set; }
@@ -42,9 +43,10 @@ public class CombatResultPanel : GuiUniSWF
         throw new NotImplementedException("gap");
     }
 
+    // Alpha 0 is the panel's hidden state.
     public void HideCombatResultPanel()
     {
-        throw new NotImplementedException("gap");
+        Root.alpha = 0f;
     }
 
     public bool Closed { get; set; }
@@ -52,51 +54,66 @@ public class CombatResultPanel : GuiUniSWF
     public bool ReopenCombatChoicePanel { get; private set; }
 }
 
+/// <summary>
+/// The opponent's turn (the AI's or, in multiplayer, the other side's replayed): a border and a spinner
+/// while it plays, its playing text, and the observation phase's text once its actions are over.
+/// </summary>
 public class IngameIaTurnPanel : GuiUniSWF
 {
     public void DisplayObservationPhase()
     {
-        throw new NotImplementedException("gap");
+        Show("observation", true);
     }
 
     public void HideObservationPhase()
     {
-        throw new NotImplementedException("gap");
+        Show("observation", false);
     }
 
     public void ShowBorderAnimation()
     {
-        throw new NotImplementedException("gap");
+        Show("border", true);
     }
 
     public void HideBorderAnimation()
     {
-        throw new NotImplementedException("gap");
+        Show("border", false);
     }
 
     public void PlaySpinnerAnimation()
     {
-        throw new NotImplementedException("gap");
+        Show("spinner", true);
     }
 
     public void HideAnimation()
     {
-        throw new NotImplementedException("gap");
+        Show("spinner", false);
     }
 
     public void ShowIaPlayingText()
     {
-        throw new NotImplementedException("gap");
+        Show("playing", true);
     }
 
     public void HideText()
     {
-        throw new NotImplementedException("gap");
+        Show("playing", false);
     }
 
     public void HideSkipButton()
     {
-        throw new NotImplementedException("gap");
+        Show("skip", false);
+    }
+
+    // The panel is shown while any of its parts is.
+    private void Show(string part, bool visible)
+    {
+        Root.getChildByName<MovieClip>(part).visible = visible;
+        Root.visible = false;
+        for (int i = 0; i < Root.numChildren; i++)
+        {
+            Root.visible |= Root.getChildAt(i).visible;
+        }
     }
 }
 
@@ -338,7 +355,8 @@ public class PopUpPanel : GuiUniSWF
         SetText("message", message);
         SetText("title", title);
         Root.getChildByName<MovieClip>("spinner").visible = spinner;
-        Root.getChildByName<MovieClip>("ok").visible = okButton;
+        // A retry or a validation is its OK control.
+        Root.getChildByName<MovieClip>("ok").visible = okButton || onOk != null;
         Root.getChildByName<MovieClip>("cancel").visible = cancelButton;
         m_onOk = onOk;
         m_onCancel = onCancel;

@@ -21,6 +21,8 @@ public class WBGameSceneManager : MonoBehaviour
     public VisualCombatObject m_visualCombatObject;
     public FloatingTextManager m_floatingText;
     public ActionManager m_actionManager;
+    // The debug modes: stacks are selected, paths found, moves made and lines of sight drawn with hex clicks.
+    public bool m_debugMode;
 
     public bool Initialized { get; private set; }
 
@@ -62,7 +64,28 @@ public class WBGameSceneManager : MonoBehaviour
             yield return null;
         }
         Initialized = true;
-        m_actionManager.Initialize();
+        if (m_debugMode)
+        {
+            m_cameraController.SetIngameCameraPositionInstant();
+            m_actionManager.DebugInitialize();
+        }
+        else
+        {
+            m_actionManager.Initialize();
+        }
+    }
+
+    // In the debug modes, key L draws lines of sight between two clicked stacks and key R goes back to selection.
+    private void Update()
+    {
+        if (m_debugMode && Initialized && Input.GetKeyDown("l"))
+        {
+            m_actionManager.SetStateWithIntermediateState((int)ActionManager.ActionStates.DebugLineOfSight);
+        }
+        if (m_debugMode && Initialized && Input.GetKeyDown("r"))
+        {
+            m_actionManager.DebugResetState();
+        }
     }
 
     private static T Create<T>(string prefab) where T : Component
