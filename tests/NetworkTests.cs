@@ -32,12 +32,15 @@ public static class Flow
         if (address == null && Directory.Exists(dir)) Directory.Delete(dir, true);
         WBPhotonClient.Instance.m_serverAddress = address ?? dir;
         FileManager.Instance.m_singleplayerSavePath = Path.Combine(Path.GetTempPath(), "save-test") + Path.DirectorySeparatorChar;
-        Host.Step(1f / 30f);
+        Steps(1);
     }
+
+    public static void Steps(int n) { for (int i = 0; i < n; i++) Host.Step(1f / 30f); }
+    public static GuiUniSWF Page(UniSWFPageId page) { return GUIManager.Instance.GetPage(page); }
 
     public static void Until(Func<bool> condition)
     {
-        for (int i = 0; i < 600 && !condition(); i++) Host.Step(1f / 30f);
+        for (int i = 0; i < 600 && !condition(); i++) Steps(1);
         Assert.True(condition());
     }
 
@@ -46,15 +49,15 @@ public static class Flow
     {
         Input.mousePosition = Camera.main.WorldToScreenPoint(Scene.m_mapManager.GetGraphicHexagonByCoord(new MapCoordinate(x, y)).transform.position);
         Input.SetMouseButton(0, true);
-        Host.Step(1f / 30f); Host.Step(1f / 30f);
+        Steps(2);
         Input.SetMouseButton(0, false);
-        for (int i = 0; i < 15; i++) Host.Step(1f / 30f);
+        Steps(15);
     }
 
     public static void Press(UniSWFPageId page, string control)
     {
         GUIManager.Instance.GetPage(page).Root.getChildByName<MovieClip>(control).dispatchEvent(new MouseEvent(MouseEvent.CLICK));
-        for (int i = 0; i < 3; i++) Host.Step(1f / 30f);
+        Steps(3);
     }
 
     public static string Text(UniSWFPageId page, string clip, string text)
@@ -65,7 +68,7 @@ public static class Flow
 
     public static string[] Painted(string texture)
     {
-        return Scene.m_mapManager.Hexagons.Where(h => h.GraphicHexagon.renderer.sharedMaterial.mainTexture != null && h.GraphicHexagon.renderer.sharedMaterial.mainTexture.name == "Textures/Hexagons/" + texture)
+        return Scene.m_mapManager.Hexagons.Where(h => h.GraphicHexagon.renderer.sharedMaterial.mainTexture?.name == "Textures/Hexagons/" + texture)
             .Select(h => h.m_logicHexagon.m_gridCoordinates.PrintString()).OrderBy(s => s).ToArray();
     }
 
@@ -73,7 +76,7 @@ public static class Flow
     public static void Portal()
     {
         new GameObject("Portal").AddComponent<Portal>();
-        Until(() => GUIManager.Instance.GetPage(UniSWFPageId.PopUpPanel) != null && GUIManager.Instance.GetPage(UniSWFPageId.PopUpPanel).Root != null);
+        Until(() => Page(UniSWFPageId.PopUpPanel) != null && Page(UniSWFPageId.PopUpPanel).Root != null);
     }
 
     // The battle as the start makes it, up to the first selection (a new game through its intro and journal).
@@ -82,7 +85,7 @@ public static class Flow
         new GameObject("WBGameSceneManager").AddComponent<WBGameSceneManager>();
         if (journal)
         {
-            Until(() => Scene.m_actionManager && State == States.StartTurn && GUIManager.Instance.GetPage(UniSWFPageId.JournalPanel).Root.visible);
+            Until(() => Scene.m_actionManager && State == States.StartTurn && Page(UniSWFPageId.JournalPanel).Root.visible);
             Press(UniSWFPageId.JournalPanel, "closeJournal");
         }
         Until(() => Scene.m_actionManager && State == States.SelectionState);
@@ -93,7 +96,7 @@ public static class Flow
     {
         Fresh(WBPhotonClient.Instance.m_serverAddress);
         WBPhotonClient.Instance.OpenGame(id);
-        Host.Step(1f / 30f);
+        Steps(1);
     }
 
     public static string[] Game(int id)
@@ -106,7 +109,7 @@ public static class Flow
         var p = new Dictionary<byte, object>();
         for (int i = 0; i < keysAndValues.Length; i += 2) p[(byte)keysAndValues[i]] = keysAndValues[i + 1];
         Assert.True(WBPhotonClient.Instance.Send(op, p));
-        Host.Step(1f / 30f);
+        Steps(1);
     }
 
     public static void NewGame()
@@ -142,7 +145,7 @@ public class NetworkTests
         Assert.Contains("|WB_ACTION_TYPE_MOVE,0,5,4,WB002U01 WB002U02|", Game(1)[1]);
         Assert.Equal(UniSWFPageId.PortalMulti_MyGamePanel, handler.pageToLoadOnPortal);
         Press(UniSWFPageId.PopUpPanel, "ok");
-        Assert.False(GUIManager.Instance.GetPage(UniSWFPageId.PopUpPanel).Root.visible);
+        Assert.False(Page(UniSWFPageId.PopUpPanel).Root.visible);
     }
 
     [Fact]
@@ -160,7 +163,7 @@ public class NetworkTests
         Assert.Equal(new[] { 1, 2, 7 }, new[] { handler.MultiCurrentTurn, handler.MultiCurrentImpulsion, handler.MultiOpponentGrade });
         Assert.Equal(ScenarioConstants.Faction.FACTION_BLUE, handler.m_scenarioData.ActiveFaction);
         new GameObject("WBGameSceneManager").AddComponent<WBGameSceneManager>();
-        Until(() => Scene.m_actionManager && State == States.StartTurn && GUIManager.Instance.GetPage(UniSWFPageId.JournalPanel).Root.visible);
+        Until(() => Scene.m_actionManager && State == States.StartTurn && Page(UniSWFPageId.JournalPanel).Root.visible);
         Press(UniSWFPageId.JournalPanel, "closeJournal");
         Until(() => State == States.MultiplayerOpponentStartImpulsion);
         Until(() => State == States.ArtificialIntelligenceAnalyzeTurnState);
@@ -192,7 +195,7 @@ public class NetworkTests
         Press(UniSWFPageId.IngameMenuBar, "endImpulsion");
         Press(UniSWFPageId.PopUpPanel, "ok");
         Until(() => Text(UniSWFPageId.PopUpPanel, null, "title") == "CONNECTION ERROR");
-        var popup = GUIManager.Instance.GetPage(UniSWFPageId.PopUpPanel).Root;
+        var popup = Page(UniSWFPageId.PopUpPanel).Root;
         Assert.True(popup.getChildByName<MovieClip>("ok").visible && popup.getChildByName<MovieClip>("cancel").visible);
         Press(UniSWFPageId.PopUpPanel, "ok");
         Until(() => Text(UniSWFPageId.PopUpPanel, null, "title") == "CONNECTION ERROR");
@@ -214,17 +217,17 @@ public class NetworkTests
         WBClientListener.Instance.CloseGame(1);
         PersistantSceneObjectHandler.Instance.m_scenarioData = ScenarioData.Load("WB002S01");
         client.SendNextTurn(2, new List<WBAction>(), 0, true);
-        Host.Step(1f / 30f);
+        Steps(1);
         Assert.EndsWith(";Closed", Game(2)[0]);
         Assert.Empty(errors);
 
         // The closed games and an unknown one: opening, closing, and a turn sent through the client.
         Assert.True(client.OpenGame(1));
-        Host.Step(1f / 30f);
+        Steps(1);
         WBClientListener.Instance.CloseGame(3);
-        Host.Step(1f / 30f);
+        Steps(1);
         client.SendNextTurn(2, new List<WBAction>(), 0, false);
-        Host.Step(1f / 30f);
+        Steps(1);
         Assert.Equal(new[] { OperationCode.GetGameInfo, OperationCode.EndGame, OperationCode.GetGameInfo }, errors.ConvertAll(r => (OperationCode)r.OperationCode));
         Assert.False(PersistantSceneObjectHandler.Instance.MultiplayerGame);
     }
@@ -233,7 +236,7 @@ public class NetworkTests
     public void Client_AddressNotOnThisMachine_NeverLogsAndSendsNothing()
     {
         Fresh("otherhost:5055");
-        for (int i = 0; i < 5; i++) Host.Step(1f / 30f);
+        Steps(5);
         Assert.False(WBPhotonClient.Instance.IsLogged);
         Assert.False(WBPhotonClient.Instance.OpenGame(1));
         Assert.False(Directory.Exists("otherhost:5055"));
