@@ -153,8 +153,9 @@ public class NetworkTests
     {
         Fresh();
         NewGame();
+        var rotation = new RotationAction(new MapCoordinate(1, 4), new List<string> { "WB002U01", "WB002U02" }, MapOrientation.NorthEast, MapOrientation.NorthEast);
         var move = new MoveAction(new List<string> { "WB002U01", "WB002U02" }, new MapCoordinate(5, 4), 0);
-        Send(OperationCode.NextTurn, ParameterCode.GameId, 1, ParameterCode.Actions, WBPhotonClient.WriteActions(new List<WBAction> { move }), ParameterCode.Grade, 7,
+        Send(OperationCode.NextTurn, ParameterCode.GameId, 1, ParameterCode.Actions, WBPhotonClient.WriteActions(new List<WBAction> { rotation, move }), ParameterCode.Grade, 7,
             ParameterCode.Turn, "FACTION_RED", ParameterCode.EndGame, false);
 
         Open(1);

@@ -50,12 +50,23 @@ public class PortalMulti_NewGamePanel : GuiUniSWF
 /// </summary>
 public class PortalMulti_MyGamePanel : GuiUniSWF
 {
+    private bool m_listed;
+
     public override void Load()
     {
         base.Load();
         Root.addEventListener(MouseEvent.CLICK, OnClick);
         WBClientListener.Instance.SubscribeToPhotonClient(ShowGames, OperationCode.GetGames, ReturnCode.Ok);
-        Refresh();
+    }
+
+    // The games are asked for once the client is connected.
+    private void Update()
+    {
+        if (!m_listed && Root != null && WBPhotonClient.Instance.IsLogged)
+        {
+            m_listed = true;
+            Refresh();
+        }
     }
 
     public void Refresh()

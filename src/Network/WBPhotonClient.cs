@@ -124,7 +124,8 @@ public class WBPhotonClient : IPhotonPeerListener
     /// <summary>
     /// The game is played by the side whose turn it is. The scenario is replayed from its start over the
     /// turns sent, with the rules' impulsion changes between them; the scene gets the state at the start of
-    /// the last turn sent and that turn's actions, which it replays, and the turn and impulsion to play.
+    /// the last turn sent and that turn's actions but its rotations, which it replays, and the turn and
+    /// impulsion to play.
     /// </summary>
     private void FillSceneHandler(OperationResponse game)
     {
@@ -160,7 +161,8 @@ public class WBPhotonClient : IPhotonPeerListener
         handler.PlayerFaction = (ScenarioConstants.Faction)Enum.Parse(typeof(ScenarioConstants.Faction), (string)game.Parameters[ParameterCode.Turn]);
         start.PlayerFaction = handler.PlayerFaction;
         handler.m_scenarioData = start;
-        handler.previousActionList = turns.Length > 0 ? ReadActions(turns[turns.Length - 1]) : new List<WBAction>();
+        // The scene's replay of a move or a combat makes its rotations again.
+        handler.previousActionList = turns.Length > 0 ? ReadActions(turns[turns.Length - 1]).FindAll(delegate(WBAction action) { return action.ActionType != WBActionType.WB_ACTION_TYPE_ROTATION; }) : new List<WBAction>();
         handler.MultiOpponentGrade = grades.Length > 0 ? grades[grades.Length - 1] : 0;
         handler.MultiCurrentTurn = data.CurrentTurn;
         handler.MultiCurrentImpulsion = data.CurrentImpulsion;
