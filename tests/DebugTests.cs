@@ -4,7 +4,7 @@ using Xunit;
 using States = ActionManager.ActionStates;
 using static Flow;
 
-public class DebugTests
+public class DebugTests : FlowTests
 {
     [Fact]
     public void DebugModes_SelectFindPathMoveAndDrawLineOfSightWithHexClicks()
@@ -27,7 +27,7 @@ public class DebugTests
         Assert.Same(stack, StackAt(5, 4));
         Assert.Equal(1, Logic.ActivationPoints);
 
-        // Key L: a line of sight between two stacks paints its hexes.
+        // Key L: a line of sight between two stacks.
         Input.SetKeyDown("l");
         Until(() => State == States.DebugLineOfSight);
         Click(5, 4);

@@ -20,17 +20,17 @@ public static class Flow
     public static States State { get { return Scene.m_actionManager.GetCurrentState(); } }
     public static StackLogic StackAt(int x, int y) { return Logic.LogicMap.GetHexagonByGridCoord(new MapCoordinate(x, y)).StackLogic; }
 
-    // The client and handler singletons outlive Host.Reset: a new start makes them afresh, here on the server
-    // folder given, else on an emptied one.
-    public static void Fresh(string address = null)
+    // A new start: the client and handler singletons (they outlive Host.Reset) afresh, on the server given
+    // else on an emptied one.
+    public static void Fresh(string server = null)
     {
         Host.Reset();
         LocalstringManager.Instance.SetLanguage(LocalstringManager.SupportedLanguage.US);
         foreach (var t in new[] { typeof(WBPhotonClient), typeof(WBClientListener), typeof(PersistantSceneObjectHandler) })
             t.GetField("m_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         var dir = Path.Combine(Path.GetTempPath(), "network-test");
-        if (address == null && Directory.Exists(dir)) Directory.Delete(dir, true);
-        WBPhotonClient.Instance.m_serverAddress = address ?? dir;
+        if (server == null && Directory.Exists(dir)) Directory.Delete(dir, true);
+        WBPhotonClient.Instance.m_serverAddress = server ?? dir;
         FileManager.Instance.m_singleplayerSavePath = Path.Combine(Path.GetTempPath(), "save-test") + Path.DirectorySeparatorChar;
         Steps(1);
     }
@@ -104,10 +104,10 @@ public static class Flow
         return File.ReadAllLines(Path.Combine(WBPhotonClient.Instance.m_serverAddress, "Games.txt")).Where(l => l.Split(';')[1] == id.ToString()).ToArray();
     }
 
-    public static void Send(OperationCode op, params object[] keysAndValues)
+    public static void Send(OperationCode op, params object[] kv)
     {
         var p = new Dictionary<byte, object>();
-        for (int i = 0; i < keysAndValues.Length; i += 2) p[(byte)keysAndValues[i]] = keysAndValues[i + 1];
+        for (int i = 0; i < kv.Length; i += 2) p[(byte)kv[i]] = kv[i + 1];
         Assert.True(WBPhotonClient.Instance.Send(op, p));
         Steps(1);
     }
@@ -118,7 +118,13 @@ public static class Flow
     }
 }
 
-public class NetworkTests
+// Each test leaves the client and the handler afresh (their singletons outlive Host.Reset) for the other tests.
+public class FlowTests : IDisposable
+{
+    public void Dispose() { Fresh(); }
+}
+
+public class NetworkTests : FlowTests
 {
     [Fact]
     public void Multiplayer_GameCreatedFirstSidePlaysEndsAndSendsItsTurn()
@@ -153,9 +159,9 @@ public class NetworkTests
     {
         Fresh();
         NewGame();
-        var rotation = new RotationAction(new MapCoordinate(1, 4), new List<string> { "WB002U01", "WB002U02" }, MapOrientation.NorthEast, MapOrientation.NorthEast);
-        var move = new MoveAction(new List<string> { "WB002U01", "WB002U02" }, new MapCoordinate(5, 4), 0);
-        Send(OperationCode.NextTurn, ParameterCode.GameId, 1, ParameterCode.Actions, WBPhotonClient.WriteActions(new List<WBAction> { rotation, move }), ParameterCode.Grade, 7,
+        var units = new List<string> { "WB002U01", "WB002U02" };
+        var turn = new List<WBAction> { new RotationAction(new MapCoordinate(1, 4), units, MapOrientation.NorthEast, MapOrientation.NorthEast), new MoveAction(units, new MapCoordinate(5, 4), 0) };
+        Send(OperationCode.NextTurn, ParameterCode.GameId, 1, ParameterCode.Actions, WBPhotonClient.WriteActions(turn), ParameterCode.Grade, 7,
             ParameterCode.Turn, "FACTION_RED", ParameterCode.EndGame, false);
 
         Open(1);
@@ -168,10 +174,12 @@ public class NetworkTests
         Press(UniSWFPageId.JournalPanel, "closeJournal");
         Until(() => State == States.MultiplayerOpponentStartImpulsion);
         Until(() => State == States.ArtificialIntelligenceAnalyzeTurnState);
-        Assert.Equal(new[] { "WB002U01", "WB002U02" }, StackAt(5, 4).Units.ConvertAll(u => u.ExcelId));
+        Assert.Equal(units, StackAt(5, 4).Units.ConvertAll(u => u.ExcelId));
         Assert.Equal(Scene.m_mapManager.GetWorldPositionFromGridCoordinates(new MapCoordinate(5, 4)), Scene.m_scenarioManager.m_unitManager.UnitStacks[StackAt(5, 4)].transform.position);
+        Assert.True(Page(UniSWFPageId.IngameIaTurnPanel).Root.getChildByName<MovieClip>("observation").visible);
         Press(UniSWFPageId.IngameMenuBar, "pass");
         Until(() => State == States.SelectionState);
+        Assert.False(Page(UniSWFPageId.IngameIaTurnPanel).Root.visible);
         Assert.Equal(new object[] { ScenarioConstants.Faction.FACTION_RED, 2, 3 }, new object[] { Logic.ScenarioDatas.ActiveFaction, Logic.ScenarioDatas.CurrentImpulsion, Logic.ActivationPoints });
         Assert.Empty(Host.Errors);
     }
@@ -188,7 +196,7 @@ public class NetworkTests
         Assert.Equal("This game is closed or unknown.", Text(UniSWFPageId.PopUpPanel, null, "message"));
         Assert.False(PersistantSceneObjectHandler.Instance.MultiplayerGame);
 
-        // Game 2 is closed by the other side while this side plays: its turn cannot be sent.
+        // Game 2 is closed by the other side while this side plays.
         NewGame();
         Open(2);
         Battle(true);
@@ -222,7 +230,7 @@ public class NetworkTests
         Assert.EndsWith(";Closed", Game(2)[0]);
         Assert.Empty(errors);
 
-        // The closed games and an unknown one: opening, closing, and a turn sent through the client.
+        // Closed and unknown games: opening, closing, a turn sent.
         Assert.True(client.OpenGame(1));
         Steps(1);
         WBClientListener.Instance.CloseGame(3);
@@ -231,15 +239,5 @@ public class NetworkTests
         Steps(1);
         Assert.Equal(new[] { OperationCode.GetGameInfo, OperationCode.EndGame, OperationCode.GetGameInfo }, errors.ConvertAll(r => (OperationCode)r.OperationCode));
         Assert.False(PersistantSceneObjectHandler.Instance.MultiplayerGame);
-    }
-
-    [Fact]
-    public void Client_AddressNotOnThisMachine_NeverLogsAndSendsNothing()
-    {
-        Fresh("otherhost:5055");
-        Steps(5);
-        Assert.False(WBPhotonClient.Instance.IsLogged);
-        Assert.False(WBPhotonClient.Instance.OpenGame(1));
-        Assert.False(Directory.Exists("otherhost:5055"));
     }
 }

@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using static Flow;
 
-public class SaveTests
+public class SaveTests : FlowTests
 {
     [Fact]
     public void PauseWritesAutosave_ContinuingRestoresTurnPointsPositionsAndActivations_UnknownSlotRefused()
@@ -27,7 +27,7 @@ public class SaveTests
         Assert.False(SaveManager.Instance.LoadGame("nosuchslot"));
         Assert.False(handler.LoadingFromSave);
 
-        // The portal lists the slot; continuing it (as its control does) starts the battle on ContinueTurn.
+        // The portal lists the slot; continuing it starts on ContinueTurn.
         Fresh();
         Portal();
         Assert.StartsWith("WB002S01 1/6 ", Text(UniSWFPageId.PortalLoadPanel, "autosave", "label"));

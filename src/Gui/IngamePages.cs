@@ -55,19 +55,39 @@ public class CombatResultPanel : GuiUniSWF
 }
 
 /// <summary>
-/// The opponent's turn (the AI's or, in multiplayer, the other side's replayed): a border and a spinner
-/// while it plays, its playing text, and the observation phase's text once its actions are over.
+/// The opponent's turn (the AI's or, in multiplayer, the other side's replayed): a border, a spinner and its
+/// playing text while it plays, then the observation phase in their place; the skip control asks to skip it.
+/// The panel is shown while any of its parts is.
 /// </summary>
 public class IngameIaTurnPanel : GuiUniSWF
 {
+    private static readonly string[] Parts = { "border", "spinner", "playing", "observation" };
+
+    public override void Load()
+    {
+        base.Load();
+        Control("skip", OnSkip);
+    }
+
+    private void OnSkip(CEvent e)
+    {
+        PersistantSceneObjectHandler.Instance.IaRequestSkip = true;
+    }
+
     public void DisplayObservationPhase()
     {
+        Show("spinner", false);
+        Show("playing", false);
         Show("observation", true);
     }
 
+    // The end of the observation phase ends the opponent's turn: the panel goes.
     public void HideObservationPhase()
     {
-        Show("observation", false);
+        foreach (string part in Parts)
+        {
+            Show(part, false);
+        }
     }
 
     public void ShowBorderAnimation()
@@ -102,18 +122,13 @@ public class IngameIaTurnPanel : GuiUniSWF
 
     public void HideSkipButton()
     {
-        Show("skip", false);
+        Root.getChildByName<MovieClip>("skip").visible = false;
     }
 
-    // The panel is shown while any of its parts is.
     private void Show(string part, bool visible)
     {
         Root.getChildByName<MovieClip>(part).visible = visible;
-        Root.visible = false;
-        for (int i = 0; i < Root.numChildren; i++)
-        {
-            Root.visible |= Root.getChildAt(i).visible;
-        }
+        Root.visible = Array.Exists(Parts, delegate(string p) { DisplayObject shown = Root.getChildByName(p); return shown != null && shown.visible; });
     }
 }
 
