@@ -21,7 +21,7 @@ public class PortalMulti_NewGamePanel : GuiUniSWF
             {
                 ScenarioConstants.Faction side = faction;
                 string excelId = m_battleName + scenario;
-                Root.getChildByName<MovieClip>(excelId + "_" + faction).addEventListener(MouseEvent.CLICK, delegate(CEvent e) { CreateGame(excelId, side); });
+                Control(excelId + "_" + faction, delegate(CEvent e) { CreateGame(excelId, side); });
             }
         }
         WBClientListener.Instance.SubscribeToPhotonClient(GameCreated, OperationCode.CreateGame, ReturnCode.Ok);
