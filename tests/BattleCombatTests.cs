@@ -301,7 +301,7 @@ public class BattleCombatTests
         Press(UniSWFPageId.PopUpPanel, "ok");
         var panel = Page<IngameIaTurnPanel>(UniSWFPageId.IngameIaTurnPanel).Root;
         Until(() => State == States.ArtificialIntelligenceMainState);
-        Assert.Equal("The enemy is playing.", panel.getChildByName<MovieClip>("text").getChildByName<TextField>("label").text);
+        Assert.Equal("The enemy is playing.", panel.getChildByName<MovieClip>("playing").getChildByName<TextField>("label").text);
         if (skip) Press(UniSWFPageId.IngameIaTurnPanel, "skip");
         var seen = Through(() => State == States.ArtificialIntelligenceAnalyzeTurnState, 3000);
         Assert.Contains(skip ? States.ArtificialIntelligenceEndCombatSkip : States.ArtificialIntelligenceCombatAction, seen);

@@ -70,6 +70,7 @@ public class CombatResultChoicePanel : GuiUniSWF
         Root.alpha = 1f;
     }
 
+    // Alpha 0 is the panel's hidden state.
     public void HideCombatResultPanel()
     {
         Root.visible = false;
@@ -131,22 +132,29 @@ public class CombatResultPanel : GuiUniSWF
 }
 
 /// <summary>
-/// The AI's turn: a border and a spinner while it thinks, then its text with the "skip" control,
-/// which asks to skip the animations of its turn; at its end the observation phase, whose attacked
-/// hexes can be looked at until the menu bar's pass. Each part is a clip with a "label".
+/// The opponent's turn (the AI's or, in multiplayer, the other side's replayed): a border and a spinner
+/// while it thinks, then its playing text with the "skip" control, which asks to skip the animations
+/// of its turn; then the observation phase in their place, whose attacked hexes can be looked at until
+/// the menu bar's pass ends the turn. Each part is a clip with a "label"; the panel is shown while any
+/// of its parts is.
 /// </summary>
 public class IngameIaTurnPanel : GuiUniSWF
 {
-    private static readonly string[] Parts = { "border", "spinner", "text", "skip", "observation" };
+    private static readonly string[] Parts = { "border", "spinner", "playing", "skip", "observation" };
 
     public override void Load()
     {
         base.Load();
-        Control("skip", delegate { PersistantSceneObjectHandler.Instance.IaRequestSkip = true; });
+        Control("skip", OnSkip);
         foreach (string part in Parts)
         {
             Root.getChildByName<MovieClip>(part).visible = false;
         }
+    }
+
+    private void OnSkip(CEvent e)
+    {
+        PersistantSceneObjectHandler.Instance.IaRequestSkip = true;
     }
 
     private void Show(string part, bool visible, string localstringId)
@@ -162,16 +170,19 @@ public class IngameIaTurnPanel : GuiUniSWF
 
     public void DisplayObservationPhase()
     {
+        Show("spinner", false, null);
+        Show("playing", false, null);
+        Show("skip", false, null);
+        Show("observation", true, "WB000TRAIAT002");
+    }
+
+    // The end of the observation phase ends the opponent's turn: the panel goes.
+    public void HideObservationPhase()
+    {
         foreach (string part in Parts)
         {
             Show(part, false, null);
         }
-        Show("observation", true, "WB000TRAIAT002");
-    }
-
-    public void HideObservationPhase()
-    {
-        Show("observation", false, null);
     }
 
     public void ShowBorderAnimation()
@@ -197,13 +208,13 @@ public class IngameIaTurnPanel : GuiUniSWF
     public void ShowIaPlayingText()
     {
         HideAnimation();
-        Show("text", true, "WB000TUTTUT010");
+        Show("playing", true, "WB000TUTTUT010");
         Show("skip", true, null);
     }
 
     public void HideText()
     {
-        Show("text", false, null);
+        Show("playing", false, null);
     }
 
     public void HideSkipButton()
@@ -509,7 +520,8 @@ public class PopUpPanel : GuiUniSWF
         SetText("message", message);
         SetText("title", title);
         Root.getChildByName<MovieClip>("spinner").visible = spinner;
-        Root.getChildByName<MovieClip>("ok").visible = okButton || cancelButton;
+        // A retry or a validation is its OK control.
+        Root.getChildByName<MovieClip>("ok").visible = okButton || onOk != null;
         Root.getChildByName<MovieClip>("cancel").visible = cancelButton;
         m_onOk = onOk;
         m_onCancel = onCancel;

@@ -1,0 +1,245 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using ExitGames.Client.Photon;
+using GameRules;
+using pumpkin.display;
+using pumpkin.events;
+using UnityEngine;
+using Xunit;
+using static Flow;
+using States = ActionManager.ActionStates;
+
+// The start's frames, clicks and controls, and the game server's client afresh, for the network, save and debug tests.
+public static class Flow
+{
+    public static WBGameSceneManager Scene { get { return WBGameSceneManager.GetSceneManager(); } }
+    public static ScenarioLogic Logic { get { return Scene.m_scenarioManager.GetScenarioLogic(); } }
+    public static States State { get { return Scene.m_actionManager.GetCurrentState(); } }
+    public static StackLogic StackAt(int x, int y) { return Logic.LogicMap.GetHexagonByGridCoord(new MapCoordinate(x, y)).StackLogic; }
+
+    // A new start: the client and handler singletons (they outlive Host.Reset) afresh, on the server given
+    // else on an emptied one.
+    public static void Fresh(string server = null)
+    {
+        Host.Reset();
+        LocalstringManager.Instance.SetLanguage(LocalstringManager.SupportedLanguage.US);
+        foreach (var t in new[] { typeof(WBPhotonClient), typeof(WBClientListener), typeof(PersistantSceneObjectHandler) })
+            t.GetField("m_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        var dir = Path.Combine(Path.GetTempPath(), "network-test");
+        if (server == null && Directory.Exists(dir)) Directory.Delete(dir, true);
+        WBPhotonClient.Instance.m_serverAddress = server ?? dir;
+        FileManager.Instance.m_singleplayerSavePath = Path.Combine(Path.GetTempPath(), "save-test") + Path.DirectorySeparatorChar;
+        Steps(1);
+    }
+
+    public static void Steps(int n) { for (int i = 0; i < n; i++) Host.Step(1f / 30f); }
+    public static GuiUniSWF Page(UniSWFPageId page) { return GUIManager.Instance.GetPage(page); }
+
+    public static void Until(Func<bool> condition)
+    {
+        for (int i = 0; i < 600 && !condition(); i++) Steps(1);
+        Assert.True(condition());
+    }
+
+    // A tap on the hex's screen point, held two frames, then the input's validation time.
+    public static void Click(int x, int y)
+    {
+        Input.mousePosition = Camera.main.WorldToScreenPoint(Scene.m_mapManager.GetGraphicHexagonByCoord(new MapCoordinate(x, y)).transform.position);
+        Input.SetMouseButton(0, true);
+        Steps(2);
+        Input.SetMouseButton(0, false);
+        Steps(15);
+    }
+
+    public static void Press(UniSWFPageId page, string control)
+    {
+        GUIManager.Instance.GetPage(page).Root.getChildByName<MovieClip>(control).dispatchEvent(new MouseEvent(MouseEvent.CLICK));
+        Steps(3);
+    }
+
+    public static string Text(UniSWFPageId page, string clip, string text)
+    {
+        var root = GUIManager.Instance.GetPage(page).Root;
+        return (clip == null ? root : root.getChildByName<MovieClip>(clip)).getChildByName<TextField>(text).text;
+    }
+
+    public static string[] Painted(string texture)
+    {
+        return Scene.m_mapManager.Hexagons.Where(h => h.GraphicHexagon.renderer.sharedMaterial.mainTexture?.name == "Textures/Hexagons/" + texture)
+            .Select(h => h.m_logicHexagon.m_gridCoordinates.PrintString()).OrderBy(s => s).ToArray();
+    }
+
+    // The portal with its pages, the common ones (loaded last) too.
+    public static void Portal()
+    {
+        new GameObject("Portal").AddComponent<Portal>();
+        Until(() => Page(UniSWFPageId.PopUpPanel) != null && Page(UniSWFPageId.PopUpPanel).Root != null);
+    }
+
+    // The battle as the start makes it, up to the first selection (a new game through its intro and journal).
+    public static void Battle(bool journal)
+    {
+        new GameObject("WBGameSceneManager").AddComponent<WBGameSceneManager>();
+        if (journal)
+        {
+            Until(() => Scene.m_actionManager && State == States.StartTurn && Page(UniSWFPageId.JournalPanel).Root.visible);
+            Press(UniSWFPageId.JournalPanel, "closeJournal");
+        }
+        Until(() => Scene.m_actionManager && State == States.SelectionState);
+    }
+
+    // A new start on the same server opens the game, as the start's game= option does.
+    public static void Open(int id)
+    {
+        Fresh(WBPhotonClient.Instance.m_serverAddress);
+        WBPhotonClient.Instance.OpenGame(id);
+        Steps(1);
+    }
+
+    public static string[] Game(int id)
+    {
+        return File.ReadAllLines(Path.Combine(WBPhotonClient.Instance.m_serverAddress, "Games.txt")).Where(l => l.Split(';')[1] == id.ToString()).ToArray();
+    }
+
+    public static void Send(OperationCode op, params object[] kv)
+    {
+        var p = new Dictionary<byte, object>();
+        for (int i = 0; i < kv.Length; i += 2) p[(byte)kv[i]] = kv[i + 1];
+        Assert.True(WBPhotonClient.Instance.Send(op, p));
+        Steps(1);
+    }
+
+    public static void NewGame()
+    {
+        Send(OperationCode.CreateGame, ParameterCode.Scenario, "WB002S01", ParameterCode.Faction, "FACTION_BLUE", ParameterCode.OtherFaction, "FACTION_RED", ParameterCode.Turn, "FACTION_BLUE");
+    }
+}
+
+// Each test leaves the client and the handler afresh (their singletons outlive Host.Reset) for the other tests.
+public class FlowTests : IDisposable
+{
+    public void Dispose() { Fresh(); }
+}
+
+public class NetworkTests : FlowTests
+{
+    [Fact]
+    public void Multiplayer_GameCreatedFirstSidePlaysEndsAndSendsItsTurn()
+    {
+        Fresh();
+        Portal();
+        Press(UniSWFPageId.PortalMulti_NewGamePanel, "WB002S01_FACTION_RED");
+        Assert.Equal("WB002S01 FACTION_RED/FACTION_BLUE, turn of FACTION_BLUE, Open", Text(UniSWFPageId.PortalMulti_MyGamePanel, "game1", "label"));
+
+        Open(1);
+        var handler = PersistantSceneObjectHandler.Instance;
+        Assert.True(handler.MultiplayerGame);
+        Assert.Equal(ScenarioConstants.Faction.FACTION_BLUE, handler.PlayerFaction);
+        Assert.Equal(new[] { 1, 1, 1 }, new[] { handler.m_gameIdOnServer, handler.MultiCurrentTurn, handler.MultiCurrentImpulsion });
+        Battle(true);
+        Click(1, 4);
+        Click(5, 4);
+        Click(5, 4);
+        Until(() => State == States.SelectionState && StackAt(5, 4) != null);
+        Press(UniSWFPageId.IngameMenuBar, "endImpulsion");
+        Press(UniSWFPageId.PopUpPanel, "ok");
+        Until(() => State == States.EndImpulsionMulti && Text(UniSWFPageId.PopUpPanel, null, "title") == "Turn sent");
+        Assert.Equal("GAME;1;WB002S01;FACTION_RED;FACTION_BLUE;FACTION_RED;Open", Game(1)[0]);
+        Assert.Contains("|WB_ACTION_TYPE_MOVE,0,5,4,WB002U01 WB002U02|", Game(1)[1]);
+        Assert.Equal(UniSWFPageId.PortalMulti_MyGamePanel, handler.pageToLoadOnPortal);
+        Press(UniSWFPageId.PopUpPanel, "ok");
+        // Back to the portal, on its game list.
+        Until(() => Page(UniSWFPageId.BattleChoicePanel) != null && !Page(UniSWFPageId.BattleChoicePanel).Root.visible);
+        Assert.True(Page(UniSWFPageId.PortalMulti_MyGamePanel).Root.visible);
+    }
+
+    [Fact]
+    public void Multiplayer_OtherSideOpensReplaysTheFirstSidesTurnThenPlays()
+    {
+        Fresh();
+        NewGame();
+        var units = new List<string> { "WB002U01", "WB002U02" };
+        var turn = new List<WBAction> { new RotationAction(new MapCoordinate(1, 4), units, MapOrientation.NorthEast, MapOrientation.NorthEast), new MoveAction(units, new MapCoordinate(5, 4), 0) };
+        Send(OperationCode.NextTurn, ParameterCode.GameId, 1, ParameterCode.Actions, WBPhotonClient.WriteActions(turn), ParameterCode.Grade, 7,
+            ParameterCode.Turn, "FACTION_RED", ParameterCode.EndGame, false);
+
+        Open(1);
+        var handler = PersistantSceneObjectHandler.Instance;
+        Assert.Equal(ScenarioConstants.Faction.FACTION_RED, handler.PlayerFaction);
+        Assert.Equal(new[] { 1, 2, 7 }, new[] { handler.MultiCurrentTurn, handler.MultiCurrentImpulsion, handler.MultiOpponentGrade });
+        Assert.Equal(ScenarioConstants.Faction.FACTION_BLUE, handler.m_scenarioData.ActiveFaction);
+        new GameObject("WBGameSceneManager").AddComponent<WBGameSceneManager>();
+        Until(() => Scene.m_actionManager && State == States.StartTurn && Page(UniSWFPageId.JournalPanel).Root.visible);
+        Press(UniSWFPageId.JournalPanel, "closeJournal");
+        Until(() => State == States.MultiplayerOpponentStartImpulsion);
+        Until(() => State == States.ArtificialIntelligenceAnalyzeTurnState);
+        Assert.Equal(units, StackAt(5, 4).Units.ConvertAll(u => u.ExcelId));
+        Assert.Equal(Scene.m_mapManager.GetWorldPositionFromGridCoordinates(new MapCoordinate(5, 4)), Scene.m_scenarioManager.m_unitManager.UnitStacks[StackAt(5, 4)].transform.position);
+        Assert.True(Page(UniSWFPageId.IngameIaTurnPanel).Root.getChildByName<MovieClip>("observation").visible);
+        Press(UniSWFPageId.IngameMenuBar, "pass");
+        Until(() => State == States.SelectionState);
+        Assert.False(Page(UniSWFPageId.IngameIaTurnPanel).Root.visible);
+        Assert.Equal(new object[] { ScenarioConstants.Faction.FACTION_RED, 2, 3 }, new object[] { Logic.ScenarioDatas.ActiveFaction, Logic.ScenarioDatas.CurrentImpulsion, Logic.ActivationPoints });
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void Multiplayer_SurrenderClosesTheGame_ASendToAClosedGameShowsRetryAndCancel()
+    {
+        Fresh();
+        NewGame();
+        Portal();
+        Press(UniSWFPageId.PortalMulti_MyGamePanel, "surrender1");
+        Assert.EndsWith(";Closed", Game(1)[0]);
+        Press(UniSWFPageId.PortalMulti_MyGamePanel, "open1");
+        Assert.Equal("This game is closed or unknown.", Text(UniSWFPageId.PopUpPanel, null, "message"));
+        Assert.False(PersistantSceneObjectHandler.Instance.MultiplayerGame);
+
+        // Game 2 is closed by the other side while this side plays.
+        NewGame();
+        Open(2);
+        Battle(true);
+        WBClientListener.Instance.CloseGame(2);
+        Press(UniSWFPageId.IngameMenuBar, "endImpulsion");
+        Press(UniSWFPageId.PopUpPanel, "ok");
+        Until(() => Text(UniSWFPageId.PopUpPanel, null, "title") == "CONNECTION ERROR");
+        var popup = Page(UniSWFPageId.PopUpPanel).Root;
+        Assert.True(popup.getChildByName<MovieClip>("ok").visible && popup.getChildByName<MovieClip>("cancel").visible);
+        Press(UniSWFPageId.PopUpPanel, "ok");
+        Until(() => Text(UniSWFPageId.PopUpPanel, null, "title") == "CONNECTION ERROR");
+        Press(UniSWFPageId.PopUpPanel, "cancel");
+        Until(() => State == States.SelectionState);
+        Assert.Single(Game(2));
+    }
+
+    [Fact]
+    public void Server_AnswersErrorForUnknownAndClosedGames_AnEndingTurnClosesItsGame()
+    {
+        Fresh();
+        var client = WBPhotonClient.Instance;
+        Assert.True(client.IsLogged);
+        var errors = new List<OperationResponse>();
+        WBClientListener.Instance.SubscribeToPhotonClient(errors.Add, OperationCode.GetGameInfo | OperationCode.EndGame, ReturnCode.Error);
+        NewGame();
+        NewGame();
+        WBClientListener.Instance.CloseGame(1);
+        PersistantSceneObjectHandler.Instance.m_scenarioData = ScenarioData.Load("WB002S01");
+        client.SendNextTurn(2, new List<WBAction>(), 0, true);
+        Steps(1);
+        Assert.EndsWith(";Closed", Game(2)[0]);
+        Assert.Empty(errors);
+
+        // Closed and unknown games: opening, closing, a turn sent.
+        Assert.True(client.OpenGame(1));
+        Steps(1);
+        WBClientListener.Instance.CloseGame(3);
+        Steps(1);
+        client.SendNextTurn(2, new List<WBAction>(), 0, false);
+        Steps(1);
+        Assert.Equal(new[] { OperationCode.GetGameInfo, OperationCode.EndGame, OperationCode.GetGameInfo }, errors.ConvertAll(r => (OperationCode)r.OperationCode));
+        Assert.False(PersistantSceneObjectHandler.Instance.MultiplayerGame);
+    }
+}
