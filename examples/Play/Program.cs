@@ -171,7 +171,8 @@ static class Program
         foreach (var s in stages)
             foreach (var (o, depth, shown) in Walk(s, 0, true))
                 Console.WriteLine(new string(' ', 2 * depth) + (o.name ?? "<" + o.GetType().Name + ">") + (o.visible ? "" : " (hidden)")
-                    + (o.GetType().Name == "TextField" ? " \"" + o.GetType().GetProperty("text").GetValue(o) + "\"" : ""));
+                    + (o.GetType().Name == "TextField" ? " \"" + o.GetType().GetProperty("text").GetValue(o) + "\"" : "")
+                    + (o is MovieClip m && m.currentLabel != null ? " [" + m.currentLabel + "]" : ""));
         var scene = Object.FindObjectOfType(typeof(WBGameSceneManager)) as WBGameSceneManager;
         if (scene && scene.m_actionManager) ShowBattle(scene);
     }
@@ -191,7 +192,7 @@ static class Program
         foreach (var pair in scene.m_scenarioManager.m_unitManager.UnitStacks)
             if (pair.Value.GetComponent<UnitStack>().m_graphicStack.GetComponent<StackGraphic>().m_graphicStackVisible)
                 Console.WriteLine("stack " + pair.Key.GetCoordinates().PrintString() + " " + pair.Key.GetStackFaction() + " " + pair.Key.Visibility + ": "
-                    + string.Join(" ", pair.Key.Units.Select(u => u.ExcelId + (u.m_unitImpulsionData.Activated ? "*" : ""))));
+                    + string.Join(" ", pair.Key.Units.Select(u => u.ExcelId + (u.Hits > 0 && pair.Key.Visibility == GameRules.StackVisibility.Visible ? "-" + u.Hits : "") + (u.m_unitImpulsionData.Activated ? "*" : ""))));
         var selected = Get(scene.m_actionManager, "m_currentSelectedStack") as GameObject;
         if (selected)
         {

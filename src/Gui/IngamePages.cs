@@ -1022,6 +1022,7 @@ public class UnitStackPanel : GuiUniSWF
         ActionManager actionManager = WBGameSceneManager.GetSceneManager().m_actionManager;
         if (actionManager.GetCurrentState() == ActionManager.ActionStates.SelectedStateMine && Stack.ScenarioLogic.GetReplenishmentModeForFaction(Stack.GetStackFaction()) == ScenarioConstants.ReplenishmentMode.Manual)
         {
+            actionManager.ResetHexagonsTexture();
             actionManager.SetReplenishmentPreparationState();
         }
     }
