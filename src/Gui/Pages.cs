@@ -61,7 +61,7 @@ public class ScenarioChoicePanel : GuiUniSWF
         handler.LoadingFromSave = false;
         handler.m_scenarioData = null;
         handler.battleMode = PortalHelper.Instance.GetBattleModefromScenario(excelId, handler.PlayerFaction);
-        TransitionManager.Instance.LoadingScreenInstance.DisplayTransitionScene("Battle", true, TransitionManager.TransitionType.TOGAME);
+        PortalLoadPanel.StartBattle();
     }
 
     public void RefreshPlayAndBuyButton()

@@ -162,6 +162,6 @@ public class PortalLoadPanel : GuiUniSWF
     // The battle of PersistantSceneObjectHandler.ScenarioId.
     public static void StartBattle()
     {
-        TransitionManager.Instance.LoadingScreenInstance.DisplayTransitionScene("WBGameSceneManager", true, PersistantSceneObjectHandler.Instance.PlayerFaction == ScenarioConstants.Faction.Axis ? TransitionManager.TransitionType.FROMGAMEAXIS : TransitionManager.TransitionType.FROMGAMEALLIED);
+        TransitionManager.Instance.LoadingScreenInstance.DisplayTransitionScene("Battle", true, TransitionManager.TransitionType.TOGAME);
     }
 }
