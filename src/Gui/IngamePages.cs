@@ -895,31 +895,10 @@ public class UnitCombatPanel : GuiUniSWF
 }
 
 /// <summary>
-/// A unit's values; its "material" control opens the unit's material.
+/// A unit's values; only hidden by the game.
 /// </summary>
 public class UnitDetailsPanel : GuiUniSWF
 {
-    private StackLogic m_stack;
-    private UnitData m_unit;
-
-    public override void Load()
-    {
-        base.Load();
-        Control("close", delegate { HidePanel(); });
-        Control("material", delegate { GUIManager.Instance.GetPage<UnitMaterialPanel>(UniSWFPageId.UnitMaterialPanel).DisplayUnit(m_stack, m_unit); });
-    }
-
-    public void DisplayUnit(StackLogic stack, UnitData unit)
-    {
-        m_stack = stack;
-        m_unit = unit;
-        SetText("name", unit.ExcelId);
-        SetText("attack", stack.GetUnitNormalAttack(unit).ToString());
-        SetText("range", stack.GetUnitAttackRange(unit).ToString());
-        SetText("movement", stack.GetUnitCurrentMovement(unit) + "/" + stack.GetUnitBaseMovement(unit));
-        Root.visible = true;
-    }
-
     public void HidePanel()
     {
         Root.visible = false;
@@ -927,25 +906,10 @@ public class UnitDetailsPanel : GuiUniSWF
 }
 
 /// <summary>
-/// A unit's material: its type and whether it is naval or a commander.
+/// A unit's material; only hidden by the game.
 /// </summary>
 public class UnitMaterialPanel : GuiUniSWF
 {
-    public override void Load()
-    {
-        base.Load();
-        Control("close", delegate { HidePanel(); });
-    }
-
-    public void DisplayUnit(StackLogic stack, UnitData unit)
-    {
-        SetText("name", unit.ExcelId);
-        SetText("type", stack.GetUnitType(unit).ToString());
-        SetText("naval", stack.IsUnitNaval(unit).ToString());
-        SetText("commander", stack.IsUnitCommander(unit).ToString());
-        Root.visible = true;
-    }
-
     public void HidePanel()
     {
         Root.visible = false;
@@ -1002,8 +966,8 @@ public class UnitPursuitPanel : GuiUniSWF
 
 /// <summary>
 /// The selected stack's units, one clip each (named by the unit) under "units", showing whether it
-/// is selected. For a stack of the active faction, clicking a unit selects or deselects it; its
-/// "details" control opens UnitDetailsPanel. "replenish" opens the manual replenishment.
+/// is selected. For a stack of the active faction, clicking a unit selects or deselects it.
+/// "replenish" opens the manual replenishment.
 /// </summary>
 public class UnitStackPanel : GuiUniSWF
 {
@@ -1044,7 +1008,6 @@ public class UnitStackPanel : GuiUniSWF
         {
             MovieClip clip = units.getChildByName<MovieClip>(unit.ExcelId);
             clip.getChildByName<TextField>("name").text = unit.ExcelId;
-            clip.getChildByName<MovieClip>("details");
         }
         RedisplayUnitStack();
         Root.visible = true;
@@ -1067,15 +1030,7 @@ public class UnitStackPanel : GuiUniSWF
     {
         DisplayObject target = (DisplayObject)e.target;
         UnitData unit = target.parent == null ? null : Stack.Units.Find(u => u.ExcelId == target.parent.name || u.ExcelId == target.name);
-        if (unit == null)
-        {
-            return;
-        }
-        if (target.name == "details")
-        {
-            GUIManager.Instance.GetPage<UnitDetailsPanel>(UniSWFPageId.UnitDetailsPanel).DisplayUnit(Stack, unit);
-        }
-        else if (IsActive())
+        if (unit != null && IsActive())
         {
             if (!Stack.SelectedUnits.Remove(unit))
             {
