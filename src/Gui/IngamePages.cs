@@ -376,8 +376,6 @@ public class IngameMenuBar : GuiUniSWF
 /// </summary>
 public class IngameTitleBand : GuiUniSWF
 {
-    public Color Background { get; private set; }
-
     public void DisplayTitleBand(string localstringId, bool autoHide)
     {
         DisplayCampTitleBand(localstringId, null, Color.white);
@@ -388,7 +386,6 @@ public class IngameTitleBand : GuiUniSWF
         string turn = WBGameSceneManager.GetSceneManager().m_scenarioManager.GetScenarioLogic().GetCurrentTurnDisplayed().ToString();
         SetText("title", LocalstringManager.Instance.GetLocalstring(titleId).Replace("%d", turn));
         SetText("camp", campId == null ? string.Empty : LocalstringManager.Instance.GetLocalstring(campId));
-        Background = background;
         Root.visible = true;
     }
 

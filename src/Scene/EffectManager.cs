@@ -25,7 +25,6 @@ public class EffectManager : MonoBehaviour
     public const float CLIP_LENGTH = 1f;
     public const string IDLE = "Idle";
 
-    public ActionManager.ActionStates State { get; private set; }
     public FxType Fx { get; private set; }
     public string CurrentAnimation { get; private set; }
     public string Sound { get; private set; }
@@ -41,7 +40,7 @@ public class EffectManager : MonoBehaviour
 
     public void SetState(ActionManager.ActionStates state)
     {
-        State = state;
+        // graphics only: nothing to draw without the renderer
     }
 
     public void PlayAnimOnce(string anim, string sound)

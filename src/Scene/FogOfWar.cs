@@ -35,13 +35,8 @@ public class FogOfWar
 /// </summary>
 public class ControledZoneBorder
 {
-    public List<HexagonLogic> ZoneHexagons { get; private set; }
-
     public void UpdateZoneBorder()
     {
-        ScenarioLogic scenarioLogic = WBGameSceneManager.GetSceneManager().m_scenarioManager.GetScenarioLogic();
-        ScenarioConstants.Faction enemy = scenarioLogic.ScenarioDatas.PlayerFaction == ScenarioConstants.Faction.FACTION_RED ? ScenarioConstants.Faction.FACTION_BLUE : ScenarioConstants.Faction.FACTION_RED;
-        // A hex's zone of control for a faction is the one its enemies exert there.
-        ZoneHexagons = new List<HexagonLogic>(scenarioLogic.LogicMap.Hexagons).FindAll(hexagon => hexagon.GetZocType(enemy) != ZocType.NONE);
+        // graphics only: nothing to draw without the renderer
     }
 }

@@ -13,28 +13,23 @@ public class SelectedUnitCursor : MonoBehaviour
         enemy_desact
     }
 
-    public ActionManager ActionManager { get; private set; }
-    public bool IsPlaying { get; private set; }
-    public SelectedCursorType Animation { get; private set; }
-
     public void SetActionManagerRef(ActionManager actionManager)
     {
-        ActionManager = actionManager;
+        // graphics only: nothing to draw without the renderer
     }
 
     public void ResetAnimation()
     {
-        IsPlaying = false;
+        // graphics only: nothing to draw without the renderer
     }
 
     public void LaunchAnimation(SelectedCursorType type)
     {
-        Animation = type;
-        IsPlaying = true;
+        // graphics only: nothing to draw without the renderer
     }
 
     public void StopAnimation()
     {
-        IsPlaying = false;
+        // graphics only: nothing to draw without the renderer
     }
 }

@@ -6,18 +6,14 @@ using GameRules;
 /// </summary>
 public class FlagContainer
 {
-    public bool Visible { get; private set; }
-    public ScenarioConstants.Faction Faction { get; private set; }
-
     public void DisplayFlag(ScenarioConstants.Faction faction)
     {
-        Faction = faction;
-        Visible = true;
+        // graphics only: nothing to draw without the renderer
     }
 
     public void HideFlag()
     {
-        Visible = false;
+        // graphics only: nothing to draw without the renderer
     }
 }
 
@@ -26,11 +22,8 @@ public class FlagContainer
 /// </summary>
 public class BoltAnimationManager
 {
-    public UnitStack LastStack { get; private set; }
-
     public void DisplayAnimOnStack(UnitStack stack, bool loop)
     {
-        LastStack = stack;
         Debug.Log("Bolt on " + stack.name);
     }
 }

@@ -60,23 +60,17 @@ public class StackGraphic : MonoBehaviour
 }
 
 /// <summary>
-/// The stack's label: its unit count (a "?" when the stack is not fully seen) and whether it can
-/// still act this impulsion.
+/// The stack's label (its unit count, whether it can still act): drawn by the renderer only.
 /// </summary>
 public class StackHud : MonoBehaviour
 {
-    public StackVisibility Visibility { get; private set; }
-    public string Text { get; private set; }
-
     public void UpdateVisibility(StackVisibility visibility, int fps, bool animate)
     {
-        Visibility = visibility;
-        UpdateInformations(fps, animate, true);
+        // graphics only: nothing to draw without the renderer
     }
 
     public void UpdateInformations(int fps, bool animate, bool refresh)
     {
-        StackLogic stack = transform.parent.GetComponent<UnitStack>().LogicStack;
-        Text = (Visibility == StackVisibility.Visible ? stack.Units.Count.ToString() : "?") + (stack.IsStackAvailable() ? string.Empty : " (done)");
+        // graphics only: nothing to draw without the renderer
     }
 }
