@@ -89,7 +89,7 @@ public class BattleTests
         Assert.Equal(Logic.Stacks.Count, Scene.m_scenarioManager.m_unitManager.UnitStacks.Count);
         var band = Page<IngameTitleBand>(UniSWFPageId.IngameTitleBand).Root;
         Assert.True(band.visible);
-        Assert.Equal("Turn: 1", band.getChildByName<TextField>("title").text);
+        Assert.Equal(player == Faction.AXIS ? "Turn: Axis" : "Turn: Allies", band.getChildByName<TextField>("title").text);
         Assert.Equal(IngameMenuBar.IngameMenuBarState.DefaultState, Page<IngameMenuBar>(UniSWFPageId.IngameMenuBar).State);
         Assert.Equal("WB002/Sound/ambient/Ambient_Battle_01", GUIManager.Instance.m_ambientSound.CurrentMusic);
         // The player's own stacks are shown, and the fog covers what they do not see.
@@ -251,7 +251,7 @@ public class BattleTests
 
         Until(() => State == States.StartTurn && Page<JournalPanel>(UniSWFPageId.JournalPanel).Root.visible);
         var journal = Page<JournalPanel>(UniSWFPageId.JournalPanel).Root;
-        Assert.Equal("Turn: 2", journal.getChildByName<TextField>("title").text);
+        Assert.Equal("Turn 2", journal.getChildByName<TextField>("title").text);
         Assert.Equal("VP 1 / 0", journal.getChildByName<TextField>("score").text);
         Press(UniSWFPageId.JournalPanel, "closeJournal");
         Until(() => State == States.SelectionState);

@@ -371,21 +371,20 @@ public class IngameMenuBar : GuiUniSWF
 }
 
 /// <summary>
-/// The band across the screen: a title (its "%d" is the current turn) and, for an impulsion, the
-/// faction's name on the faction's colour.
+/// The band across the screen: a title; for an impulsion, the title with the faction's name for
+/// its "%d".
 /// </summary>
 public class IngameTitleBand : GuiUniSWF
 {
     public void DisplayTitleBand(string localstringId, bool autoHide)
     {
-        DisplayCampTitleBand(localstringId, null, Color.white);
+        SetText("title", LocalstringManager.Instance.GetLocalstring(localstringId));
+        Root.visible = true;
     }
 
     public void DisplayCampTitleBand(string titleId, string campId, Color background)
     {
-        string turn = WBGameSceneManager.GetSceneManager().m_scenarioManager.GetScenarioLogic().GetCurrentTurnDisplayed().ToString();
-        SetText("title", LocalstringManager.Instance.GetLocalstring(titleId).Replace("%d", turn));
-        SetText("camp", campId == null ? string.Empty : LocalstringManager.Instance.GetLocalstring(campId));
+        SetText("title", LocalstringManager.Instance.GetLocalstring(titleId, campId));
         Root.visible = true;
     }
 
@@ -452,7 +451,7 @@ public class JournalPanel : GuiUniSWF
     public void DisplayTurnBeginningPanel(ScenarioLogic scenarioLogic)
     {
         Closed = false;
-        SetText("title", LocalstringManager.Instance.GetLocalstring("WB000TRAIBP002").Replace("%d", scenarioLogic.GetCurrentTurnDisplayed().ToString()));
+        SetText("title", LocalstringManager.Instance.GetLocalstring("WB000TRAJOU001").Replace("%d", scenarioLogic.GetCurrentTurnDisplayed().ToString()));
         SetText("score", "VP " + scenarioLogic.ScenarioDatas.Scores[ScenarioConstants.Faction.Axis].TotalVictoryPoint + " / " + scenarioLogic.ScenarioDatas.Scores[ScenarioConstants.Faction.Allied].TotalVictoryPoint);
         SetText("reinforcements", string.Join(" ", scenarioLogic.TBPinfos.Reinforcements.ConvertAll(unit => unit.ExcelId).ToArray()));
         Root.visible = true;
