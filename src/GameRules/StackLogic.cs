@@ -147,20 +147,27 @@ namespace GameRules
         // Whether the selected units may end their move on the hex (stack limits).
         public bool CanEndOn(HexagonLogic hex)
         {
+            return hex.StackLogic == this || CanEndOn(hex, SelectedUnits);
+        }
+
+        // Whether the units may join the hex's stack, if any: same faction, within its stack limits.
+        public static bool CanEndOn(HexagonLogic hex, List<UnitData> units)
+        {
             StackLogic other = hex.StackLogic;
-            if (other == null || other == this)
+            if (other == null)
             {
                 return true;
             }
+            ScenarioConstants.Faction faction = other.GetStackFaction();
             int weight = other.GetStackWeight();
             int special = other.GetSpecialUnitsCount();
-            foreach (UnitData unit in SelectedUnits)
+            foreach (UnitData unit in units)
             {
-                weight += Parameter(unit, UnitDataParameterId.WEIGHT);
-                special += Parameter(unit, UnitDataParameterId.SPECIAL);
+                weight += other.Parameter(unit, UnitDataParameterId.WEIGHT);
+                special += other.Parameter(unit, UnitDataParameterId.SPECIAL);
             }
-            return other.GetStackFaction() == GetStackFaction() && weight <= ScenarioLogic.GetMaxStackLimitForFaction(GetStackFaction())
-                && special <= ScenarioLogic.GetMaxStackSpecialUnitsLimitForFaction(GetStackFaction());
+            return units.TrueForAll(delegate(UnitData unit) { return unit.GetUnitFaction(other.ScenarioLogic.ParametersData) == faction; })
+                && weight <= other.ScenarioLogic.GetMaxStackLimitForFaction(faction) && special <= other.ScenarioLogic.GetMaxStackSpecialUnitsLimitForFaction(faction);
         }
 
         // AvailablesHexagons: reachable hexes outside a known enemy zone of control;

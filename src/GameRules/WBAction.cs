@@ -160,17 +160,8 @@ namespace GameRules
             ScenarioConstants.Faction faction = units[0].GetUnitFaction(scenarioLogic.ParametersData);
             List<ReinforcementZone> zones = faction == ScenarioConstants.Faction.FACTION_RED ? scenarioLogic.RedReinforcementZones : scenarioLogic.BlueReinforcementZones;
             bool inZone = zones.Exists(delegate(ReinforcementZone zone) { return zone.CoordinatesList.ContainsKey(TargetCoordinates) && units.TrueForAll(delegate(UnitData unit) { return unit.PossibleReinforcementZones.Contains(zone.Name[0]); }); });
-            int weight = 0;
-            int special = 0;
-            foreach (UnitData unit in units)
-            {
-                weight += scenarioLogic.ParametersData.GetParameterInt(unit.ExcelId, (int)UnitDataParameterId.WEIGHT);
-                special += scenarioLogic.ParametersData.GetParameterInt(unit.ExcelId, (int)UnitDataParameterId.SPECIAL);
-            }
             StackLogic there = hex.StackLogic;
-            if (!inZone || units.Exists(delegate(UnitData unit) { return unit.GetUnitFaction(scenarioLogic.ParametersData) != faction; })
-                || (there != null && (there.GetStackFaction() != faction || weight + there.GetStackWeight() > scenarioLogic.GetMaxStackLimitForFaction(faction)
-                    || special + there.GetSpecialUnitsCount() > scenarioLogic.GetMaxStackSpecialUnitsLimitForFaction(faction))))
+            if (!inZone || units.Exists(delegate(UnitData unit) { return unit.GetUnitFaction(scenarioLogic.ParametersData) != faction; }) || !StackLogic.CanEndOn(hex, units))
             {
                 return false;
             }
