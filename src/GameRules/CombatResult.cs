@@ -202,7 +202,7 @@ namespace GameRules
                 logic.ScenarioDatas.AirUnitsList.Find(delegate(UnitData data) { return data.ExcelId == unit.AirUnitData.ExcelId; }).m_unitImpulsionData.Activated = true;
             }
 
-            DCA = air.Count > 0 && target.Units.Exists(delegate(UnitData unit) { return logic.ParametersData.GetParameterInt(unit.ExcelId, (int)UnitDataParameterId.TYPE) == (int)ScenarioParameters.UnitType.ARTILLERY; });
+            DCA = air.Count > 0 && target.Units.Exists(target.IsUnitArtillery);
             if (DCA)
             {
                 air = air.FindAll(delegate(AirUnitLogic unit) { return logic.GetRandom(3, "anti-air on " + unit.AirUnitData.ExcelId) > 0; });

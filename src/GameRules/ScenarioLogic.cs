@@ -634,11 +634,6 @@ namespace GameRules
             return hex.StackLogic != null && hex.StackLogic.GetStackFaction() != faction && hex.StackLogic.Visibility > StackVisibility.Hidden && !HexagonAttacked.ContainsKey(hex);
         }
 
-        private bool IsArtillery(UnitData unit)
-        {
-            return ParametersData.GetParameterInt(unit.ExcelId, (int)UnitDataParameterId.TYPE) == (int)ScenarioParameters.UnitType.ARTILLERY;
-        }
-
         // The enemy hexes a selected unit of the stack can attack.
         public List<HexagonLogic> GetTargetableHexagons(StackLogic stack)
         {
@@ -728,7 +723,7 @@ namespace GameRules
         // The active faction's stacks with an artillery unit that can fire at the target.
         public List<StackLogic> GetBombingArtilleryStacks(HexagonLogic target)
         {
-            return GetPossibleAttackers(target).FindAll(delegate(StackLogic stack) { return stack.Units.Exists(delegate(UnitData unit) { return IsArtillery(unit) && CanAttack(stack, unit, target); }); });
+            return GetPossibleAttackers(target).FindAll(delegate(StackLogic stack) { return stack.Units.Exists(delegate(UnitData unit) { return stack.IsUnitArtillery(unit) && CanAttack(stack, unit, target); }); });
         }
 
         // The units leave their stack and the game (LostUnits, and this impulsion's TBPinfos).

@@ -297,7 +297,7 @@ namespace GameRules
         // Only artillery (support) is selected: the attack is a bombardment.
         public bool OnlySupportsAreSelected()
         {
-            return SelectedUnits.Count > 0 && SelectedUnits.TrueForAll(delegate(UnitData unit) { return Parameter(unit, UnitDataParameterId.TYPE) == (int)ScenarioParameters.UnitType.ARTILLERY; });
+            return SelectedUnits.Count > 0 && SelectedUnits.TrueForAll(IsUnitArtillery);
         }
 
         public MapOrientation GetOrientation()
@@ -372,6 +372,11 @@ namespace GameRules
         public bool IsUnitNaval(UnitData unit)
         {
             return Parameter(unit, UnitDataParameterId.TYPE) == (int)ScenarioParameters.UnitType.NAVAL;
+        }
+
+        public bool IsUnitArtillery(UnitData unit)
+        {
+            return Parameter(unit, UnitDataParameterId.TYPE) == (int)ScenarioParameters.UnitType.ARTILLERY;
         }
 
         public float GetUnitCurrentMovement(UnitData unit)

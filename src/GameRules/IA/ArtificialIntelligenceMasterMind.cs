@@ -159,7 +159,7 @@ namespace GameRules.IA
                 foreach (UnitData unit in stack.Units)
                 {
                     if (logic.CanAttack(stack, unit, target) && (unit.m_unitImpulsionData.Activated || points > 0)
-                        && (!artilleryOnly || logic.ParametersData.GetParameterInt(unit.ExcelId, (int)UnitDataParameterId.TYPE) == (int)ScenarioParameters.UnitType.ARTILLERY))
+                        && (!artilleryOnly || stack.IsUnitArtillery(unit)))
                     {
                         points -= unit.m_unitImpulsionData.Activated ? 0 : 1;
                         stack.SelectedUnits.Add(unit);
