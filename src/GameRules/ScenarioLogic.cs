@@ -82,7 +82,7 @@ namespace GameRules
                 {
                     zone.CoordinatesList[coordinate] = LogicMap.GetHexagonByGridCoord(coordinate);
                 }
-                (zone.Faction == ScenarioConstants.Faction.FACTION_RED ? RedReinforcementZones : BlueReinforcementZones).Add(zone);
+                GetReinforcementZones(zone.Faction).Add(zone);
             }
             Stacks = new List<StackLogic>();
             foreach (UnitData unit in scenarioData.UnitsList)
@@ -103,7 +103,7 @@ namespace GameRules
             set { ScenarioDatas.ActivationPoints = value; }
         }
 
-        private static ScenarioConstants.Faction Other(ScenarioConstants.Faction faction)
+        public static ScenarioConstants.Faction Other(ScenarioConstants.Faction faction)
         {
             return faction == ScenarioConstants.Faction.FACTION_RED ? ScenarioConstants.Faction.FACTION_BLUE : ScenarioConstants.Faction.FACTION_RED;
         }
@@ -574,6 +574,11 @@ namespace GameRules
         public List<UnitData> GetReinforcementUnits(ScenarioConstants.Faction faction)
         {
             return ScenarioDatas.UnitsInReinforcementBox.FindAll(delegate(UnitData unit) { return unit.StartingTurn <= ScenarioDatas.CurrentTurn && unit.GetUnitFaction(ParametersData) == faction; });
+        }
+
+        public List<ReinforcementZone> GetReinforcementZones(ScenarioConstants.Faction faction)
+        {
+            return faction == ScenarioConstants.Faction.FACTION_RED ? RedReinforcementZones : BlueReinforcementZones;
         }
 
         public ScenarioConstants.ReplenishmentMode GetReplenishmentModeForFaction(ScenarioConstants.Faction faction)

@@ -126,7 +126,7 @@ namespace GameRules
         public bool EnterEnemiTerritory(ScenarioLogic scenarioLogic, MapCoordinate firstHex)
         {
             List<HexagonLogic> path = Path == null ? ComputePath(scenarioLogic) : Path.ConvertAll(delegate(MapCoordinate c) { return scenarioLogic.LogicMap.GetHexagonByGridCoord(c); });
-            ScenarioConstants.Faction faction = (ScenarioConstants.Faction)scenarioLogic.ParametersData.GetParameterInt(ActorsList[0], (int)UnitDataParameterId.FACTION);
+            ScenarioConstants.Faction faction = scenarioLogic.FindUnit(ActorsList[0]).GetUnitFaction(scenarioLogic.ParametersData);
             for (int i = 1; path != null && i < path.Count; i++)
             {
                 if (path[i].GetZocType(faction) != ZocType.NONE)
@@ -158,8 +158,7 @@ namespace GameRules
                 return false;
             }
             ScenarioConstants.Faction faction = units[0].GetUnitFaction(scenarioLogic.ParametersData);
-            List<ReinforcementZone> zones = faction == ScenarioConstants.Faction.FACTION_RED ? scenarioLogic.RedReinforcementZones : scenarioLogic.BlueReinforcementZones;
-            bool inZone = zones.Exists(delegate(ReinforcementZone zone) { return zone.CoordinatesList.ContainsKey(TargetCoordinates) && units.TrueForAll(delegate(UnitData unit) { return unit.PossibleReinforcementZones.Contains(zone.Name[0]); }); });
+            bool inZone = scenarioLogic.GetReinforcementZones(faction).Exists(delegate(ReinforcementZone zone) { return zone.CoordinatesList.ContainsKey(TargetCoordinates) && units.TrueForAll(delegate(UnitData unit) { return unit.PossibleReinforcementZones.Contains(zone.Name[0]); }); });
             StackLogic there = hex.StackLogic;
             if (!inZone || units.Exists(delegate(UnitData unit) { return unit.GetUnitFaction(scenarioLogic.ParametersData) != faction; }) || !StackLogic.CanEndOn(hex, units))
             {

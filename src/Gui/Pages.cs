@@ -55,7 +55,7 @@ public class ScenarioChoicePanel : GuiUniSWF
         PersistantSceneObjectHandler handler = PersistantSceneObjectHandler.Instance;
         handler.ScenarioId = excelId;
         handler.PlayerFaction = m_factions[excelId];
-        handler.DebugArtificialIntelligenceFaction = handler.PlayerFaction == ScenarioConstants.Faction.AXIS ? ScenarioConstants.Faction.ALLIANCE : ScenarioConstants.Faction.AXIS;
+        handler.DebugArtificialIntelligenceFaction = ScenarioLogic.Other(handler.PlayerFaction);
         handler.IaActive = true;
         handler.MultiplayerGame = false;
         handler.LoadingFromSave = false;

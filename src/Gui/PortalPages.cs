@@ -33,7 +33,7 @@ public class PortalMulti_NewGamePanel : GuiUniSWF
         Dictionary<byte, object> parameters = new Dictionary<byte, object>();
         parameters[ParameterCode.Scenario] = excelId;
         parameters[ParameterCode.Faction] = faction.ToString();
-        parameters[ParameterCode.OtherFaction] = (faction == ScenarioConstants.Faction.FACTION_BLUE ? ScenarioConstants.Faction.FACTION_RED : ScenarioConstants.Faction.FACTION_BLUE).ToString();
+        parameters[ParameterCode.OtherFaction] = ScenarioLogic.Other(faction).ToString();
         parameters[ParameterCode.Turn] = ScenarioData.Load(excelId).ActiveFaction.ToString();
         WBPhotonClient.Instance.Send(OperationCode.CreateGame, parameters);
     }

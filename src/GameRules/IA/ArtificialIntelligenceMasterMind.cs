@@ -71,7 +71,7 @@ namespace GameRules.IA
             foreach (UnitData unit in logic.GetReinforcementUnits(faction))
             {
                 List<HexagonLogic> hexes = new List<HexagonLogic>();
-                foreach (ReinforcementZone zone in faction == ScenarioConstants.Faction.FACTION_RED ? logic.RedReinforcementZones : logic.BlueReinforcementZones)
+                foreach (ReinforcementZone zone in logic.GetReinforcementZones(faction))
                 {
                     hexes.AddRange(zone.CoordinatesList.Values);
                 }
