@@ -254,7 +254,7 @@ public class RulesTests
     }
 
     [Fact]
-    public void AutomaticReplenishment_GivesStrengthBackBySupplyLevel()
+    public void Replenishment_AutomaticBySupplyLevelIsFree_ByHandCostsActivationPoints()
     {
         var sl = Load();
         FindUnit(sl, "WB002U02").Hits = 3; // (1,4), next to the supply point: Attack
@@ -265,9 +265,9 @@ public class RulesTests
         Assert.Equal(SupplyLevel.Attack, StackOf(sl, "WB002U02").GetStackSupplyLevel());
         Assert.Equal(SupplyLevel.NoSupply, StackOf(sl, "WB002U05").GetStackSupplyLevel());
         Assert.Equal(ScenarioConstants.ReplenishmentMode.Auto, sl.GetReplenishmentModeForFaction(F.FACTION_BLUE));
-        Assert.Equal(ScenarioConstants.ReplenishmentMode.Manual, Load("WB002S21").GetReplenishmentModeForFaction(F.FACTION_RED));
 
         var actions = sl.LaunchAutomaticReplenishment(F.FACTION_BLUE);
+        int points = sl.ActivationPoints;
         Assert.Equal(new[] { "WB002U02:2", "WB002U03:1" }, actions.Select(a => a.ActorsList[0] + ":" + a.Option1).OrderBy(s => s));
         foreach (var action in actions)
         {
@@ -276,6 +276,16 @@ public class RulesTests
         Assert.Equal(1, FindUnit(sl, "WB002U02").Hits);
         Assert.Equal(0, FindUnit(sl, "WB002U03").Hits);
         Assert.Equal(2, FindUnit(sl, "WB002U12").Hits);
+        Assert.Equal(points, sl.ActivationPoints);
+
+        var manual = Load("WB002S21"); // the Allies (red) replenish by hand
+        Assert.Equal(ScenarioConstants.ReplenishmentMode.Manual, manual.GetReplenishmentModeForFaction(F.FACTION_RED));
+        FindUnit(manual, "WB002U12").Hits = 2;
+        manual.ActivationPoints = 0;
+        Assert.False(new ReplenishmentAction(new MapCoordinate(), Ids("WB002U12"), 2).ExecuteAction(manual));
+        manual.ActivationPoints = 1;
+        Assert.True(new ReplenishmentAction(new MapCoordinate(), Ids("WB002U12"), 2).ExecuteAction(manual));
+        Assert.Equal(new object[] { 0, 0, true }, new object[] { FindUnit(manual, "WB002U12").Hits, manual.ActivationPoints, FindUnit(manual, "WB002U12").m_unitImpulsionData.Activated });
     }
 
     static UnitData FindUnit(ScenarioLogic sl, string id) => sl.FindUnit(id);

@@ -185,11 +185,7 @@ namespace GameRules
             {
                 foreach (UnitData unit in stack.SelectedUnits)
                 {
-                    if (!unit.m_unitImpulsionData.Activated)
-                    {
-                        unit.m_unitImpulsionData.Activated = true;
-                        logic.ActivationPoints--;
-                    }
+                    logic.ActivateUnit(unit);
                     unit.m_unitImpulsionData.MovementUsed = stack.GetUnitBaseMovement(unit);
                     if (attacker != null && stack.GetCoordinates().DistanceTo(targetPos) <= 1)
                     {

@@ -143,6 +143,16 @@ namespace GameRules
             }
         }
 
+        // A unit acting for the first time this impulsion spends one activation point.
+        public void ActivateUnit(UnitData unit)
+        {
+            if (!unit.m_unitImpulsionData.Activated)
+            {
+                unit.m_unitImpulsionData.Activated = true;
+                ActivationPoints--;
+            }
+        }
+
         /// <summary>
         /// Moves the units of the stack to the hex, spending the cost from their movement and one
         /// activation point for each unit not yet activated this impulsion. Returns the stack they
@@ -153,11 +163,7 @@ namespace GameRules
             units = new List<UnitData>(units);
             foreach (UnitData unit in units)
             {
-                if (!unit.m_unitImpulsionData.Activated)
-                {
-                    unit.m_unitImpulsionData.Activated = true;
-                    ActivationPoints--;
-                }
+                ActivateUnit(unit);
                 unit.m_unitImpulsionData.MovementUsed += cost;
             }
             StackLogic result = stack;

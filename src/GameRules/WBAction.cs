@@ -177,7 +177,9 @@ namespace GameRules
         }
     }
 
-    // Gives the actors back Option1 strength (their hits go down, not below none).
+    // Gives the actors back Option1 strength (their hits go down, not below none). Done by hand (the
+    // faction's mode is manual), it activates the actors it gives some, one activation point each
+    // not yet activated, and is refused without the points; the automatic one is free.
     public class ReplenishmentAction : WBAction
     {
         public ReplenishmentAction(MapCoordinate coordinates, List<string> unitIds, int amount)
@@ -192,8 +194,17 @@ namespace GameRules
             {
                 return false;
             }
+            bool manual = Option1 > 0 && scenarioLogic.GetReplenishmentModeForFaction(units[0].GetUnitFaction(scenarioLogic.ParametersData)) == ScenarioConstants.ReplenishmentMode.Manual;
+            if (manual && units.FindAll(delegate(UnitData unit) { return !unit.m_unitImpulsionData.Activated; }).Count > scenarioLogic.ActivationPoints)
+            {
+                return false;
+            }
             foreach (UnitData unit in units)
             {
+                if (manual)
+                {
+                    scenarioLogic.ActivateUnit(unit);
+                }
                 unit.Hits = Math.Max(0, unit.Hits - Option1);
             }
             return true;

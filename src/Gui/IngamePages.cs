@@ -624,8 +624,8 @@ public class ReinforcementPanel : GuiUniSWF
 /// <summary>
 /// The selected stack's hurt units, a clip per unit under "units" showing its value (the strength it
 /// gets back, from 0 up to its hits) over its hits; the unit's "plus" and "minus" change it, a unit
-/// not yet activated taking one of the activation points left. "validate" activates the units given
-/// some strength, spending those points, and asks for the replenishment; "cancel" changes nothing.
+/// not yet activated taking one of the activation points left (ReplenishmentAction spends them).
+/// "validate" asks for the replenishment; "cancel" changes nothing.
 /// </summary>
 public class ReplenishmentPanel : GuiUniSWF
 {
@@ -639,7 +639,7 @@ public class ReplenishmentPanel : GuiUniSWF
     {
         base.Load();
         Control("units", OnUnitClick);
-        Control("validate", OnValidate);
+        Control("validate", delegate { ValidateRequested = true; });
         Control("cancel", delegate { CancelRequested = true; });
     }
 
@@ -693,16 +693,6 @@ public class ReplenishmentPanel : GuiUniSWF
         }
         UnitReplenishmentValues[unit] = value;
         Redisplay();
-    }
-
-    private void OnValidate(CEvent e)
-    {
-        foreach (UnitData unit in ToActivate())
-        {
-            unit.m_unitImpulsionData.Activated = true;
-            WBGameSceneManager.GetSceneManager().m_scenarioManager.GetScenarioLogic().ActivationPoints--;
-        }
-        ValidateRequested = true;
     }
 
     public void HideReplenishmentPanel()
