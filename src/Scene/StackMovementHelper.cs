@@ -74,12 +74,16 @@ public class StackMovementHelper
         if (m_ownMove)
         {
             action = new MoveAction(StackLogic.SelectedUnits.ConvertAll(unit => unit.ExcelId), movementPath[movementPath.Count - 1].m_gridCoordinates, option1);
-            scenarioManager.AddMultiAction(action);
         }
         if (!action.ExecuteAction(scenarioManager.GetScenarioLogic()))
         {
             m_hexIndex = movementPath.Count - 1;
             return false;
+        }
+        if (m_ownMove)
+        {
+            // Only a move the rules took is sent and replayed.
+            scenarioManager.AddMultiAction(action);
         }
         StackLogic = scenarioManager.GetScenarioLogic().GetStackFromUnitsList(firstUnit);
         UnitManager unitManager = scenarioManager.m_unitManager;
