@@ -1,71 +1,17 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using GameRules;
 using pumpkin.display;
-using pumpkin.events;
 using UnityEngine;
 using Xunit;
 using Faction = GameRules.ScenarioConstants.Faction;
 using States = ActionManager.ActionStates;
-using static BattleTests;
+using static Flow;
 
 // The battle's combat, bombing, replenishment, reinforcement and AI jobs, from the start as
-// examples/Play makes it (BattleTests.Start: hot-seat; Begin: against the AI).
+// examples/Play makes it (Flow.Start: hot-seat; Begin: against the AI).
 public class BattleCombatTests
 {
-    // A stack set on another hex by the rules before the job, its units not activated.
-    internal static void Put(int x, int y, int toX, int toY)
-    {
-        StackLogic stack = StackAt(x, y);
-        int points = Logic.ActivationPoints;
-        Logic.MoveUnits(stack, stack.Units, Logic.LogicMap.GetHexagonByGridCoord(new MapCoordinate(toX, toY)), 0f);
-        stack.Units.ForEach(u => u.m_unitImpulsionData.Activated = false);
-        Logic.ActivationPoints = points;
-        Logic.ComputeEnemyUnitsVisibility();
-        foreach (GameObject graphic in Scene.m_scenarioManager.m_unitManager.UnitStacks.Values) graphic.GetComponent<UnitStack>().UpdateUnitStack(false);
-        Scene.m_scenarioManager.m_unitManager.RefreshVisibilityInformation(false);
-    }
-
-    // A game against the AI up to the first journal, left open.
-    internal static void Begin(string scenario, Faction player)
-    {
-        Host.Reset();
-        LocalstringManager.Instance.SetLanguage(LocalstringManager.SupportedLanguage.US);
-        FileManager.Instance.m_singleplayerSavePath = Path.Combine(Path.GetTempPath(), "WBGameTests", Guid.NewGuid().ToString()) + Path.DirectorySeparatorChar;
-        WBProfileManager.Instance.CurrentProfile = null;
-        var handler = PersistantSceneObjectHandler.Instance;
-        handler.ScenarioId = scenario;
-        handler.PlayerFaction = player;
-        handler.IaActive = true;
-        handler.DebugArtificialIntelligenceFaction = player == Faction.AXIS ? Faction.ALLIANCE : Faction.AXIS;
-        handler.m_scenarioData = null;
-        Application.LoadLevel("Battle");
-        Until(() => Scene.m_actionManager && State == States.StartTurn && Page<JournalPanel>(UniSWFPageId.JournalPanel).Root.visible);
-    }
-
-    internal static MovieClip Row(UniSWFPageId page, string id) { return GUIManager.Instance.GetPage(page).Root.getChildByName<MovieClip>("units").getChildByName<MovieClip>(id); }
-
-    internal static void Tap(DisplayObject control) { control.dispatchEvent(new MouseEvent(MouseEvent.CLICK)); Steps(1); }
-
-    internal static HashSet<string> Texts = new HashSet<string>();
-
-    // The states passed through until the condition holds; the floating texts shown go to Texts.
-    internal static List<States> Through(Func<bool> condition, int frames = 900)
-    {
-        var seen = new List<States>();
-        Texts.Clear();
-        for (int i = 0; i < frames && !condition(); i++)
-        {
-            Steps(1);
-            if (!seen.Contains(State)) seen.Add(State);
-            Texts.UnionWith(UnityEngine.Object.FindObjectsOfType(typeof(FloatingText)).Cast<FloatingText>().Where(t => !t.IsOver).Select(t => t.Message.messageFirst));
-        }
-        Assert.True(condition(), State.ToString());
-        return seen;
-    }
-
     [Fact]
     public void CombatWithAnAirUnitPlaysAmbushAirGroundRetreatPursuitThenShowsResult()
     {

@@ -5,8 +5,7 @@ using UnityEngine;
 using Xunit;
 using Faction = GameRules.ScenarioConstants.Faction;
 using States = ActionManager.ActionStates;
-using static BattleTests;
-using static BattleCombatTests;
+using static Flow;
 
 // The end of a game and the way between the battle and the portal, through the engine's LoadLevel.
 public class BattleEndTests

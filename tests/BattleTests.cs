@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using GameRules;
 using pumpkin.display;
@@ -8,72 +7,12 @@ using UnityEngine;
 using Xunit;
 using Faction = GameRules.ScenarioConstants.Faction;
 using States = ActionManager.ActionStates;
+using static Flow;
 
 // The battle scene's jobs, from the start as examples/Play makes it: the WBGameSceneManager root,
 // PersistantSceneObjectHandler set as the portal would, hot-seat play, 30 frames a second.
 public class BattleTests
 {
-    internal static void Steps(int n) { for (int i = 0; i < n; i++) Host.Step(1f / 30f); }
-
-    internal static WBGameSceneManager Scene { get { return WBGameSceneManager.GetSceneManager(); } }
-    internal static ScenarioLogic Logic { get { return Scene.m_scenarioManager.GetScenarioLogic(); } }
-    internal static States State { get { return Scene.m_actionManager.GetCurrentState(); } }
-    internal static T Page<T>(UniSWFPageId id) where T : GuiUniSWF { return GUIManager.Instance.GetPage<T>(id); }
-
-    internal static void Until(Func<bool> condition)
-    {
-        for (int i = 0; i < 600 && !condition(); i++) Steps(1);
-        Assert.True(condition());
-    }
-
-    // A clean engine and profile folder, then the battle up to its first selection.
-    internal static void Start(string scenario, Faction player)
-    {
-        Host.Reset();
-        LocalstringManager.Instance.SetLanguage(LocalstringManager.SupportedLanguage.US);
-        FileManager.Instance.m_singleplayerSavePath = Path.Combine(Path.GetTempPath(), "WBGameTests", Guid.NewGuid().ToString()) + Path.DirectorySeparatorChar;
-        WBProfileManager.Instance.CurrentProfile = null;
-        var handler = PersistantSceneObjectHandler.Instance;
-        handler.ScenarioId = scenario;
-        handler.PlayerFaction = player;
-        handler.IaActive = false;
-        handler.m_scenarioData = null;
-        new GameObject("WBGameSceneManager").AddComponent<WBGameSceneManager>();
-        Until(() => Scene.m_actionManager && State == States.StartTurn && Page<JournalPanel>(UniSWFPageId.JournalPanel).Root.visible);
-        Press(UniSWFPageId.JournalPanel, "closeJournal");
-        Until(() => State == States.SelectionState);
-    }
-
-    internal static void Press(UniSWFPageId page, string control)
-    {
-        GUIManager.Instance.GetPage(page).Root.getChildByName<MovieClip>(control).dispatchEvent(new MouseEvent(MouseEvent.CLICK));
-        Steps(3);
-    }
-
-    // A tap on the hex's screen point, held two frames, then the input's validation time.
-    internal static void Click(int x, int y)
-    {
-        Input.mousePosition = Camera.main.WorldToScreenPoint(Scene.m_mapManager.GetGraphicHexagonByCoord(new MapCoordinate(x, y)).transform.position);
-        Input.SetMouseButton(0, true);
-        Steps(2);
-        Input.SetMouseButton(0, false);
-        Steps(15);
-    }
-
-    internal static StackLogic StackAt(int x, int y) { return Logic.LogicMap.GetHexagonByGridCoord(new MapCoordinate(x, y)).StackLogic; }
-
-    internal static string[] Painted(string texture)
-    {
-        return Scene.m_mapManager.Hexagons.Where(h => h.GraphicHexagon.renderer.sharedMaterial.mainTexture != null && h.GraphicHexagon.renderer.sharedMaterial.mainTexture.name == "Textures/Hexagons/" + texture)
-            .Select(h => h.m_logicHexagon.m_gridCoordinates.PrintString()).OrderBy(s => s).ToArray();
-    }
-
-    // The errors left once the autosave after a move, which belongs to the saves, is set aside.
-    internal static Exception[] Errors()
-    {
-        return Host.Errors.Where(e => !e.StackTrace.Contains("SaveManager.SaveGame")).ToArray();
-    }
-
     [Theory]
     [InlineData("WB002S01", Faction.AXIS)]
     [InlineData("WB002S21", Faction.ALLIANCE)]

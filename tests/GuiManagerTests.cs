@@ -11,8 +11,6 @@ using Xunit;
 // GUIManager jobs through the engine and uniSWF stand-ins, 30 frames a second.
 public class GuiManagerTests
 {
-    static void Steps(int n) { for (int i = 0; i < n; i++) Host.Step(1f / 30f); }
-
     static string[] Names(DisplayObjectContainer c) { return Enumerable.Range(0, c.numChildren).Select(i => c.getChildAt(i).name).ToArray(); }
 
     // A clean engine with the manager up, its persistent pages loaded and the US system strings.
@@ -23,7 +21,7 @@ public class GuiManagerTests
         LocalstringManager.Instance.SetLanguage(LocalstringManager.SupportedLanguage.US);
         Battle.Current = null;
         var gui = GUIManager.Instance;
-        Steps(30);
+        Flow.Steps(30);
         return gui;
     }
 
@@ -35,10 +33,10 @@ public class GuiManagerTests
         Host.Reset();
         Battle.Current = null;
         new GameObject("Portal").AddComponent<Portal>();
-        Steps(5);
+        Flow.Steps(5);
         var gui = GUIManager.Instance;
         Assert.False(gui.ScenePagesLoaded);
-        Steps(150);
+        Flow.Steps(150);
 
         Assert.Empty(Host.Errors);
         Assert.True(gui.ScenePagesLoaded);
@@ -61,7 +59,7 @@ public class GuiManagerTests
 
         gui.CreateMovieClipPool<WBMovieClip>("swf/Portal.swf:Flag", 1);
         gui.UnloadScenePages(UIPages.Portal);
-        Steps(1);
+        Flow.Steps(1);
         Assert.Equal(0, gui.GetStage().numChildren);
         Assert.Null(gui.GetPage(UniSWFPageId.BattleChoicePanel));
         Assert.Null(gui.GetFadePanel());
@@ -106,7 +104,7 @@ public class GuiManagerTests
         // Queued: the pages exist, load one per step.
         Assert.NotNull(gui.GetPage(UniSWFPageId.IngameMenuBar));
         Assert.Null(gui.GetPage(UniSWFPageId.IngameMenuBar).Root);
-        Steps(200);
+        Flow.Steps(200);
         Assert.Empty(Host.Errors);
         Assert.True(gui.ScenePagesLoaded);
         Assert.Equal(24, gui.GetStage().numChildren);
@@ -125,11 +123,11 @@ public class GuiManagerTests
         Assert.True(gui.ScenePagesLoaded);
         gui.LoadScenePages(UIPages.Hub, string.Empty);
         gui.UnloadScenePages(UIPages.SplashScreen);
-        Steps(1);
+        Flow.Steps(1);
         Assert.Equal(0, gui.GetStage().numChildren);
         Assert.Null(gui.GetPage(UniSWFPageId.SplashScreen));
         gui.UnloadScenePages(UIPages.Loading);
-        Steps(1);
+        Flow.Steps(1);
         Assert.Null(TransitionManager.Instance.LoadingScreenInstance);
     }
 
@@ -165,7 +163,7 @@ public class GuiManagerTests
         GUIManager.AddTween(b, new Hashtable { { "x", 100f }, { "time", 0.5f } });
         gui.UnloadDisplayObject(a);
         gui.UnloadDisplayObject(b, true);
-        Steps(20);
+        Flow.Steps(20);
         Assert.Equal(0, gui.GetStage().numChildren);
         Assert.False(a.hasEventListener(MouseEvent.CLICK));
         Assert.Equal(0, a.numChildren);
@@ -228,7 +226,7 @@ public class GuiManagerTests
         var gui = Gui();
         var old = gui.GetStage();
         gui.ResetVolatileCamera();
-        Steps(1);
+        Flow.Steps(1);
         Assert.NotSame(old, gui.GetStage());
         Assert.False(old.hasEventListener(MouseEvent.MOUSE_UP));
         Assert.True(gui.GetStage().hasEventListener(MouseEvent.MOUSE_UP));
@@ -259,7 +257,7 @@ public class GuiManagerTests
         var root = gui.GetPage(UniSWFPageId.IngameMessagePanel).Root;
         Assert.Equal("Turn sent", root.getChildByName<TextField>("message").text);
         Assert.Equal(1f, root.alpha);
-        Steps(50);
+        Flow.Steps(50);
         Assert.Equal(0f, root.alpha);
     }
 
@@ -269,9 +267,9 @@ public class GuiManagerTests
         Gui();
         var clip = Clip("c");
         GUIManager.AddTween(clip, new Hashtable { { "y", 30f }, { "time", 0.5f } });
-        Steps(8);
+        Flow.Steps(8);
         Assert.InRange(clip.y, 1f, 29f);
-        Steps(10);
+        Flow.Steps(10);
         Assert.Equal(30f, clip.y);
         Assert.Equal("button", GUIManager.RetinaAssetName("button"));
         Screen.dpi = 326;
