@@ -52,7 +52,7 @@ public class BattleCombatTests
         Press(UniSWFPageId.CombatResultPanel, "close");
         Until(() => State == States.SelectionState);
         Assert.False(result.visible);
-        Assert.Empty(Errors());
+        Assert.Empty(Host.Errors);
     }
 
     // The supports of (1,4) join the attack of (2,3) on two units that cannot fall back: whole,
@@ -88,7 +88,7 @@ public class BattleCombatTests
         Press(UniSWFPageId.UnitPursuitPanel, "cancel");
         Until(() => State == States.SelectionState);
         Assert.Null(StackAt(1, 3));
-        Assert.Empty(Errors());
+        Assert.Empty(Host.Errors);
     }
 
     // The main attacker's WB002U02, left out of the attack, stays when WB002U01 pursues.
@@ -111,7 +111,7 @@ public class BattleCombatTests
         Assert.Equal(Scene.m_mapManager.GetWorldPositionFromGridCoordinates(new MapCoordinate(1, 3)), graphics[StackAt(1, 3)].transform.position);
         Assert.Equal(Scene.m_mapManager.GetWorldPositionFromGridCoordinates(new MapCoordinate(1, 4)), graphics[StackAt(1, 4)].transform.position);
         Assert.Equal(Logic.Stacks.Count, graphics.Count);
-        Assert.Empty(Errors());
+        Assert.Empty(Host.Errors);
     }
 
     [Fact]
@@ -133,7 +133,7 @@ public class BattleCombatTests
         Assert.DoesNotContain(Logic.AirUnits, a => a.Selected);
         Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType(typeof(MeshRenderer)).Cast<MeshRenderer>(), r => r.name.StartsWith("CombatArrow"));
         Assert.Equal(3, Logic.ActivationPoints);
-        Assert.Empty(Errors());
+        Assert.Empty(Host.Errors);
     }
 
     [Fact]
@@ -156,7 +156,7 @@ public class BattleCombatTests
         Assert.Equal(result.DefenderHits, StackAt(3, 3).Units.Sum(u => u.Hits));
         Assert.True(StackAt(1, 5).Units.Single().m_unitImpulsionData.Activated);
         Assert.Equal(2, Logic.ActivationPoints);
-        Assert.Empty(Errors());
+        Assert.Empty(Host.Errors);
     }
 
     // S21: the Allies replenish by hand.
@@ -186,7 +186,7 @@ public class BattleCombatTests
         Assert.True(hurt.m_unitImpulsionData.Activated);
         Assert.Equal(2, Logic.ActivationPoints);
         Assert.Equal("WB002U12", Scene.m_scenarioManager.ActionList.Single(a => a.ActionType == WBActionType.WB_ACTION_TYPE_REPLENISHMENT).ActorsList.Single());
-        Assert.Empty(Errors());
+        Assert.Empty(Host.Errors);
     }
 
     // S01: both sides resupply by themselves on their first impulsions.
@@ -202,7 +202,7 @@ public class BattleCombatTests
         Assert.Contains("Replenished", Texts);
         Assert.Equal(1, red.Hits);
         Assert.Equal(3, blue.Hits);
-        Assert.Empty(Errors());
+        Assert.Empty(Host.Errors);
     }
 
     // S21, turn 3: WB002U17 (zone C, East) has come for the Allies.
@@ -226,7 +226,7 @@ public class BattleCombatTests
         Assert.Equal("WB002U17", StackAt(11, 3).Units.Single().ExcelId);
         Assert.True(Scene.m_scenarioManager.m_unitManager.UnitStacks[StackAt(11, 3)].activeInHierarchy);
         Assert.DoesNotContain(Logic.ScenarioDatas.UnitsInReinforcementBox, u => u.ExcelId == "WB002U17");
-        Assert.Empty(Errors());
+        Assert.Empty(Host.Errors);
     }
 
     // S21 against the AI (the Axis, after the Allies): it replenishes a hurt unit, brings in its
@@ -265,6 +265,6 @@ public class BattleCombatTests
         Until(() => State == States.StartTurn && Page<JournalPanel>(UniSWFPageId.JournalPanel).Root.visible);
         Assert.False(panel.visible);
         Assert.Equal(Faction.ALLIANCE, Logic.ScenarioDatas.ActiveFaction);
-        Assert.Empty(Errors());
+        Assert.Empty(Host.Errors);
     }
 }

@@ -53,7 +53,7 @@ public class BattleEndTests
         Assert.True(GUIManager.Instance.GetPage(UniSWFPageId.ScenarioChoicePanel).Root.visible);
         Assert.False(GUIManager.Instance.GetPage(UniSWFPageId.BattleChoicePanel).Root.visible);
         Assert.Null(GUIManager.Instance.GetPage(UniSWFPageId.JournalPanel));
-        Assert.Empty(Errors());
+        Assert.Empty(Host.Errors);
     }
 
     // S22 is listed for the Axis only, as a tutorial.

@@ -118,7 +118,7 @@ public class BattleTests
         Assert.Equal(MapOrientation.SouthEast, stack.GetOrientation());
         Assert.NotEqual(fogged, Scene.m_mapManager.Hexagons.Count(h => h.m_fogged));
         Assert.IsType<MoveAction>(Scene.m_scenarioManager.ActionList.Single(a => a.ActionType == WBActionType.WB_ACTION_TYPE_MOVE));
-        Assert.Empty(Errors());
+        Assert.Empty(Host.Errors);
     }
 
     [Fact]
@@ -197,6 +197,6 @@ public class BattleTests
         Assert.Equal(2, Logic.ScenarioDatas.CurrentTurn);
         Assert.Equal(1, Logic.ScenarioDatas.CurrentImpulsion);
         Assert.Equal(Faction.FACTION_BLUE, Logic.ScenarioDatas.PlayerFaction);
-        Assert.Empty(Errors());
+        Assert.Empty(Host.Errors);
     }
 }

@@ -74,12 +74,6 @@ public static class Flow
             .Select(h => h.m_logicHexagon.m_gridCoordinates.PrintString()).OrderBy(s => s).ToArray();
     }
 
-    // The errors left once the autosave after a move, which belongs to the saves, is set aside.
-    public static Exception[] Errors()
-    {
-        return Host.Errors.Where(e => !e.StackTrace.Contains("SaveManager.SaveGame")).ToArray();
-    }
-
     // A clean engine and profile folder, the handler set for the scenario as the portal would.
     static PersistantSceneObjectHandler Set(string scenario, Faction player)
     {
