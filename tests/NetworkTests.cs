@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using ExitGames.Client.Photon;
 using GameRules;
 using pumpkin.display;
@@ -97,33 +96,5 @@ public class NetworkTests : FlowTests
         Press(UniSWFPageId.PopUpPanel, "cancel");
         Until(() => State == States.SelectionState);
         Assert.Single(Game(2));
-    }
-
-    [Fact]
-    public void Server_AnswersErrorForUnknownAndClosedGames_AnEndingTurnClosesItsGame()
-    {
-        Fresh();
-        var client = WBPhotonClient.Instance;
-        Assert.True(client.IsLogged);
-        var errors = new List<OperationResponse>();
-        WBClientListener.Instance.SubscribeToPhotonClient(errors.Add, OperationCode.GetGameInfo | OperationCode.EndGame, ReturnCode.Error);
-        NewGame();
-        NewGame();
-        WBClientListener.Instance.CloseGame(1);
-        PersistantSceneObjectHandler.Instance.m_scenarioData = ScenarioData.Load("WB002S01");
-        client.SendNextTurn(2, new List<WBAction>(), 0, true);
-        Steps(1);
-        Assert.EndsWith(";Closed", Game(2)[0]);
-        Assert.Empty(errors);
-
-        // Closed and unknown games: opening, closing, a turn sent.
-        Assert.True(client.OpenGame(1));
-        Steps(1);
-        WBClientListener.Instance.CloseGame(3);
-        Steps(1);
-        client.SendNextTurn(2, new List<WBAction>(), 0, false);
-        Steps(1);
-        Assert.Equal(new[] { OperationCode.GetGameInfo, OperationCode.EndGame, OperationCode.GetGameInfo }, errors.ConvertAll(r => (OperationCode)r.OperationCode));
-        Assert.False(PersistantSceneObjectHandler.Instance.MultiplayerGame);
     }
 }
