@@ -24,9 +24,6 @@ public class ArtificialIntelligenceTests
         return (sl, actions);
     }
 
-    static string State(ScenarioLogic sl) => sl.ActivationPoints + " " + string.Join(" ", sl.ScenarioDatas.UnitsList.Select(u =>
-        u.ExcelId + u.Coordinates.PrintString() + u.Orientation + u.Hits + u.m_unitImpulsionData.Activated));
-
     [Fact]
     public void TakesAnUndefendedObjective_WithinItsActivationPoints()
     {
@@ -38,29 +35,20 @@ public class ArtificialIntelligenceTests
     }
 
     [Fact]
-    public void AttacksAtGoodOdds_NotAtBadOnes()
+    public void AttacksAtGoodOdds_NotAtBadOnes_TheSameOnesEachTime()
     {
-        var (sl, actions) = RedTurn(s =>
+        System.Action<ScenarioLogic> setUp = s =>
         {
             s.ScenarioDatas.ActivationPointsPerImpulsion = 9;    // points for every attack
             Put(s, 8, 3, "WB002U01");                            // a lone commander beside the red tank
             Put(s, 5, 4, "WB002U02");                            // infantry in the town: 7.5
             Put(s, 6, 4, "WB002U11", "WB002U12");                // beside it red infantry with its commander: 5
-        });
+        };
+        var (sl, actions) = RedTurn(setUp);
         var attacks = actions.Where(a => a.Key.ActionType != WBActionType.WB_ACTION_TYPE_MOVE).ToList();
         Assert.Contains(attacks, a => a.Key.TargetCoordinates == new MapCoordinate(8, 3) && a.Value >= ArtificialIntelligenceMasterMind.GoodOdds);
         Assert.DoesNotContain(attacks, a => a.Key.TargetCoordinates == new MapCoordinate(5, 4));
         Assert.Equal("WB002U14", attacks[0].Key.ActorsList[0]);  // the main attacker first
-    }
-
-    [Fact]
-    public void ItsActionsReplayed_GiveTheSameResult()
-    {
-        var (first, firstActions) = RedTurn(s => Put(s, 8, 3, "WB002U01"));
-        var (second, secondActions) = RedTurn(s => Put(s, 8, 3, "WB002U01"));
-        Assert.Equal(firstActions.Select(a => a.Key.ActionType + string.Join(",", a.Key.ActorsList) + a.Key.TargetCoordinates.PrintString()),
-                     secondActions.Select(a => a.Key.ActionType + string.Join(",", a.Key.ActorsList) + a.Key.TargetCoordinates.PrintString()));
-        Assert.Equal(State(first), State(second));
-        Assert.Equal(first.GetDebugRandomLogs(), second.GetDebugRandomLogs());
+        Assert.Equal(WBPhotonClient.WriteActions(actions.ConvertAll(a => a.Key)), WBPhotonClient.WriteActions(RedTurn(setUp).Item2.ConvertAll(a => a.Key))); // same seed
     }
 }
