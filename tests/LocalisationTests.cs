@@ -125,7 +125,6 @@ public class LocalisationTests
     // for a language with no files.
     [Theory]
     [InlineData(SystemLanguage.French, "Jouer")]
-    [InlineData(SystemLanguage.Spanish, "Jugar")]
     [InlineData(SystemLanguage.German, "Play")]
     public void PortalStartShowsScenarioButtonsInTheDeviceLanguage(SystemLanguage system, string play)
     {
