@@ -225,11 +225,6 @@ static class Program
         Console.WriteLine("game " + id + ": " + Get(handler, "ScenarioId") + " as " + Get(handler, "PlayerFaction") + ", turn " + Get(handler, "MultiCurrentTurn") + " impulsion " + Get(handler, "MultiCurrentImpulsion"));
     }
 
-    static object Try(Func<object> f)
-    {
-        try { return f(); } catch (Exception e) { return "(" + (e.InnerException ?? e).Message + ")"; }
-    }
-
     static Type T(string name) => Game.GetTypes().FirstOrDefault(t => t.Name == name) ?? throw new ArgumentException("no type " + name);
 
     static object Get(object o, string member, Type type = null)
