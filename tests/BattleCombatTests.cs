@@ -1,71 +1,17 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using GameRules;
 using pumpkin.display;
-using pumpkin.events;
 using UnityEngine;
 using Xunit;
 using Faction = GameRules.ScenarioConstants.Faction;
 using States = ActionManager.ActionStates;
-using static BattleTests;
+using static Flow;
 
 // The battle's combat, bombing, replenishment, reinforcement and AI jobs, from the start as
-// examples/Play makes it (BattleTests.Start: hot-seat; Begin: against the AI).
+// examples/Play makes it (Flow.Start: hot-seat; Begin: against the AI).
 public class BattleCombatTests
 {
-    // A stack set on another hex by the rules before the job, its units not activated.
-    internal static void Put(int x, int y, int toX, int toY)
-    {
-        StackLogic stack = StackAt(x, y);
-        int points = Logic.ActivationPoints;
-        Logic.MoveUnits(stack, stack.Units, Logic.LogicMap.GetHexagonByGridCoord(new MapCoordinate(toX, toY)), 0f);
-        stack.Units.ForEach(u => u.m_unitImpulsionData.Activated = false);
-        Logic.ActivationPoints = points;
-        Logic.ComputeEnemyUnitsVisibility();
-        foreach (GameObject graphic in Scene.m_scenarioManager.m_unitManager.UnitStacks.Values) graphic.GetComponent<UnitStack>().UpdateUnitStack(false);
-        Scene.m_scenarioManager.m_unitManager.RefreshVisibilityInformation(false);
-    }
-
-    // A game against the AI up to the first journal, left open.
-    internal static void Begin(string scenario, Faction player)
-    {
-        Host.Reset();
-        LocalstringManager.Instance.SetLanguage(LocalstringManager.SupportedLanguage.US);
-        FileManager.Instance.m_singleplayerSavePath = Path.Combine(Path.GetTempPath(), "WBGameTests", Guid.NewGuid().ToString()) + Path.DirectorySeparatorChar;
-        WBProfileManager.Instance.CurrentProfile = null;
-        var handler = PersistantSceneObjectHandler.Instance;
-        handler.ScenarioId = scenario;
-        handler.PlayerFaction = player;
-        handler.IaActive = true;
-        handler.DebugArtificialIntelligenceFaction = player == Faction.AXIS ? Faction.ALLIANCE : Faction.AXIS;
-        handler.m_scenarioData = null;
-        Application.LoadLevel("Battle");
-        Until(() => Scene.m_actionManager && State == States.StartTurn && Page<JournalPanel>(UniSWFPageId.JournalPanel).Root.visible);
-    }
-
-    internal static MovieClip Row(UniSWFPageId page, string id) { return GUIManager.Instance.GetPage(page).Root.getChildByName<MovieClip>("units").getChildByName<MovieClip>(id); }
-
-    internal static void Tap(DisplayObject control) { control.dispatchEvent(new MouseEvent(MouseEvent.CLICK)); Steps(1); }
-
-    internal static HashSet<string> Texts = new HashSet<string>();
-
-    // The states passed through until the condition holds; the floating texts shown go to Texts.
-    internal static List<States> Through(Func<bool> condition, int frames = 900)
-    {
-        var seen = new List<States>();
-        Texts.Clear();
-        for (int i = 0; i < frames && !condition(); i++)
-        {
-            Steps(1);
-            if (!seen.Contains(State)) seen.Add(State);
-            Texts.UnionWith(UnityEngine.Object.FindObjectsOfType(typeof(FloatingText)).Cast<FloatingText>().Where(t => !t.IsOver).Select(t => t.Message.messageFirst));
-        }
-        Assert.True(condition(), State.ToString());
-        return seen;
-    }
-
     [Fact]
     public void CombatWithAnAirUnitPlaysAmbushAirGroundRetreatPursuitThenShowsResult()
     {
@@ -106,7 +52,7 @@ public class BattleCombatTests
         Press(UniSWFPageId.CombatResultPanel, "close");
         Until(() => State == States.SelectionState);
         Assert.False(result.visible);
-        Assert.Empty(Errors());
+        Assert.Empty(Host.Errors);
     }
 
     // The supports of (1,4) join the attack of (2,3) on two units that cannot fall back: whole,
@@ -142,7 +88,7 @@ public class BattleCombatTests
         Press(UniSWFPageId.UnitPursuitPanel, "cancel");
         Until(() => State == States.SelectionState);
         Assert.Null(StackAt(1, 3));
-        Assert.Empty(Errors());
+        Assert.Empty(Host.Errors);
     }
 
     // The main attacker's WB002U02, left out of the attack, stays when WB002U01 pursues.
@@ -165,7 +111,7 @@ public class BattleCombatTests
         Assert.Equal(Scene.m_mapManager.GetWorldPositionFromGridCoordinates(new MapCoordinate(1, 3)), graphics[StackAt(1, 3)].transform.position);
         Assert.Equal(Scene.m_mapManager.GetWorldPositionFromGridCoordinates(new MapCoordinate(1, 4)), graphics[StackAt(1, 4)].transform.position);
         Assert.Equal(Logic.Stacks.Count, graphics.Count);
-        Assert.Empty(Errors());
+        Assert.Empty(Host.Errors);
     }
 
     [Fact]
@@ -187,7 +133,7 @@ public class BattleCombatTests
         Assert.DoesNotContain(Logic.AirUnits, a => a.Selected);
         Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType(typeof(MeshRenderer)).Cast<MeshRenderer>(), r => r.name.StartsWith("CombatArrow"));
         Assert.Equal(3, Logic.ActivationPoints);
-        Assert.Empty(Errors());
+        Assert.Empty(Host.Errors);
     }
 
     [Fact]
@@ -210,7 +156,7 @@ public class BattleCombatTests
         Assert.Equal(result.DefenderHits, StackAt(3, 3).Units.Sum(u => u.Hits));
         Assert.True(StackAt(1, 5).Units.Single().m_unitImpulsionData.Activated);
         Assert.Equal(2, Logic.ActivationPoints);
-        Assert.Empty(Errors());
+        Assert.Empty(Host.Errors);
     }
 
     // S21: the Allies replenish by hand.
@@ -240,7 +186,7 @@ public class BattleCombatTests
         Assert.True(hurt.m_unitImpulsionData.Activated);
         Assert.Equal(2, Logic.ActivationPoints);
         Assert.Equal("WB002U12", Scene.m_scenarioManager.ActionList.Single(a => a.ActionType == WBActionType.WB_ACTION_TYPE_REPLENISHMENT).ActorsList.Single());
-        Assert.Empty(Errors());
+        Assert.Empty(Host.Errors);
     }
 
     // S01: both sides resupply by themselves on their first impulsions.
@@ -256,7 +202,7 @@ public class BattleCombatTests
         Assert.Contains("Replenished", Texts);
         Assert.Equal(1, red.Hits);
         Assert.Equal(3, blue.Hits);
-        Assert.Empty(Errors());
+        Assert.Empty(Host.Errors);
     }
 
     // S21, turn 3: WB002U17 (zone C, East) has come for the Allies.
@@ -280,7 +226,7 @@ public class BattleCombatTests
         Assert.Equal("WB002U17", StackAt(11, 3).Units.Single().ExcelId);
         Assert.True(Scene.m_scenarioManager.m_unitManager.UnitStacks[StackAt(11, 3)].activeInHierarchy);
         Assert.DoesNotContain(Logic.ScenarioDatas.UnitsInReinforcementBox, u => u.ExcelId == "WB002U17");
-        Assert.Empty(Errors());
+        Assert.Empty(Host.Errors);
     }
 
     // S21 against the AI (the Axis, after the Allies): it replenishes a hurt unit, brings in its
@@ -319,6 +265,6 @@ public class BattleCombatTests
         Until(() => State == States.StartTurn && Page<JournalPanel>(UniSWFPageId.JournalPanel).Root.visible);
         Assert.False(panel.visible);
         Assert.Equal(Faction.ALLIANCE, Logic.ScenarioDatas.ActiveFaction);
-        Assert.Empty(Errors());
+        Assert.Empty(Host.Errors);
     }
 }

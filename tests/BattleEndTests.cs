@@ -5,8 +5,7 @@ using UnityEngine;
 using Xunit;
 using Faction = GameRules.ScenarioConstants.Faction;
 using States = ActionManager.ActionStates;
-using static BattleTests;
-using static BattleCombatTests;
+using static Flow;
 
 // The end of a game and the way between the battle and the portal, through the engine's LoadLevel.
 public class BattleEndTests
@@ -54,7 +53,7 @@ public class BattleEndTests
         Assert.True(GUIManager.Instance.GetPage(UniSWFPageId.ScenarioChoicePanel).Root.visible);
         Assert.False(GUIManager.Instance.GetPage(UniSWFPageId.BattleChoicePanel).Root.visible);
         Assert.Null(GUIManager.Instance.GetPage(UniSWFPageId.JournalPanel));
-        Assert.Empty(Errors());
+        Assert.Empty(Host.Errors);
     }
 
     // S22 is listed for the Axis only, as a tutorial.

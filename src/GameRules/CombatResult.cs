@@ -185,11 +185,7 @@ namespace GameRules
             {
                 foreach (UnitData unit in stack.SelectedUnits)
                 {
-                    if (!unit.m_unitImpulsionData.Activated)
-                    {
-                        unit.m_unitImpulsionData.Activated = true;
-                        logic.ActivationPoints--;
-                    }
+                    logic.ActivateUnit(unit);
                     unit.m_unitImpulsionData.MovementUsed = stack.GetUnitBaseMovement(unit);
                     if (attacker != null && stack.GetCoordinates().DistanceTo(targetPos) <= 1)
                     {
@@ -202,7 +198,7 @@ namespace GameRules
                 logic.ScenarioDatas.AirUnitsList.Find(delegate(UnitData data) { return data.ExcelId == unit.AirUnitData.ExcelId; }).m_unitImpulsionData.Activated = true;
             }
 
-            DCA = air.Count > 0 && target.Units.Exists(delegate(UnitData unit) { return logic.ParametersData.GetParameterInt(unit.ExcelId, (int)UnitDataParameterId.TYPE) == (int)ScenarioParameters.UnitType.ARTILLERY; });
+            DCA = air.Count > 0 && target.Units.Exists(target.IsUnitArtillery);
             if (DCA)
             {
                 air = air.FindAll(delegate(AirUnitLogic unit) { return logic.GetRandom(3, "anti-air on " + unit.AirUnitData.ExcelId) > 0; });

@@ -82,7 +82,7 @@ namespace GameRules
                 {
                     zone.CoordinatesList[coordinate] = LogicMap.GetHexagonByGridCoord(coordinate);
                 }
-                (zone.Faction == ScenarioConstants.Faction.FACTION_RED ? RedReinforcementZones : BlueReinforcementZones).Add(zone);
+                GetReinforcementZones(zone.Faction).Add(zone);
             }
             Stacks = new List<StackLogic>();
             foreach (UnitData unit in scenarioData.UnitsList)
@@ -103,7 +103,7 @@ namespace GameRules
             set { ScenarioDatas.ActivationPoints = value; }
         }
 
-        private static ScenarioConstants.Faction Other(ScenarioConstants.Faction faction)
+        public static ScenarioConstants.Faction Other(ScenarioConstants.Faction faction)
         {
             return faction == ScenarioConstants.Faction.FACTION_RED ? ScenarioConstants.Faction.FACTION_BLUE : ScenarioConstants.Faction.FACTION_RED;
         }
@@ -143,6 +143,16 @@ namespace GameRules
             }
         }
 
+        // A unit acting for the first time this impulsion spends one activation point.
+        public void ActivateUnit(UnitData unit)
+        {
+            if (!unit.m_unitImpulsionData.Activated)
+            {
+                unit.m_unitImpulsionData.Activated = true;
+                ActivationPoints--;
+            }
+        }
+
         /// <summary>
         /// Moves the units of the stack to the hex, spending the cost from their movement and one
         /// activation point for each unit not yet activated this impulsion. Returns the stack they
@@ -153,11 +163,7 @@ namespace GameRules
             units = new List<UnitData>(units);
             foreach (UnitData unit in units)
             {
-                if (!unit.m_unitImpulsionData.Activated)
-                {
-                    unit.m_unitImpulsionData.Activated = true;
-                    ActivationPoints--;
-                }
+                ActivateUnit(unit);
                 unit.m_unitImpulsionData.MovementUsed += cost;
             }
             StackLogic result = stack;
@@ -576,6 +582,11 @@ namespace GameRules
             return ScenarioDatas.UnitsInReinforcementBox.FindAll(delegate(UnitData unit) { return unit.StartingTurn <= ScenarioDatas.CurrentTurn && unit.GetUnitFaction(ParametersData) == faction; });
         }
 
+        public List<ReinforcementZone> GetReinforcementZones(ScenarioConstants.Faction faction)
+        {
+            return faction == ScenarioConstants.Faction.FACTION_RED ? RedReinforcementZones : BlueReinforcementZones;
+        }
+
         public ScenarioConstants.ReplenishmentMode GetReplenishmentModeForFaction(ScenarioConstants.Faction faction)
         {
             return ScenarioDatas.ReplenishmentModes[faction];
@@ -632,11 +643,6 @@ namespace GameRules
         private bool IsEnemyTarget(HexagonLogic hex, ScenarioConstants.Faction faction)
         {
             return hex.StackLogic != null && hex.StackLogic.GetStackFaction() != faction && hex.StackLogic.Visibility > StackVisibility.Hidden && !HexagonAttacked.ContainsKey(hex);
-        }
-
-        private bool IsArtillery(UnitData unit)
-        {
-            return ParametersData.GetParameterInt(unit.ExcelId, (int)UnitDataParameterId.TYPE) == (int)ScenarioParameters.UnitType.ARTILLERY;
         }
 
         // The enemy hexes a selected unit of the stack can attack.
@@ -728,7 +734,7 @@ namespace GameRules
         // The active faction's stacks with an artillery unit that can fire at the target.
         public List<StackLogic> GetBombingArtilleryStacks(HexagonLogic target)
         {
-            return GetPossibleAttackers(target).FindAll(delegate(StackLogic stack) { return stack.Units.Exists(delegate(UnitData unit) { return IsArtillery(unit) && CanAttack(stack, unit, target); }); });
+            return GetPossibleAttackers(target).FindAll(delegate(StackLogic stack) { return stack.Units.Exists(delegate(UnitData unit) { return stack.IsUnitArtillery(unit) && CanAttack(stack, unit, target); }); });
         }
 
         // The units leave their stack and the game (LostUnits, and this impulsion's TBPinfos).

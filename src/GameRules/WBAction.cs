@@ -126,7 +126,7 @@ namespace GameRules
         public bool EnterEnemiTerritory(ScenarioLogic scenarioLogic, MapCoordinate firstHex)
         {
             List<HexagonLogic> path = Path == null ? ComputePath(scenarioLogic) : Path.ConvertAll(delegate(MapCoordinate c) { return scenarioLogic.LogicMap.GetHexagonByGridCoord(c); });
-            ScenarioConstants.Faction faction = (ScenarioConstants.Faction)scenarioLogic.ParametersData.GetParameterInt(ActorsList[0], (int)UnitDataParameterId.FACTION);
+            ScenarioConstants.Faction faction = scenarioLogic.FindUnit(ActorsList[0]).GetUnitFaction(scenarioLogic.ParametersData);
             for (int i = 1; path != null && i < path.Count; i++)
             {
                 if (path[i].GetZocType(faction) != ZocType.NONE)
@@ -158,19 +158,9 @@ namespace GameRules
                 return false;
             }
             ScenarioConstants.Faction faction = units[0].GetUnitFaction(scenarioLogic.ParametersData);
-            List<ReinforcementZone> zones = faction == ScenarioConstants.Faction.FACTION_RED ? scenarioLogic.RedReinforcementZones : scenarioLogic.BlueReinforcementZones;
-            bool inZone = zones.Exists(delegate(ReinforcementZone zone) { return zone.CoordinatesList.ContainsKey(TargetCoordinates) && units.TrueForAll(delegate(UnitData unit) { return unit.PossibleReinforcementZones.Contains(zone.Name[0]); }); });
-            int weight = 0;
-            int special = 0;
-            foreach (UnitData unit in units)
-            {
-                weight += scenarioLogic.ParametersData.GetParameterInt(unit.ExcelId, (int)UnitDataParameterId.WEIGHT);
-                special += scenarioLogic.ParametersData.GetParameterInt(unit.ExcelId, (int)UnitDataParameterId.SPECIAL);
-            }
+            bool inZone = scenarioLogic.GetReinforcementZones(faction).Exists(delegate(ReinforcementZone zone) { return zone.CoordinatesList.ContainsKey(TargetCoordinates) && units.TrueForAll(delegate(UnitData unit) { return unit.PossibleReinforcementZones.Contains(zone.Name[0]); }); });
             StackLogic there = hex.StackLogic;
-            if (!inZone || units.Exists(delegate(UnitData unit) { return unit.GetUnitFaction(scenarioLogic.ParametersData) != faction; })
-                || (there != null && (there.GetStackFaction() != faction || weight + there.GetStackWeight() > scenarioLogic.GetMaxStackLimitForFaction(faction)
-                    || special + there.GetSpecialUnitsCount() > scenarioLogic.GetMaxStackSpecialUnitsLimitForFaction(faction))))
+            if (!inZone || units.Exists(delegate(UnitData unit) { return unit.GetUnitFaction(scenarioLogic.ParametersData) != faction; }) || !StackLogic.CanEndOn(hex, units))
             {
                 return false;
             }
@@ -187,7 +177,9 @@ namespace GameRules
         }
     }
 
-    // Gives the actors back Option1 strength (their hits go down, not below none).
+    // Gives the actors back Option1 strength (their hits go down, not below none). Done by hand (the
+    // faction's mode is manual), it activates the actors it gives some, one activation point each
+    // not yet activated, and is refused without the points; the automatic one is free.
     public class ReplenishmentAction : WBAction
     {
         public ReplenishmentAction(MapCoordinate coordinates, List<string> unitIds, int amount)
@@ -202,8 +194,17 @@ namespace GameRules
             {
                 return false;
             }
+            bool manual = Option1 > 0 && scenarioLogic.GetReplenishmentModeForFaction(units[0].GetUnitFaction(scenarioLogic.ParametersData)) == ScenarioConstants.ReplenishmentMode.Manual;
+            if (manual && units.FindAll(delegate(UnitData unit) { return !unit.m_unitImpulsionData.Activated; }).Count > scenarioLogic.ActivationPoints)
+            {
+                return false;
+            }
             foreach (UnitData unit in units)
             {
+                if (manual)
+                {
+                    scenarioLogic.ActivateUnit(unit);
+                }
                 unit.Hits = Math.Max(0, unit.Hits - Option1);
             }
             return true;

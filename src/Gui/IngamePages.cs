@@ -371,24 +371,20 @@ public class IngameMenuBar : GuiUniSWF
 }
 
 /// <summary>
-/// The band across the screen: a title (its "%d" is the current turn) and, for an impulsion, the
-/// faction's name on the faction's colour.
+/// The band across the screen: a title; for an impulsion, the title with the faction's name for
+/// its "%d".
 /// </summary>
 public class IngameTitleBand : GuiUniSWF
 {
-    public Color Background { get; private set; }
-
     public void DisplayTitleBand(string localstringId, bool autoHide)
     {
-        DisplayCampTitleBand(localstringId, null, Color.white);
+        SetText("title", LocalstringManager.Instance.GetLocalstring(localstringId));
+        Root.visible = true;
     }
 
     public void DisplayCampTitleBand(string titleId, string campId, Color background)
     {
-        string turn = WBGameSceneManager.GetSceneManager().m_scenarioManager.GetScenarioLogic().GetCurrentTurnDisplayed().ToString();
-        SetText("title", LocalstringManager.Instance.GetLocalstring(titleId).Replace("%d", turn));
-        SetText("camp", campId == null ? string.Empty : LocalstringManager.Instance.GetLocalstring(campId));
-        Background = background;
+        SetText("title", LocalstringManager.Instance.GetLocalstring(titleId, campId));
         Root.visible = true;
     }
 
@@ -455,7 +451,7 @@ public class JournalPanel : GuiUniSWF
     public void DisplayTurnBeginningPanel(ScenarioLogic scenarioLogic)
     {
         Closed = false;
-        SetText("title", LocalstringManager.Instance.GetLocalstring("WB000TRAIBP002").Replace("%d", scenarioLogic.GetCurrentTurnDisplayed().ToString()));
+        SetText("title", LocalstringManager.Instance.GetLocalstring("WB000TRAJOU001").Replace("%d", scenarioLogic.GetCurrentTurnDisplayed().ToString()));
         SetText("score", "VP " + scenarioLogic.ScenarioDatas.Scores[ScenarioConstants.Faction.Axis].TotalVictoryPoint + " / " + scenarioLogic.ScenarioDatas.Scores[ScenarioConstants.Faction.Allied].TotalVictoryPoint);
         SetText("reinforcements", string.Join(" ", scenarioLogic.TBPinfos.Reinforcements.ConvertAll(unit => unit.ExcelId).ToArray()));
         Root.visible = true;
@@ -628,8 +624,8 @@ public class ReinforcementPanel : GuiUniSWF
 /// <summary>
 /// The selected stack's hurt units, a clip per unit under "units" showing its value (the strength it
 /// gets back, from 0 up to its hits) over its hits; the unit's "plus" and "minus" change it, a unit
-/// not yet activated taking one of the activation points left. "validate" activates the units given
-/// some strength, spending those points, and asks for the replenishment; "cancel" changes nothing.
+/// not yet activated taking one of the activation points left (ReplenishmentAction spends them).
+/// "validate" asks for the replenishment; "cancel" changes nothing.
 /// </summary>
 public class ReplenishmentPanel : GuiUniSWF
 {
@@ -643,7 +639,7 @@ public class ReplenishmentPanel : GuiUniSWF
     {
         base.Load();
         Control("units", OnUnitClick);
-        Control("validate", OnValidate);
+        Control("validate", delegate { ValidateRequested = true; });
         Control("cancel", delegate { CancelRequested = true; });
     }
 
@@ -697,16 +693,6 @@ public class ReplenishmentPanel : GuiUniSWF
         }
         UnitReplenishmentValues[unit] = value;
         Redisplay();
-    }
-
-    private void OnValidate(CEvent e)
-    {
-        foreach (UnitData unit in ToActivate())
-        {
-            unit.m_unitImpulsionData.Activated = true;
-            WBGameSceneManager.GetSceneManager().m_scenarioManager.GetScenarioLogic().ActivationPoints--;
-        }
-        ValidateRequested = true;
     }
 
     public void HideReplenishmentPanel()
@@ -895,31 +881,10 @@ public class UnitCombatPanel : GuiUniSWF
 }
 
 /// <summary>
-/// A unit's values; its "material" control opens the unit's material.
+/// A unit's values; only hidden by the game.
 /// </summary>
 public class UnitDetailsPanel : GuiUniSWF
 {
-    private StackLogic m_stack;
-    private UnitData m_unit;
-
-    public override void Load()
-    {
-        base.Load();
-        Control("close", delegate { HidePanel(); });
-        Control("material", delegate { GUIManager.Instance.GetPage<UnitMaterialPanel>(UniSWFPageId.UnitMaterialPanel).DisplayUnit(m_stack, m_unit); });
-    }
-
-    public void DisplayUnit(StackLogic stack, UnitData unit)
-    {
-        m_stack = stack;
-        m_unit = unit;
-        SetText("name", unit.ExcelId);
-        SetText("attack", stack.GetUnitNormalAttack(unit).ToString());
-        SetText("range", stack.GetUnitAttackRange(unit).ToString());
-        SetText("movement", stack.GetUnitCurrentMovement(unit) + "/" + stack.GetUnitBaseMovement(unit));
-        Root.visible = true;
-    }
-
     public void HidePanel()
     {
         Root.visible = false;
@@ -927,25 +892,10 @@ public class UnitDetailsPanel : GuiUniSWF
 }
 
 /// <summary>
-/// A unit's material: its type and whether it is naval or a commander.
+/// A unit's material; only hidden by the game.
 /// </summary>
 public class UnitMaterialPanel : GuiUniSWF
 {
-    public override void Load()
-    {
-        base.Load();
-        Control("close", delegate { HidePanel(); });
-    }
-
-    public void DisplayUnit(StackLogic stack, UnitData unit)
-    {
-        SetText("name", unit.ExcelId);
-        SetText("type", stack.GetUnitType(unit).ToString());
-        SetText("naval", stack.IsUnitNaval(unit).ToString());
-        SetText("commander", stack.IsUnitCommander(unit).ToString());
-        Root.visible = true;
-    }
-
     public void HidePanel()
     {
         Root.visible = false;
@@ -1002,8 +952,8 @@ public class UnitPursuitPanel : GuiUniSWF
 
 /// <summary>
 /// The selected stack's units, one clip each (named by the unit) under "units", showing whether it
-/// is selected. For a stack of the active faction, clicking a unit selects or deselects it; its
-/// "details" control opens UnitDetailsPanel. "replenish" opens the manual replenishment.
+/// is selected. For a stack of the active faction, clicking a unit selects or deselects it.
+/// "replenish" opens the manual replenishment.
 /// </summary>
 public class UnitStackPanel : GuiUniSWF
 {
@@ -1044,7 +994,6 @@ public class UnitStackPanel : GuiUniSWF
         {
             MovieClip clip = units.getChildByName<MovieClip>(unit.ExcelId);
             clip.getChildByName<TextField>("name").text = unit.ExcelId;
-            clip.getChildByName<MovieClip>("details");
         }
         RedisplayUnitStack();
         Root.visible = true;
@@ -1067,15 +1016,7 @@ public class UnitStackPanel : GuiUniSWF
     {
         DisplayObject target = (DisplayObject)e.target;
         UnitData unit = target.parent == null ? null : Stack.Units.Find(u => u.ExcelId == target.parent.name || u.ExcelId == target.name);
-        if (unit == null)
-        {
-            return;
-        }
-        if (target.name == "details")
-        {
-            GUIManager.Instance.GetPage<UnitDetailsPanel>(UniSWFPageId.UnitDetailsPanel).DisplayUnit(Stack, unit);
-        }
-        else if (IsActive())
+        if (unit != null && IsActive())
         {
             if (!Stack.SelectedUnits.Remove(unit))
             {
