@@ -247,6 +247,28 @@ namespace GameRules
             return ScenarioDatas.StackLimits[faction][1];
         }
 
+        public int GetStackWeight(List<UnitData> units)
+        {
+            int weight = 0;
+            foreach (UnitData unit in units)
+            {
+                weight += ParametersData.GetParameterInt(unit.ExcelId, (int)UnitDataParameterId.WEIGHT);
+            }
+            return weight;
+        }
+
+        // The units whose SPECIAL is 1.
+        public int GetSpecialUnitsCount(List<UnitData> units)
+        {
+            return units.FindAll(delegate(UnitData unit) { return ParametersData.GetParameterInt(unit.ExcelId, (int)UnitDataParameterId.SPECIAL) == 1; }).Count;
+        }
+
+        // Whether the units, as one stack of the faction, keep within its stack limits.
+        public bool IsWithinStackLimits(List<UnitData> units, ScenarioConstants.Faction faction)
+        {
+            return GetStackWeight(units) <= GetMaxStackLimitForFaction(faction) && GetSpecialUnitsCount(units) <= GetMaxStackSpecialUnitsLimitForFaction(faction);
+        }
+
         // ---- Zones of control and visibility
 
         // Each stack controls its neighbours against the other faction: VISIBLE where that faction

@@ -159,15 +159,10 @@ namespace GameRules
                 return true;
             }
             ScenarioConstants.Faction faction = other.GetStackFaction();
-            int weight = other.GetStackWeight();
-            int special = other.GetSpecialUnitsCount();
-            foreach (UnitData unit in units)
-            {
-                weight += other.Parameter(unit, UnitDataParameterId.WEIGHT);
-                special += other.Parameter(unit, UnitDataParameterId.SPECIAL);
-            }
+            List<UnitData> all = new List<UnitData>(other.Units);
+            all.AddRange(units);
             return units.TrueForAll(delegate(UnitData unit) { return unit.GetUnitFaction(other.ScenarioLogic.ParametersData) == faction; })
-                && weight <= other.ScenarioLogic.GetMaxStackLimitForFaction(faction) && special <= other.ScenarioLogic.GetMaxStackSpecialUnitsLimitForFaction(faction);
+                && other.ScenarioLogic.IsWithinStackLimits(all, faction);
         }
 
         // AvailablesHexagons: reachable hexes outside a known enemy zone of control;
@@ -336,17 +331,12 @@ namespace GameRules
 
         public int GetStackWeight()
         {
-            int weight = 0;
-            foreach (UnitData unit in Units)
-            {
-                weight += Parameter(unit, UnitDataParameterId.WEIGHT);
-            }
-            return weight;
+            return ScenarioLogic.GetStackWeight(Units);
         }
 
         public int GetSpecialUnitsCount()
         {
-            return Units.FindAll(delegate(UnitData unit) { return Parameter(unit, UnitDataParameterId.SPECIAL) == 1; }).Count;
+            return ScenarioLogic.GetSpecialUnitsCount(Units);
         }
 
         public SupplyLevel GetStackSupplyLevel()

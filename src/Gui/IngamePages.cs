@@ -575,7 +575,7 @@ public class ReinforcementPanel : GuiUniSWF
     public void DisplayReinforcementPanel(List<UnitData> units, ScenarioConstants.Faction faction)
     {
         Faction = faction;
-        m_units = units.FindAll(delegate(UnitData unit) { return unit.GetUnitFaction(Logic().ParametersData) == faction; });
+        m_units = Logic().GetReinforcementUnits(faction).FindAll(units.Contains);
         SelectedUnits = new List<UnitData>();
         Root.getChildByName<MovieClip>("units").removeAllChildren();
         Redisplay();
@@ -584,12 +584,8 @@ public class ReinforcementPanel : GuiUniSWF
 
     private void Redisplay()
     {
-        SelectedUnitsWeight = SelectedSpecialUnitsCount = 0;
-        foreach (UnitData unit in SelectedUnits)
-        {
-            SelectedUnitsWeight += Logic().ParametersData.GetParameterInt(unit.ExcelId, (int)UnitDataParameterId.WEIGHT);
-            SelectedSpecialUnitsCount += Logic().ParametersData.GetParameterInt(unit.ExcelId, (int)UnitDataParameterId.SPECIAL);
-        }
+        SelectedUnitsWeight = Logic().GetStackWeight(SelectedUnits);
+        SelectedSpecialUnitsCount = Logic().GetSpecialUnitsCount(SelectedUnits);
         foreach (UnitData unit in m_units)
         {
             MovieClip clip = Root.getChildByName<MovieClip>("units").getChildByName<MovieClip>(unit.ExcelId);
@@ -606,8 +602,7 @@ public class ReinforcementPanel : GuiUniSWF
         if (unit != null && !SelectedUnits.Remove(unit))
         {
             SelectedUnits.Add(unit);
-            Redisplay();
-            if (SelectedUnitsWeight > Logic().GetMaxStackLimitForFaction(Faction) || SelectedSpecialUnitsCount > Logic().GetMaxStackSpecialUnitsLimitForFaction(Faction))
+            if (!Logic().IsWithinStackLimits(SelectedUnits, Faction))
             {
                 SelectedUnits.Remove(unit);
             }
