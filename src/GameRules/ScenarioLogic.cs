@@ -153,6 +153,12 @@ namespace GameRules
             }
         }
 
+        // Whether the activation points left cover the units not activated yet.
+        public bool CanActivate(List<UnitData> units)
+        {
+            return units.FindAll(delegate(UnitData unit) { return !unit.m_unitImpulsionData.Activated; }).Count <= ActivationPoints;
+        }
+
         /// <summary>
         /// Moves the units of the stack to the hex, spending the cost from their movement and one
         /// activation point for each unit not yet activated this impulsion. Returns the stack they

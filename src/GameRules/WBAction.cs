@@ -47,12 +47,12 @@ namespace GameRules
             HexagonLogic hex = scenarioLogic.LogicMap.GetHexagonByGridCoord(TargetCoordinates);
             List<StackLogic> stacks = scenarioLogic.GetStacksWithSelectedUnitsFromActorsList(ActorsList);
             List<AirUnitLogic> airUnits = scenarioLogic.AirUnits.FindAll(delegate(AirUnitLogic air) { return ActorsList.Contains(air.AirUnitData.ExcelId); });
-            int unactivated = 0;
+            List<UnitData> units = new List<UnitData>();
             foreach (StackLogic stack in stacks)
             {
-                unactivated += stack.GetUnactivatedUnitsCountInSelection();
+                units.AddRange(stack.SelectedUnits);
             }
-            if (hex == null || hex.StackLogic == null || unactivated > scenarioLogic.ActivationPoints)
+            if (hex == null || hex.StackLogic == null || !scenarioLogic.CanActivate(units))
             {
                 return false;
             }
@@ -113,7 +113,7 @@ namespace GameRules
                 return false;
             }
             StackLogic stack = path[0].StackLogic;
-            if (Option1 != 1 && stack.GetUnactivatedUnitsCountInSelection() > scenarioLogic.ActivationPoints)
+            if (Option1 != 1 && !scenarioLogic.CanActivate(stack.SelectedUnits))
             {
                 return false;
             }
@@ -195,7 +195,7 @@ namespace GameRules
                 return false;
             }
             bool manual = Option1 > 0 && scenarioLogic.GetReplenishmentModeForFaction(units[0].GetUnitFaction(scenarioLogic.ParametersData)) == ScenarioConstants.ReplenishmentMode.Manual;
-            if (manual && units.FindAll(delegate(UnitData unit) { return !unit.m_unitImpulsionData.Activated; }).Count > scenarioLogic.ActivationPoints)
+            if (manual && !scenarioLogic.CanActivate(units))
             {
                 return false;
             }

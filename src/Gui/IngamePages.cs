@@ -814,13 +814,11 @@ public class UnitCombatPanel : GuiUniSWF
             UnitData unit = stack.Units.Find(delegate(UnitData u) { return u.ExcelId == id; });
             if (unit != null && stack != m_attacker && !stack.SelectedUnits.Remove(unit) && logic.CanAttack(stack, unit, m_target.CurrentOccupiedHexagon))
             {
-                if (!unit.m_unitImpulsionData.Activated && GetTmpList().Count >= logic.ActivationPoints)
+                stack.SelectedUnits.Add(unit);
+                if (!logic.CanActivate(GetTmpList().ConvertAll(logic.FindUnit)))
                 {
+                    stack.SelectedUnits.Remove(unit);
                     GUIManager.Instance.DisplayIngameMessage("WB000TRAIGM009", "WB000TRAIGM010", 3f);
-                }
-                else
-                {
-                    stack.SelectedUnits.Add(unit);
                 }
             }
         }
