@@ -50,13 +50,10 @@ public class LoadingScreen : GuiUniSWF
         GUIManager.AddTween(bar, new Hashtable { { "scaleX", Progress / 100f }, { "time", time } });
     }
 
-    public TransitionManager.TransitionType Transition { get; private set; }
-
     // Shown over the change of scene: the leaving scene's pages are unloaded when asked, then the
     // engine loads the named scene, whose start loads its own pages.
     public void DisplayTransitionScene(string sceneName, bool unloadScene, TransitionManager.TransitionType transitionType)
     {
-        Transition = transitionType;
         Progress = 0;
         Root.getChildByName<MovieClip>("progressBar").scaleX = 0f;
         Root.visible = true;
