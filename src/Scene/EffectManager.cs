@@ -27,7 +27,6 @@ public class EffectManager : MonoBehaviour
 
     public FxType Fx { get; private set; }
     public string CurrentAnimation { get; private set; }
-    public string Sound { get; private set; }
 
     private float m_animationTime;
     private float m_animationLength;
@@ -53,16 +52,10 @@ public class EffectManager : MonoBehaviour
         PlayAnimOnce(anim, sound, fx, 1f, true);
     }
 
-    // Without restart, the clip already playing goes on.
     public void PlayAnimOnce(string anim, string sound, FxType fx, float speed, bool restart)
     {
-        if (!restart && anim == CurrentAnimation && IsAnimate())
-        {
-            return;
-        }
         int angle;
         CurrentAnimation = anim;
-        Sound = sound;
         m_animationTime = 0f;
         m_animationSpeed = speed;
         m_animationLength = int.TryParse(anim.Split('_')[0], out angle) ? angle / 120f : CLIP_LENGTH;
