@@ -31,7 +31,6 @@ namespace UnityEngine
     {
         public static int targetFrameRate { get; set; } = -1;
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
-        public static string loadedLevelName { get; internal set; }
 
         // At the end of the frame (at once outside one): the scene's objects go, those kept with
         // DontDestroyOnLoad stay, and the named scene's root object is made (Host.SceneRoots).

@@ -76,7 +76,6 @@ namespace UnityEngine
             if (name == null) return;
             s_levelToLoad = null;
             foreach (var go in s_objects.ToArray()) if (go && go.transform.parent == null && !go.m_keptOnLoad) DestroyNow(go);
-            Application.loadedLevelName = name;
             new GameObject(name).AddComponent(PrefabLoader.FindType(SceneRoots[name]));
         }
 
