@@ -56,7 +56,7 @@ public class AirUnitCombatHelper
 
     public void Initialize(GameObject attackerStack, GameObject targetStack, AirUnitSplineParameters parameters, AirUnitSplineParameters bombingParameters)
     {
-        parameters = (attackerStack == null ? bombingParameters : parameters) ?? new AirUnitSplineParameters();
+        parameters = attackerStack == null ? bombingParameters : parameters;
         ScenarioLogic logic = WBGameSceneManager.GetSceneManager().m_scenarioManager.GetScenarioLogic();
         m_target = targetStack.transform.position;
         m_duration = parameters.m_duration;
