@@ -22,11 +22,6 @@ public class GroundAttackCombatHelper
         return stacks.FindAll(delegate(StackLogic stack) { return stack.SelectedUnits.Count > 0 && unitManager.m_unitStacks.ContainsKey(stack); });
     }
 
-    public static EffectManager Effect(GameObject stack)
-    {
-        return stack.GetComponent<UnitStack>().m_graphicStack.GetComponent<StackGraphic>().m_effect.GetComponent<EffectManager>();
-    }
-
     // A new combat has no pursuit yet.
     public void Initialize(GameObject targetStack, GameObject attackerStack, List<StackLogic> supportingStacks, List<AirUnitLogic> airUnits, Hexagon targetHex)
     {
@@ -45,7 +40,7 @@ public class GroundAttackCombatHelper
         }
         foreach (GameObject stack in firing)
         {
-            m_firing.Add(Effect(stack));
+            m_firing.Add(StackMovementHelper.EffectOf(stack.GetComponent<UnitStack>()));
             m_shootTypes.Add(stack.GetComponent<UnitStack>().LogicStack.Units.Count > 0 ? stack.GetComponent<UnitStack>().LogicStack.GetShootType() : 0);
         }
     }
@@ -58,7 +53,7 @@ public class GroundAttackCombatHelper
         {
             m_firing[i].PlayAnimOnce("Fire_" + m_shootTypes[i], "Sound/Ingame/SFX_WAB_Fire_" + m_shootTypes[i], FxType.None);
         }
-        Effect(m_target).PlayAnimOnce("Hit", null, FxType.Hit);
+        StackMovementHelper.EffectOf(m_target.GetComponent<UnitStack>()).PlayAnimOnce("Hit", null, FxType.Hit);
     }
 
     public void Update()
@@ -107,8 +102,8 @@ public class AmbushCombatHelper
     {
         m_time = 0f;
         int shoot = m_target.GetComponent<UnitStack>().LogicStack.GetShootType();
-        GroundAttackCombatHelper.Effect(m_target).PlayAnimOnce("Fire_" + shoot, "Sound/Ingame/SFX_WAB_Fire_" + shoot, FxType.None);
-        GroundAttackCombatHelper.Effect(m_attacker).PlayAnimOnce("Hit", null, FxType.Hit);
+        StackMovementHelper.EffectOf(m_target.GetComponent<UnitStack>()).PlayAnimOnce("Fire_" + shoot, "Sound/Ingame/SFX_WAB_Fire_" + shoot, FxType.None);
+        StackMovementHelper.EffectOf(m_attacker.GetComponent<UnitStack>()).PlayAnimOnce("Hit", null, FxType.Hit);
         WBGameSceneManager.GetSceneManager().m_floatingText.DisplayMessageAtCoord(LocalstringManager.Instance.GetLocalstring("WB000TRACRT002"), string.Empty, m_attacker.transform.position, Color.red);
     }
 

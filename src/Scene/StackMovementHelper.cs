@@ -102,7 +102,7 @@ public class StackMovementHelper
         return true;
     }
 
-    private static EffectManager EffectOf(UnitStack unitStack)
+    internal static EffectManager EffectOf(UnitStack unitStack)
     {
         return unitStack.m_graphicStack.GetComponent<StackGraphic>().m_effect.GetComponent<EffectManager>();
     }
