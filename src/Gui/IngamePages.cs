@@ -423,7 +423,7 @@ public class IngameXPPanel : GuiUniSWF
 /// </summary>
 public class JournalPanel : GuiUniSWF
 {
-    public const float ENDING_DURATION = 2f;
+    private const float ENDING_DURATION = 2f;
 
     private float m_playingTime;
 
