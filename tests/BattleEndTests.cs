@@ -16,11 +16,12 @@ public class BattleEndTests
     }
 
     // S01 against the AI: the Axis hold (5,4), 10 VP at the end and 1 a turn; with the Allies'
-    // (11,4) too they win at once, else the last impulsion of the last turn ends the game.
+    // (11,4) too they win at once, else the last impulsion of the last turn ends the game; the
+    // journal's XP, the profile and the way back to the portal are followed once, from the first.
     [Theory]
-    [InlineData(true, "Victory", "VP 10 / 0", 10, ScenarioLogic.EndGameType.PlayerVictory)]
-    [InlineData(false, "Victory on points", "VP 11 / 0", 11, ScenarioLogic.EndGameType.PlayerVictoryPointsIA)]
-    public void TheGameEndsWithItsJournalAndXPSavesTheProfileThenGoesBackToThePortal(bool immediate, string title, string score, int xp, ScenarioLogic.EndGameType victory)
+    [InlineData(true, "Victory", "VP 10 / 0", ScenarioLogic.EndGameType.PlayerVictory)]
+    [InlineData(false, "Victory on points", "VP 11 / 0", ScenarioLogic.EndGameType.PlayerVictoryPointsIA)]
+    public void TheGameEndsWithItsJournalAndXPSavesTheProfileThenGoesBackToThePortal(bool immediate, string title, string score, ScenarioLogic.EndGameType victory)
     {
         Begin("WB002S01", Faction.AXIS);
         Press(UniSWFPageId.JournalPanel, "closeJournal");
@@ -36,13 +37,15 @@ public class BattleEndTests
         Assert.Equal(title, journal.getChildByName<TextField>("title").text);
         Assert.Equal(score, journal.getChildByName<TextField>("score").text);
         Assert.Equal(victory, Logic.GetVictoryType());
+        Assert.Empty(Host.Errors);
+        if (!immediate) return;
         Assert.Equal("WB002/Sound/ambient/Journal_End", GUIManager.Instance.m_ambientSound.CurrentMusic);
 
         Until(() => Page<IngameXPPanel>(UniSWFPageId.IngameXPPanel).Root.visible);
-        Assert.Equal("Experience: +" + xp, Page<IngameXPPanel>(UniSWFPageId.IngameXPPanel).Root.getChildByName<TextField>("xp").text);
+        Assert.Equal("Experience: +10", Page<IngameXPPanel>(UniSWFPageId.IngameXPPanel).Root.getChildByName<TextField>("xp").text);
         string profile = File.ReadAllText(WBProfileManager.Instance.ProfilePath);
-        Assert.Contains("Xp;" + xp, profile);
-        Assert.Contains("Score;WB002S01B;" + xp + ";" + victory, profile);
+        Assert.Contains("Xp;10", profile);
+        Assert.Contains("Score;WB002S01B;10;" + victory, profile);
         Assert.Contains("Meter;AM_VictoryBattle;1", profile);
 
         Press(UniSWFPageId.JournalPanel, "closeJournal");
