@@ -90,7 +90,7 @@ public static class Flow
     public static void Start(string scenario, Faction player)
     {
         Set(scenario, player);
-        Battle(true);
+        Battle();
     }
 
     // A game against the AI up to the first journal, left open.
@@ -144,16 +144,13 @@ public static class Flow
         Until(() => Page(UniSWFPageId.PopUpPanel) != null && Page(UniSWFPageId.PopUpPanel).Root != null);
     }
 
-    // The battle as the start makes it, up to the first selection (a new game through its intro and journal).
-    public static void Battle(bool journal)
+    // The battle as the start makes it, a new game through its intro and journal up to the first selection.
+    public static void Battle()
     {
         new GameObject("WBGameSceneManager").AddComponent<WBGameSceneManager>();
-        if (journal)
-        {
-            Until(() => Scene.m_actionManager && State == States.StartTurn && Page(UniSWFPageId.JournalPanel).Root.visible);
-            Press(UniSWFPageId.JournalPanel, "closeJournal");
-        }
-        Until(() => Scene.m_actionManager && State == States.SelectionState);
+        Until(() => Scene.m_actionManager && State == States.StartTurn && Page(UniSWFPageId.JournalPanel).Root.visible);
+        Press(UniSWFPageId.JournalPanel, "closeJournal");
+        Until(() => State == States.SelectionState);
     }
 
     // A new start on the same server opens the game, as the start's game= option does.

@@ -17,12 +17,15 @@ public class NetworkTests : FlowTests
         Press(UniSWFPageId.PortalMulti_NewGamePanel, "WB002S01_FACTION_RED");
         Assert.Equal("WB002S01 FACTION_RED/FACTION_BLUE, turn of FACTION_BLUE, Open", Text(UniSWFPageId.PortalMulti_MyGamePanel, "game1", "label"));
 
-        Open(1);
+        // Opened from the list, it starts the battle scene.
+        Press(UniSWFPageId.PortalMulti_MyGamePanel, "open1");
+        Until(() => Scene && Scene.m_actionManager && State == States.StartTurn && Page(UniSWFPageId.JournalPanel).Root.visible);
+        Press(UniSWFPageId.JournalPanel, "closeJournal");
+        Until(() => State == States.SelectionState);
         var handler = PersistantSceneObjectHandler.Instance;
         Assert.True(handler.MultiplayerGame);
         Assert.Equal(ScenarioConstants.Faction.FACTION_BLUE, handler.PlayerFaction);
         Assert.Equal(new[] { 1, 1, 1 }, new[] { handler.m_gameIdOnServer, handler.MultiCurrentTurn, handler.MultiCurrentImpulsion });
-        Battle(true);
         Click(1, 4);
         Click(5, 4);
         Click(5, 4);
@@ -84,7 +87,7 @@ public class NetworkTests : FlowTests
         // Game 2 is closed by the other side while this side plays.
         NewGame();
         Open(2);
-        Battle(true);
+        Battle();
         WBClientListener.Instance.CloseGame(2);
         Press(UniSWFPageId.IngameMenuBar, "endImpulsion");
         Press(UniSWFPageId.PopUpPanel, "ok");

@@ -15,7 +15,7 @@ public class SaveTests : FlowTests
         var handler = PersistantSceneObjectHandler.Instance;
         handler.ScenarioId = "WB002S01";
         handler.PlayerFaction = ScenarioConstants.Faction.AXIS;
-        Battle(true);
+        Battle();
         Click(1, 4);
         Click(5, 4);
         Click(5, 4);
@@ -27,13 +27,12 @@ public class SaveTests : FlowTests
         Assert.False(SaveManager.Instance.LoadGame("nosuchslot"));
         Assert.False(handler.LoadingFromSave);
 
-        // The portal lists the slot; continuing it starts on ContinueTurn.
+        // The portal lists the slot; pressing it starts the battle on ContinueTurn.
         Fresh();
         Portal();
         Assert.StartsWith("WB002S01 1/6 ", Text(UniSWFPageId.PortalLoadPanel, "autosave", "label"));
-        Host.Reset();
-        Assert.True(SaveManager.Instance.LoadGame("autosave"));
-        Battle(false);
+        Press(UniSWFPageId.PortalLoadPanel, "autosave");
+        Until(() => Scene && Scene.m_actionManager && State == ActionManager.ActionStates.SelectionState);
         Assert.Equal(new[] { 1, 1, 1 }, new[] { Logic.ScenarioDatas.CurrentTurn, Logic.ScenarioDatas.CurrentImpulsion, Logic.ActivationPoints });
         Assert.Equal(new[] { "WB002U01", "WB002U02" }, StackAt(5, 4).Units.ConvertAll(u => u.ExcelId));
         Assert.True(StackAt(5, 4).Units.TrueForAll(u => u.m_unitImpulsionData.Activated));
