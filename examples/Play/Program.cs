@@ -174,11 +174,11 @@ static class Program
                     + (o.GetType().Name == "TextField" ? " \"" + o.GetType().GetProperty("text").GetValue(o) + "\"" : "")
                     + (o is MovieClip m && m.currentLabel != null ? " [" + m.currentLabel + "]" : ""));
         var scene = Object.FindObjectOfType(typeof(WBGameSceneManager)) as WBGameSceneManager;
-        if (scene && scene.m_actionManager) ShowBattle(scene);
+        if (scene && scene.m_actionManager && Enum.IsDefined(scene.m_actionManager.GetCurrentState())) ShowBattle(scene);
     }
 
-    // The battle: state, turn, factions, activation points, the visible stacks, the selection, the
-    // hexes by texture, the floating texts and the objective panels.
+    // The battle, once its states run: state, turn, factions, activation points, the visible stacks,
+    // the selection, the hexes by texture, the floating texts and the objective panels.
     static void ShowBattle(WBGameSceneManager scene)
     {
         var logic = scene.m_scenarioManager.GetScenarioLogic();
