@@ -10,7 +10,7 @@ public class DebugTests : FlowTests
     public void DebugModes_SelectFindPathMoveAndDrawLineOfSightWithHexClicks()
     {
         Fresh();
-        PersistantSceneObjectHandler.Instance.ScenarioId = "WB002S01";
+        PersistantSceneObjectHandler.Instance.SetScenario("WB002S01");
         PersistantSceneObjectHandler.Instance.PlayerFaction = ScenarioConstants.Faction.AXIS;
         new GameObject("WBGameSceneManager").AddComponent<WBGameSceneManager>().m_debugMode = true;
         Until(() => Scene.m_actionManager && State == States.DebugSelection);

@@ -81,7 +81,7 @@ public static class Flow
         FileManager.Instance.m_singleplayerSavePath = Path.Combine(Path.GetTempPath(), "WBGameTests", Guid.NewGuid().ToString()) + Path.DirectorySeparatorChar;
         WBProfileManager.Instance.CurrentProfile = null;
         var handler = PersistantSceneObjectHandler.Instance;
-        handler.ScenarioId = scenario;
+        handler.SetScenario(scenario);
         handler.PlayerFaction = player;
         return handler;
     }

@@ -13,7 +13,7 @@ public class SaveTests : FlowTests
         var save = FileManager.Instance.m_singleplayerSavePath;
         if (Directory.Exists(save)) Directory.Delete(save, true);
         var handler = PersistantSceneObjectHandler.Instance;
-        handler.ScenarioId = "WB002S01";
+        handler.SetScenario("WB002S01");
         handler.PlayerFaction = ScenarioConstants.Faction.AXIS;
         Battle();
         Click(1, 4);

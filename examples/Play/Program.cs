@@ -37,7 +37,6 @@ static class Program
         }
         Host.Reset();
         var options = args.Skip(args[0] == "battle" ? 2 : 1).ToList();
-        if (args[0] == "battle") options.Insert(0, "ScenarioId=" + args[1]);
         try
         {
             var language = options.FindLast(o => o.StartsWith("language="));
@@ -50,7 +49,8 @@ static class Program
             var save = options.FindLast(o => o.StartsWith("continue="));
             debug = options.Remove("debug");
             options.Remove(game); options.Remove(save);
-            var handler = options.Count > 0 ? Get(null, "Instance", T("PersistantSceneObjectHandler")) : null;
+            var handler = Get(null, "Instance", T("PersistantSceneObjectHandler"));
+            if (args[0] == "battle") Call(handler, "SetScenario", args[1]);
             foreach (var o in options)
             {
                 int eq = o.IndexOf('=');

@@ -53,7 +53,7 @@ public class ScenarioChoicePanel : GuiUniSWF
             return;
         }
         PersistantSceneObjectHandler handler = PersistantSceneObjectHandler.Instance;
-        handler.ScenarioId = excelId;
+        handler.SetScenario(excelId);
         handler.PlayerFaction = m_factions[excelId];
         handler.DebugArtificialIntelligenceFaction = ScenarioLogic.Other(handler.PlayerFaction);
         handler.IaActive = true;

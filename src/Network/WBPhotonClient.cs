@@ -157,7 +157,7 @@ public class WBPhotonClient : IPhotonPeerListener
         handler.MultiplayerGame = true;
         handler.IaActive = false;
         handler.m_gameIdOnServer = (int)game.Parameters[ParameterCode.GameId];
-        handler.ScenarioId = data.ExcelId;
+        handler.SetScenario(data.ExcelId);
         handler.PlayerFaction = (ScenarioConstants.Faction)Enum.Parse(typeof(ScenarioConstants.Faction), (string)game.Parameters[ParameterCode.Turn]);
         start.PlayerFaction = handler.PlayerFaction;
         handler.m_scenarioData = start;

@@ -40,4 +40,11 @@ public class PersistantSceneObjectHandler
     public int MultiCurrentImpulsion;
     public bool LoadingFromSave;
     public string ScenarioId;
+
+    // The battle (Battle.Current) and its scenario (ScenarioId, e.g. "S01") of a scenario's excel id such as "WB002S01".
+    public void SetScenario(string excelId)
+    {
+        GameRules.Entity.Battle.Current = new GameRules.Entity.Battle { ExcelId = excelId.Substring(0, 5) };
+        ScenarioId = excelId.Substring(5);
+    }
 }

@@ -143,7 +143,7 @@ public class SaveManager
             }
         }
         handler.m_scenarioData = data;
-        handler.ScenarioId = data.ExcelId;
+        handler.SetScenario(data.ExcelId);
         handler.PlayerFaction = data.PlayerFaction;
         handler.ActivationPoints = data.ActivationPoints;
         handler.MultiplayerGame = false;

@@ -27,8 +27,7 @@ public class ScenarioManager
     public void Load(ParametersDataLoader parametersDataLoader)
     {
         m_parametersDataLoader = parametersDataLoader;
-        string scenarioId = PersistantSceneObjectHandler.Instance.ScenarioId;
-        Battle.Current = new Battle { ExcelId = scenarioId.Substring(0, 5) };
+        string scenarioId = Battle.Current.ExcelId + PersistantSceneObjectHandler.Instance.ScenarioId;
         ScenarioData scenarioData = PersistantSceneObjectHandler.Instance.m_scenarioData;
         if (scenarioData == null)
         {

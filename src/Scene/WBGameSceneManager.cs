@@ -38,7 +38,7 @@ public class WBGameSceneManager : MonoBehaviour
         {
             yield return null;
         }
-        string battleName = PersistantSceneObjectHandler.Instance.ScenarioId.Substring(0, 5);
+        string battleName = GameRules.Entity.Battle.Current.ExcelId;
         LocalstringManager.Instance.initBattle(battleName);
 
         m_scenarioManager = new ScenarioManager();
