@@ -199,7 +199,7 @@ static class Program
             var stack = selected.GetComponent<UnitStack>().LogicStack;
             Console.WriteLine("selected stack " + stack.GetCoordinates().PrintString() + ", selected units: " + string.Join(" ", stack.SelectedUnits.Select(u => u.ExcelId)));
         }
-        if (scene.m_actionManager.m_movementPathRenderer.gameObject.activeInHierarchy && Get(scene.m_actionManager, "hexDisplayPath") is List<GameRules.HexagonLogic> path)
+        if (((LineRenderer)Get(scene.m_actionManager.m_movementPathRenderer, "m_alphaLineRenderer")).m_positions.Count > 0 && (Get(scene.m_actionManager, "hexDisplayPath") ?? Get(scene.m_actionManager, "hexMovementPath")) is List<GameRules.HexagonLogic> path)
             Console.WriteLine("path: " + string.Join(" ", path.Select(h => h.m_gridCoordinates.PrintString())));
         foreach (var group in scene.m_mapManager.Hexagons.GroupBy(h => h.GraphicHexagon.renderer.sharedMaterial.mainTexture == null ? "" : h.GraphicHexagon.renderer.sharedMaterial.mainTexture.name))
             if (group.Key != "" && !group.Key.EndsWith("hexagon_standard"))
