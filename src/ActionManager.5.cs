@@ -850,6 +850,8 @@ public partial class ActionManager : MonoBehaviour
                     else
                         WBProfileManager.Instance.CurrentProfile.Xp = int.MaxValue;
                 }
+                WBProfileManager.Instance.SaveCurrentProfile();
+                WBClientListener.Instance.SaveProfile(WBProfileManager.Instance.CurrentProfile);
             }
         }
 

@@ -856,5 +856,8 @@ public partial class ActionManager : MonoBehaviour
         m_currentObjectivesDisplayState = (ObjectiveDisplayStates)(((byte)(m_currentObjectivesDisplayState) + 1) % 3);
         m_savedObjectivesDisplayState = m_currentObjectivesDisplayState;
         SetStateObjectives();
+        GetPage<IngameMenuBar>(UniSWFPageId.IngameMenuBar).SetFrameObjective(m_currentObjectivesDisplayState);
+        WBProfileManager.Instance.CurrentProfile.Objectives = (int)m_savedObjectivesDisplayState;
+        WBProfileManager.Instance.SaveCurrentProfile();
     }
 }

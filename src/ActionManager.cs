@@ -691,25 +691,6 @@ public partial class ActionManager : MonoBehaviour
     }
 
     /// <summary>
-    /// The menu bar's objectives control, from a selection state: the Objectives view paints the
-    /// objectives and shows their panels; pressed again, the saved display comes back.
-    /// </summary>
-    public void SetObjectivesState()
-    {
-        if (GetCurrentState() == ActionStates.Objectives)
-        {
-            SetStateObjectives(m_savedObjectivesDisplayState);
-            SetSelectionState();
-        }
-        else if (IsMapViewAllowed())
-        {
-            DeselectStack();
-            SetStateObjectives(ObjectiveDisplayStates.FullDisplay);
-            m_actionManagerStateMachine.SetState((int)ActionStates.Objectives);
-        }
-    }
-
-    /// <summary>
     /// The menu bar's supply control, from a selection state: the Supply view paints each hex's
     /// supply level; pressed again, it is left.
     /// </summary>

@@ -25,12 +25,12 @@ public class ArtificialIntelligenceTests
     }
 
     [Fact]
-    public void TakesAnUndefendedObjective_WithinItsActivationPoints()
+    public void TakesAnUndefendedObjective_SpendingItsActivationPoints()
     {
         var (sl, actions) = RedTurn();
         Assert.Contains(sl.OccupationObjectifs, o => Hex(sl, o.coordinate.m_x, o.coordinate.m_y).StackLogic?.GetStackFaction() == ScenarioConstants.Faction.FACTION_RED);
-        Assert.InRange(sl.ActivationPoints, 0, 3);
-        Assert.InRange(sl.ScenarioDatas.UnitsList.Count(u => u.m_unitImpulsionData.Activated), 1, 3);
+        Assert.Equal(0, sl.ActivationPoints);
+        Assert.Equal(3, sl.ScenarioDatas.UnitsList.Count(u => u.m_unitImpulsionData.Activated));
         Assert.All(actions, a => Assert.Equal(WBActionType.WB_ACTION_TYPE_MOVE, a.Key.ActionType));
     }
 

@@ -15,6 +15,15 @@ public class BattleEndTests
         return Object.FindObjectOfType(typeof(Portal)) && GUIManager.Instance.ScenePagesLoaded && GUIManager.Instance.GetPage(UniSWFPageId.ScenarioChoicePanel);
     }
 
+    // The portal as the start opens it.
+    static void LoadPortal()
+    {
+        Host.Reset();
+        PersistantSceneObjectHandler.Instance.pageToLoadOnPortal = UniSWFPageId.LoadingScreenPanel;
+        Application.LoadLevel("Portal");
+        Until(PortalOpen);
+    }
+
     // S01 against the AI: the Axis hold (5,4), 10 VP at the end and 1 a turn; with the Allies'
     // (11,4) too they win at once, else the last impulsion of the last turn ends the game; the
     // journal's XP, the profile and the way back to the portal are followed once, from the first.
@@ -47,6 +56,8 @@ public class BattleEndTests
         Assert.Contains("Xp;10", profile);
         Assert.Contains("Score;WB002S01B;10;" + victory, profile);
         Assert.Contains("Meter;AM_VictoryBattle;1", profile);
+        Steps(1);
+        Assert.Equal(profile, File.ReadAllText(Path.Combine(WBPhotonClient.Instance.m_serverAddress, "Profile.txt")));
 
         Press(UniSWFPageId.JournalPanel, "closeJournal");
         Until(PortalOpen);
@@ -59,14 +70,33 @@ public class BattleEndTests
         Assert.Empty(Host.Errors);
     }
 
+    // Two players on this device: the side that moves first (the Axis) starts, though the row is the
+    // Allies'; after the impulsion the Allies play and see their own stacks.
+    [Fact]
+    public void TwoPlayersChosenOnThePortalPlayHotSeatEachSideSeeingItsStacks()
+    {
+        LoadPortal();
+        Press(UniSWFPageId.ModeChoicePanel, "twoPlayers");
+        Press(UniSWFPageId.ScenarioChoicePanel, "WB002S01");
+        Until(() => Scene && Scene.m_actionManager && State == States.StartTurn && Page(UniSWFPageId.JournalPanel).Root.visible);
+        Assert.False(PersistantSceneObjectHandler.Instance.IaActive);
+        Assert.Equal(Faction.AXIS, Logic.ScenarioDatas.PlayerFaction);
+        Press(UniSWFPageId.JournalPanel, "closeJournal");
+        Until(() => State == States.SelectionState);
+        Press(UniSWFPageId.IngameMenuBar, "endImpulsion");
+        Press(UniSWFPageId.PopUpPanel, "ok");
+        Until(() => State == States.SelectionState && Logic.ScenarioDatas.CurrentImpulsion == 2);
+        Assert.Equal(Faction.ALLIANCE, Logic.ScenarioDatas.ActiveFaction);
+        Assert.Equal(Faction.ALLIANCE, Logic.ScenarioDatas.PlayerFaction);
+        Assert.All(Logic.GetStacks(StackGetterFlags.PLAYER_ONLY), s => Assert.Equal(StackVisibility.Visible, s.Visibility));
+        Assert.Empty(Host.Errors);
+    }
+
     // S22 is listed for the Axis only, as a tutorial.
     [Fact]
     public void PlayOnAPortalScenarioStartsThatBattleForItsFactionAgainstTheAI()
     {
-        Host.Reset();
-        PersistantSceneObjectHandler.Instance.pageToLoadOnPortal = UniSWFPageId.LoadingScreenPanel;
-        Application.LoadLevel("Portal");
-        Until(PortalOpen);
+        LoadPortal();
         Press(UniSWFPageId.ScenarioChoicePanel, "WB002S22");
         Until(() => Scene && Scene.m_actionManager && State == States.StartTurn);
         var handler = PersistantSceneObjectHandler.Instance;

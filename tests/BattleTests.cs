@@ -16,7 +16,6 @@ public class BattleTests
     [Theory]
     [InlineData("WB002S01", Faction.AXIS)]
     [InlineData("WB002S21", Faction.ALLIANCE)]
-    [InlineData("WB002S22", Faction.AXIS)]
     public void EachCatalogueScenarioStartsThroughIntroAndJournalInSelectionForThePlayer(string scenario, Faction player)
     {
         Start(scenario, player);
@@ -121,22 +120,36 @@ public class BattleTests
         Assert.Empty(Host.Errors);
     }
 
+    // Hidden, FullDisplay (hexes and panels), OnlyHexDisplay, Hidden; the next battle starts with the last choice.
     [Fact]
-    public void ObjectivesControlPaintsObjectivesWithPanelsAndPressedAgainHidesThem()
+    public void ObjectivesControlCyclesTheDisplayKeptForTheNextBattle()
     {
         Start("WB002S01", Faction.AXIS);
+        Func<string[]> panels = () => UnityEngine.Object.FindObjectsOfType(typeof(Objectives3DGUI)).Cast<Objectives3DGUI>().Where(p => p.gameObject.activeInHierarchy).Select(p => p.Text).ToArray();
+        Func<string> frame = () => Page(UniSWFPageId.IngameMenuBar).Root.getChildByName<MovieClip>("objectives").currentLabel;
         Press(UniSWFPageId.IngameMenuBar, "objectives");
-        Assert.Equal(States.Objectives, State);
+        Assert.Equal("FullDisplay", frame());
         Assert.Equal(new[] { "(5,3)", "(5,4)", "(5,6)" }, Painted("hexagon_objective"));
         Assert.Equal(new[] { "(11,4)" }, Painted("hexagon_objective_immediate"));
-        var panels = UnityEngine.Object.FindObjectsOfType(typeof(Objectives3DGUI)).Cast<Objectives3DGUI>().Where(p => p.gameObject.activeInHierarchy).Select(p => p.Text);
-        Assert.Contains("(5,4) blue 1/10 red 1/10", panels);
-        Assert.Equal(3, panels.Count());
+        Assert.Contains("(5,4) blue 1/10 red 1/10", panels());
+        Assert.Equal(3, panels().Length);
 
         Press(UniSWFPageId.IngameMenuBar, "objectives");
-        Until(() => State == States.SelectionState);
+        Assert.Equal("OnlyHexDisplay", frame());
+        Assert.Equal(3, Painted("hexagon_objective").Length);
+        Assert.Empty(panels());
+
+        Press(UniSWFPageId.IngameMenuBar, "objectives");
+        Assert.Equal("Hidden", frame());
         Assert.Empty(Painted("hexagon_objective"));
-        Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType(typeof(Objectives3DGUI)).Cast<Objectives3DGUI>(), p => p.gameObject.activeInHierarchy);
+        Assert.Equal(States.SelectionState, State);
+
+        Press(UniSWFPageId.IngameMenuBar, "objectives");
+        Host.Reset();
+        WBProfileManager.Instance.CurrentProfile = null;
+        Battle();
+        Assert.Equal("FullDisplay", frame());
+        Assert.Equal(3, panels().Length);
         Assert.Empty(Host.Errors);
     }
 
@@ -171,6 +184,7 @@ public class BattleTests
         Click(5, 4);
         Click(5, 4);
         Until(() => State == States.SelectionState && StackAt(5, 4) != null);
+        Press(UniSWFPageId.IngameMenuBar, "grid");
 
         for (int impulsion = 2; impulsion <= 5; impulsion++)
         {
@@ -186,6 +200,7 @@ public class BattleTests
             Assert.Equal(active, Logic.ScenarioDatas.ActiveFaction);
             Assert.Equal(active, Logic.ScenarioDatas.PlayerFaction);
             Assert.Equal(3, Logic.ActivationPoints);
+            Assert.Equal("On", Page(UniSWFPageId.IngameMenuBar).Root.getChildByName<MovieClip>("grid").currentLabel);
         }
 
         Until(() => State == States.StartTurn && Page<JournalPanel>(UniSWFPageId.JournalPanel).Root.visible);

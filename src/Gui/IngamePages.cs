@@ -245,7 +245,8 @@ public class IngameMenuBar : GuiUniSWF
         On
     }
 
-    private static readonly string[] Controls = { "endImpulsion", "objectives", "supply", "grid", "camera", "pass", "bombing", "reinforcement" };
+    // The controls pressed and released; the objectives, grid and camera ones show their state.
+    private static readonly string[] Controls = { "endImpulsion", "supply", "pass", "bombing", "reinforcement" };
 
     public IngameMenuBarState State { get; private set; }
     public GridState Grid { get; private set; }
@@ -291,7 +292,7 @@ public class IngameMenuBar : GuiUniSWF
 
     private void OnObjectives(CEvent e)
     {
-        WBGameSceneManager.GetSceneManager().m_actionManager.SetObjectivesState();
+        WBGameSceneManager.GetSceneManager().m_actionManager.ChangeStateObjectives();
     }
 
     private void OnSupply(CEvent e)
@@ -395,7 +396,7 @@ public class IngameTitleBand : GuiUniSWF
 }
 
 /// <summary>
-/// The XP won at the end of a scenario, added to the profile, which is saved; "close" closes it.
+/// The XP won at the end of a scenario, added to the profile; "close" closes it.
 /// </summary>
 public class IngameXPPanel : GuiUniSWF
 {
@@ -408,8 +409,7 @@ public class IngameXPPanel : GuiUniSWF
     public void DisplayXPPanel(int xp)
     {
         WBProfile profile = WBProfileManager.Instance.CurrentProfile;
-        profile.Xp = xp > int.MaxValue - profile.Xp ? int.MaxValue : profile.Xp + xp;
-        WBProfileManager.Instance.SaveCurrentProfile();
+        profile.Xp += xp;
         SetText("xp", LocalstringManager.Instance.GetLocalstring("WB000TRAXPP001").Replace("%d", xp.ToString()));
         SetText("total", profile.Xp.ToString());
         Root.visible = true;

@@ -24,10 +24,34 @@ public class IngameMessages : GuiUniSWF
 }
 
 /// <summary>
+/// How the portal's scenarios are played: "ai" against the AI (the start), "twoPlayers" by two players
+/// on this device; the chosen control shows "On", the other "Off".
+/// </summary>
+public class ModeChoicePanel : GuiUniSWF
+{
+    public bool IaActive { get; private set; }
+
+    public override void Load()
+    {
+        base.Load();
+        Control("ai", delegate { SetIaActive(true); });
+        Control("twoPlayers", delegate { SetIaActive(false); });
+        SetIaActive(true);
+    }
+
+    private void SetIaActive(bool iaActive)
+    {
+        IaActive = iaActive;
+        Root.getChildByName<MovieClip>("ai").gotoAndStop(iaActive ? "On" : "Off");
+        Root.getChildByName<MovieClip>("twoPlayers").gotoAndStop(iaActive ? "Off" : "On");
+    }
+}
+
+/// <summary>
 /// The single-player scenarios of one battle, both factions, one button per scenario named by its
 /// excel id, whose label shows the portal's play text when the content is unlocked and its buy text otherwise.
 /// Play on an unlocked row starts its scenario, played by the row's faction (the first the catalogue
-/// lists it for) against the AI.
+/// lists it for) against the AI, or by two players as ModeChoicePanel says.
 /// </summary>
 public class ScenarioChoicePanel : GuiUniSWF
 {
@@ -56,7 +80,7 @@ public class ScenarioChoicePanel : GuiUniSWF
         handler.SetScenario(excelId);
         handler.PlayerFaction = m_factions[excelId];
         handler.DebugArtificialIntelligenceFaction = ScenarioLogic.Other(handler.PlayerFaction);
-        handler.IaActive = true;
+        handler.IaActive = GUIManager.Instance.GetPage<ModeChoicePanel>(UniSWFPageId.ModeChoicePanel).IaActive;
         handler.MultiplayerGame = false;
         handler.LoadingFromSave = false;
         handler.m_scenarioData = null;

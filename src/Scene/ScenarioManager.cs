@@ -22,7 +22,7 @@ public class ScenarioManager
     /// <summary>
     /// The scenario of PersistantSceneObjectHandler.ScenarioId, from its m_scenarioData when that is
     /// set (a save or a multiplayer game) and else from the scenario file,
-    /// played by PersistantSceneObjectHandler.PlayerFaction.
+    /// played by PersistantSceneObjectHandler.PlayerFaction (in hot seat by the side that moves first).
     /// </summary>
     public void Load(ParametersDataLoader parametersDataLoader)
     {
@@ -32,7 +32,7 @@ public class ScenarioManager
         if (scenarioData == null)
         {
             scenarioData = ScenarioData.Load(scenarioId);
-            scenarioData.PlayerFaction = PersistantSceneObjectHandler.Instance.PlayerFaction;
+            scenarioData.PlayerFaction = PersistantSceneObjectHandler.Instance.IaActive || PersistantSceneObjectHandler.Instance.MultiplayerGame ? PersistantSceneObjectHandler.Instance.PlayerFaction : scenarioData.ActiveFaction;
         }
         m_scenarioLogic = new ScenarioLogic(scenarioData, parametersDataLoader.ParametersData);
         MasterMind = new ArtificialIntelligenceMasterMind(m_scenarioLogic);

@@ -229,16 +229,18 @@ namespace GameRules.IA
         }
 
         // Moves the stacks toward the goals, the best pair of stack and goal first (value over
-        // distance); a stack on an objective worth something to its faction, or next to its goal,
-        // stays.
+        // distance) among those whose move plays (a path reaches the goal); a stack on an objective
+        // worth something to its faction, or next to its goal, stays.
         private static void Move(ScenarioLogic logic, Dictionary<WBAction, float> result, ScenarioConstants.Faction faction)
         {
             Dictionary<HexagonLogic, float> objectives = Objectives(logic, faction);
             List<StackLogic> stacks = logic.Stacks.FindAll(delegate(StackLogic stack) { return stack.GetStackFaction() == faction && !(objectives.ContainsKey(stack.CurrentOccupiedHexagon) && objectives[stack.CurrentOccupiedHexagon] > 0f); });
+            List<KeyValuePair<StackLogic, HexagonLogic>> failed = new List<KeyValuePair<StackLogic, HexagonLogic>>();
             while (true)
             {
                 MoveAction best = null;
                 StackLogic mover = null;
+                HexagonLogic moverGoal = null;
                 float bestScore = 0f;
                 foreach (StackLogic stack in stacks)
                 {
@@ -262,11 +264,13 @@ namespace GameRules.IA
                                 target = neighbour;
                             }
                         }
-                        if (units.Count > 0 && target != null && (target == goal.Key || distance > 1) && goal.Value / (1 + distance) > bestScore)
+                        if (units.Count > 0 && target != null && (target == goal.Key || distance > 1) && goal.Value / (1 + distance) > bestScore
+                            && !failed.Contains(new KeyValuePair<StackLogic, HexagonLogic>(stack, goal.Key)))
                         {
                             bestScore = goal.Value / (1 + distance);
                             best = new MoveAction(units, target.m_gridCoordinates, 0);
                             mover = stack;
+                            moverGoal = goal.Key;
                         }
                     }
                 }
@@ -274,8 +278,14 @@ namespace GameRules.IA
                 {
                     return;
                 }
-                stacks.Remove(mover);
-                Play(logic, result, best, bestScore);
+                if (Play(logic, result, best, bestScore))
+                {
+                    stacks.Remove(mover);
+                }
+                else
+                {
+                    failed.Add(new KeyValuePair<StackLogic, HexagonLogic>(mover, moverGoal));
+                }
             }
         }
     }
