@@ -1,9 +1,12 @@
+using GameRules;
+using pumpkin.display;
+using pumpkin.events;
 using UnityEngine;
 using Xunit;
 
 // Gestures through InputManagerUnity.Instance (from Prefabs/InputManagerUnity: TimeForValidation 0.3,
 // PressClickTimeValidation 0.5, MinDragDistance 0.1), one engine frame at 30 fps per call.
-public class InputTests
+public class InputTests : FlowTests
 {
     const float Dt = 1f / 30f;
 
@@ -184,5 +187,43 @@ public class InputTests
         Frame(p); Frame(p);
         Assert.True(ReleaseUntilClick(out var after) > 0);
         Assert.Equal(p, after.LastClickPos);
+    }
+
+    // The start's drag and pinch in a battle: the camera follows the mouse and the spreading touches zoom it in.
+    [Fact]
+    public void DragMovesAndPinchZoomsTheBattleCamera()
+    {
+        Flow.Start("WB002S01", ScenarioConstants.Faction.AXIS);
+        var camera = Flow.Scene.m_cameraController;
+        Vector3 start = camera.transform.position;
+        Input.SetMouseButton(0, true);
+        for (int i = 0; i <= 10; i++) { Input.mousePosition = new Vector2(500 - 20 * i, 400); Frame(); }
+        Input.SetMouseButton(0, false);
+        Frame();
+        Assert.InRange(camera.transform.position.x - start.x, 1f, 4.4f);
+        Assert.Equal(start.z, camera.transform.position.z);
+        for (int i = 0; i <= 10; i++) Frame(new Vector2(462 - 10 * i, 384), new Vector2(562 + 10 * i, 384));
+        Frame();
+        Assert.InRange(camera.CurrentProfileLerp, 0.2f, 0.5f);
+    }
+
+    // The start's press over a stack's hex: the down on the control puts the input in its UI state, so
+    // the control gets its click and the map none.
+    [Fact]
+    public void PressOverTheMapIsNotAHexClick()
+    {
+        Flow.Start("WB002S01", ScenarioConstants.Faction.AXIS);
+        var control = Flow.Page(UniSWFPageId.IngameMenuBar).Root.getChildByName<MovieClip>("camera");
+        DisplayObject stage = control;
+        while (stage.parent != null) stage = stage.parent;
+        Input.mousePosition = Camera.main.WorldToScreenPoint(Flow.Scene.m_mapManager.GetGraphicHexagonByCoord(new MapCoordinate(1, 4)).transform.position);
+        Input.SetMouseButton(0, true);
+        control.dispatchEvent(new MouseEvent(MouseEvent.MOUSE_DOWN)); Frame();
+        stage.dispatchEvent(new MouseEvent(MouseEvent.MOUSE_UP)); Frame();
+        control.dispatchEvent(new MouseEvent(MouseEvent.CLICK)); Frame();
+        Input.SetMouseButton(0, false);
+        Flow.Steps(15);
+        Assert.True(Flow.Scene.m_cameraController.IsOn2DCamera());
+        Assert.Equal(ActionManager.ActionStates.SelectionState, Flow.State);
     }
 }

@@ -5,13 +5,15 @@
 // language=<SystemLanguage> sets the device's language (Application.systemLanguage), e.g. language=French.
 // In a battle, game=<id> opens that game of the game server and continue=<slot> that saved game, as the portal
 // would; debug turns on WBGameSceneManager's debug modes.
-// Commands: click <x> <y> | hex <col> <row> | press <control name> | key <name> | wait <seconds>
-//           | pause | resume | show | quit
+// The player preferences are kept in the device's data folder (here WBGame in the temp folder, beside the saves).
+// Commands: click <x> <y> | drag <x1> <y1> <x2> <y2> | pinch <x> <y> <from> <to> | hex <col> <row>
+//           | press <control name> | key <name> | wait <seconds> | pause | resume | show | quit
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -36,6 +38,7 @@ static class Program
             return 2;
         }
         Host.Reset();
+        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "WBGame");
         var options = args.Skip(args[0] == "battle" ? 2 : 1).ToList();
         try
         {
@@ -50,7 +53,7 @@ static class Program
             debug = options.Remove("debug");
             options.Remove(game); options.Remove(save);
             var handler = Get(null, "Instance", T("PersistantSceneObjectHandler"));
-            if (args[0] == "battle") Call(handler, "SetScenario", args[1]);
+            if (args[0] == "battle") { Call(handler, "SetScenario", args[1]); GameRules.ScenarioData.Load(args[1]); }
             foreach (var o in options)
             {
                 int eq = o.IndexOf('=');
@@ -77,13 +80,13 @@ static class Program
         int tail = 60; // frames still run once stdin is closed and every command is done
         for (long frame = 1; ; frame++)
         {
-            if (s_frames.Count == 0 && lines.TryDequeue(out var line))
+            try
             {
-                try { if (!Run(line.Trim())) return 0; }
-                catch (Exception e) { Console.WriteLine("command failed: " + (e is TargetInvocationException t ? t.InnerException : e)); }
+                if (s_frames.Count == 0 && lines.TryDequeue(out var line) && !Run(line.Trim())) return 0;
+                if (s_frames.Count > 0) s_frames.Dequeue()();
+                else if (closed && lines.IsEmpty && --tail <= 0) return 0;
             }
-            if (s_frames.Count > 0) s_frames.Dequeue()();
-            else if (closed && lines.IsEmpty && --tail <= 0) return 0;
+            catch (Exception e) { Console.WriteLine("command failed: " + (e is TargetInvocationException t ? t.InnerException : e)); }
             Host.Step(Dt);
             long due = frame * 1000 / 30 - clock.ElapsedMilliseconds;
             if (due > 0) Thread.Sleep((int)due);
@@ -99,6 +102,8 @@ static class Program
         {
             case "quit": return false;
             case "click": Click(new Vector2(F(w[1]), F(w[2]))); break;
+            case "drag": Drag(new Vector2(F(w[1]), F(w[2])), new Vector2(F(w[3]), F(w[4]))); break;
+            case "pinch": Pinch(new Vector2(F(w[1]), F(w[2])), F(w[3]), F(w[4])); break;
             case "hex": Hex(int.Parse(w[1]), int.Parse(w[2])); break;
             case "press": Press(rest); break;
             case "key": Input.SetKeyDown(rest); break;
@@ -122,6 +127,24 @@ static class Program
         s_frames.Enqueue(() => Input.SetMouseButton(0, false));
     }
 
+    // The left button down at a, moved to b over ten frames, released.
+    static void Drag(Vector2 a, Vector2 b)
+    {
+        for (int i = 0; i <= 10; i++) { var p = Vector2.Lerp(a, b, i / 10f); s_frames.Enqueue(() => { Input.mousePosition = p; Input.SetMouseButton(0, true); }); }
+        s_frames.Enqueue(() => Input.SetMouseButton(0, false));
+    }
+
+    // Two touches either side of c, their distance going from one value to the other over ten frames, lifted.
+    static void Pinch(Vector2 c, float from, float to)
+    {
+        for (int i = 0; i <= 10; i++)
+        {
+            var d = new Vector2((from + (to - from) * i / 10f) / 2, 0);
+            s_frames.Enqueue(() => Input.SetTouches(new Touch { fingerId = 0, position = c - d }, new Touch { fingerId = 1, position = c + d }));
+        }
+        s_frames.Enqueue(() => Input.SetTouches());
+    }
+
     static void Hex(int col, int row)
     {
         var scene = Object.FindObjectOfType(T("WBGameSceneManager"));
@@ -131,6 +154,7 @@ static class Program
         var hex = map.GetType().GetMethod("GetGraphicHexagonByCoord").Invoke(map, new[] { coord }) as GameObject;
         if (!hex) { Console.WriteLine("no hex " + col + "," + row); return; }
         Vector2 p = Camera.main.WorldToScreenPoint(hex.transform.position);
+        if (p.x < 0 || p.y < 0 || p.x >= Screen.width || p.y >= Screen.height) { Console.WriteLine(hex.name + " is off the screen at " + p); return; }
         Console.WriteLine("click " + hex.name + " at " + p);
         Click(p);
     }
@@ -156,12 +180,18 @@ static class Program
                 foreach (var x in Walk(c.getChildAt(i), depth + 1, shown)) yield return x;
     }
 
+    // A tap as uniSWF hands it on, the mouse button down at the last mouse point meanwhile: MOUSE_DOWN on the
+    // control (bubbling up to its stage), MOUSE_UP on the stage, CLICK on the control, then the release.
     static void Press(string name)
     {
-        var found = Stages().SelectMany(s => Walk(s, 0, true)).Where(x => x.o.name == name).OrderBy(x => x.shown ? 0 : 1).ToList();
+        var found = Stages().SelectMany(s => Walk(s, 0, true).Select(x => (x.o, x.shown, stage: s))).Where(x => x.o.name == name).OrderBy(x => x.shown ? 0 : 1).ToList();
         if (found.Count == 0) { Console.WriteLine("no control " + name); return; }
-        if (!found[0].shown) Console.WriteLine("(control " + name + " is hidden)");
-        found[0].o.dispatchEvent(new MouseEvent(MouseEvent.CLICK));
+        if (!found[0].shown) { Console.WriteLine("control " + name + " is hidden"); return; }
+        var (control, _, stage) = found[0];
+        s_frames.Enqueue(() => { Input.SetMouseButton(0, true); control.dispatchEvent(new MouseEvent(MouseEvent.MOUSE_DOWN)); });
+        s_frames.Enqueue(() => stage.dispatchEvent(new MouseEvent(MouseEvent.MOUSE_UP)));
+        s_frames.Enqueue(() => control.dispatchEvent(new MouseEvent(MouseEvent.CLICK)));
+        s_frames.Enqueue(() => Input.SetMouseButton(0, false));
     }
 
     static void Show()
@@ -178,7 +208,7 @@ static class Program
     }
 
     // The battle, once its states run: state, turn, factions, activation points, the visible stacks,
-    // the selection, the hexes by texture, the floating texts and the objective panels.
+    // the selection, the hexes by texture and by marker, the camera, the floating texts and the objective panels.
     static void ShowBattle(WBGameSceneManager scene)
     {
         var logic = scene.m_scenarioManager.GetScenarioLogic();
@@ -204,6 +234,10 @@ static class Program
         foreach (var group in scene.m_mapManager.Hexagons.GroupBy(h => h.GraphicHexagon.renderer.sharedMaterial.mainTexture == null ? "" : h.GraphicHexagon.renderer.sharedMaterial.mainTexture.name))
             if (group.Key != "" && !group.Key.EndsWith("hexagon_standard"))
                 Console.WriteLine("hexes " + group.Key.Substring(group.Key.LastIndexOf('/') + 1) + ": " + string.Join(" ", group.Select(h => h.m_logicHexagon.m_gridCoordinates.PrintString())));
+        foreach (var group in scene.m_mapManager.Hexagons.Where(h => h.m_marker != null).GroupBy(h => h.m_marker))
+            Console.WriteLine("marked hexes " + group.Key + ": " + string.Join(" ", group.Select(h => h.m_logicHexagon.m_gridCoordinates.PrintString())));
+        var camera = scene.m_cameraController;
+        Console.WriteLine("camera: " + camera.transform.position + ", zoom " + camera.CurrentProfileLerp.ToString("F2", CultureInfo.InvariantCulture) + ", " + (camera.IsOn2DCamera() ? "2D" : "3D"));
         Console.WriteLine("fogged hexes: " + scene.m_mapManager.Hexagons.Count(h => h.m_fogged));
         foreach (FloatingText text in Object.FindObjectsOfType(typeof(FloatingText)))
             if (!text.IsOver) Console.WriteLine("floating text: " + text.Message.messageFirst + " " + text.Message.messageSecond);

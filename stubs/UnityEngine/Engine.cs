@@ -1,6 +1,8 @@
 // Stand-in for the Unity engine: Time, Screen, Application, Input, PlayerPrefs, Debug and attributes.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -31,6 +33,8 @@ namespace UnityEngine
     {
         public static int targetFrameRate { get; set; } = -1;
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
+        // The device's data folder, set by the host (Host.Reset: none).
+        public static string persistentDataPath { get; set; }
 
         // At the end of the frame (at once outside one): the scene's objects go, those kept with
         // DontDestroyOnLoad stay, and the named scene's root object is made (Host.SceneRoots).
@@ -78,16 +82,25 @@ namespace UnityEngine
         }
     }
 
-    // Kept in memory for the life of the process (Host.Reset clears it).
+    // Kept in the file PlayerPrefs.txt of Application.persistentDataPath (read at the first use after
+    // Host.Reset, written at each change, as a device keeps them), in memory only while there is no folder.
     public static class PlayerPrefs
     {
-        static readonly Dictionary<string, object> s_values = new Dictionary<string, object>();
+        internal static Dictionary<string, int> s_values;
+        static string FilePath => Application.persistentDataPath == null ? null : Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt");
+        static Dictionary<string, int> Values => s_values ??= File.Exists(FilePath)
+            ? File.ReadAllLines(FilePath).Select(l => l.Split('=')).ToDictionary(a => a[0], a => int.Parse(a[1])) : new Dictionary<string, int>();
 
-        public static bool HasKey(string key) => s_values.ContainsKey(key);
+        public static bool HasKey(string key) => Values.ContainsKey(key);
         public static int GetInt(string key) => GetInt(key, 0);
-        public static int GetInt(string key, int defaultValue) => s_values.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
-        public static void SetInt(string key, int value) => s_values[key] = value;
-        public static void DeleteAll() => s_values.Clear();
+        public static int GetInt(string key, int defaultValue) => Values.TryGetValue(key, out var v) ? v : defaultValue;
+        public static void SetInt(string key, int value)
+        {
+            Values[key] = value;
+            if (FilePath == null) return;
+            Directory.CreateDirectory(Application.persistentDataPath);
+            File.WriteAllLines(FilePath, s_values.Select(p => p.Key + "=" + p.Value));
+        }
     }
 
     public static class Debug

@@ -30,9 +30,9 @@ namespace UnityEngine
             s_objects.Clear(); s_coroutines.Clear(); s_toDestroy.Clear(); Errors.Clear(); s_levelToLoad = null;
             FrameEnded = null;
             Frame = 0;
-            Time.Reset(); Input.Reset(); PlayerPrefs.DeleteAll(); Resources.Reset(); Camera.s_main = null;
+            Time.Reset(); Input.Reset(); PlayerPrefs.s_values = null; Resources.Reset(); Camera.s_main = null;
             Screen.width = 1024; Screen.height = 768; Screen.dpi = 0;
-            Application.systemLanguage = SystemLanguage.English; Application.targetFrameRate = -1;
+            Application.systemLanguage = SystemLanguage.English; Application.targetFrameRate = -1; Application.persistentDataPath = null;
         }
 
         // One frame: Start (before an object's first Update), Update, coroutines, LateUpdate, then the
