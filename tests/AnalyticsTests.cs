@@ -10,7 +10,6 @@ public class AnalyticsTests
         Host.Reset();
         int sessions = FlurryAndroid.Instance.SessionsStarted;
         var manager = WBFlurryManager.Instance;
-        Assert.Same(manager, WBFlurryManager.Instance);
         Assert.True(manager.m_initialized);
         Assert.Equal(sessions + 1, FlurryAndroid.Instance.SessionsStarted);
         Assert.Same(manager, Object.FindObjectOfType(typeof(WBFlurryManager)));

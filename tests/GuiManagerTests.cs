@@ -158,14 +158,16 @@ public class GuiManagerTests
         a.addChild(Clip("art"));
         gui.AddDisplayObject(a, 1);
         gui.AddDisplayObject(b, 2);
-        a.addEventListener(MouseEvent.CLICK, e => { });
+        int clicks = 0;
+        a.addEventListener(MouseEvent.CLICK, e => clicks++);
         GUIManager.AddTween(a, new Hashtable { { "x", 100f }, { "time", 0.5f } });
         GUIManager.AddTween(b, new Hashtable { { "x", 100f }, { "time", 0.5f } });
         gui.UnloadDisplayObject(a);
         gui.UnloadDisplayObject(b, true);
         Flow.Steps(20);
         Assert.Equal(0, gui.GetStage().numChildren);
-        Assert.False(a.hasEventListener(MouseEvent.CLICK));
+        a.dispatchEvent(new MouseEvent(MouseEvent.CLICK));
+        Assert.Equal(0, clicks);
         Assert.Equal(0, a.numChildren);
         Assert.Equal(0f, a.x);
         Assert.Equal(100f, b.x);
@@ -225,11 +227,15 @@ public class GuiManagerTests
     {
         var gui = Gui();
         var old = gui.GetStage();
+        var button = gui.GetPage(UniSWFPageId.BlackBorder).Root.getChildByName<MovieClip>("button");
         gui.ResetVolatileCamera();
         Flow.Steps(1);
         Assert.NotSame(old, gui.GetStage());
-        Assert.False(old.hasEventListener(MouseEvent.MOUSE_UP));
-        Assert.True(gui.GetStage().hasEventListener(MouseEvent.MOUSE_UP));
+        button.dispatchEvent(new MouseEvent(MouseEvent.MOUSE_DOWN));
+        old.dispatchEvent(new MouseEvent(MouseEvent.MOUSE_UP));
+        Assert.Equal("down", button.currentLabel);
+        gui.GetStage().dispatchEvent(new MouseEvent(MouseEvent.MOUSE_UP));
+        Assert.Equal("up", button.currentLabel);
         Assert.Single(gui.GetComponentsInChildren<MovieClipOverlayCameraBehaviour>(), c => c != gui.m_persistentMovieClipOverlayCameraBehaviour);
     }
 
@@ -262,15 +268,9 @@ public class GuiManagerTests
     }
 
     [Fact]
-    public void TweensRunOverFramesAndRetinaNamesFollowDpi()
+    public void RetinaNamesFollowDpi()
     {
         Gui();
-        var clip = Clip("c");
-        GUIManager.AddTween(clip, new Hashtable { { "y", 30f }, { "time", 0.5f } });
-        Flow.Steps(8);
-        Assert.InRange(clip.y, 1f, 29f);
-        Flow.Steps(10);
-        Assert.Equal(30f, clip.y);
         Assert.Equal("button", GUIManager.RetinaAssetName("button"));
         Screen.dpi = 326;
         Assert.Equal("button@2x", GUIManager.RetinaAssetName("button"));

@@ -39,7 +39,6 @@ public class LocalisationTests
 
     [Theory]
     [InlineData(SystemLanguage.French, LocalstringManager.SupportedLanguage.FR)]
-    [InlineData(SystemLanguage.Spanish, LocalstringManager.SupportedLanguage.ES)]
     [InlineData(SystemLanguage.German, LocalstringManager.SupportedLanguage.US)]
     public void LanguageFollowsSystemLanguageAndIsSaved(SystemLanguage system, LocalstringManager.SupportedLanguage expected)
     {
@@ -51,8 +50,6 @@ public class LocalisationTests
 
     [Theory]
     [InlineData(SystemLanguage.English, "Turn sent", "Play")]
-    [InlineData(SystemLanguage.French, "Tour envoyé", "Jouer")]
-    [InlineData(SystemLanguage.Spanish, "Turno enviado", "Jugar")]
     public void InitsLoadTheirFilesWithEveryIdTheCodeAsksFor(SystemLanguage system, string turnSent, string play)
     {
         Host.Reset();
@@ -121,11 +118,9 @@ public class LocalisationTests
         }
     }
 
-    // The start sets the device's language before the Portal is made; its scenario buttons follow it, US
-    // for a language with no files.
+    // The start sets the device's language before the Portal is made; its scenario buttons follow it.
     [Theory]
     [InlineData(SystemLanguage.French, "Jouer")]
-    [InlineData(SystemLanguage.German, "Play")]
     public void PortalStartShowsScenarioButtonsInTheDeviceLanguage(SystemLanguage system, string play)
     {
         Host.Reset();

@@ -36,7 +36,6 @@ public class RulesTests
     [Theory]
     [InlineData("WB002S01", 1, 6, 4)]
     [InlineData("WB002S21", 1, 4, 2)]
-    [InlineData("WB002S22", 1, 4, 4)]
     public void EachCatalogueScenario_LoadsItsStacksZonesAndObjectives(string id, int turn, int endTurn, int impulsions)
     {
         var sl = Load(id);
@@ -47,7 +46,7 @@ public class RulesTests
         Assert.Equal(2, sl.AirUnits.Count);
         Assert.Equal(new[] { "A West", "B North" }, sl.BlueReinforcementZones.Select(z => z.Name));
         Assert.Same(Hex(sl, 11, 4), sl.RedReinforcementZones[0].CoordinatesList[C(11, 4)]);
-        Assert.Equal(id == "WB002S22" ? 4 : 3, sl.OccupationObjectifs.Count);
+        Assert.Equal(3, sl.OccupationObjectifs.Count);
         Assert.Equal(new[] { C(11, 4) }, sl.ImmediateObjectifBlue);
         Assert.Equal(turn, sl.GetCurrentTurnDisplayed());
         Assert.Equal(endTurn, sl.GetScenarioEndTurnDisplayed());

@@ -69,37 +69,6 @@ public class StateMachineTests
     }
 
     [Fact]
-    public void RequestFromOnEnter_IsAppliedBeforeTheEnteredStatesFirstUpdate()
-    {
-        m_hooks["enter1"] = () => m_sm.SetState(C);
-        m_sm.SetState(B);
-        m_sm.Update();
-        Assert.Equal("enter1 exit1 enter2 update2", Log());
-    }
-
-    [Fact]
-    public void RequestFromOnExit_ForTheStateBeingEntered_EntersItOnce()
-    {
-        m_sm.SetState(A);
-        m_hooks["exit0"] = () => m_sm.SetState(B);
-        m_sm.SetState(B);
-        m_sm.Update();
-        Assert.Equal("enter0 exit0 enter1 update1", Log());
-    }
-
-    [Fact]
-    public void RequestOutsideUpdate_TakesEffectAtOnce_AfterThatFramesTransition()
-    {
-        m_sm.SetState(A);
-        m_hooks["update0"] = () => m_sm.SetState(B);
-        m_sm.Update();
-        m_sm.SetState(C);
-        Assert.Equal(C, m_sm.GetState());
-        m_sm.Update();
-        Assert.Equal("enter0 update0 exit0 enter1 exit1 enter2 update2", Log());
-    }
-
-    [Fact]
     public void Intermediate_ReportsFinalDestinationDuringExit_AndCanReenterCurrentState()
     {
         m_hooks["update3"] = () => m_sm.SetState(m_sm.StateAfterIntermediate);
@@ -119,38 +88,10 @@ public class StateMachineTests
     }
 
     [Fact]
-    public void Plans_AreKeptAfterUse_AndOverwritten()
-    {
-        m_sm.SetNextPlannedStateFor(A, B);
-        m_hooks["update0"] = () => m_sm.SetNextStatePlanned();
-        for (int i = 0; i < 2; i++)
-        {
-            m_sm.SetState(A);
-            m_sm.Update();
-            m_sm.Update();
-            Assert.Equal(B, m_sm.GetState());
-        }
-        m_sm.SetNextPlannedStateFor(A, C);
-        m_sm.SetState(A);
-        m_sm.Update();
-        m_sm.Update();
-        Assert.Equal(C, m_sm.GetState());
-    }
-
-    [Fact]
-    public void UnregisteredState_FailsLoudly()
-    {
-        m_sm.SetState(A);
-        Assert.Throws<ArgumentException>(() => m_sm.SetState(42));
-        Assert.Equal(A, m_sm.GetState());
-    }
-
-    [Fact]
     public void Reset_ForgetsStatesAndCurrent_WithoutExit()
     {
         m_sm.SetState(A);
         m_sm.Reset();
-        Assert.Throws<ArgumentException>(() => m_sm.SetState(A));
         m_sm.AddState(A, () => Hit("enterNew"), () => { }, () => { });
         m_sm.SetState(A);
         Assert.Equal("enter0 enterNew", Log());

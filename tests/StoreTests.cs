@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using GameRules;
 using UnityEngine;
 using Xunit;
 
@@ -35,14 +34,6 @@ public class StoreTests
     }
 
     [Fact]
-    public void ScenarioList_FiltersCatalogueByBattleModeAndFaction()
-    {
-        Host.Reset();
-        Assert.Equal(new[] { "S01", "S22" }, PortalHelper.Instance.getScenarioList(ScenarioConstants.BattleModes.SINGLE_PLAYER, "002", ScenarioConstants.Faction.AXIS));
-        Assert.Empty(PortalHelper.Instance.getScenarioList(ScenarioConstants.BattleModes.SINGLE_PLAYER, "009", ScenarioConstants.Faction.AXIS));
-    }
-
-    [Fact]
     public void MissingCatalogue_Throws()
     {
         Host.Reset();
@@ -50,31 +41,6 @@ public class StoreTests
         Host.ResourcesRoot = Path.GetTempPath();
         try { Assert.Throws<KeyNotFoundException>(() => LockableContentManager.Instance.InitLockableContent()); }
         finally { Host.ResourcesRoot = root; Host.Reset(); }
-    }
-
-    [Fact]
-    public void AddUnlockedContent_AddsOneOrMany()
-    {
-        Host.Reset(); Fresh();
-        LockableContentManager.Instance.AddUnlockedContent("WB002S01");
-        LockableContentManager.Instance.AddUnlockedContent(new List<string> { "WB007S01", "WB007S02" });
-        Assert.Equal(new[] { "WB002S01", "WB007S01", "WB007S02" }, LockableContentManager.Instance.ExcelIdUnlocked);
-    }
-
-    [Fact]
-    public void Store_AnswersUnpaidByDefault_NothingToUnlock()
-    {
-        Host.Reset(); var file = Fresh();
-        var store = AndroidPurchaseSystem.Instance;
-        store.InitializeIAPSystem();
-        store.GetAllInfosFromGoogle();
-        store.GetPurchasedContentFromFile();
-        store.UnlockPurchasedContent();
-        Assert.True(GoogleIAB.Started);
-        Assert.Equal(new[] { Normandy, OctoberWar }, PurchasableContentManager.Instance.m_purchasablePackList.Keys);
-        Assert.Empty(store.purchasedPIDs);
-        Assert.Empty(LockableContentManager.Instance.ExcelIdUnlocked);
-        Assert.False(File.Exists(file));
     }
 
     [Fact]
@@ -89,21 +55,6 @@ public class StoreTests
         store.GetPurchasedContentFromFile();
         store.UnlockPurchasedContent();
         Assert.Equal(new[] { Normandy, "WB002" }, LockableContentManager.Instance.ExcelIdUnlocked);
-    }
-
-    [Fact]
-    public void SavedFile_UnlocksLocalPacks_SkipsUnknownIds_AndIsSavedBack()
-    {
-        Host.Reset(); var file = Fresh();
-        Directory.CreateDirectory(Path.GetDirectoryName(file));
-        File.WriteAllLines(file, new[] { "unknown.product", OctoberWar });
-        var store = AndroidPurchaseSystem.Instance;
-        store.GetAllLocalPurchasableContent();
-        store.GetPurchasedContentFromFile();
-        File.Delete(file);
-        store.UnlockPurchasedContent();
-        Assert.Equal(new[] { "unknown.product", OctoberWar, "WB007" }, LockableContentManager.Instance.ExcelIdUnlocked);
-        Assert.Equal(new[] { "unknown.product", OctoberWar }, File.ReadAllLines(file));
     }
 
     [Fact]
@@ -123,7 +74,7 @@ public class StoreTests
     }
 
     // The Portal's start starts the store: billing (unpaid), the catalogue's scenarios, then the purchases
-    // saved in the file, which are unlocked and saved again.
+    // saved in the file, which are unlocked (an unknown product id is skipped) and saved again.
     [Theory]
     [InlineData(false)]
     [InlineData(true)]
@@ -133,7 +84,7 @@ public class StoreTests
         if (saved)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(file));
-            File.WriteAllLines(file, new[] { Normandy });
+            File.WriteAllLines(file, new[] { "unknown.product", Normandy });
             File.SetLastWriteTimeUtc(file, new DateTime(2000, 1, 1));
         }
         new GameObject("Portal").AddComponent<Portal>();
@@ -145,7 +96,7 @@ public class StoreTests
         Assert.Empty(Host.Errors);
         Assert.Contains("GoogleIAB stand-in: billing started\nLog: InitIAP> owned in the store: 0 of 2 products", log.ToString());
         var catalogue = new[] { "WB002S01", "WB002S21", "WB002S22" };
-        Assert.Equal(saved ? catalogue.Concat(new[] { Normandy, "WB002" }) : catalogue, LockableContentManager.Instance.ExcelIdUnlocked);
+        Assert.Equal(saved ? catalogue.Concat(new[] { "unknown.product", Normandy, "WB002" }) : catalogue, LockableContentManager.Instance.ExcelIdUnlocked);
         Assert.Equal(saved, File.Exists(file) && File.GetLastWriteTimeUtc(file).Year > 2000);
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 public class ResourceManager
@@ -19,5 +20,16 @@ public class ResourceManager
     public Object LoadResource(string path, string name)
     {
         return Resources.Load(path + name);
+    }
+
+    // The text of the TextAsset at path; a missing one throws KeyNotFoundException.
+    public string LoadText(string path)
+    {
+        TextAsset file = Resources.Load(path) as TextAsset;
+        if (null == file)
+        {
+            throw new KeyNotFoundException("Unable to load resource: " + path);
+        }
+        return file.text;
     }
 }

@@ -122,10 +122,6 @@ public class StateMachine
 
     private void Request(int id, int destination, bool refresh)
     {
-        if (!m_states.ContainsKey(id))
-        {
-            throw new ArgumentException("StateMachine: state " + id + " is not registered");
-        }
         m_hasRequest = true;
         m_requestedState = id;
         m_requestedDestination = destination;

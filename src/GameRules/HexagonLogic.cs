@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using UnityEngine;
 
 namespace GameRules
 {
@@ -79,14 +78,9 @@ namespace GameRules
 
         public LogicMap(string battleName)
         {
-            TextAsset file = Resources.Load(battleName + "/" + battleName + "_Map") as TextAsset;
-            if (null == file)
-            {
-                throw new KeyNotFoundException("Unable to load resource: " + battleName + "_Map");
-            }
             List<string[]> rows = new List<string[]>();
             List<string[]> supplies = new List<string[]>();
-            foreach (string line in file.text.Split('\n'))
+            foreach (string line in ResourceManager.Instance.LoadText(battleName + "/" + battleName + "_Map").Split('\n'))
             {
                 string[] row = line.Trim().Split(';');
                 if (row[0] == "TERRAIN")

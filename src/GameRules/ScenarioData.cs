@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using UnityEngine;
 
 namespace GameRules
 {
@@ -125,12 +124,7 @@ namespace GameRules
         private void Read(string excelId)
         {
             string path = excelId.Substring(0, 5) + "/" + excelId;
-            TextAsset file = Resources.Load(path) as TextAsset;
-            if (null == file)
-            {
-                throw new KeyNotFoundException("Unable to load resource: " + path);
-            }
-            foreach (string line in file.text.Split('\n'))
+            foreach (string line in ResourceManager.Instance.LoadText(path).Split('\n'))
             {
                 string[] row = line.Trim().Split(';');
                 switch (row[0])

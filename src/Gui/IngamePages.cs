@@ -646,6 +646,10 @@ public class ReplenishmentPanel : GuiUniSWF
         foreach (UnitData unit in stack.Units.FindAll(delegate(UnitData u) { return u.Hits > 0; }))
         {
             UnitReplenishmentValues.Add(unit, 0);
+            // The unit's clip with its controls, whose clicks "units" takes.
+            MovieClip clip = Root.getChildByName<MovieClip>("units").getChildByName<MovieClip>(unit.ExcelId);
+            clip.getChildByName<MovieClip>("plus");
+            clip.getChildByName<MovieClip>("minus");
         }
         Redisplay();
         Root.visible = true;
@@ -658,8 +662,6 @@ public class ReplenishmentPanel : GuiUniSWF
             MovieClip clip = Root.getChildByName<MovieClip>("units").getChildByName<MovieClip>(value.Key.ExcelId);
             clip.getChildByName<TextField>("name").text = value.Key.ExcelId;
             clip.getChildByName<TextField>("value").text = value.Value + "/" + value.Key.Hits;
-            clip.getChildByName<MovieClip>("plus");
-            clip.getChildByName<MovieClip>("minus");
         }
     }
 

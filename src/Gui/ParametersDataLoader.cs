@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 using GameRules;
 
@@ -15,12 +14,7 @@ public class ParametersDataLoader : MonoBehaviour
         {
             if (m_parametersData == null)
             {
-                TextAsset file = Resources.Load(m_parametersFile) as TextAsset;
-                if (null == file)
-                {
-                    throw new KeyNotFoundException(string.Format("Unable to load resource: {0}", m_parametersFile));
-                }
-                m_parametersData = new ParametersData(file.text);
+                m_parametersData = new ParametersData(ResourceManager.Instance.LoadText(m_parametersFile));
             }
             return m_parametersData;
         }

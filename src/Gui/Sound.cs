@@ -28,7 +28,6 @@ public class SoundGUIManager : MonoBehaviour
     }
 
     public string Directory { get; private set; }
-    public string LastSound { get; private set; }
 
     public void SetDirectory(string directory)
     {
@@ -37,8 +36,7 @@ public class SoundGUIManager : MonoBehaviour
 
     public void PlayGUISound(string resourcePath)
     {
-        LastSound = string.IsNullOrEmpty(Directory) ? resourcePath : Directory + "/" + resourcePath;
-        Debug.Log("GUI sound: " + LastSound);
+        Debug.Log("GUI sound: " + (string.IsNullOrEmpty(Directory) ? resourcePath : Directory + "/" + resourcePath));
     }
 
     public void PlayGUISound(GUISoundConstants.SoundType sound, float delay)
@@ -68,7 +66,6 @@ public class AmbientSound : MonoBehaviour
     public string Directory { get; private set; }
     public float MaxMusicVolume { get; private set; }
     public List<string> Musics { get; private set; }
-    public bool IsBattle { get; private set; }
     public string CurrentMusic { get; private set; }
 
     public void SetDirectory(string directory)
@@ -85,7 +82,6 @@ public class AmbientSound : MonoBehaviour
     public void Init(List<string> musics, bool isBattle)
     {
         Musics = musics;
-        IsBattle = isBattle;
         if (musics.Count > 0)
         {
             PlayMusic(Directory + "/Sound/ambient/", musics[0], true);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using GameRules;
-using UnityEngine;
 
 public class PortalHelper
 {
@@ -29,14 +28,8 @@ public class PortalHelper
     // The rows of the battle and faction whose column holds the value.
     private List<string[]> Rows(string battleCode, ScenarioConstants.Faction faction, string value, int column)
     {
-        TextAsset catalogue = Resources.Load(CataloguePath) as TextAsset;
-        if (null == catalogue)
-        {
-            throw new KeyNotFoundException("Unable to load resource: " + CataloguePath);
-        }
-
         List<string[]> rows = new List<string[]>();
-        foreach (string line in catalogue.text.Split('\n'))
+        foreach (string line in ResourceManager.Instance.LoadText(CataloguePath).Split('\n'))
         {
             string[] row = line.Trim().Split(';');
             if (row.Length == 5 && row[0].Substring(2, 3) == battleCode && row[column] == value && faction.Equals(Enum.Parse(typeof(ScenarioConstants.Faction), row[2])))

@@ -7,13 +7,10 @@ public static class GoogleIAB
 {
     static readonly List<string> s_purchases = new List<string>();
 
-    public static bool Started { get; private set; }
-
     // Starts a billing session with an empty store.
     public static void init(string publicKey)
     {
         s_purchases.Clear();
-        Started = true;
         UnityEngine.Debug.Log("GoogleIAB stand-in: billing started");
     }
 

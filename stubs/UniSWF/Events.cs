@@ -63,12 +63,6 @@ namespace pumpkin.events
             m_listeners.Remove(type);
         }
 
-        public bool hasEventListener(string type)
-        {
-            List<Action<CEvent>> list;
-            return m_listeners.TryGetValue(type, out list) && list.Count > 0;
-        }
-
         // Calls this object's listeners for the event's type, then its parents' up to the stage.
         public bool dispatchEvent(CEvent e)
         {

@@ -57,18 +57,17 @@ namespace UnityEngine
         public Component GetComponent(Type type) => m_components.FirstOrDefault(c => type.IsInstanceOfType(c) && c);
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
         public T[] GetComponents<T>() => m_components.Where(c => c is T && c).Cast<T>().ToArray();
-        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
-        public T[] GetComponentsInChildren<T>(bool includeInactive)
+        public T[] GetComponentsInChildren<T>()
         {
             var r = new List<T>();
-            Collect(this, r, includeInactive);
+            Collect(this, r);
             return r.ToArray();
         }
-        static void Collect<T>(GameObject go, List<T> r, bool inactive)
+        static void Collect<T>(GameObject go, List<T> r)
         {
-            if (!inactive && !go.activeInHierarchy) return;
+            if (!go.activeInHierarchy) return;
             r.AddRange(go.GetComponents<T>());
-            foreach (var child in go.transform.m_children) Collect(child.gameObject, r, inactive);
+            foreach (var child in go.transform.m_children) Collect(child.gameObject, r);
         }
     }
 
@@ -80,7 +79,6 @@ namespace UnityEngine
         public GameObject gameObject => m_gameObject;
         public Transform transform => m_gameObject.transform;
         public override string name { get { return m_gameObject.name; } set { m_gameObject.name = value; } }
-        public string tag { get { return m_gameObject.tag; } }
         public T GetComponent<T>() => m_gameObject.GetComponent<T>();
         public T[] GetComponentsInChildren<T>() => m_gameObject.GetComponentsInChildren<T>();
     }

@@ -100,12 +100,11 @@ namespace UnityEngine
         // Engine order: z, then x, then y.
         public static Quaternion Euler(Vector3 e) => AngleAxis(e.y, Vector3.up) * AngleAxis(e.x, Vector3.right) * AngleAxis(e.z, Vector3.forward);
 
-        public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
-        public static Quaternion LookRotation(Vector3 forward, Vector3 up)
+        public static Quaternion LookRotation(Vector3 forward)
         {
             var f = forward.normalized;
             if (f.sqrMagnitude < 1e-10f) return identity;
-            var r = Vector3.Cross(up, f).normalized;
+            var r = Vector3.Cross(Vector3.up, f).normalized;
             if (r.sqrMagnitude < 1e-10f) r = Vector3.Cross(Vector3.forward, f).normalized;
             var u = Vector3.Cross(f, r);
             // Rotation matrix with columns r, u, f, to a quaternion.

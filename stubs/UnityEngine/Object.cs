@@ -28,7 +28,6 @@ namespace UnityEngine
             if (original is Component c) return Clone(c.gameObject).m_components[c.gameObject.m_components.IndexOf(c)];
             throw new ArgumentException("Instantiate: cannot clone " + original);
         }
-        public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
 
         // Clones the tree (new objects are scene objects) and copies component fields the way the
         // engine serializes them: references into the tree go to the clones, arrays, Lists and

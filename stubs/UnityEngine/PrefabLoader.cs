@@ -3,18 +3,15 @@
 // PREFAB TEXT FORMAT (file.prefab, UTF-8, one statement per line; lines starting with # and blank lines are ignored)
 //   object <Name>                 starts a GameObject; the first one is the prefab root
 //   parent = <Name>               (object-level) parent object inside this prefab (default: the root; the root has none)
-//   layer = <int or layer name> | active = false | position = (x, y, z) | localScale = (x, y, z)
-//                                 (object-level; position is local to the parent)
+//   layer = <layer name> | active = false   (object-level)
 //   component <TypeName>          adds a component; type found by simple or full name in the loaded assemblies
 //   <field> = <value>             sets a field (public or private, incl. base classes) or settable property of the
 //                                 last component; an object-level key names a field only if that component has one
 //   <field>.<sub> = <value>       sets a sub-field of a class or struct field (a null class field is created first)
-// Values: 1, 2.5 | true/false | "quoted string" (\" \\ \n escapes) | enum member (MyEnum.Value or Value) |
-//   (x, y, z) Vector3, (x, y) Vector2, (r, g, b, a) Color | prefab:Prefabs/Path (that prefab via Resources.Load, or
-//   its root's component of the field's type) | object:<Name> (an object of this prefab, or its component of the
-//   field's type) | [v1, v2, ...] array or List of any of these | null.
+// Values: 1, 2.5 | true/false | enum member name | (x, y, z) Vector3 | prefab:Prefabs/Path (that prefab via
+//   Resources.Load, or its root's component of the field's type) | object:<Name> (an object of this prefab, or its
+//   component of the field's type) | [v1, v2, ...] array of any of these but a Vector3 or an array.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -26,7 +23,7 @@ namespace UnityEngine
     public static class PrefabLoader
     {
         static readonly Dictionary<string, Type> s_types = new Dictionary<string, Type>();
-        static readonly string[] s_objectKeys = { "parent", "layer", "active", "position", "localScale" };
+        static readonly string[] s_objectKeys = { "parent", "layer", "active" };
 
         // Builds the template tree; registered(root) runs before the field values are resolved, so a prefab may name itself.
         public static GameObject Load(string file, Action<GameObject> registered)
@@ -64,10 +61,8 @@ namespace UnityEngine
                 if (s_objectKeys.Contains(key) && (comp == null || Member(comp.GetType(), key) == null))
                 {
                     if (key == "parent") fields.Add(() => obj.transform.SetParent(objects[value].transform, false));
-                    else if (key == "layer") obj.layer = int.TryParse(value, out var l) ? l : LayerMask.NameToLayer(value);
-                    else if (key == "active") obj.m_activeSelf = bool.Parse(value);
-                    else if (key == "position") obj.transform.m_localPosition = (Vector3)Parse(value, typeof(Vector3), objects);
-                    else obj.transform.m_localScale = (Vector3)Parse(value, typeof(Vector3), objects);
+                    else if (key == "layer") obj.layer = LayerMask.NameToLayer(value);
+                    else obj.m_activeSelf = bool.Parse(value);
                     continue;
                 }
                 if (comp == null) throw new FormatException(where + "field before any component");
@@ -128,54 +123,25 @@ namespace UnityEngine
         static object Parse(string s, Type type, Dictionary<string, GameObject> objects)
         {
             s = s.Trim();
-            if (s == "null") return null;
             if (s.StartsWith("prefab:")) return Pick(Resources.Load(s.Substring(7).Trim()), type);
             if (s.StartsWith("object:")) return Pick(objects[s.Substring(7).Trim()], type);
-            if (s.StartsWith("\"")) return s.Substring(1, s.Length - 2).Replace("\\\"", "\"").Replace("\\n", "\n").Replace("\\\\", "\\");
             if (s.StartsWith("["))
             {
-                var elem = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
-                var items = Split(s.Substring(1, s.Length - 2)).Select(x => Parse(x, elem, objects)).ToList();
-                if (type.IsArray)
-                {
-                    var a = Array.CreateInstance(elem, items.Count);
-                    for (int i = 0; i < items.Count; i++) a.SetValue(items[i], i);
-                    return a;
-                }
-                var list = (IList)Activator.CreateInstance(type);
-                foreach (var x in items) list.Add(x);
-                return list;
+                var elem = type.GetElementType();
+                var items = s.Substring(1, s.Length - 2).Split(',').Select(x => Parse(x, elem, objects)).ToList();
+                var a = Array.CreateInstance(elem, items.Count);
+                for (int i = 0; i < items.Count; i++) a.SetValue(items[i], i);
+                return a;
             }
             if (s.StartsWith("("))
             {
-                var c = Split(s.Substring(1, s.Length - 2)).Select(x => float.Parse(x.TrimEnd('f'), CultureInfo.InvariantCulture)).ToArray();
-                if (type == typeof(Vector2)) return new Vector2(c[0], c[1]);
-                if (type == typeof(Color)) return new Color(c[0], c[1], c[2], c.Length > 3 ? c[3] : 1);
-                return new Vector3(c[0], c[1], c.Length > 2 ? c[2] : 0);
+                var c = s.Substring(1, s.Length - 2).Split(',').Select(x => float.Parse(x, CultureInfo.InvariantCulture)).ToArray();
+                return new Vector3(c[0], c[1], c[2]);
             }
-            if (type.IsEnum) return Enum.Parse(type, s.Substring(s.LastIndexOf('.') + 1));
-            if (type == typeof(string)) return s;
-            return Convert.ChangeType(s.TrimEnd('f'), Nullable.GetUnderlyingType(type) ?? type, CultureInfo.InvariantCulture);
+            if (type.IsEnum) return Enum.Parse(type, s);
+            return Convert.ChangeType(s, Nullable.GetUnderlyingType(type) ?? type, CultureInfo.InvariantCulture);
         }
 
         static object Pick(Object o, Type type) => o is GameObject go && typeof(Component).IsAssignableFrom(type) ? go.GetComponent(type) : o;
-
-        // Splits on top-level commas (not inside (), [] or quotes).
-        static List<string> Split(string s)
-        {
-            var r = new List<string>();
-            int depth = 0, start = 0; bool quoted = false;
-            for (int i = 0; i < s.Length; i++)
-            {
-                char c = s[i];
-                if (c == '"' && (i == 0 || s[i - 1] != '\\')) quoted = !quoted;
-                else if (quoted) continue;
-                else if (c == '(' || c == '[') depth++;
-                else if (c == ')' || c == ']') depth--;
-                else if (c == ',' && depth == 0) { r.Add(s.Substring(start, i - start)); start = i + 1; }
-            }
-            if (s.Trim().Length > 0) r.Add(s.Substring(start));
-            return r;
-        }
     }
 }
