@@ -25,7 +25,7 @@ public class ResourceManager
     // The text of the TextAsset at path; a missing one throws KeyNotFoundException.
     public string LoadText(string path)
     {
-        TextAsset file = Resources.Load(path) as TextAsset;
+        TextAsset file = LoadResource(path, string.Empty) as TextAsset;
         if (null == file)
         {
             throw new KeyNotFoundException("Unable to load resource: " + path);
