@@ -514,7 +514,7 @@ public partial class ActionManager : MonoBehaviour {
             if (hex != null)
             {
                 WBGameSceneManager.GetSceneManager().m_hexagonTextureManager.HideTexture(hex);
-                m_hexList.Add(hex);
+                m_hexList.Remove(hex);
             }
         }
     }

@@ -808,7 +808,7 @@ public partial class ActionManager : MonoBehaviour
             
             float basicXp = GameHelper.GetXpEarned(victoryInfo, playerScore);
 
-            float victoryTypeXp = GameHelper.GetXpFromVictoryType(victoryInfo.VictoryType,basicXp);
+            float victoryTypeXp = GameHelper.GetXpFromVictoryType(m_scenarioLogic.GetVictoryType(),basicXp);
             float multiplayerXp = 0f;
 
             if(PersistantSceneObjectHandler.Instance.MultiplayerGame)

@@ -37,11 +37,11 @@ public partial class ActionManager : MonoBehaviour
 		// A missing setting counts as 1, which logs the 3D event.
 		if (PlayerPrefs.GetInt("com.warsandbattles.Camera3D", 1) == 1)
 		{
-			WBFlurryManager.Instance.LogEvent("Scenario started 3D");
+			WBFlurryManager.Instance.LogEvent(WBFlurryManager.ScenarioEnded3D);
 		}
 		else
 		{
-			WBFlurryManager.Instance.LogEvent("Scenario started 2D");
+			WBFlurryManager.Instance.LogEvent(WBFlurryManager.ScenarioEnded2D);
 		}
 	}
 

@@ -207,7 +207,8 @@ public partial class ActionManager : MonoBehaviour
             {
                 Hexagon selectedHex = GetHexPicked(hit);
 
-                this.GetPage<IngameMenuBar>(UniSWFPageId.IngameMenuBar).UpdateTerrain(selectedHex.m_logicHexagon);
+                if (selectedHex != null)
+                    this.GetPage<IngameMenuBar>(UniSWFPageId.IngameMenuBar).UpdateTerrain(selectedHex.m_logicHexagon);
             }
         }
 

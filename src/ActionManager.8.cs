@@ -364,6 +364,7 @@ public partial class ActionManager : MonoBehaviour
                          stack.GetUnactivatedUnitsCountInSelection() < stack.Units.Count) &&
                          m_currentTargetStack != null &&
                          WBGameSceneManager.GetSceneManager().m_scenarioManager.GetScenarioLogic().ScenarioDatas.ActiveFaction != m_currentTargetStack.GetComponent<UnitStack>().LogicStack.GetStackFaction() &&
+                         stack.SelectedUnits.Count > 0 &&
                          m_currentSelectedStack.GetComponent<UnitStack>().LogicStack.GetUnitAttackRange(m_currentSelectedStack.GetComponent<UnitStack>().LogicStack.SelectedUnits[0]) >= m_currentSelectedStack.GetComponent<UnitStack>().LogicStack.CurrentOccupiedHexagon.m_gridCoordinates.DistanceTo(m_selectedHex.m_logicHexagon.m_gridCoordinates))
                 {
                     //Is Within attack range

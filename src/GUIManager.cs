@@ -348,9 +348,9 @@ public class GUIManager : MonoBehaviour
 
     private void LoadPages(List<UniSWFPageId> pages, bool persistent = false)
     {
-        // Clears the queue and resets ScenePagesLoaded; both stay that way until the coroutine
-        // finishes.
-        m_toLoadPages.Clear();
+        // Resets ScenePagesLoaded until the queue is loaded. Pages queued while the coroutine runs
+        // join its queue.
+        bool loading = m_toLoadPages.Count > 0;
         m_scenePagesLoaded = false;
         foreach (UniSWFPageId page in pages)
         {
@@ -358,7 +358,8 @@ public class GUIManager : MonoBehaviour
         }
 
         // Started by name, so this string must match the coroutine's method name.
-        StartCoroutine("LoadPageCoroutine");
+        if (!loading)
+            StartCoroutine("LoadPageCoroutine");
 
     }
 
@@ -366,12 +367,12 @@ public class GUIManager : MonoBehaviour
     {
         // Integer division shares 45 progress units across the queued pages and drops the
         // remainder. When all pages are new, the 3 persistent pages give 15 each, the 20 portal
-        // pages give 2 each (40) and the 24 battle pages give 1 each (24).
-        int pageRatio = 45 / m_toLoadPages.Count;
-        foreach (GuiUniSWF page in m_toLoadPages)
+        // pages give 2 each (40) and the 24 battle pages give 1 each (24). An empty queue gives
+        // nothing.
+        for (int i = 0; i < m_toLoadPages.Count; i++)
         {
-            page.Load();
-            TransitionManager.Instance.LoadingScreenInstance.AddProgress(pageRatio, 2.0f);
+            m_toLoadPages[i].Load();
+            TransitionManager.Instance.LoadingScreenInstance.AddProgress(45 / m_toLoadPages.Count, 2.0f);
             // Loads one page per step, frees unused assets and collects after each page, then
             // waits 0.2 s before the next.
             Resources.UnloadUnusedAssets();
@@ -722,10 +723,10 @@ public class GUIManager : MonoBehaviour
         m_ambientSound.SetDirectory(soundBattleName);
 
         // Check is battle name is like "WBXXX"
-        if (Regex.IsMatch(soundBattleName, "WB[0-9][0-9][1-9]"))
+        if (Regex.IsMatch(soundBattleName, "WB(?!000)[0-9][0-9][0-9]"))
         {
-            // The pattern is not anchored and needs a last digit from 1 to 9: "WB012" counts as a
-            // battle, while "WB000" and "WB010" take the portal branch.
+            // The pattern is not anchored: "WB012" and "WB010" count as battles, while "WB000"
+            // takes the portal branch.
             m_ambientSound.SetMaxMusicVolume(0.5f);
             // is battle
 			m_ambientSound.Init(param.ParametersData.GetAmbiantMusicsList(soundBattleName), true);

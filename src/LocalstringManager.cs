@@ -59,9 +59,9 @@ public class LocalstringManager
     public void Initialize()
     {
         m_localizedStrings = new Dictionary<string, string>();
-        // Chosen from the system language. No language is set yet, so the choice is always written
-        // to PlayerPrefs.
-        SetLanguage(GetDefaultLanguage());
+        // The saved language, else one chosen from the system language. No language is set yet, so
+        // the choice is always written to PlayerPrefs.
+        SetLanguage(GetSavedPlayerLanguage() ?? GetDefaultLanguage());
     }
 
 

@@ -319,7 +319,7 @@ public class VisualCombatObject : MonoBehaviour
                 m_distArrowObjectPool.Enqueue(gameObject);
                 break;
         }
-        gameObject.transform.localScale = m_prefabArrow.transform.localScale;
+        gameObject.transform.localScale = (model == CombatObjectModel.Arrow ? m_prefabArrow : m_prefabDistArrow).transform.localScale;
         gameObject.SetActive(false);
     }
 

@@ -44,8 +44,8 @@ public class WBFlurryManager : MonoBehaviour
     public const string Settings2DChosen = "Settings 2D chosen";
     public const string ScenarioStarted2D = "Scenario started 2D";
     public const string ScenarioStarted3D = "Scenario started 3D";
-    public const string ScenarioEnded2D = "Scenario started 2D";
-    public const string ScenarioEnded3D = "Scenario started 3D";
+    public const string ScenarioEnded2D = "Scenario ended 2D";
+    public const string ScenarioEnded3D = "Scenario ended 3D";
 
     // store
     public const string StoreIngamePopUpEvent = "Store Ingame Popup displayed";
@@ -106,16 +106,16 @@ public class WBFlurryManager : MonoBehaviour
     {
         if (parameters == null)
         {
-            FlurryAndroid.Instance.logEvent(eventName);
+            FlurryAndroid.Instance.logEvent(eventName, timeEvent);
         }
         else
         {
-            FlurryAndroid.Instance.logEvent(eventName, parameters);
+            FlurryAndroid.Instance.logEvent(eventName, parameters, timeEvent);
         }
     }
 
     public void EndTimedEvent(string eventName, Dictionary<string, string> parameters = null)
     {
-
+        FlurryAndroid.Instance.endTimedEvent(eventName, parameters);
     }
 }

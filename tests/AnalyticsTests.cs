@@ -26,6 +26,11 @@ public class AnalyticsTests
         WBFlurryManager.Instance.LogEvent(WBFlurryManager.TutorialEvent, false, new Dictionary<string, string> { { WBFlurryManager.TutorialIdParam, "WB000TUTTUT003" } });
         Assert.Equal(WBFlurryManager.TutorialEvent, events[^1].Key);
         Assert.Equal("WB000TUTTUT003", events[^1].Value[WBFlurryManager.TutorialIdParam]);
+        // A timed event lasts until it is ended.
+        WBFlurryManager.Instance.LogEvent(WBFlurryManager.ScenarioDurationEvent, true);
+        Assert.True(FlurryAndroid.Instance.TimedEvents.ContainsKey(WBFlurryManager.ScenarioDurationEvent));
+        WBFlurryManager.Instance.EndTimedEvent(WBFlurryManager.ScenarioDurationEvent);
+        Assert.False(FlurryAndroid.Instance.TimedEvents.ContainsKey(WBFlurryManager.ScenarioDurationEvent));
     }
 
     [Fact]

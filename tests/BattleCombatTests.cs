@@ -133,6 +133,11 @@ public class BattleCombatTests
         Assert.DoesNotContain(Logic.AirUnits, a => a.Selected);
         Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType(typeof(MeshRenderer)).Cast<MeshRenderer>(), r => r.name.StartsWith("CombatArrow"));
         Assert.Equal(3, Logic.ActivationPoints);
+        // With none of its units selected, the stack attacks nobody: the enemy is selected instead.
+        StackAt(2, 3).Units.ForEach(u => Tap(Row(UniSWFPageId.UnitStackPanel, u.ExcelId)));
+        Assert.Empty(StackAt(2, 3).SelectedUnits);
+        Click(1, 3);
+        Assert.Equal(States.SelectedStackEnemy, State);
         Assert.Empty(Host.Errors);
     }
 

@@ -26,11 +26,12 @@ public class BattleEndTests
 
     // S01 against the AI: the Axis hold (5,4), 10 VP at the end and 1 a turn; with the Allies'
     // (11,4) too they win at once, else the last impulsion of the last turn ends the game; the
-    // journal's XP, the profile and the way back to the portal are followed once, from the first.
+    // journal's XP; the profile and the way back to the portal are followed once, from the first. The win on
+    // points follows an earlier immediate win: half the score, and half that again for this win's type.
     [Theory]
-    [InlineData(true, "Victory", "VP 10 / 0", ScenarioLogic.EndGameType.PlayerVictory)]
-    [InlineData(false, "Victory on points", "VP 11 / 0", ScenarioLogic.EndGameType.PlayerVictoryPointsIA)]
-    public void TheGameEndsWithItsJournalAndXPSavesTheProfileThenGoesBackToThePortal(bool immediate, string title, string score, ScenarioLogic.EndGameType victory)
+    [InlineData(true, "Victory", "VP 10 / 0", ScenarioLogic.EndGameType.PlayerVictory, "+10")]
+    [InlineData(false, "Victory on points", "VP 11 / 0", ScenarioLogic.EndGameType.PlayerVictoryPointsIA, "+8")]
+    public void TheGameEndsWithItsJournalAndXPSavesTheProfileThenGoesBackToThePortal(bool immediate, string title, string score, ScenarioLogic.EndGameType victory, string xp)
     {
         Begin("WB002S01", Faction.AXIS);
         Press(UniSWFPageId.JournalPanel, "closeJournal");
@@ -39,6 +40,7 @@ public class BattleEndTests
         if (immediate) Put(2, 3, 11, 4);
         else Logic.ScenarioDatas.CurrentTurn = Logic.ScenarioDatas.EndTurn;
         if (!immediate) Logic.ScenarioDatas.CurrentImpulsion = Logic.GetMaxImpulsion();
+        if (!immediate) WBProfileManager.Instance.CurrentProfile.AddOrUpdateScenarioVictory(new ScenarioVictory("WB002S01B", 10, ScenarioLogic.EndGameType.PlayerVictory));
         Press(UniSWFPageId.IngameMenuBar, "endImpulsion");
         Press(UniSWFPageId.PopUpPanel, "ok");
         Assert.Equal(States.EndGame, State);
@@ -46,12 +48,13 @@ public class BattleEndTests
         Assert.Equal(title, journal.getChildByName<TextField>("title").text);
         Assert.Equal(score, journal.getChildByName<TextField>("score").text);
         Assert.Equal(victory, Logic.GetVictoryType());
-        Assert.Empty(Host.Errors);
-        if (!immediate) return;
+        Assert.Equal("Scenario ended 3D", FlurryAndroid.Instance.Events[^1].Key);
         Assert.Equal("WB002/Sound/ambient/Journal_End", GUIManager.Instance.m_ambientSound.CurrentMusic);
 
         Until(() => Page<IngameXPPanel>(UniSWFPageId.IngameXPPanel).Root.visible);
-        Assert.Equal("Experience: +10", Page<IngameXPPanel>(UniSWFPageId.IngameXPPanel).Root.getChildByName<TextField>("xp").text);
+        Assert.Equal("Experience: " + xp, Page<IngameXPPanel>(UniSWFPageId.IngameXPPanel).Root.getChildByName<TextField>("xp").text);
+        Assert.Empty(Host.Errors);
+        if (!immediate) return;
         string profile = File.ReadAllText(WBProfileManager.Instance.ProfilePath);
         Assert.Contains("Xp;10", profile);
         Assert.Contains("Score;WB002S01B;10;" + victory, profile);

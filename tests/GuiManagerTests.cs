@@ -66,6 +66,23 @@ public class GuiManagerTests
         Assert.Throws<KeyNotFoundException>(() => gui.GetMovieClipPooled<WBMovieClip>("swf/Portal.swf:Flag"));
     }
 
+    // Asked at once, the portal pages join the persistent ones' queue; asked again by the portal's
+    // start, none is left to queue.
+    [Fact]
+    public void ScenePagesAskedWhileThePersistentPagesLoadJoinTheirQueue()
+    {
+        Host.Reset();
+        new GameObject("Portal").AddComponent<Portal>();
+        var gui = GUIManager.Instance;
+        gui.LoadScenePages(UIPages.Portal, string.Empty);
+        Flow.Steps(150);
+        Assert.Empty(Host.Errors);
+        Assert.True(gui.ScenePagesLoaded);
+        Assert.NotNull(gui.GetPage(UniSWFPageId.SharedAssetsLibrary).Root);
+        Assert.NotNull(gui.GetPage(UniSWFPageId.HeadBarPanel).Root);
+        Assert.Equal(15 + 22, TransitionManager.Instance.LoadingScreenInstance.Progress);
+    }
+
     [Fact]
     public void PortalSoundPlaysBattleThemeOnlyWithCurrentBattleAndBattleNamePatternDecides()
     {
@@ -75,8 +92,8 @@ public class GuiManagerTests
         {
             gui.InitializeSound("WB000", null, true);
             Assert.Equal("WB000/Sound/ambient/WB002/theme", gui.m_ambientSound.CurrentMusic);
-            // "WB010" ends in 0: not a battle name, so the portal music is set up even for a battle.
-            gui.InitializeSound("WB010", null);
+            // "WB000" is not a battle name, so the portal music is set up even for a battle.
+            gui.InitializeSound("WB000", null);
             Assert.Equal("", gui.m_soundGUIManager.Directory);
             Assert.Equal(new[] { "Portal_MainTheme" }, gui.m_ambientSound.Musics);
         }

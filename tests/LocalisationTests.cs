@@ -46,6 +46,8 @@ public class LocalisationTests
         var loc = Fresh(system);
         Assert.Equal(expected, loc.CurrentLanguage);
         Assert.Equal((int)expected, PlayerPrefs.GetInt("SavedLanguage"));
+        // The next start keeps the saved language, whatever the system's.
+        Assert.Equal(expected, Fresh(SystemLanguage.Spanish).CurrentLanguage);
     }
 
     [Theory]
