@@ -799,7 +799,7 @@ public partial class ActionManager : MonoBehaviour
                 Hexagon hexSelect = GetHexPicked(info);
                 // Clicking the pursuit hex counts as validation. Other clicks are ignored here,
                 // unlike in preparation.
-                onHexagonSelected = hexSelect.m_logicHexagon == pursuitPossibleHexLogic;
+                onHexagonSelected = hexSelect != null && hexSelect.m_logicHexagon == pursuitPossibleHexLogic;
             }
         }
 
