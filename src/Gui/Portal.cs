@@ -11,7 +11,7 @@ public class Portal : MonoBehaviour
 
     // The store starts: billing, the scenarios and packs, the store's and the save file's purchases, which
     // are unlocked. The portal texts are loaded, and the portal pages queued once the pages already queued (the
-    // persistent set when the manager has just been made) have loaded, as one queue is loaded at a time.
+    // persistent set when the manager has just been made) have loaded.
     // Coming back from a battle, the page it asks for (pageToLoadOnPortal) is then the one open.
     public IEnumerator Start()
     {

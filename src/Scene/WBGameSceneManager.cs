@@ -33,7 +33,7 @@ public class WBGameSceneManager : MonoBehaviour
 
     private IEnumerator Start()
     {
-        // One page queue loads at a time: the persistent pages come first.
+        // The persistent pages load first.
         while (!GUIManager.Instance.ScenePagesLoaded)
         {
             yield return null;
