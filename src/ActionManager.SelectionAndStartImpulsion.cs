@@ -5,6 +5,7 @@ using GameRules;
 using GameRules.IA;
 
 using pumpkin.display;
+using pumpkin.text;
 
 using UnityEngine;
 

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using GameRules;
 using pumpkin.display;
+using pumpkin.text;
 using UnityEngine;
 using Xunit;
 using Faction = GameRules.ScenarioConstants.Faction;

@@ -1,6 +1,7 @@
 using System.IO;
 using GameRules;
 using pumpkin.display;
+using pumpkin.text;
 using UnityEngine;
 using Xunit;
 using Faction = GameRules.ScenarioConstants.Faction;

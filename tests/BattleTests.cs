@@ -3,6 +3,7 @@ using System.Linq;
 using GameRules;
 using pumpkin.display;
 using pumpkin.events;
+using pumpkin.text;
 using UnityEngine;
 using Xunit;
 using Faction = GameRules.ScenarioConstants.Faction;

@@ -7,6 +7,7 @@ using ExitGames.Client.Photon;
 using GameRules;
 using pumpkin.display;
 using pumpkin.events;
+using pumpkin.text;
 using UnityEngine;
 using Xunit;
 using Faction = GameRules.ScenarioConstants.Faction;

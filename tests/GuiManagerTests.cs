@@ -5,6 +5,7 @@ using System.Linq;
 using GameRules.Entity;
 using pumpkin.display;
 using pumpkin.events;
+using pumpkin.text;
 using UnityEngine;
 using Xunit;
 

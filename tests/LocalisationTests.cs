@@ -135,7 +135,7 @@ public class LocalisationTests
             var scenarios = GUIManager.Instance.GetPage<ScenarioChoicePanel>(UniSWFPageId.ScenarioChoicePanel).Root;
             Assert.Equal(3, scenarios.numChildren);
             for (int i = 0; i < scenarios.numChildren; i++)
-                Assert.Equal(play, ((pumpkin.display.MovieClip)scenarios.getChildAt(i)).getChildByName<pumpkin.display.TextField>("label").text);
+                Assert.Equal(play, ((pumpkin.display.MovieClip)scenarios.getChildAt(i)).getChildByName<pumpkin.text.TextField>("label").text);
         }
         finally
         {

@@ -65,7 +65,7 @@ public class StoreTests
         LocalstringManager.Instance.initPortal();
         GUIManager.Instance.LoadPage(UniSWFPageId.ScenarioChoicePanel);
         var label = GUIManager.Instance.GetPage<ScenarioChoicePanel>(UniSWFPageId.ScenarioChoicePanel).Root
-            .getChildByName<pumpkin.display.MovieClip>("WB002S21").getChildByName<pumpkin.display.TextField>("label");
+            .getChildByName<pumpkin.display.MovieClip>("WB002S21").getChildByName<pumpkin.text.TextField>("label");
         label.text = "Buy";
         AndroidPurchaseSystem.Instance.purchasedPIDs.Add(Normandy);
         AndroidPurchaseSystem.Instance.GetAllLocalPurchasableContent();

@@ -1,6 +1,7 @@
 using UnityEngine;
 using pumpkin.display;
 using pumpkin.events;
+using pumpkin.text;
 
 /// <summary>
 /// A GUI page: a GameObject under a GUI camera that builds its clip from the page's SWF symbol and

@@ -4,6 +4,7 @@ using UnityEngine;
 using GameRules;
 using pumpkin.display;
 using pumpkin.events;
+using pumpkin.text;
 
 // In-game pages; their behaviour belongs to the battle.
 

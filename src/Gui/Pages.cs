@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using GameRules;
 using pumpkin.display;
 using pumpkin.tweener;
+using pumpkin.text;
 
 // The fade page; no member is used.
 public class Fade : GuiUniSWF

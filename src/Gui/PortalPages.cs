@@ -3,6 +3,7 @@ using ExitGames.Client.Photon;
 using GameRules;
 using pumpkin.display;
 using pumpkin.events;
+using pumpkin.text;
 
 /// <summary>
 /// Creates a multiplayer game on the server: one control per catalogue row of the battle, named

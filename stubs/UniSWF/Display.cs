@@ -124,15 +124,18 @@ namespace pumpkin.display
         }
     }
 
-    public class TextField : DisplayObject
-    {
-        public string text { get; set; } = "";
-    }
-
     // The root of a camera's display list; its size is the screen's.
     public class Stage : DisplayObjectContainer
     {
         public float stageWidth { get { return UnityEngine.Screen.width; } }
         public float stageHeight { get { return UnityEngine.Screen.height; } }
+    }
+}
+
+namespace pumpkin.text
+{
+    public class TextField : pumpkin.display.DisplayObject
+    {
+        public string text { get; set; } = "";
     }
 }
