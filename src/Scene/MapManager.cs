@@ -44,7 +44,7 @@ public class MapManager
         graphic.transform.SetParent(hexagonObject.transform, false);
         float height = 0.1f + position.y;
         Vector3 size = new Vector3(HEX_WIDTH, height, HEX_HEIGHT);
-        graphic.AddComponent<MeshRenderer>().m_localBounds = new Bounds(new Vector3(0f, height / 2, 0f), size);
+        graphic.AddComponent<MeshRenderer>().localBounds = new Bounds(new Vector3(0f, height / 2, 0f), size);
         BoxCollider box = graphic.AddComponent<BoxCollider>();
         box.center = new Vector3(0f, height / 2, 0f);
         box.size = size;
