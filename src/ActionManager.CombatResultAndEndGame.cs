@@ -122,11 +122,11 @@ public partial class ActionManager : MonoBehaviour
 
         // These are the retreating stack's current coordinates, where it ended up after the
         // retreat.
-        MapCoordinate originPosition = m_currentRetreatStack.GetCoordinates();
+        MapCoordinate retreatPosition = m_currentRetreatStack.GetCoordinates();
         MapOrientation destOrientation = m_currentRetreatResult.m_destinationOrientation;
 
         // Deal with multiple units on one hexagon
-        HexagonLogic hexTo = WBGameSceneManager.GetSceneManager().m_scenarioManager.GetScenarioLogic().LogicMap.GetHexagonByGridCoord(originPosition);
+        HexagonLogic hexTo = WBGameSceneManager.GetSceneManager().m_scenarioManager.GetScenarioLogic().LogicMap.GetHexagonByGridCoord(retreatPosition);
 
         // Another stack already holds the hex the retreating stack ended on. The retreating
         // graphic is destroyed and the stack already there takes over as m_currentRetreatStack.
@@ -153,7 +153,7 @@ public partial class ActionManager : MonoBehaviour
         {
             // This snaps the stack onto its hex centre, finishing any partial 2D lerp.
             unitManager.m_unitStacks[m_currentRetreatStack].transform.position =
-            WBGameSceneManager.GetSceneManager().m_mapManager.GetWorldPositionFromGridCoordinates(originPosition);
+            WBGameSceneManager.GetSceneManager().m_mapManager.GetWorldPositionFromGridCoordinates(retreatPosition);
         }
 
         UnitStack unitStack = unitManager.UnitStacks[m_currentRetreatStack].GetComponent<UnitStack>();
@@ -168,15 +168,15 @@ public partial class ActionManager : MonoBehaviour
         WBDebug.Log("SetOrientation " + destOrientation);
 
 
-        int skillResult = m_currentRetreatStack.GetDeathType();
+        int deathType = m_currentRetreatStack.GetDeathType();
 
         // Effects play only in 3D and when the AI skip is off.
         if (!(WBGameSceneManager.GetSceneManager().m_cameraController.IsOn2DCamera() || PersistantSceneObjectHandler.Instance.IaRequestSkip))
         {
             if (m_currentRetreatResult.m_retreatAction == RetreatResult.RETREAT_DEATH)
             {
-                string anim = unitManager.GetCombatAnimName(skillResult, m_attackerShootTypeForRetreat, UnitManager.CombatFeedback.Destroy, m_retreatStackEffectManager);
-                string sound = unitManager.GetCombatSoundName(skillResult, m_attackerShootTypeForRetreat, UnitManager.CombatFeedback.Destroy);
+                string anim = unitManager.GetCombatAnimName(deathType, m_attackerShootTypeForRetreat, UnitManager.CombatFeedback.Destroy, m_retreatStackEffectManager);
+                string sound = unitManager.GetCombatSoundName(deathType, m_attackerShootTypeForRetreat, UnitManager.CombatFeedback.Destroy);
 
                 // The running animation is stopped so the effect plays from its start.
                 m_retreatStackEffectManager.m_animation.Stop();
@@ -185,8 +185,8 @@ public partial class ActionManager : MonoBehaviour
             }
             else if (m_currentRetreatResult.m_retreatAction == RetreatResult.RETREAT_HURT)
             {
-                string anim = unitManager.GetCombatAnimName(skillResult, m_attackerShootTypeForRetreat, UnitManager.CombatFeedback.Hit, m_retreatStackEffectManager);
-                string sound = unitManager.GetCombatSoundName(skillResult, m_attackerShootTypeForRetreat, UnitManager.CombatFeedback.Hit);
+                string anim = unitManager.GetCombatAnimName(deathType, m_attackerShootTypeForRetreat, UnitManager.CombatFeedback.Hit, m_retreatStackEffectManager);
+                string sound = unitManager.GetCombatSoundName(deathType, m_attackerShootTypeForRetreat, UnitManager.CombatFeedback.Hit);
 
                 m_retreatStackEffectManager.m_animation.Stop();
 
@@ -195,7 +195,7 @@ public partial class ActionManager : MonoBehaviour
             else
             {
                 Debug.Log("PlayAnimOnce idle");
-                m_retreatStackEffectManager.PlayAnimOnce("Idle", null, FxType.None, 1f, true);
+                m_retreatStackEffectManager.PlayAnimOnce(EffectManager.IDLE, null, FxType.None, 1f, true);
             }
         }
     }
@@ -248,9 +248,9 @@ public partial class ActionManager : MonoBehaviour
         HexagonLogic hexOriginLogic = WBGameSceneManager.GetSceneManager().m_scenarioManager.GetScenarioLogic().LogicMap.GetHexagonByGridCoord(originPosition);
         HexagonLogic hexDestLogic = WBGameSceneManager.GetSceneManager().m_scenarioManager.GetScenarioLogic().LogicMap.GetHexagonByGridCoord(destPosition);
 
-        // Elevations are cast before subtracting so the result can be negative. Below zero means
+        // Elevations are ints, so the difference can be negative. Below zero means
         // the destination is lower.
-        int deltaHeight = (int)hexDestLogic.m_elevation - (int)hexOriginLogic.m_elevation;
+        int deltaHeight = hexDestLogic.m_elevation - hexOriginLogic.m_elevation;
         string animUpDownRetreat = string.Empty;
 
         // Adding 1 modulo Num means the destination faces one step past the original orientation,
@@ -663,7 +663,7 @@ public partial class ActionManager : MonoBehaviour
     {
         HandleFlurryEndInformation();
 
-        bool h_AchievementSuccess = false;
+        bool achievementSuccess = false;
         // The achievement is set if any player stack (cargo excluded) holds a commander. It is
         // cleared if any lost unit has the commander role.
         foreach(var SLStack in m_scenarioLogic.GetStacks(StackGetterFlags.PLAYER_ONLY | StackGetterFlags.EXCLUDE_CARGO))
@@ -672,7 +672,7 @@ public partial class ActionManager : MonoBehaviour
             {
                 if (SLStack.IsUnitCommander(item))
                 {
-                    h_AchievementSuccess = true;
+                    achievementSuccess = true;
                 }
             }
         }
@@ -681,11 +681,11 @@ public partial class ActionManager : MonoBehaviour
         {
             if (m_scenarioLogic.ParametersData.GetParameterInt(LostUnit.ExcelId, (int)UnitDataParameterId.ROLE) == (int)UnitDataRoleId.ComId)
             {
-                h_AchievementSuccess = false;
+                achievementSuccess = false;
             }
         }
 
-        if (h_AchievementSuccess)
+        if (achievementSuccess)
             WBProfileManager.Instance.CurrentProfile.IncreaseAchievementMeter(WBProfile.WBAchievementsMeters.AM_GeosiegeCompleted);
 
         PersistantSceneObjectHandler sceneObjectHandler = PersistantSceneObjectHandler.Instance;

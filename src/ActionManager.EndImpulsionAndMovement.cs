@@ -14,11 +14,11 @@ public partial class ActionManager : MonoBehaviour
 
 		Dictionary<string, string> dict = new Dictionary<string, string>()
 		{
-			{ "Scenario Player Ending", m_scenarioLogic.GetVictoryType(false).ToString() },
-			{ "Scenario Player Score", m_scenarioLogic.GetPlayerScore().ToString() }
+			{ WBFlurryManager.ScenarioEndingParam, m_scenarioLogic.GetVictoryType(false).ToString() },
+			{ WBFlurryManager.ScenarioScoreParam, m_scenarioLogic.GetPlayerScore().ToString() }
 		};
-		WBFlurryManager.Instance.LogEvent(WBFlurryManager.AddIngameEventDetail("Scenario End Level "), false, dict);
-		WBFlurryManager.Instance.EndTimedEvent("Scenario Duration");
+		WBFlurryManager.Instance.LogEvent(WBFlurryManager.AddIngameEventDetail(WBFlurryManager.ScenarioEndEvent), false, dict);
+		WBFlurryManager.Instance.EndTimedEvent(WBFlurryManager.ScenarioDurationEvent);
 
 		// The transition variant depends on the player's faction.
 		lscreen.DisplayTransitionScene("Portal", true, m_scenarioLogic.ScenarioDatas.PlayerFaction == ScenarioConstants.Faction.Axis ? TransitionManager.TransitionType.FROMGAMEAXIS : TransitionManager.TransitionType.FROMGAMEALLIED);
@@ -111,11 +111,11 @@ public partial class ActionManager : MonoBehaviour
                     // achievements.
                     if(unitData.GetUnitFaction(scenario.ParametersData) != scenario.ScenarioDatas.PlayerFaction)
                     {
-                        if (scenario.ParametersData.GetParameterInt(unitData.ExcelId, 4) == (int)ScenarioParameters.UnitType.SUPER_CHAR)
+                        if (scenario.ParametersData.GetParameterInt(unitData.ExcelId, (int)UnitDataParameterId.TYPE) == (int)ScenarioParameters.UnitType.SUPER_CHAR)
                         {
                             WBProfileManager.Instance.CurrentProfile.IncreaseAchievementMeter(WBProfile.WBAchievementsMeters.KILL_SUPER_CHAR, 1);
                         }
-                        if (scenario.ParametersData.GetParameterInt(unitData.ExcelId, 5) == 99)
+                        if (scenario.ParametersData.GetParameterInt(unitData.ExcelId, (int)UnitDataParameterId.EXPERIENCE) == 99)
                         {
                             WBProfileManager.Instance.CurrentProfile.IncreaseAchievementMeter(WBProfile.WBAchievementsMeters.KILL_VETERAN, 1);
                         }
@@ -440,8 +440,8 @@ public partial class ActionManager : MonoBehaviour
 	void Update_IntermediateState()
 	{
 		// Switches on the update where the counter equals NB_FRAME_TO_WAIT, which is that many
-		// updates plus one after entry. With NB_FRAME_TO_WAIT = 2 the counter reads 0, 1 and 2, so
-		// the third update changes state.
+		// updates plus one after entry. With NB_FRAME_TO_WAIT = 1 the counter reads 0 and 1, so
+		// the second update changes state.
 		if(frameCounter == NB_FRAME_TO_WAIT)
 		{
 			m_actionManagerStateMachine.SetState(m_actionManagerStateMachine.StateAfterIntermediate);
@@ -632,9 +632,9 @@ public partial class ActionManager : MonoBehaviour
         for (int i = 0; i < hexPath.Count; i++)
         {
             GameObject hextoDrawFrom = WBGameSceneManager.GetSceneManager().m_mapManager.GetGraphicHexagonByCoord(hexPath[i].m_gridCoordinates);
-            // The elevation level is cast to an int and multiplied by the map's step height, e.g.
+            // The elevation level is multiplied by the map's step height, e.g.
             // level 2 raises the point by two steps.
-            float elevation = (int)hexPath[i].m_elevation * (float)MapManager.MAP_ELEVATION_HEIGHT;
+            float elevation = hexPath[i].m_elevation * MapManager.MAP_ELEVATION_HEIGHT;
 
             borderPositionsList.Add(new Vector3(hextoDrawFrom.transform.position.x, hextoDrawFrom.transform.position.y + elevation, hextoDrawFrom.transform.position.z));
         }
@@ -707,8 +707,7 @@ public partial class ActionManager : MonoBehaviour
         // Select all units of units stacks to ...
         foreach (KeyValuePair<UnitStack, MapOrientation> entry in dictionary)
         {
-            StackLogic logicStack = entry.Key.LogicStack;
-            logicStack.SelectAllUnits();
+            entry.Key.LogicStack.SelectAllUnits();
         } 
     }
 
@@ -799,7 +798,7 @@ public partial class ActionManager : MonoBehaviour
                 WBGameSceneManager.GetSceneManager().m_actionManager.SetStateObjectives(m_savedObjectivesDisplayState, false, false);
 
                 IngameMenuBar menu = (IngameMenuBar)GUIManager.Instance.GetPage(UniSWFPageId.IngameMenuBar);
-                menu.SetFrameObjective(1);
+                menu.SetFrameObjective(ObjectiveDisplayStates.FullDisplay);
             }
 
             StartImpulsionSoloGraphic();

@@ -132,7 +132,7 @@ public partial class ActionManager : MonoBehaviour
         // skipped.
         foreach(MapCoordinate coordinate in immediateObjectives)
         {
-            GameObject objHex = WBGameSceneManager.GetSceneManager().m_mapManager.GetGraphicHexagonByCoord(coordinate) as GameObject;
+            GameObject objHex = WBGameSceneManager.GetSceneManager().m_mapManager.GetGraphicHexagonByCoord(coordinate);
             if(objHex != null)
             {
                 Hexagon unityHex = objHex.transform.parent.gameObject.GetComponent<Hexagon>();
@@ -323,7 +323,7 @@ public partial class ActionManager : MonoBehaviour
                 foreach (ReinforcementZone zone in reinforcementZones)
                 {
                     //Display PopUpPanel
-                    if (((ReinforcementPanel)GUIManager.Instance.GetPage<ReinforcementPanel>(UniSWFPageId.ReinforcementPanel)).SelectedUnits.Count != 0 && zone.CoordinatesList.Keys.Contains(m_selectedHex.m_logicHexagon.m_gridCoordinates) && isValideForSelection(m_selectedHex.m_logicHexagon.m_gridCoordinates, zone.Name))
+                    if (GUIManager.Instance.GetPage<ReinforcementPanel>(UniSWFPageId.ReinforcementPanel).SelectedUnits.Count != 0 && zone.CoordinatesList.Keys.Contains(m_selectedHex.m_logicHexagon.m_gridCoordinates) && isValideForSelection(m_selectedHex.m_logicHexagon.m_gridCoordinates, zone.Name))
                     {
                         GUIManager.Instance.GetPage<PopUpPanel>(UniSWFPageId.PopUpPanel).DisplayPopUpMessage(LocalstringManager.Instance.GetLocalstring("WB000TRAIQP002"), "Validation", false, false, true, ValidateReinforcement, null);
                         // Stops after the first matching zone so only one popup opens.
@@ -556,9 +556,8 @@ public partial class ActionManager : MonoBehaviour
         else if (replenishmentPanel.ValidateRequested)
         {
             List<ReplenishmentAction> replenishmentActions = new List<ReplenishmentAction>();
-            Dictionary<UnitData, int> uds = replenishmentPanel.UnitReplenishmentValues;
 
-            foreach (KeyValuePair<UnitData, int> kvp in uds)
+            foreach (KeyValuePair<UnitData, int> kvp in replenishmentPanel.UnitReplenishmentValues)
             {
                 List<string> keys = new List<string>();
                 keys.Add(kvp.Key.ExcelId);

@@ -169,9 +169,7 @@ public partial class ActionManager : MonoBehaviour
 		int layerMask = 1 << LayerMask.NameToLayer("Hexes");
 		layerMask |= 1 << LayerMask.NameToLayer("Units");
 
-		var result = Physics.Raycast(ray, out hitInfo, float.MaxValue, layerMask);
-
-		return result;
+		return Physics.Raycast(ray, out hitInfo, float.MaxValue, layerMask);
 	}
 
 	// Select the stack
@@ -209,14 +207,13 @@ public partial class ActionManager : MonoBehaviour
 	void ActivateSelectionCursor( GameObject stack )
 	{
 		MapCoordinate stackCoordinates = stack.GetComponent<UnitStack>().LogicStack.GetCoordinates();
-        // This local shares its name with the selectedHex member; the member is not changed here.
-        GameObject selectedHex = WBGameSceneManager.GetSceneManager().m_scenarioManager.m_mapManager.GetGraphicHexagonByCoord(stackCoordinates);
+        GameObject stackHexagon = WBGameSceneManager.GetSceneManager().m_scenarioManager.m_mapManager.GetGraphicHexagonByCoord(stackCoordinates);
 
 		this.m_selectionCursor.SetActive( true );
         // The cursor height is the hex renderer's height plus 0.1, not a world offset, which
         // assumes hexes rest at y = 0. For a hex 0.5 high the cursor sits at y = 0.6, at the
         // stack's x and z.
-        this.m_selectionCursor.transform.position = new Vector3( stack.transform.position.x, selectedHex.renderer.bounds.size.y + 0.1f, stack.transform.position.z );
+        this.m_selectionCursor.transform.position = new Vector3( stack.transform.position.x, stackHexagon.renderer.bounds.size.y + 0.1f, stack.transform.position.z );
 	}
 
 	// deactivate the selection cursor
@@ -314,7 +311,7 @@ public partial class ActionManager : MonoBehaviour
 		UnitMaterialPanel unitMaterialPanel = (UnitMaterialPanel)GUIManager.Instance.GetPage( UniSWFPageId.UnitMaterialPanel );
         unitMaterialPanel.Root.visible = false;
         // Hide tutorial 02
-        WBGameSceneManager.GetSceneManager().m_tutorialManager.DropTutorial("WB000TUTTUT002");
+        WBGameSceneManager.GetSceneManager().m_tutorialManager.DropTutorial(TutorialsID.WB000TUTTUT002);
 
 	}
 
@@ -327,10 +324,10 @@ public partial class ActionManager : MonoBehaviour
 		foreach (HexagonLogic hex in stack.ZocList)
 		{
 			MapCoordinate mapCoord = hex.m_gridCoordinates;
-            Hexagon logicHex = WBGameSceneManager.GetSceneManager().m_mapManager.GetGraphicHexagonByCoord(mapCoord).GetComponent<Hexagon>();
+            Hexagon hexagon = WBGameSceneManager.GetSceneManager().m_mapManager.GetGraphicHexagonByCoord(mapCoord).GetComponent<Hexagon>();
 			
 			// Set mat
-			logicHex.SetMaterial(Hexagon.HexagonTexture.StandardTexture);
+			hexagon.SetMaterial(Hexagon.HexagonTexture.StandardTexture);
 		}
 	}
 
@@ -342,7 +339,7 @@ public partial class ActionManager : MonoBehaviour
         Hexagon hexPicked = null;
 
         if (hitInfo.transform != null && hitInfo.transform.gameObject != null &&
-            hitInfo.transform.parent != null && hitInfo.transform.parent != null
+            hitInfo.transform.parent != null
             && hitInfo.transform.parent.GetComponent<Hexagon>() != null)
         {
             hexPicked = hitInfo.transform.parent.GetComponent<Hexagon>();
@@ -597,11 +594,11 @@ public partial class ActionManager : MonoBehaviour
         int mode = PlayerPrefs.GetInt("com.warsandbattles.Camera3D", 1);
         if (mode == 1)
         {
-            WBFlurryManager.Instance.LogEvent("Scenario started 3D", false, null);
+            WBFlurryManager.Instance.LogEvent(WBFlurryManager.ScenarioStarted3D, false, null);
         }
         else
         {
-            WBFlurryManager.Instance.LogEvent("Scenario started 2D", false, null);
+            WBFlurryManager.Instance.LogEvent(WBFlurryManager.ScenarioStarted2D, false, null);
         }
     }
 

@@ -96,7 +96,7 @@ public partial class ActionManager : MonoBehaviour
     }
 
     //--------------------------------------------------------------------------------------------------------
-    #region OnEnter_SelectedUnitEnemy
+    #region SelectedStackEnemy
     private void OnEnter_SelectedStackEnemy()
     {
         // All tutorials are dropped before these are validated, so selecting an enemy closes any
@@ -244,7 +244,7 @@ public partial class ActionManager : MonoBehaviour
     #endregion
 
     //-------------------------------------------------------------------------------------------------------
-    #region OnEnter_SelectedState
+    #region SelectedStateMine
 
     //-------------------------------------------------------------------------------------------------------
     private void OnEnter_SelectedStateMine()
@@ -285,15 +285,15 @@ public partial class ActionManager : MonoBehaviour
         // This count only holds what UpdateDisplaySelectedUnits just filled. The lists were
         // cleared above and are refilled only when selectedUnitsHasChange was set. Otherwise the
         // count is 0 and tutorial 002 starts instead of 003.
-        bool Target = m_currentTargetableGraphicHexagons.Count > 0;
+        bool hasTargets = m_currentTargetableGraphicHexagons.Count > 0;
 
-        if (Target && !WBProfileManager.Instance.CurrentProfile.TutorialsDone.Contains("WB000TUTTUT003"))
+        if (hasTargets && !WBProfileManager.Instance.CurrentProfile.TutorialsDone.Contains("WB000TUTTUT003"))
         {
             WBGameSceneManager.GetSceneManager().m_tutorialManager.StartTutorial("WB000TUTTUT003");
         }
         else
         {
-            WBGameSceneManager.GetSceneManager().m_tutorialManager.StartTutorial("WB000TUTTUT002");
+            WBGameSceneManager.GetSceneManager().m_tutorialManager.StartTutorial(TutorialsID.WB000TUTTUT002);
         }
     }
     //-------------------------------------------------------------------------------------------------------
@@ -846,9 +846,9 @@ public partial class ActionManager : MonoBehaviour
             if(m_saveAfterCombat || m_saveAfterMovement)
             {
                 // Turn label as current/end, for example "3/12".
-                string nbTurns = WBGameSceneManager.GetSceneManager().m_scenarioManager.GetScenarioLogic().GetCurrentTurnDisplayed() + "/" + WBGameSceneManager.GetSceneManager().m_scenarioManager.GetScenarioLogic().GetScenarioEndTurnDisplayed();
+                string turnLabel = WBGameSceneManager.GetSceneManager().m_scenarioManager.GetScenarioLogic().GetCurrentTurnDisplayed() + "/" + WBGameSceneManager.GetSceneManager().m_scenarioManager.GetScenarioLogic().GetScenarioEndTurnDisplayed();
 
-                SaveManager.Instance.SaveGame(WBGameSceneManager.GetSceneManager().m_scenarioManager.GetScenarioLogic(), "autosave", System.DateTime.Now.Hour, System.DateTime.Now.Minute, System.DateTime.Now.Day, System.DateTime.Now.Month, System.DateTime.Now.Year, nbTurns);
+                SaveManager.Instance.SaveGame(WBGameSceneManager.GetSceneManager().m_scenarioManager.GetScenarioLogic(), "autosave", System.DateTime.Now.Hour, System.DateTime.Now.Minute, System.DateTime.Now.Day, System.DateTime.Now.Month, System.DateTime.Now.Year, turnLabel);
                 m_saveAfterCombat = false;
                 m_saveAfterMovement = false;
             }
