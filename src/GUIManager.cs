@@ -73,8 +73,7 @@ public class GUIManager : MonoBehaviour
 
                 if (m_instance == null)
                 {
-                    var objectResource = Resources.Load("Prefabs/GuiManager");
-                    var tmpGo = Instantiate(objectResource) as GameObject;
+                    var tmpGo = Instantiate(Resources.Load("Prefabs/GuiManager")) as GameObject;
                     m_instance = tmpGo.GetComponent<GUIManager>();
                 }
 
@@ -296,8 +295,7 @@ public class GUIManager : MonoBehaviour
                     
                 break;
             case UIPages.InGame:
-                var tmpGSM = WBGameSceneManager.GetSceneManager();
-                InitializeSound(soundBattleName, tmpGSM.m_scenarioManager.m_parametersDataLoader);
+                InitializeSound(soundBattleName, WBGameSceneManager.GetSceneManager().m_scenarioManager.m_parametersDataLoader);
 
 
                 pages.AddRange(m_ingamePages);
@@ -329,18 +327,17 @@ public class GUIManager : MonoBehaviour
 
          if (screenRatio <= ratio4_3)
         {
-            // UI must be resized depending on screen width only (very short screen)
+            // UI must be resized depending on screen height only (very short screen)
             Debug.Log("1. Stage width: " + stage.stageWidth + " height: " + stage.stageHeight);
             stage.scaleX = stageRatioHeight;
             stage.scaleY = stageRatioHeight;
             Debug.Log("2. Stage width after scale: " + stage.stageWidth + " height: " + stage.stageHeight);
-            float stageWidth = stage.stageWidth;
-            float fakeWidth = stageWidth / stageRatioHeight;
+            float fakeWidth = stage.stageWidth / stageRatioHeight;
             Debug.Log("3. Stage width after scale: " + fakeWidth);
         }
         else if (screenRatio > ratio4_3)
         {
-            // UI must be resized depending on vertical screen size
+            // UI must be resized depending on horizontal screen size
             stage.scaleX = stageRatioWidth;
             stage.scaleY = stageRatioWidth;
         }
@@ -658,8 +655,7 @@ public class GUIManager : MonoBehaviour
     /// Returns a reference to the FadePanel.
     public Fade GetFadePanel()
     {
-        Fade fade = (Fade)Instance.GetPage(UniSWFPageId.FadePanel);
-        return fade;
+        return (Fade)Instance.GetPage(UniSWFPageId.FadePanel);
     }
  
     public void LateUpdate()
@@ -776,8 +772,7 @@ public class GUIManager : MonoBehaviour
     {
         string poolKey = movieClipAdress + dictionarySuffix;
         // The pool must exist first; an unknown key makes the indexer throw KeyNotFoundException.
-        TWBMovieClip movieClip = (TWBMovieClip)m_movieClipPools[poolKey].GetNextFreeMovieClip();
-        return movieClip;
+        return (TWBMovieClip)m_movieClipPools[poolKey].GetNextFreeMovieClip();
     }
 
     public void UnloadAllMovieClipPool()

@@ -45,7 +45,7 @@ public class InputManager : IInputManager
 	private class ClickVars
 	{
 		public float ContactTime;
-		public float ClickDetection;
+		public float ReleaseTime;
 		public int LastTouchCount;
 		public int ClickCount;
 		public Vector2 ContactPosition = Vector2.zero;
@@ -205,10 +205,10 @@ public class InputManager : IInputManager
 		// Cleared first so a frame with no input reports zero contacts and position.
 		TouchCount = 0;
 		Pos = Vector2.zero;
-		bool HasUserClicked = false;
+		bool isPressed = false;
 		if (Input.touchCount > 0)
 		{
-			HasUserClicked = true;
+			isPressed = true;
 			TouchCount = Input.touchCount;
 			Pos = Input.GetTouch(0).position;
 			MultiTouchAveragePos = Pos;
@@ -221,7 +221,7 @@ public class InputManager : IInputManager
 		}
 		else if(Input.GetMouseButton((int)MouseButton.Left) || Input.GetMouseButton((int)MouseButton.Right))
 		{
-			HasUserClicked = true;
+			isPressed = true;
 			// The right button reports two contacts, so a right-drag enters MultiTouch and is
 			// handled as mouse rotation.
 			TouchCount = Input.GetMouseButton((int)MouseButton.Left) ? 1 : 2;
@@ -229,7 +229,7 @@ public class InputManager : IInputManager
 			MultiTouchAveragePos = Pos;
 		}
 
-		if(HasUserClicked)
+		if(isPressed)
 		{
 			UpdateDeltaPos();
 		}
@@ -256,7 +256,7 @@ public class InputManager : IInputManager
 		// Applied after the state machine, so it overrides this frame's transition. ResetStates
 		// zeroed TouchCount, so it is read from input again. The request stays set until
 		// ExitUIInteractionState, so UIInUse is re-entered every frame.
-		if(m_UIInUseStateRequested != false)
+		if(m_UIInUseStateRequested)
 		{
 			ResetStates();
 			if (Input.touchCount > 0)
@@ -311,7 +311,7 @@ public class InputManager : IInputManager
 	private void OnEnterState_Click()
 	{
 		clickVars.ContactTime = 0.0f;
-		clickVars.ClickDetection = 0.0f;
+		clickVars.ReleaseTime = 0.0f;
 		clickVars.ContactPosition = Vector2.zero;
 		clickVars.ClickCount = 0;
 		clickVars.LastTouchCount = 0;
@@ -376,9 +376,9 @@ public class InputManager : IInputManager
 		{
 			// Hold time is per press, so two short taps never add up to a press-hold.
 			clickVars.ContactTime = 0.0f;
-			clickVars.ClickDetection += Time.deltaTime;
+			clickVars.ReleaseTime += Time.deltaTime;
 
-			if (clickVars.ClickDetection >= m_inputConfiguration.TimeForValidation)
+			if (clickVars.ReleaseTime >= m_inputConfiguration.TimeForValidation)
 			{
 				ValidClick();
 				m_inputManagerStateMachine.SetState((int)InputStates.Waiting);

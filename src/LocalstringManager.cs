@@ -115,8 +115,7 @@ public class LocalstringManager
     /// </summary>
     public string GetLocalstring(string localstringId, string replaceValue)
     {
-        string baseString = GetLocalstring(localstringId);
-        return replaceDByValue(baseString, GetLocalstring(replaceValue));
+        return replaceDByValue(GetLocalstring(localstringId), GetLocalstring(replaceValue));
     }
 
     public string GetLocalstring(string localstringId)

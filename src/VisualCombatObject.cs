@@ -67,15 +67,13 @@ public class VisualCombatObject : MonoBehaviour
     public float GetArrowScale(float force)
     {
         float percent = 100.0f * (Mathf.Clamp(force, MinAtt, MaxAtt) - MinAtt) / (MaxAtt - MinAtt);
-        float returnValue = (MaxScaleClose - MinScaleClose) * percent / 100 + MinScaleClose; 
-        return returnValue;
+        return (MaxScaleClose - MinScaleClose) * percent / 100 + MinScaleClose; 
     }
 
     public float GetFarArrowScale(float force)
     {
         float percent = 100.0f * (Mathf.Clamp(force, MinAtt, MaxAtt) - MinAtt) / (MaxAtt - MinAtt);
-        float returnValue = (MaxScaleFar - MinScaleFar) * percent / 100 + MinScaleFar;
-        return returnValue;
+        return (MaxScaleFar - MinScaleFar) * percent / 100 + MinScaleFar;
     }
 
     public float GetHorizontalArrowScale(float dist)
@@ -86,8 +84,7 @@ public class VisualCombatObject : MonoBehaviour
         float maxDist = 20f;
 
         float percent = 100.0f * (Mathf.Clamp(dist, minDist, maxDist) - minDist) / (maxDist - minDist);
-        float returnValue = (max - min) * percent / 100 + min;
-        return returnValue;
+        return (max - min) * percent / 100 + min;
     }
 
     public void SetTargetStack(StackLogic targetStack)
@@ -126,9 +123,9 @@ public class VisualCombatObject : MonoBehaviour
             }
         }
 
-        Vector3 dirY = WBGameSceneManager.GetSceneManager().m_mapManager.GetWorldPositionFromGridCoordinates(m_attackedStack.GetCoordinates()) - WBGameSceneManager.GetSceneManager().m_mapManager.GetWorldPositionFromGridCoordinates(stackLogic.GetCoordinates());
-        dirY.y = 0;
-        arrowObject.transform.rotation = Quaternion.LookRotation(dirY);
+        Vector3 direction = WBGameSceneManager.GetSceneManager().m_mapManager.GetWorldPositionFromGridCoordinates(m_attackedStack.GetCoordinates()) - WBGameSceneManager.GetSceneManager().m_mapManager.GetWorldPositionFromGridCoordinates(stackLogic.GetCoordinates());
+        direction.y = 0;
+        arrowObject.transform.rotation = Quaternion.LookRotation(direction);
         arrowObject.transform.localScale = new Vector3(proximity ? GetArrowScale(force) : GetFarArrowScale(force), arrowObject.transform.localScale.y, arrowObject.transform.localScale.z);
     }
 
@@ -171,14 +168,14 @@ public class VisualCombatObject : MonoBehaviour
             }
         }
 
-        Vector3 dirY = WBGameSceneManager.GetSceneManager().m_mapManager.GetWorldPositionFromGridCoordinates(m_attackedStack.GetCoordinates()) - WBGameSceneManager.GetSceneManager().m_mapManager.GetWorldPositionFromGridCoordinates(stackLogic.GetCoordinates());
-        arrowObject.transform.rotation = Quaternion.LookRotation(dirY);
+        Vector3 direction = WBGameSceneManager.GetSceneManager().m_mapManager.GetWorldPositionFromGridCoordinates(m_attackedStack.GetCoordinates()) - WBGameSceneManager.GetSceneManager().m_mapManager.GetWorldPositionFromGridCoordinates(stackLogic.GetCoordinates());
+        arrowObject.transform.rotation = Quaternion.LookRotation(direction);
         arrowObject.transform.localScale = new Vector3(proximity ? GetArrowScale(force) : GetFarArrowScale(force), arrowObject.transform.localScale.y, arrowObject.transform.localScale.z);
-        if (!proximity && arrowObject.transform.position == WBGameSceneManager.GetSceneManager().m_mapManager.GetWorldPositionFromGridCoordinates(stackLogic.GetCoordinates()) + Vector3.up * 2f)
+        if (!proximity && arrowObject.transform.position == WBGameSceneManager.GetSceneManager().m_mapManager.GetWorldPositionFromGridCoordinates(stackLogic.GetCoordinates()) + Vector3.up * UnitFarHeight)
         {
-            Debug.Log("magnitude: " + dirY.magnitude + " bounds: " + arrowObject.renderer.bounds.size);
-            arrowObject.transform.localScale = new Vector3(arrowObject.transform.localScale.x, arrowObject.transform.localScale.y, arrowObject.transform.localScale.z * GetHorizontalArrowScale(dirY.magnitude));
-            arrowObject.transform.position += dirY.normalized * 3f;
+            Debug.Log("magnitude: " + direction.magnitude + " bounds: " + arrowObject.renderer.bounds.size);
+            arrowObject.transform.localScale = new Vector3(arrowObject.transform.localScale.x, arrowObject.transform.localScale.y, arrowObject.transform.localScale.z * GetHorizontalArrowScale(direction.magnitude));
+            arrowObject.transform.position += direction.normalized * 3f;
         }
     }
 
@@ -196,7 +193,7 @@ public class VisualCombatObject : MonoBehaviour
 
     private GameObject CustomInstantiate(GameObject prefab, CombatObjectModel model)
     {
-        GameObject gameObject = null;
+        GameObject combatObject = null;
         Queue<GameObject> queue = null;
         switch (model)
         {
@@ -212,24 +209,24 @@ public class VisualCombatObject : MonoBehaviour
         }
         if (queue.Count == 0)
         {
-            gameObject = Instantiate(prefab) as GameObject;
-            gameObject.renderer.sharedMaterial.renderQueue = 2986;
+            combatObject = Instantiate(prefab) as GameObject;
+            combatObject.renderer.sharedMaterial.renderQueue = 2986;
         }
         else
         {
-            gameObject = queue.Dequeue();
-            gameObject.SetActive(true);
+            combatObject = queue.Dequeue();
+            combatObject.SetActive(true);
         }
-        return gameObject;
+        return combatObject;
     }
 
     public void RemoveArrowObject(StackLogic stackLogic)
     {
         if (m_proximityStacksArrow.ContainsKey(stackLogic))
         {
-            GameObject gameObject = m_proximityStacksArrow[stackLogic];
+            GameObject arrowObject = m_proximityStacksArrow[stackLogic];
             m_proximityStacksArrow.Remove(stackLogic);
-            FreeArrowObject(gameObject, CombatObjectModel.Arrow);
+            FreeArrowObject(arrowObject, CombatObjectModel.Arrow);
         }
     }
 
@@ -237,9 +234,9 @@ public class VisualCombatObject : MonoBehaviour
     {
         if (m_distanceStacksArrow.ContainsKey(stackLogic))
         {
-            GameObject gameObject = m_distanceStacksArrow[stackLogic];
+            GameObject arrowObject = m_distanceStacksArrow[stackLogic];
             m_distanceStacksArrow.Remove(stackLogic);
-            FreeArrowObject(gameObject, CombatObjectModel.DistArrow);
+            FreeArrowObject(arrowObject, CombatObjectModel.DistArrow);
         }
     }
 
@@ -247,9 +244,9 @@ public class VisualCombatObject : MonoBehaviour
     {
         if (m_otherAttackingStacks.ContainsKey(stackLogic))
         {
-            GameObject gameObject = m_otherAttackingStacks[stackLogic];
+            GameObject supportObject = m_otherAttackingStacks[stackLogic];
             m_otherAttackingStacks.Remove(stackLogic);
-            FreeSupportObject(gameObject);
+            FreeSupportObject(supportObject);
         }
     }
 
@@ -308,26 +305,26 @@ public class VisualCombatObject : MonoBehaviour
         }
     }
 
-    private void FreeArrowObject(GameObject gameObject, CombatObjectModel model)
+    private void FreeArrowObject(GameObject arrowObject, CombatObjectModel model)
     {
         switch (model)
         {
             case CombatObjectModel.Arrow:
-                m_proximityArrowObjectPool.Enqueue(gameObject);
+                m_proximityArrowObjectPool.Enqueue(arrowObject);
                 break;
             case CombatObjectModel.DistArrow:
-                m_distArrowObjectPool.Enqueue(gameObject);
+                m_distArrowObjectPool.Enqueue(arrowObject);
                 break;
         }
-        gameObject.transform.localScale = (model == CombatObjectModel.Arrow ? m_prefabArrow : m_prefabDistArrow).transform.localScale;
-        gameObject.SetActive(false);
+        arrowObject.transform.localScale = (model == CombatObjectModel.Arrow ? m_prefabArrow : m_prefabDistArrow).transform.localScale;
+        arrowObject.SetActive(false);
     }
 
-    private void FreeSupportObject(GameObject gameObject)
+    private void FreeSupportObject(GameObject supportObject)
     {
-        m_supportObjectPool.Enqueue(gameObject);
-        gameObject.transform.localScale = m_prefabSupportStack.transform.localScale;
-        gameObject.SetActive(false);
+        m_supportObjectPool.Enqueue(supportObject);
+        supportObject.transform.localScale = m_prefabSupportStack.transform.localScale;
+        supportObject.SetActive(false);
     }
 
     private GameObject InstantiateProximityArrow(MapCoordinate mapCoordinate)
