@@ -22,15 +22,12 @@ public partial class ActionManager : MonoBehaviour
         if (InputManagerUnity.Instance.InputManager.HasClicked)
         {
             RaycastHit hit;
-            bool wannaPick = GetPickingInfo(out hit);
-            if (wannaPick)
+            if (GetPickingInfo(out hit))
             {
                 Hexagon hex = GetHexPicked(hit);
 
                 if (hex != null && m_hexList.Contains(hex))
                 {
-                    GameRules.CombatResult combatResultToUse = null;
-
                     IEnumerable<GameRules.CombatResult> query = (from results in m_combatResultList
                                                                  where results.Coordinate == hex.m_logicHexagon.m_gridCoordinates
                                                                  select results);
@@ -51,8 +48,7 @@ public partial class ActionManager : MonoBehaviour
                     }
                     else
                     {
-                        combatResultToUse = combatResults.First();
-                        currentPanel.DisplayCombatResultPanel(combatResultToUse, false);
+                        currentPanel.DisplayCombatResultPanel(combatResults.First(), false);
 
                         if (cropanel.Root.alpha != 0)
                         {
@@ -96,7 +92,7 @@ public partial class ActionManager : MonoBehaviour
         }
 
         // Debug jump to the end of the turn: both panels, the temporary meshes and the menu bar
-        // are reset before going to IA_END.
+        // are reset before going to EndImpulsion.
         if (PersistantSceneObjectHandler.Instance.DebugNextImpulsionClick)
         {
             if (null != cropanel)
@@ -135,11 +131,11 @@ public partial class ActionManager : MonoBehaviour
 
     private void ResetAnalysisHex()
     {
-        foreach (Hexagon uLogicHex in m_hexList)
+        foreach (Hexagon hex in m_hexList)
         {
             // Every analysed hex is reset to the standard texture before the attack texture is
             // hidden.
-            uLogicHex.SetMaterial(Hexagon.HexagonTexture.StandardTexture);
+            hex.SetMaterial(Hexagon.HexagonTexture.StandardTexture);
         }
 
         HideAttackTexture();
@@ -436,7 +432,7 @@ public partial class ActionManager : MonoBehaviour
                     m_previousUnitStackOrientation,
                     m_movementHeightAnimationData,
                     showAllHexagons,
-                    (int)m_artificialIntelligenceCurrentAction.Option1,
+                    m_artificialIntelligenceCurrentAction.Option1,
                     !m_artificialIntelligenceEnded,
                     (MoveAction)m_artificialIntelligenceCurrentAction);
 
@@ -639,8 +635,8 @@ public partial class ActionManager : MonoBehaviour
             m_movementTransientRenderers.Add(r);
         }
 
-        MeshRenderer[] renderers2 = visualStack.GetComponentsInChildren<MeshRenderer>();
-        foreach (MeshRenderer r in renderers2)
+        MeshRenderer[] meshRenderers = visualStack.GetComponentsInChildren<MeshRenderer>();
+        foreach (MeshRenderer r in meshRenderers)
         {
             r.enabled = visibility;
             m_movementTransientRenderers.Add(r);

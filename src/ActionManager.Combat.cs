@@ -152,11 +152,11 @@ public partial class ActionManager : MonoBehaviour
 
         // Only stacks with at least one selected unit count as attackers for the coordinate list.
         // Stacks that were offered but had nothing selected are left out.
-        foreach (StackLogic stackOrigin in m_possibleAttackingStacks)
+        foreach (StackLogic attackingStack in m_possibleAttackingStacks)
         {
-            if (stackOrigin.SelectedUnits.Count > 0)
+            if (attackingStack.SelectedUnits.Count > 0)
             {
-                m_attackerCoords.Add(stackOrigin.GetCoordinates());
+                m_attackerCoords.Add(attackingStack.GetCoordinates());
             }
         }
 
@@ -227,23 +227,23 @@ public partial class ActionManager : MonoBehaviour
 
         MapCoordinate targetCoordinates = m_currentTargetStack.GetComponent<UnitStack>().LogicStack.CurrentOccupiedHexagon.m_gridCoordinates;
 
-        StackLogic stackLogic = m_currentTargetStack.GetComponent<UnitStack>().LogicStack;
+        StackLogic targetStackLogic = m_currentTargetStack.GetComponent<UnitStack>().LogicStack;
 
         if (!m_bombing)
         {
             StackLogic attackerStackLogic = m_currentSelectedStack.GetComponent<UnitStack>().LogicStack;
             finalUnitStackOrientations.Add(m_currentSelectedStack.GetComponent<UnitStack>(), attackerStackLogic.GetOrientation());
-            finalUnitStackOrientations.Add(m_currentTargetStack.GetComponent<UnitStack>(), stackLogic.GetOrientation());
+            finalUnitStackOrientations.Add(m_currentTargetStack.GetComponent<UnitStack>(), targetStackLogic.GetOrientation());
 
             attackOrientationByLine.Add(m_currentSelectedStack.GetComponent<UnitStack>(), attackerStackLogic.GetAttackOrientationByLine(targetCoordinates));
             
             // Change the target stack orientation and keep it in memory to remet it after combat
-            attackOrientationByLine.Add(m_currentTargetStack.GetComponent<UnitStack>(), stackLogic.GetAttackOrientationByLine(attackerStackLogic.CurrentOccupiedHexagon.m_gridCoordinates));
-            m_stackTargetOriginalOrientation = stackLogic.GetAttackOrientationByLine(attackerStackLogic.CurrentOccupiedHexagon.m_gridCoordinates);
+            attackOrientationByLine.Add(m_currentTargetStack.GetComponent<UnitStack>(), targetStackLogic.GetAttackOrientationByLine(attackerStackLogic.CurrentOccupiedHexagon.m_gridCoordinates));
+            m_stackTargetOriginalOrientation = targetStackLogic.GetAttackOrientationByLine(attackerStackLogic.CurrentOccupiedHexagon.m_gridCoordinates);
         }
 
-        // Stock stackLogic original coordinates to reput the stackLogic after combat
-        m_stackTargetOriginalPosition = stackLogic.CurrentOccupiedHexagon.m_gridCoordinates;
+        // Stock targetStackLogic original coordinates to reput the targetStackLogic after combat
+        m_stackTargetOriginalPosition = targetStackLogic.CurrentOccupiedHexagon.m_gridCoordinates;
 
         UnitManager unitManager = WBGameSceneManager.GetSceneManager().m_scenarioManager.m_unitManager;
 
@@ -415,10 +415,10 @@ public partial class ActionManager : MonoBehaviour
             stackLogic = m_currentSelectedStack.GetComponent<UnitStack>().LogicStack;
         }
 
-        StackLogic stackOriginal = m_currentTargetStack.GetComponent<UnitStack>().LogicStack;
+        StackLogic targetStackLogic = m_currentTargetStack.GetComponent<UnitStack>().LogicStack;
 
         // Initialize VisualCombatObject
-        WBGameSceneManager.GetSceneManager().m_visualCombatObject.SetTargetStack(stackOriginal);
+        WBGameSceneManager.GetSceneManager().m_visualCombatObject.SetTargetStack(targetStackLogic);
 
         ResetHexagonsTexture();
 
@@ -434,16 +434,16 @@ public partial class ActionManager : MonoBehaviour
 
             // Get Air Enought For Bombing
             m_possibleAirUnits = m_scenarioLogic.GetAirUnits(StackGetterFlags.Everyone, AirUnitMissionFlags.Air_Sol);
-            m_possibleAirUnits = m_scenarioLogic.GetAirUnitsRestricted(m_possibleAirUnits, stackOriginal.GetCoordinates());
+            m_possibleAirUnits = m_scenarioLogic.GetAirUnitsRestricted(m_possibleAirUnits, targetStackLogic.GetCoordinates());
 
             // Get bombing Artilleries stacks        
-            m_possibleAttackingStacks = m_scenarioLogic.GetBombingArtilleryStacks(stackOriginal.CurrentOccupiedHexagon);
+            m_possibleAttackingStacks = m_scenarioLogic.GetBombingArtilleryStacks(targetStackLogic.CurrentOccupiedHexagon);
 
             // Affect texture to attacked Hexagon
-            GameObject hex = WBGameSceneManager.GetSceneManager().m_mapManager.GetGraphicHexagonByCoord(stackOriginal.CurrentOccupiedHexagon.m_gridCoordinates);
+            GameObject hex = WBGameSceneManager.GetSceneManager().m_mapManager.GetGraphicHexagonByCoord(targetStackLogic.CurrentOccupiedHexagon.m_gridCoordinates);
             m_hexagonAttacked = hex.transform.parent.GetComponent<Hexagon>();
 
-            unitCombatPanel.NewDisplayUnitStack(stackLogic, stackOriginal, m_possibleAttackingStacks, m_possibleAirUnits, m_bombing);
+            unitCombatPanel.NewDisplayUnitStack(stackLogic, targetStackLogic, m_possibleAttackingStacks, m_possibleAirUnits, m_bombing);
         }
         else
         {
@@ -451,13 +451,13 @@ public partial class ActionManager : MonoBehaviour
 
             // Get Air Enought For GroundAttack
             m_possibleAirUnits = m_scenarioLogic.GetAirUnits(StackGetterFlags.Everyone, AirUnitMissionFlags.Air_Sol_Bags);
-            m_possibleAirUnits = m_scenarioLogic.GetAirUnitsRestricted(m_possibleAirUnits, stackOriginal.GetCoordinates());
+            m_possibleAirUnits = m_scenarioLogic.GetAirUnitsRestricted(m_possibleAirUnits, targetStackLogic.GetCoordinates());
 
             // le stack original peut ne pas recuperer les stacks attaquants, donc les recuperer autrement
-            m_possibleAttackingStacks = stackLogic.ScenarioLogic.GetPossibleAttackers(stackOriginal.CurrentOccupiedHexagon);
+            m_possibleAttackingStacks = stackLogic.ScenarioLogic.GetPossibleAttackers(targetStackLogic.CurrentOccupiedHexagon);
 
             // Affect texture to attacked Hexagon
-            m_hexagonAttacked = SetHexagonTextureByContains(stackOriginal.CurrentOccupiedHexagon.m_gridCoordinates, stackLogic);
+            m_hexagonAttacked = SetHexagonTextureByContains(targetStackLogic.CurrentOccupiedHexagon.m_gridCoordinates, stackLogic);
             m_hexagonAttacked.SetMaterial(Hexagon.HexagonTexture.StandardTexture);
 
             // The attacker is passed separately to the panel, the CombatResult and the rotation
@@ -465,8 +465,8 @@ public partial class ActionManager : MonoBehaviour
             // PrepareGroundUnitRotation would Add the same UnitStack key twice and throw.
             m_possibleAttackingStacks.Remove(stackLogic);
 
-            m_scenarioLogic.ComputeStackLogicCode(stackLogic, m_possibleAttackingStacks, stackOriginal);
-            unitCombatPanel.NewDisplayUnitStack(stackLogic, stackOriginal, m_possibleAttackingStacks, m_possibleAirUnits, m_bombing);
+            m_scenarioLogic.ComputeStackLogicCode(stackLogic, m_possibleAttackingStacks, targetStackLogic);
+            unitCombatPanel.NewDisplayUnitStack(stackLogic, targetStackLogic, m_possibleAttackingStacks, m_possibleAirUnits, m_bombing);
 
             if (WBGameSceneManager.GetSceneManager().m_scenarioManager.m_unitManager.UnitStacks.ContainsKey(stackLogic))
             {
@@ -474,9 +474,9 @@ public partial class ActionManager : MonoBehaviour
             }
         }
 
-        if (WBGameSceneManager.GetSceneManager().m_scenarioManager.m_unitManager.UnitStacks.ContainsKey(stackOriginal))
+        if (WBGameSceneManager.GetSceneManager().m_scenarioManager.m_unitManager.UnitStacks.ContainsKey(targetStackLogic))
         {
-            currentTargetUnitStack = WBGameSceneManager.GetSceneManager().m_scenarioManager.m_unitManager.UnitStacks[stackOriginal].GetComponent<UnitStack>();
+            currentTargetUnitStack = WBGameSceneManager.GetSceneManager().m_scenarioManager.m_unitManager.UnitStacks[targetStackLogic].GetComponent<UnitStack>();
         }
 
         // Force points are switched off for the combat. They are switched back on by a cancel or
@@ -485,10 +485,10 @@ public partial class ActionManager : MonoBehaviour
         {
             WBGameSceneManager.GetSceneManager().m_cameraController.SetAllForcePointActive(false);
 
-            foreach (StackLogic craStackLogic in m_possibleAttackingStacks)
+            foreach (StackLogic attackingStackLogic in m_possibleAttackingStacks)
             {
-                UnitStack craUnitStack = WBGameSceneManager.GetSceneManager().m_scenarioManager.m_unitManager.UnitStacks[craStackLogic].GetComponent<UnitStack>();
-                craUnitStack.StackHud.SetActive(true);
+                UnitStack attackingUnitStack = WBGameSceneManager.GetSceneManager().m_scenarioManager.m_unitManager.UnitStacks[attackingStackLogic].GetComponent<UnitStack>();
+                attackingUnitStack.StackHud.SetActive(true);
             }
 
             if (!m_bombing)
@@ -502,19 +502,18 @@ public partial class ActionManager : MonoBehaviour
             currentTargetUnitStack.StackHud.SetActive(true);
         }
 
-        WBGameSceneManager.GetSceneManager().m_visualCombatObject.AttachObjectAttackedStack(stackOriginal);
+        WBGameSceneManager.GetSceneManager().m_visualCombatObject.AttachObjectAttackedStack(targetStackLogic);
 
         // CAMERA
         IngameCameraController cameraController = WBGameSceneManager.GetSceneManager().m_cameraController;
     
-        GameObject hex2 = WBGameSceneManager.GetSceneManager().m_mapManager.GetGraphicHexagonByCoord(stackOriginal.GetCoordinates());
+        GameObject targetGraphicHex = WBGameSceneManager.GetSceneManager().m_mapManager.GetGraphicHexagonByCoord(targetStackLogic.GetCoordinates());
 
-        if (hex2 != null)
+        if (targetGraphicHex != null)
         {
-            Vector3 vec3 = hex2.transform.position;
             // These framing values match the cancel path, which recentres on the attacker; keep
             // them the same.
-            cameraController.SetTranslationTargetPos(vec3, new Vector2(0.5f, 0.4f), 0.33f);
+            cameraController.SetTranslationTargetPos(targetGraphicHex.transform.position, new Vector2(0.5f, 0.4f), 0.33f);
         }
 
         // This is released only on the cancel path below.
@@ -532,9 +531,7 @@ public partial class ActionManager : MonoBehaviour
         if (InputManagerUnity.Instance.InputManager.HasClicked)
         {
             RaycastHit info;
-            bool unitSelected = GetPickingInfo(out info);
-
-            if (unitSelected)
+            if (GetPickingInfo(out info))
             {
                 GameObject stackOver = GetStackPicked(info);
 
@@ -563,9 +560,9 @@ public partial class ActionManager : MonoBehaviour
                 if (m_currentSelectedStack)
                 {
                     UnitStack unitStack = m_currentSelectedStack.GetComponent<UnitStack>();
-                    List<UnitData> intersected = unitStack.LogicStack.Units;
+                    List<UnitData> units = unitStack.LogicStack.Units;
               
-                    if (intersected.Select(x => x.ExcelId).Intersect(actifList).ToList().Count > 0)
+                    if (units.Select(x => x.ExcelId).Intersect(actifList).ToList().Count > 0)
                     {
                         WBGameSceneManager.GetSceneManager().m_boltAnimationManager.DisplayAnimOnStack(unitStack, false);
                     }
@@ -573,9 +570,9 @@ public partial class ActionManager : MonoBehaviour
 
                 foreach (StackLogic stackLogic in m_possibleAttackingStacks)
                 {
-                    List<UnitData> intersected = stackLogic.Units;
+                    List<UnitData> units = stackLogic.Units;
 
-                    if (intersected.Select(x => x.ExcelId).Intersect(actifList).ToList().Count > 0)
+                    if (units.Select(x => x.ExcelId).Intersect(actifList).ToList().Count > 0)
                     {
                         UnitStack unitStack = null;
 
@@ -676,12 +673,11 @@ public partial class ActionManager : MonoBehaviour
                     UnitStackPanel unitStackPanel = (UnitStackPanel)GUIManager.Instance.GetPage(UniSWFPageId.UnitStackPanel);
                     unitStackPanel.NewDisplayUnitStack(stackLogic);
 
-                    GameObject hex2 = WBGameSceneManager.GetSceneManager().m_mapManager.GetGraphicHexagonByCoord(stackLogic.GetCoordinates());
+                    GameObject stackGraphicHex = WBGameSceneManager.GetSceneManager().m_mapManager.GetGraphicHexagonByCoord(stackLogic.GetCoordinates());
 
-                    if (hex2 != null)
+                    if (stackGraphicHex != null)
                     {
-                        Vector3 vec3 = hex2.transform.position;
-                        cameraController.SetTranslationTargetPos(vec3, new Vector2(0.5f, 0.4f), 0.33f);
+                        cameraController.SetTranslationTargetPos(stackGraphicHex.transform.position, new Vector2(0.5f, 0.4f), 0.33f);
                     }
     
                     m_actionManagerStateMachine.SetState((int)ActionStates.SelectedStateMine);
@@ -709,8 +705,8 @@ public partial class ActionManager : MonoBehaviour
         {
             // Every possible attacker needs an entry in UnitStacks, because the indexer throws
             // otherwise.
-            UnitStack stackHud = WBGameSceneManager.GetSceneManager().m_scenarioManager.m_unitManager.UnitStacks[stackAttack].GetComponent<UnitStack>();
-            stackHud.StackHud.GetComponent<StackHud>().UpdateInformations(3, false, false);
+            UnitStack unitStack = WBGameSceneManager.GetSceneManager().m_scenarioManager.m_unitManager.UnitStacks[stackAttack].GetComponent<UnitStack>();
+            unitStack.StackHud.GetComponent<StackHud>().UpdateInformations(3, false, false);
         }
     }
 
@@ -747,8 +743,7 @@ public partial class ActionManager : MonoBehaviour
         GameRules.HexagonLogic pursuitPossibleHex = WBGameSceneManager.GetSceneManager().m_scenarioManager.GetScenarioLogic().m_pursuitHex;
 
         // The graphic hex must exist, because its transform is read without a null check.
-        GameObject hex3 = WBGameSceneManager.GetSceneManager().m_mapManager.GetGraphicHexagonByCoord(pursuitPossibleHex.m_gridCoordinates);
-        Hexagon pursuitPossibleGraphicHex = hex3.transform.parent.GetComponent<Hexagon>();
+        Hexagon pursuitPossibleGraphicHex = WBGameSceneManager.GetSceneManager().m_mapManager.GetGraphicHexagonByCoord(pursuitPossibleHex.m_gridCoordinates).transform.parent.GetComponent<Hexagon>();
 
         // The pursuit hex goes into the available list or the visible-ZOC list, depending on ZOC
         // visibility for the pursuing faction. It never goes into both, and never twice.
@@ -790,9 +785,7 @@ public partial class ActionManager : MonoBehaviour
         if (InputManagerUnity.Instance.InputManager.HasClicked)
         {
             RaycastHit info;
-            bool hexSelected = GetPickingInfo(out info);
-
-            if (hexSelected)
+            if (GetPickingInfo(out info))
             {
                 GameRules.HexagonLogic pursuitPossibleHexLogic = WBGameSceneManager.GetSceneManager().m_scenarioManager.GetScenarioLogic().m_pursuitHex;
 

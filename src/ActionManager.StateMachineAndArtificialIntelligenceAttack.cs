@@ -379,15 +379,15 @@ public partial class ActionManager : MonoBehaviour {
             }
         }
 
-        foreach (StackLogic possibleRetreatIco in m_retreatToUpdateStacks)
+        foreach (StackLogic retreatedStack in m_retreatToUpdateStacks)
         {
-            if (possibleRetreatIco != null)
+            if (retreatedStack != null)
             {
-                if (WBGameSceneManager.GetSceneManager().m_scenarioManager.m_unitManager.m_unitStacks.ContainsKey(possibleRetreatIco) && !parsedStacks.Contains(possibleRetreatIco))
+                if (WBGameSceneManager.GetSceneManager().m_scenarioManager.m_unitManager.m_unitStacks.ContainsKey(retreatedStack) && !parsedStacks.Contains(retreatedStack))
                 {
-                    UnitStack stack = WBGameSceneManager.GetSceneManager().m_scenarioManager.m_unitManager.m_unitStacks[possibleRetreatIco].GetComponent<UnitStack>();
+                    UnitStack stack = WBGameSceneManager.GetSceneManager().m_scenarioManager.m_unitManager.m_unitStacks[retreatedStack].GetComponent<UnitStack>();
                     stack.UpdateVisibility(true, true);
-                    parsedStacks.Add(possibleRetreatIco);
+                    parsedStacks.Add(retreatedStack);
                 }
             }
         }

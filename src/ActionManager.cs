@@ -168,9 +168,7 @@ public partial class ActionManager : MonoBehaviour
         if (InputManagerUnity.Instance.InputManager.HasClicked)
         {
             RaycastHit hitInfo;
-            bool isValide = GetPickingInfo(out hitInfo);
-
-            if (isValide)
+            if (GetPickingInfo(out hitInfo))
             {
                 // retrieve a stack
                 GameObject go = GetStackPicked(hitInfo);
@@ -321,9 +319,7 @@ public partial class ActionManager : MonoBehaviour
         if (InputManagerUnity.Instance.InputManager.HasClicked)
         {
             RaycastHit hitInfo;
-            bool isValide = GetPickingInfo(out hitInfo);
-
-            if (isValide)
+            if (GetPickingInfo(out hitInfo))
             {
                 Hexagon hex = GetHexPicked(hitInfo);
 
@@ -413,7 +409,7 @@ public partial class ActionManager : MonoBehaviour
         if (InputManagerUnity.Instance.InputManager.HasClicked)
         {
             RaycastHit hitInfo;
-            bool isValide = GetPickingInfo(out hitInfo);
+            GetPickingInfo(out hitInfo);
 
             if (m_currentSelectedStack != null)
             {
@@ -481,9 +477,7 @@ public partial class ActionManager : MonoBehaviour
         if (InputManagerUnity.Instance.InputManager.HasClicked)
         {
             RaycastHit hitInfo;
-            bool isValide = GetPickingInfo(out hitInfo);
-
-            if (isValide)
+            if (GetPickingInfo(out hitInfo))
             {
                 GameObject go = GetStackPicked(hitInfo);
                 // Only objects with a UnitStack are selectable, since the following states read
@@ -496,8 +490,8 @@ public partial class ActionManager : MonoBehaviour
                     // Clears any target from a previous selection so it does not carry over.
                     m_currentTargetHexagon = null;
                     
-                    UnitStackPanel panelS = (UnitStackPanel)GUIManager.Instance.GetPage(UniSWFPageId.UnitStackPanel);
-                    panelS.NewDisplayUnitStack(m_stackLogic);
+                    UnitStackPanel unitStackPanel = (UnitStackPanel)GUIManager.Instance.GetPage(UniSWFPageId.UnitStackPanel);
+                    unitStackPanel.NewDisplayUnitStack(m_stackLogic);
                     // we need to display the selected action panel
                     m_actionManagerStateMachine.SetState((int)ActionStates.DebugSelected);
                 }
@@ -527,8 +521,8 @@ public partial class ActionManager : MonoBehaviour
         m_currentSelectedStack = null;
         m_selectedHex = null;
 
-        UnitStackPanel panelS = (UnitStackPanel)GUIManager.Instance.GetPage(UniSWFPageId.UnitStackPanel);
-        panelS.HideUnitStack();
+        UnitStackPanel unitStackPanel = (UnitStackPanel)GUIManager.Instance.GetPage(UniSWFPageId.UnitStackPanel);
+        unitStackPanel.HideUnitStack();
     }
 
     #endregion DebugMethods
