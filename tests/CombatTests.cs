@@ -119,7 +119,7 @@ public class CombatTests
         Assert.Equal(blocked ? 0 : 1, target.Units.Count);
         Assert.Equal(blocked ? null : target, Hex(sl, 1, 7).StackLogic);
         Assert.Empty(sl.m_retreatDisplayResult);
-        new LastPursuitActionMoveType(attacker.Units.Select(u => u.ExcelId).ToList(), new MapCoordinate(0, 7)).ExecuteServerAction(sl);
+        new PursuitMoveAction(attacker.Units.Select(u => u.ExcelId).ToList(), new MapCoordinate(0, 7)).ExecuteServerAction(sl);
         Assert.Same(attacker, Hex(sl, 0, 7).StackLogic);
     }
 

@@ -734,7 +734,7 @@ namespace GameRules
             return airUnits.FindAll(delegate(AirUnitLogic air) { return air.Selected; });
         }
 
-        private UnitData AirUnitData(AirUnitLogic air)
+        private UnitData FindAirUnit(AirUnitLogic air)
         {
             return ScenarioDatas.AirUnitsList.Find(delegate(UnitData unit) { return unit.ExcelId == air.AirUnitData.ExcelId; });
         }
@@ -745,7 +745,7 @@ namespace GameRules
         {
             return AirUnits.FindAll(delegate(AirUnitLogic air)
             {
-                UnitData unit = AirUnitData(air);
+                UnitData unit = FindAirUnit(air);
                 ScenarioConstants.Faction faction = unit.GetUnitFaction(ParametersData);
                 StackGetterFlags side = faction == ScenarioDatas.PlayerFaction ? StackGetterFlags.PLAYER_ONLY : StackGetterFlags.ENEMY_ONLY;
                 return faction == ScenarioDatas.ActiveFaction && ((flags & StackGetterFlags.Everyone) == 0 || (flags & side) != 0) && !unit.m_unitImpulsionData.Activated

@@ -240,9 +240,9 @@ namespace GameRules
     }
 
     // The pursuers' move into the hex the target left: a blind move (Option1 1).
-    public class LastPursuitActionMoveType : MoveAction
+    public class PursuitMoveAction : MoveAction
     {
-        public LastPursuitActionMoveType(List<string> unitIds, MapCoordinate target)
+        public PursuitMoveAction(List<string> unitIds, MapCoordinate target)
             : base(unitIds, target, 1)
         {
         }

@@ -46,8 +46,8 @@ public class PortalHelper
     }
 
     // The battle mode of the scenario ("WB002S01") played by the faction.
-    public BattleModes GetBattleModefromScenario(string battleName, ScenarioConstants.Faction faction)
+    public BattleModes GetBattleModefromScenario(string excelId, ScenarioConstants.Faction faction)
     {
-        return (BattleModes)Enum.Parse(typeof(BattleModes), Rows(battleName.Substring(2, 3), faction, battleName.Substring(5), 3)[0][4]);
+        return (BattleModes)Enum.Parse(typeof(BattleModes), Rows(excelId.Substring(2, 3), faction, excelId.Substring(5), 3)[0][4]);
     }
 }

@@ -65,7 +65,7 @@ public class StackMovementHelper
         m_ownMove = action == null;
         if (m_ownMove && option1 == 1 && StackLogic.SelectedUnits.Count == StackLogic.Units.Count)
         {
-            LastPursuitActionMoveType pursuit = new LastPursuitActionMoveType(StackLogic.SelectedUnits.ConvertAll(unit => unit.ExcelId), movementPath[movementPath.Count - 1].m_gridCoordinates);
+            PursuitMoveAction pursuit = new PursuitMoveAction(StackLogic.SelectedUnits.ConvertAll(unit => unit.ExcelId), movementPath[movementPath.Count - 1].m_gridCoordinates);
             scenarioManager.AddMultiAction(pursuit);
             scenarioManager.m_unitManager.LastPursuitActionMove = pursuit;
             m_currentEffectManager.PlayFx(FxType.Moving);

@@ -22,7 +22,7 @@ public class UnitManager
     }
 
     public List<string> MovingUnits { get; private set; }
-    public LastPursuitActionMoveType LastPursuitActionMove { get; set; }
+    public PursuitMoveAction LastPursuitActionMove { get; set; }
 
     private GameObject m_flagRetreat;
 
