@@ -38,15 +38,15 @@ public class AnalyticsTests
     {
         Host.Reset();
         GameRules.Entity.Battle.Current = new GameRules.Entity.Battle { ExcelId = "WB002" };
-        var scene = PersistantSceneObjectHandler.Instance;
-        scene.ScenarioId = "S21";
+        var handler = PersistantSceneObjectHandler.Instance;
+        handler.ScenarioId = "S21";
         try
         {
-            scene.MultiplayerGame = false;
+            handler.MultiplayerGame = false;
             Assert.Equal("Scenario Start Level WB002S21", WBFlurryManager.AddIngameEventDetail(WBFlurryManager.ScenarioStartEvent));
-            scene.MultiplayerGame = true;
+            handler.MultiplayerGame = true;
             Assert.Equal("Multiplayer Scenario End Level WB002S21", WBFlurryManager.AddIngameEventDetail(WBFlurryManager.ScenarioEndEvent));
         }
-        finally { GameRules.Entity.Battle.Current = null; scene.MultiplayerGame = false; scene.ScenarioId = null; }
+        finally { GameRules.Entity.Battle.Current = null; handler.MultiplayerGame = false; handler.ScenarioId = null; }
     }
 }

@@ -12,7 +12,7 @@ public class HubStartTests
         LocalstringManager.Instance.SetLanguage(LocalstringManager.SupportedLanguage.FR);
         LocalstringManager.Instance.SetLanguage(LocalstringManager.SupportedLanguage.US);
         new GameObject("Hub").AddComponent<Hub>();
-        for (int i = 0; i < 30; i++) Host.Step(1f / 30f);
+        Flow.Steps(30);
 
         Assert.Empty(Host.Errors);
         var gui = GUIManager.Instance;

@@ -168,11 +168,11 @@ public class InputTests : FlowTests
         for (int i = 0; i < 30; i++) Frame();
         var page = gui.GetPage(UniSWFPageId.BlackBorder);
         Assert.True(page.Root.visible);
-        var button = page.Root.getChildByName<pumpkin.display.MovieClip>("button");
+        var button = page.Root.getChildByName<MovieClip>("button");
         var p = new Vector2(200, 200);
         Frame(p);
         // The down bubbles from the button to its page (pressed look) and to the stage (UI state).
-        button.dispatchEvent(new pumpkin.events.MouseEvent(pumpkin.events.MouseEvent.MOUSE_DOWN));
+        button.dispatchEvent(new MouseEvent(MouseEvent.MOUSE_DOWN));
         Assert.Equal("down", button.currentLabel);
         for (int i = 1; i <= 20; i++)
         {

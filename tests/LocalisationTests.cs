@@ -8,7 +8,7 @@ using Xunit;
 // LocalstringManager over src/Resources (Localization/, WB000/Localization/, WB002/Localization/).
 public class LocalisationTests
 {
-    // Every id the first commit's files ask for (GetLocalstring, DisplayIngameMessage, title bands,
+    // Every id the code asks for (GetLocalstring, DisplayIngameMessage, title bands,
     // tutorials), WB002 being the battle.
     static readonly string[] CodeIds = (
         "TRACRT013 TRACRT023 TRACRT025 TRAGEN017 TRAIBP002 TRAIBP004 TRAIGM001 TRAIGM002 TRAIGM005 " +
@@ -130,7 +130,7 @@ public class LocalisationTests
         try
         {
             new GameObject("Portal").AddComponent<Portal>();
-            for (int i = 0; i < 150; i++) Host.Step(1f / 30f);
+            Flow.Steps(150);
             Assert.Empty(Host.Errors);
             var scenarios = GUIManager.Instance.GetPage<ScenarioChoicePanel>(UniSWFPageId.ScenarioChoicePanel).Root;
             Assert.Equal(3, scenarios.numChildren);

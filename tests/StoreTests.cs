@@ -9,7 +9,6 @@ using Xunit;
 public class StoreTests
 {
     static readonly string Normandy = IAPList.BattleIdProductIdMap[IAPList.NORMANDY_PID];
-    static readonly string OctoberWar = IAPList.BattleIdProductIdMap[IAPList.OCTOBERWAR_PID];
 
     // The store singletons outlive Host.Reset: each test starts them afresh, saving under an emptied temp folder.
     static string Fresh()
