@@ -19,6 +19,7 @@ using System.Reflection;
 using System.Threading;
 using pumpkin.display;
 using pumpkin.events;
+using pumpkin.text;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -52,14 +53,14 @@ static class Program
             var save = options.FindLast(o => o.StartsWith("continue="));
             debug = options.Remove("debug");
             options.Remove(game); options.Remove(save);
-            var handler = Get(null, "Instance", T("PersistantSceneObjectHandler"));
-            if (args[0] == "battle") { Call(handler, "SetScenario", args[1]); GameRules.ScenarioData.Load(args[1]); }
+            var handler = PersistantSceneObjectHandler.Instance;
+            if (args[0] == "battle") { handler.SetScenario(args[1]); GameRules.ScenarioData.Load(args[1]); }
             foreach (var o in options)
             {
                 int eq = o.IndexOf('=');
                 Set(handler, o.Substring(0, Math.Max(eq, 0)), o.Substring(eq + 1));
             }
-            if (save != null && !(bool)Call(Get(null, "Instance", T("SaveManager")), "LoadGame", save.Substring(9)))
+            if (save != null && !SaveManager.Instance.LoadGame(save.Substring(9)))
                 throw new ArgumentException("no saved game " + save.Substring(9));
             if (game != null) OpenGame(int.Parse(game.Substring(5)));
         }
@@ -147,11 +148,11 @@ static class Program
 
     static void Hex(int col, int row)
     {
-        var scene = Object.FindObjectOfType(T("WBGameSceneManager"));
-        var map = scene ? Get(scene, "m_mapManager") : null;
+        var scene = Object.FindObjectOfType(typeof(WBGameSceneManager)) as WBGameSceneManager;
+        var map = scene ? scene.m_mapManager : null;
         if (map == null) { Console.WriteLine("no map"); return; }
-        var coord = Activator.CreateInstance(T("MapCoordinate"), col, row);
-        var hex = map.GetType().GetMethod("GetGraphicHexagonByCoord").Invoke(map, new[] { coord }) as GameObject;
+        var coord = new GameRules.MapCoordinate(col, row);
+        var hex = map.GetGraphicHexagonByCoord(coord);
         if (!hex) { Console.WriteLine("no hex " + col + "," + row); return; }
         Vector2 p = Camera.main.WorldToScreenPoint(hex.transform.position);
         if (p.x < 0 || p.y < 0 || p.x >= Screen.width || p.y >= Screen.height) { Console.WriteLine(hex.name + " is off the screen at " + p); return; }
@@ -162,12 +163,12 @@ static class Program
     static List<DisplayObject> Stages()
     {
         var r = new List<DisplayObject>();
-        var gui = Object.FindObjectOfType(T("GUIManager"));
+        var gui = Object.FindObjectOfType(typeof(GUIManager)) as GUIManager;
         if (!gui) return r;
-        var persistent = Get(gui, "m_persistentMovieClipOverlayCameraBehaviour") as Object;
-        if (persistent) r.Add((DisplayObject)Get(persistent, "stage"));
+        var persistent = gui.m_persistentMovieClipOverlayCameraBehaviour;
+        if (persistent) r.Add(persistent.stage);
         var volatileCamera = Get(gui, "m_movieClipOverlayCameraBehaviour") as Object;
-        if (volatileCamera) r.Add((DisplayObject)gui.GetType().GetMethod("GetStage").Invoke(gui, null));
+        if (volatileCamera) r.Add(gui.GetStage());
         return r;
     }
 
@@ -201,7 +202,7 @@ static class Program
         foreach (var s in stages)
             foreach (var (o, depth, shown) in Walk(s, 0, true))
                 Console.WriteLine(new string(' ', 2 * depth) + (o.name ?? "<" + o.GetType().Name + ">") + (o.visible ? "" : " (hidden)")
-                    + (o.GetType().Name == "TextField" ? " \"" + o.GetType().GetProperty("text").GetValue(o) + "\"" : "")
+                    + (o is TextField t ? " \"" + t.text + "\"" : "")
                     + (o is MovieClip m && m.currentLabel != null ? " [" + m.currentLabel + "]" : ""));
         var scene = Object.FindObjectOfType(typeof(WBGameSceneManager)) as WBGameSceneManager;
         if (scene && scene.m_actionManager && Enum.IsDefined(scene.m_actionManager.GetCurrentState())) ShowBattle(scene);
@@ -229,7 +230,7 @@ static class Program
             var stack = selected.GetComponent<UnitStack>().LogicStack;
             Console.WriteLine("selected stack " + stack.GetCoordinates().PrintString() + ", selected units: " + string.Join(" ", stack.SelectedUnits.Select(u => u.ExcelId)));
         }
-        if (((LineRenderer)Get(scene.m_actionManager.m_movementPathRenderer, "m_alphaLineRenderer")).m_positions.Count > 0 && (Get(scene.m_actionManager, "hexDisplayPath") ?? Get(scene.m_actionManager, "hexMovementPath")) is List<GameRules.HexagonLogic> path)
+        if (scene.m_actionManager.m_movementPathRenderer.m_alphaLineRenderer.m_positions.Count > 0 && (Get(scene.m_actionManager, "hexDisplayPath") ?? Get(scene.m_actionManager, "hexMovementPath")) is List<GameRules.HexagonLogic> path)
             Console.WriteLine("path: " + string.Join(" ", path.Select(h => h.m_gridCoordinates.PrintString())));
         foreach (var group in scene.m_mapManager.Hexagons.GroupBy(h => h.GraphicHexagon.renderer.sharedMaterial.mainTexture == null ? "" : h.GraphicHexagon.renderer.sharedMaterial.mainTexture.name))
             if (group.Key != "" && !group.Key.EndsWith("hexagon_standard"))
@@ -245,25 +246,23 @@ static class Program
             if (panel.gameObject.activeInHierarchy) Console.WriteLine("objective panel: " + panel.Text);
     }
 
-    static object Call(object o, string method, params object[] args) => o.GetType().GetMethod(method).Invoke(o, args);
-
     // The game server's answer comes in the frames that follow, once the client is connected.
     static void OpenGame(int id)
     {
-        var client = Get(null, "Instance", T("WBPhotonClient"));
-        var handler = Get(null, "Instance", T("PersistantSceneObjectHandler"));
-        for (int i = 0; i < 5 && !(bool)Get(client, "IsLogged"); i++) Host.Step(Dt);
-        Call(client, "OpenGame", id);
-        for (int i = 0; i < 5 && (int)Get(handler, "m_gameIdOnServer") != id; i++) Host.Step(Dt);
-        if ((int)Get(handler, "m_gameIdOnServer") != id) throw new ArgumentException("no open game " + id + " on the server");
-        Console.WriteLine("game " + id + ": " + Get(handler, "ScenarioId") + " as " + Get(handler, "PlayerFaction") + ", turn " + Get(handler, "MultiCurrentTurn") + " impulsion " + Get(handler, "MultiCurrentImpulsion"));
+        var client = WBPhotonClient.Instance;
+        var handler = PersistantSceneObjectHandler.Instance;
+        for (int i = 0; i < 5 && !client.IsLogged; i++) Host.Step(Dt);
+        client.OpenGame(id);
+        for (int i = 0; i < 5 && handler.m_gameIdOnServer != id; i++) Host.Step(Dt);
+        if (handler.m_gameIdOnServer != id) throw new ArgumentException("no open game " + id + " on the server");
+        Console.WriteLine("game " + id + ": " + handler.ScenarioId + " as " + handler.PlayerFaction + ", turn " + handler.MultiCurrentTurn + " impulsion " + handler.MultiCurrentImpulsion);
     }
 
     static Type T(string name) => Game.GetTypes().FirstOrDefault(t => t.Name == name) ?? throw new ArgumentException("no type " + name);
 
-    static object Get(object o, string member, Type type = null)
+    static object Get(object o, string member)
     {
-        type ??= o.GetType();
+        var type = o.GetType();
         const BindingFlags all = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy;
         for (var t = type; t != null; t = t.BaseType)
         {
