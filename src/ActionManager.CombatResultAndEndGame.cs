@@ -769,8 +769,8 @@ public partial class ActionManager : MonoBehaviour
 
                 // Drops the final character of the id, which equals ExcelId when the faction key
                 // is one character.
-                string battleName = scenarioVictory.ScenarioId.Substring(0, scenarioVictory.ScenarioId.Length - 1);
-                BattleModes battleMode = PortalHelper.Instance.GetBattleModefromScenario(battleName, m_scenarioLogic.ScenarioDatas.PlayerFaction);
+                string excelId = scenarioVictory.ScenarioId.Substring(0, scenarioVictory.ScenarioId.Length - 1);
+                BattleModes battleMode = PortalHelper.Instance.GetBattleModefromScenario(excelId, m_scenarioLogic.ScenarioDatas.PlayerFaction);
 
                 switch (battleMode)
                 {
